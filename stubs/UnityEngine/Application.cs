@@ -1,0 +1,155 @@
+// Stand-in for the engine (Unity): Time, Debug, Application, Screen, SystemInfo and quality settings.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static partial class Time
+	{
+		public const float Step = 1f / 60f;
+		public static float time { get; private set; }
+		public static float deltaTime { get { return Step * timeScale; } }
+		public static float unscaledDeltaTime { get { return Step; } }
+		public static float smoothDeltaTime { get { return deltaTime; } }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float realtimeSinceStartup { get; private set; }
+		public static float timeSinceLevelLoad { get { return time; } }
+		public static int frameCount { get; private set; }
+		public static float timeScale { get; set; } = 1f;
+
+		internal static void Advance()
+		{
+			frameCount++;
+			time += deltaTime;
+			realtimeSinceStartup += Step;
+		}
+		internal static void Reset()
+		{
+			time = realtimeSinceStartup = 0f;
+			frameCount = 0;
+			timeScale = 1f;
+		}
+	}
+
+	public static partial class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogWarning(object message) { Console.WriteLine(message); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogError(object message) { Console.WriteLine(message); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogException(Exception exception) { Console.WriteLine(exception); }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+	}
+
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WP8Player = 20, WP = 20 }
+	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+
+	public static partial class Application
+	{
+		static string _root = Environment.GetEnvironmentVariable("SOLAR_DATA") ?? Path.Combine(Path.GetTempPath(), "solarsystem-player");
+
+		// A player with a managed path for every backend.
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+		public static string dataPath { get; set; } = FindAssets();
+		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
+		public static string persistentDataPath { get { return Folder("persistent"); } }
+		public static string temporaryCachePath { get { return Folder("cache"); } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static ThreadPriority backgroundLoadingPriority { get; set; }
+		public static bool isPlaying { get { return true; } }
+		public static bool isEditor { get { return false; } }
+		public static string loadedLevelName { get { return Engine.LoadedLevel; } }
+		public static string OpenedURL { get; private set; }
+
+		// Where the player keeps its files: a folder under SOLAR_DATA, or under the system's temp folder.
+		public static string DataRoot { get { return _root; } set { _root = value; } }
+		static string Folder(string name)
+		{
+			var path = Path.Combine(_root, name);
+			Directory.CreateDirectory(path);
+			return path;
+		}
+		static string FindAssets()
+		{
+			for (var dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+				if (Directory.Exists(Path.Combine(dir, "Assets")) && Directory.Exists(Path.Combine(dir, "src")))
+					return Path.Combine(dir, "Assets");
+			return Path.Combine(Directory.GetCurrentDirectory(), "Assets");
+		}
+
+		public static void LoadLevel(string name) { Engine.ScheduleLevel(name); }
+		public static AsyncOperation LoadLevelAsync(string name)
+		{
+			Engine.ScheduleLevel(name);
+			return new AsyncOperation { frames = 1 };
+		}
+		public static void Quit() { Engine.Quit(); }
+		public static void OpenURL(string url)
+		{
+			OpenedURL = url;
+			Debug.Log("OpenURL " + url);
+		}
+	}
+
+	public class AsyncOperation : YieldInstruction
+	{
+		internal int frames;
+		int _startFrame = Time.frameCount;
+		public bool isDone { get { return Time.frameCount - _startFrame >= frames; } }
+		public float progress { get { return isDone ? 1f : 0f; } }
+		public bool allowSceneActivation { get; set; } = true;
+	}
+
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+
+	public struct Resolution
+	{
+		public int width;
+		public int height;
+		public int refreshRate;
+	}
+
+	public static partial class Screen
+	{
+		public static int width { get; set; } = 1024;
+		public static int height { get; set; } = 768;
+		public static float dpi { get; set; }
+		public static bool fullScreen { get; set; }
+		public static int sleepTimeout { get; set; }
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+		public static bool autorotateToPortrait { get; set; }
+		public static bool autorotateToPortraitUpsideDown { get; set; }
+		public static bool autorotateToLandscapeLeft { get; set; } = true;
+		public static bool autorotateToLandscapeRight { get; set; } = true;
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+		public static void SetResolution(int w, int h, bool full)
+		{
+			width = w;
+			height = h;
+			fullScreen = full;
+		}
+	}
+
+	public static partial class SystemInfo
+	{
+		public static string deviceModel { get { return "PC"; } }
+		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+		public static int systemMemorySize { get { return 4096; } }
+		public static int graphicsMemorySize { get { return 1024; } }
+		public static int graphicsDeviceID { get { return 0; } }
+		public static int graphicsDeviceVendorID { get { return 0; } }
+		public static string graphicsDeviceVersion { get { return "OpenGL 2.0 stand-in"; } }
+		public static int graphicsPixelFillrate { get { return -1; } }
+		public static int graphicsShaderLevel { get { return 30; } }
+		public static bool supportsVertexPrograms { get; set; } = true;
+		public static bool supportsRenderTextures { get { return true; } }
+		public static bool supportsComputeShaders { get { return false; } }
+	}
+}

@@ -1,0 +1,100 @@
+// Stand-in for the engine (Unity): Resources, from the files under Assets/Resources and the prefabs and
+// assets that the host registers; null where nothing exists, as the engine answers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public partial class TextAsset : Object
+	{
+		public string text { get; set; }
+		public byte[] bytes { get; set; }
+		public override string ToString() { return text; }
+	}
+
+	public class ResourceRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
+	}
+
+	public static partial class Resources
+	{
+		static readonly Dictionary<string, Func<Object>> _registered = new Dictionary<string, Func<Object>>();
+		static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
+
+		// The host registers what the project's scenes and prefabs hold; the object is built once, on first load.
+		public static void Register(string path, Func<Object> build) { _registered[path] = build; _cache.Remove(path); }
+		public static void RegisterPrefab(string path, Action<GameObject> build)
+		{
+			Register(path, () =>
+			{
+				bool was = Engine.BuildingAsset;
+				Engine.BuildingAsset = true;
+				try
+				{
+					var go = new GameObject(Path.GetFileName(path));
+					build(go);
+					return go;
+				}
+				finally
+				{
+					Engine.BuildingAsset = was;
+				}
+			});
+		}
+		internal static void ClearCache() { _cache.Clear(); }
+
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+		public static Object Load(string path, Type type)
+		{
+			Object found;
+			if (!_cache.TryGetValue(path, out found) || found == null)
+			{
+				Func<Object> build;
+				found = _registered.TryGetValue(path, out build) ? build() : LoadFile(path, type);
+				if (found != null)
+					_cache[path] = found;
+			}
+			return found != null && type.IsInstanceOfType(found) ? found : null;
+		}
+
+		static Object LoadFile(string path, Type type)
+		{
+			var dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path) ?? "");
+			if (!Directory.Exists(dir))
+				return null;
+			var name = Path.GetFileName(path);
+			foreach (var file in Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name).OrderBy(f => f))
+			{
+				var ext = Path.GetExtension(file).ToLowerInvariant();
+				Object o = null;
+				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
+				{
+					var tex = new Texture2D(2, 2);
+					tex.LoadImage(File.ReadAllBytes(file));
+					o = tex;
+				}
+				else if (ext == ".wav" || ext == ".ogg" || ext == ".mp3")
+					o = new AudioClip();
+				else if (ext == ".txt" || ext == ".json" || ext == ".xml" || ext == ".bytes" || ext == ".csv" || ext == ".html")
+					o = new TextAsset { text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+				if (o != null && type.IsInstanceOfType(o))
+				{
+					o.name = name;
+					return o;
+				}
+			}
+			return null;
+		}
+
+		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { frames = 1, asset = Load(path, type) }; }
+
+		public static void UnloadAsset(Object asset) { }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+	}
+}

@@ -1,0 +1,94 @@
+// Stand-in for the engine (Unity): WWW (files and HTTP, fetched in the background), asset bundles, and the
+// Android Java bridge, which does nothing on this player.
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public partial class WWW : IDisposable
+	{
+		static readonly HttpClient _http = new HttpClient();
+		readonly Task<byte[]> _task;
+
+		public string url { get; private set; }
+
+		public WWW(string url)
+		{
+			this.url = url;
+			_task = Task.Run(() => Fetch(url));
+		}
+
+		static async Task<byte[]> Fetch(string url)
+		{
+			if (url.StartsWith("http://") || url.StartsWith("https://"))
+			{
+				var response = await _http.GetAsync(url);
+				if (!response.IsSuccessStatusCode)
+					throw new IOException((int)response.StatusCode + " " + response.ReasonPhrase);
+				return await response.Content.ReadAsByteArrayAsync();
+			}
+			return File.ReadAllBytes(url.StartsWith("file://") ? url.Substring(7) : url);
+		}
+
+		public bool isDone { get { return _task.IsCompleted; } }
+		public float progress { get { return isDone ? 1f : 0f; } }
+		public string error
+		{
+			get
+			{
+				if (!isDone || !_task.IsFaulted)
+					return null;
+				var e = _task.Exception.GetBaseException();
+				return e.Message;
+			}
+		}
+		public byte[] bytes { get { _task.Wait(); return error == null ? _task.Result : new byte[0]; } }
+		public string text { get { return Encoding.UTF8.GetString(bytes); } }
+		public Texture2D texture
+		{
+			get
+			{
+				var tex = new Texture2D(2, 2);
+				tex.LoadImage(bytes);
+				return tex;
+			}
+		}
+		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
+		public AssetBundle assetBundle { get { return error == null ? new AssetBundle { name = url } : null; } }
+		public void Dispose() { }
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
+	}
+
+	public class AssetBundleRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
+	}
+
+	// A bundle serves the assets of the same names that the player's resources hold.
+	public partial class AssetBundle : Object
+	{
+		public Object mainAsset { get { return null; } }
+		public Object Load(string name, Type type) { return Resources.Load(name, type); }
+		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type) }; }
+		public void Unload(bool unloadAllLoadedObjects) { }
+	}
+
+	public partial class AndroidJavaObject : IDisposable
+	{
+		public AndroidJavaObject(string className, params object[] args) { }
+		public void Call(string methodName, params object[] args) { }
+		public T Call<T>(string methodName, params object[] args) { return default(T); }
+		public T Get<T>(string fieldName) { return default(T); }
+		public T GetStatic<T>(string fieldName) { return default(T); }
+		public void CallStatic(string methodName, params object[] args) { }
+		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+		public void Dispose() { }
+	}
+	public partial class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}
