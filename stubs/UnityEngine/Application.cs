@@ -45,6 +45,7 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 
+	public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Russian = 30, Spanish = 34, Unknown = 42 }
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WP8Player = 20, WP = 20 }
 	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
@@ -54,6 +55,7 @@ namespace UnityEngine
 
 		// A player with a managed path for every backend.
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static string dataPath { get; set; } = FindAssets();
 		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static string persistentDataPath { get { return Folder("persistent"); } }
@@ -113,6 +115,16 @@ namespace UnityEngine
 		public int width;
 		public int height;
 		public int refreshRate;
+	}
+
+	// The one display: the window the host renders to.
+	public partial class Display
+	{
+		static readonly Display _main = new Display();
+		public static Display main { get { return _main; } }
+		public static Display[] displays { get { return new[] { _main }; } }
+		public int renderingWidth { get { return Screen.width; } }
+		public int renderingHeight { get { return Screen.height; } }
 	}
 
 	public static partial class Screen

@@ -314,6 +314,7 @@ namespace UnityEngine
 		public static void PushMatrix() { }
 		public static void PopMatrix() { }
 		public static void LoadPixelMatrix() { }
+		public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
 		public static void LoadOrtho() { }
 		public static void Viewport(Rect pixelRect) { }
 		public static void InvalidateState() { }
@@ -377,4 +378,10 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
 	public partial class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
+
+	public static partial class GUI
+	{
+		public static Color color { get; set; } = Color.white;
+		public static void Box(Rect position, string text) { }
+	}
 }

@@ -61,6 +61,16 @@ namespace UnityEngine
 			return found != null && type.IsInstanceOfType(found) ? found : null;
 		}
 
+		// Every asset of the type in the folder path, in name order.
+		public static Object[] LoadAll(string path, Type type)
+		{
+			var dir = Path.Combine(Application.dataPath, "Resources", path);
+			if (!Directory.Exists(dir))
+				return new Object[0];
+			return Directory.GetFiles(dir).Select(f => Path.GetFileNameWithoutExtension(f)).Distinct().OrderBy(n => n)
+				.Select(n => Load(path + "/" + n, type)).Where(o => o != null).ToArray();
+		}
+
 		static Object LoadFile(string path, Type type)
 		{
 			var dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path) ?? "");
