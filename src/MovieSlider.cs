@@ -78,12 +78,6 @@ public class MovieSlider : Control
 		UpdatePosition();
 	}
 	
-	void OnEnable() {
-	}
-	
-	void OnDisable() {
-	}
-	
 	void UpdatePosition() {
 		Vector3 p = _buttonTransform.transform.localPosition;
 		// For example, a ruler width of 100 and progress 0.25 give x = -50.

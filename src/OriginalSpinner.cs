@@ -246,7 +246,7 @@ public class OriginalSpinner : SpriteBase
 	private void UpdateSpeeds() {
 		// -1 means no limit. The field is clamped directly so the SliderSpeed setter is not
 		// re-entered.
-		if (valueProvider.GetMaxSpeed() != -1) {
+		if (valueProvider != null && valueProvider.GetMaxSpeed() != -1) {
 			float speedLimit = Mathf.Abs(valueProvider.GetMaxSpeed() * _sliderScale);
 			_sliderSpeed = Mathf.Clamp(_sliderSpeed, -speedLimit, speedLimit);
 			_touchSliderSpeed = Mathf.Clamp(_touchSliderSpeed, -speedLimit, speedLimit);
@@ -267,8 +267,8 @@ public class OriginalSpinner : SpriteBase
 	public void UpdateSliderScale(float sliderScaleValue) {
 		float oldScale = _sliderScale;
 		_sliderScale = sliderScaleValue;
-		// Keeps value units per second unchanged. An old scale of 0 would divide by zero.
-		SliderSpeed *= _sliderScale / oldScale;
+		// Keeps value units per second unchanged; with no old scale there is nothing to keep.
+		if (oldScale != 0) SliderSpeed *= _sliderScale / oldScale;
 	}
 	
 	

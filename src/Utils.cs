@@ -449,14 +449,6 @@ public class Utils
         for (int i = 0; i != childCount; ++i)
         {
             Transform childTransform = currentTransform.GetChild(i);
-            // Each child's materials are handled here and again in the recursive call on that
-            // child, so materialAction runs twice for every descendant renderer except the root's.
-            if (childTransform.renderer != null)
-            {
-                Material[] materialList = childTransform.renderer.materials;
-                foreach (Material material in materialList)
-                    materialAction(material);
-            }
             UpdateMaterialRecursively(childTransform, materialAction);
         }
     }

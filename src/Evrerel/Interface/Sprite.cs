@@ -145,6 +145,8 @@ public class Sprite : SpriteBase
 		get
 		{
 			EnsureMesh();
+			if (meshRenderer.sharedMaterial == null)
+				meshRenderer.sharedMaterial = new Material(Shader.Find("Unlit/Transparent"));
 			return meshRenderer.material;
 		}
 	}

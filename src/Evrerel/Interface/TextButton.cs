@@ -122,9 +122,9 @@ public class TextButton : Button
 		
 		if(HasIcon)
 		{
-			float aspect = _iconSprite.uv_width / _iconSprite.uv_height;
+			float aspect = _iconSprite.uv_height / _iconSprite.uv_width;
 			_iconSprite.DesignSize.x = iconSize;
-			// Scales the icon height by its atlas cell's width/height ratio.
+			// Scales the icon height by its atlas cell's height/width ratio.
 			_iconSprite.DesignSize.y = iconSize * aspect;
 		}
 	}
@@ -209,8 +209,7 @@ public class TextButton : Button
 
 	float GetBorders(bool hasIcon)
 	{
-		// The padding follows the icon's current active state, not the hasIcon argument.
-		return BORDERS + (!IsIconActive ? 0 : IconSize);
+		return BORDERS + (!hasIcon ? 0 : IconSize);
 	}
 
 	public bool HasIcon
