@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The marker quad of a surface location.
+/// </summary>
+public class SimpleSprite : ConstSprite {
+}
