@@ -125,6 +125,10 @@ namespace UnityEngine
 		public static Display[] displays { get { return new[] { _main }; } }
 		public int renderingWidth { get { return Screen.width; } }
 		public int renderingHeight { get { return Screen.height; } }
+		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
+		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
+		public static event Action onDisplaysUpdated;
+		public void Activate() { }
 	}
 
 	public static partial class Screen

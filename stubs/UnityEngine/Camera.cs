@@ -9,6 +9,7 @@ namespace UnityEngine
 
 	public partial class Camera : Behaviour
 	{
+		public void SetTargetBuffers(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { }
 		Matrix4x4? _projection, _worldToCamera;
 
 		public float fieldOfView { get; set; } = 60f;

@@ -208,8 +208,13 @@ namespace UnityEngine
 
 	public partial class Cubemap : Texture { }
 
+	// A render target's colour or depth surface.
+	public struct RenderBuffer { }
+
 	public partial class RenderTexture : Texture
 	{
+		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
+		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool isCubemap { get; set; }

@@ -158,9 +158,9 @@ public class Control : MonoBehaviour
 		var r = renderer;
 		if (r != null && r.sharedMaterial != null && r.sharedMaterial.HasProperty("_Color"))
 		{
-			var c = r.sharedMaterial.color;
+			var c = r.material.color;
 			c.a = a;
-			r.sharedMaterial.color = c;
+			r.material.color = c;
 		}
 	}
 

@@ -56,14 +56,21 @@ public static class MouseManager
 	{
 		if (c == null || !c.enabled || !c.gameObject.activeInHierarchy || !c.MouseControl)
 			return false;
-		// A control that handles no press passes it on to the control behind.
+		// A control that handles no press passes it on to the control behind; a panel covers
+		// what lies behind it.
 		var type = c.GetType();
-		foreach (var name in new[] { "OnBegin", "OnClick", "OnMove", "OnSlide", "OnWheel", "OnMove2", "OnMoveRight" })
-			foreach (var m in type.GetMethods().Where(x => x.Name == name))
-				if (m.DeclaringType != typeof(Control))
-					return true;
-		return false;
+		bool takes;
+		if (!_handles.TryGetValue(type, out takes))
+		{
+			takes = typeof(Panel).IsAssignableFrom(type) || type.GetMethods()
+				.Any(m => _hooks.Contains(m.Name) && m.DeclaringType != typeof(Control));
+			_handles[type] = takes;
+		}
+		return takes;
 	}
+
+	static readonly string[] _hooks = { "OnBegin", "OnClick", "OnMove", "OnSlide", "OnWheel", "OnMove2", "OnMoveRight" };
+	static readonly Dictionary<System.Type, bool> _handles = new Dictionary<System.Type, bool>();
 
 	static int Depth(Transform t)
 	{

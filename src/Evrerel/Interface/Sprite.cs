@@ -28,7 +28,7 @@ public class Colored : Control
 		{
 			var c = _color;
 			c.a *= a;
-			r.sharedMaterial.color = c;
+			r.material.color = c;
 		}
 	}
 }
