@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public static class Extensions
+public static class UIExtensions
 {
 	public static void SetLayerRecursively(this GameObject obj, int layer)
 	{
