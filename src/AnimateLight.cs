@@ -2,7 +2,7 @@ using UnityEngine;
 using Liba;
 public enum AnimateChannel
 {
-    Red, Green, Blue, Intensity
+    Red, Green, Blue, Intensity, Alpha
 }
 
 public interface AnimateComponent

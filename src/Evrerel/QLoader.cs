@@ -30,10 +30,10 @@ public class QLoader {
         // by platform.
         _impl = new  Evrerel.Android.QLoaderImpl();
         Instance = this;
-        // The pinned handle is passed to native code as the callback target and is never freed, so
+        // The handle is passed to native code as the callback target and is never freed, so
         // this instance lives for the rest of the process. Instance is overwritten by each new
         // QLoader.
-        pinned = GCHandle.Alloc(this, GCHandleType.Pinned);
+        pinned = GCHandle.Alloc(this, GCHandleType.Normal);
 
         if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
         {

@@ -10,6 +10,7 @@ namespace UnityEngine
 {
 	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
 	public struct Keyframe
 	{
@@ -128,6 +129,7 @@ namespace UnityEngine
 	public partial class Animation : Behaviour, IEnumerable
 	{
 		readonly List<AnimationState> _states = new List<AnimationState>();
+		readonly Queue<string> _queued = new Queue<string>();
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
@@ -163,7 +165,16 @@ namespace UnityEngine
 		}
 		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }
 		public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f) { var s = this[animation]; if (s != null) s.enabled = true; }
-		public void Stop() { foreach (var s in _states) { s.enabled = false; s.time = 0f; } }
+		public void Stop() { _queued.Clear(); foreach (var s in _states) { s.enabled = false; s.time = 0f; } }
+		// CompleteOthers starts the clip once nothing else plays; PlayNow starts it at once.
+		public AnimationState PlayQueued(string animation, QueueMode queue = QueueMode.CompleteOthers)
+		{
+			if (queue == QueueMode.PlayNow || !isPlaying)
+				Play(animation);
+			else
+				_queued.Enqueue(animation);
+			return this[animation];
+		}
 		public void Stop(string name)
 		{
 			var s = this[name];
@@ -214,6 +225,8 @@ namespace UnityEngine
 					s.time = 0f;
 				}
 			}
+			if (!isPlaying && _queued.Count > 0)
+				Play(_queued.Dequeue());
 		}
 
 		static float WrappedTime(AnimationState s)

@@ -112,6 +112,7 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
 		public void Render() { }
+		public void RenderWithShader(Shader shader, string replacementTag) { }
 		public bool RenderToCubemap(RenderTexture rt, int faceMask = 63) { return true; }
 		public bool RenderToCubemap(Cubemap cubemap, int faceMask = 63) { return true; }
 		public void CopyFrom(Camera other)

@@ -222,6 +222,7 @@ namespace UnityEngine
 		public bool IsCreated() { return true; }
 		public void Release() { }
 		public void DiscardContents() { }
+		public void MarkRestoreExpected() { }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) { return new RenderTexture(width, height, depthBuffer, format); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
