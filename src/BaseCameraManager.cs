@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Evrerel.SolarWalk.States;
+using static Evrerel.SolarWalk.States;
 
 public class BaseCameraManager : MonoBehaviour
 {

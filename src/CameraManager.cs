@@ -183,7 +183,7 @@ public class CameraManager : BaseCameraManager {
     SkyCamera.transform.rotation = MainRotation;
     StarCamera.transform.rotation = MainRotation;
 
-    if (cameraManagerDisplayMode != Evrerel.SolarWalk.States.DisplayMode.Mono) {
+    if (cameraManagerDisplayMode != Evrerel.SolarWalk.States.DisplayMode.Plain) {
         float focusDepthMeters, focusTransversals;
         Vector3 focusPoint;
         
