@@ -1,0 +1,7 @@
+namespace Evrerel.Interface
+{
+	public interface IPanelManager
+	{
+		void Close(Panel panel);
+	}
+}
