@@ -1,18 +1,27 @@
 using System;
 using UnityEngine;
+using Evrerel.SolarWalk;
 
 /// <summary>
-/// The simulation's clock: the Julian date shown, the requested speed in days per second, and the
-/// date limits of the current selection. In "now" mode the date follows real time.
+/// The simulation's clock: the Julian date shown and the date limits of the current selection.
+/// The time wheel (TimeManager's spinner) runs it: each frame it turns the date on by its speed,
+/// and "now" mode turns it at one day a day from the real date.
 /// </summary>
 public static class TimeMachineManager
 {
 	static double _jd = RealJD;
-	static double _jdPerSec;
 	static double _minJD = double.MinValue;
 	static double _maxJD = double.MaxValue;
-	static bool _now = true;
-	static bool _paused;
+
+	/// <summary>
+	/// The time controls, whose wheel sets the speed; TimeManager.Init hands them over.
+	/// </summary>
+	public static TimeManager Manager;
+
+	static OriginalSpinner Spinner
+	{
+		get { return Manager == null ? null : Manager.timeSpinner; }
+	}
 
 	/// <summary>
 	/// The Julian date of the system clock (UTC); JD 2440587.5 is 1970-01-01 00:00.
@@ -28,57 +37,61 @@ public static class TimeMachineManager
 		set { _jd = Math.Min(Math.Max(value, _minJD), _maxJD); }
 	}
 
+	/// <summary>
+	/// Setting it true jumps to the real date; the UI then keeps the wheel in "now" mode.
+	/// </summary>
 	public static bool Now
 	{
-		get { return _now; }
+		get { return States.isNow; }
 		set
 		{
-			_now = value;
+			States.isNow = value;
 			if (value)
-			{
-				_jdPerSec = 1.0 / 86400;
-				JDMode = 0;
 				JD = RealJD;
-			}
 		}
 	}
 
 	/// <summary>
-	/// Speed cap of the selection in days per second; negative means no cap.
+	/// Speed cap of the selection in days per second; -1 means no cap.
 	/// </summary>
-	public static float MaxJDPerSec { get; set; }
+	public static float MaxJDPerSec { get; set; } = -1;
 
 	/// <summary>
-	/// The requested speed, capped; 0 while paused or stopped.
+	/// The wheel's speed in days per second (the wheel turns the date back as it turns forward).
 	/// </summary>
 	public static double JDPerSec
 	{
-		get
-		{
-			if (_paused)
-				return 0;
-			if (MaxJDPerSec >= 0 && Math.Abs(_jdPerSec) > MaxJDPerSec)
-				return Math.Sign(_jdPerSec) * MaxJDPerSec;
-			return _jdPerSec;
-		}
+		get { return Spinner == null ? 0 : -Spinner.getJDPerSec(); }
 	}
 
 	/// <summary>
-	/// The speed while the user drags the time control.
+	/// The speed while the user drags the wheel.
 	/// </summary>
-	public static double TouchJDPerSec { get; set; }
+	public static double TouchJDPerSec
+	{
+		get { return Spinner == null ? 0 : Spinner.getTouchJDPerSec(); }
+	}
 
 	/// <summary>
-	/// The time control's speed step, saved and restored with the speed.
+	/// The wheel's speed step, saved and restored with the speed.
 	/// </summary>
 	public static int JDMode { get; private set; }
 
-	public static float SliderSpeed { get; set; }
+	public static float SliderSpeed
+	{
+		get { return Spinner == null ? 0 : Spinner.SliderSpeed; }
+		set
+		{
+			if (Spinner != null)
+				Spinner.SliderSpeed = value;
+		}
+	}
 
 	public static void SetJDSpeedAndMode(double jdPerSec, int mode)
 	{
-		_jdPerSec = jdPerSec;
 		JDMode = mode;
+		if (Spinner != null)
+			Spinner.setJDPerSec(-jdPerSec, Manager.sliderScale);
 	}
 
 	public static void SetDateLimits(double minJD, double maxJD)
@@ -90,24 +103,13 @@ public static class TimeMachineManager
 
 	public static void Pause()
 	{
-		_paused = true;
+		if (Spinner != null)
+			Spinner.Pause();
 	}
 
 	public static void Resume()
 	{
-		_paused = false;
-	}
-
-	/// <summary>
-	/// Moves the date on by one frame: to real time in "now" mode, else by the speed, within the limits.
-	/// </summary>
-	public static void Update(float deltaTime)
-	{
-		if (_paused)
-			return;
-		if (_now)
-			JD = RealJD;
-		else
-			JD = _jd + (JDPerSec + TouchJDPerSec) * deltaTime;
+		if (Spinner != null)
+			Spinner.Resume();
 	}
 }
