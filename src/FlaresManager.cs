@@ -178,7 +178,7 @@ public class FlaresManager : MonoBehaviour
         point.z = 10;
 
         flareMaterial.color = new Color(flaresLastLuminance, flaresLastLuminance, flaresLastLuminance);
-        Vector3 center = new Vector3(width / 2, height / 2, 10);
+        Vector3 center = new Vector3(0, 0, 10);
         for (int i = 0; i < flares.Count; i++)
         {
             float position = positions[i];

@@ -59,12 +59,13 @@ public class GLPointsData
 	}
 	
 	/// <summary>
-	/// Writes an alpha-only color to the native buffer but leaves Colors untouched, so a later
-	/// UpdateVBO restores the old color.
+	/// Writes the point's color with the new alpha to the native buffer but leaves Colors untouched,
+	/// so a later UpdateVBO restores the old alpha.
 	/// </summary>
 	public void SetPointAlpha(int index, float alpha)
 	{
-		ColorByte [] cb = {new ColorByte (1, 1, 1, alpha)};
+		ColorByte [] cb = {Colors [index]};
+		cb[0].a = (byte)(alpha * 255);
 		GLPoints.UpdatePointColor(VBO, index, cb);
 	}
 	

@@ -82,7 +82,7 @@ public class SunGlowFake : MonoBehaviour {
 		if (glow2Object != null) {
 			glow2Object.SetActive(false);
 			Destroy(glow2Object);
-			glow1Object = null;
+			glow2Object = null;
 		}
 		
 		if (glow1ObjectR != null) {
@@ -93,7 +93,7 @@ public class SunGlowFake : MonoBehaviour {
 		if (glow2ObjectR != null) {
 			glow2ObjectR.SetActive(false);
 			Destroy(glow2ObjectR);
-			glow1ObjectR = null;
+			glow2ObjectR = null;
 		}
 	}
 
@@ -156,7 +156,7 @@ public class SunGlowFake : MonoBehaviour {
 			glow1ObjectR = null;
 			
 			Destroy(glow2ObjectR);
-			glow1ObjectR = null;
+			glow2ObjectR = null;
 			
 			// Restores the base shader kept at anaglyph setup; layer 0 is the default layer.
 			glow1Object.renderer.sharedMaterial.shader = glowShader;
