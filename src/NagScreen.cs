@@ -161,14 +161,14 @@ public class NagScreen : Panel {
 	/// </summary>
 	void SellPriceChanged(StoreEntry se) {
 		if (se == _seFull) {
-			if (se.UnlockMode == StoreUnlockMode.CoinsOnly && se.SellPriceAvailable) {
+			if (se.UnlockMode == UnlockMode.Buy && se.SellPriceAvailable) {
 				nagButtonsItem.Button1Title = se.SellPrice;
 			} else {
 				nagButtonsItem.Button1Title = Localization.Localize("SOCIAL_buttons", "store");
 			}
 		}
 		if (se == _seAll) {
-			if (se.UnlockMode == StoreUnlockMode.CoinsOnly && se.SellPriceAvailable) {
+			if (se.UnlockMode == UnlockMode.Buy && se.SellPriceAvailable) {
 				nagButtonsItem.Button2Title = se.SellPrice;
 			} else {
 				nagButtonsItem.Button2Title = Localization.Localize("SOCIAL_buttons", "store");

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evrerel;
 using Evrerel.Interface;
+using Evrerel.Network;
 
 public class StoreEntry {
 	public System.Collections.Generic.List <StoreEntry> children = new System.Collections.Generic.List <StoreEntry> ();
@@ -687,7 +688,10 @@ public class StoreEntry {
 			return;
 		}
 		if(AllFilesLoaded)
+		{
+			StoreEntryComplete(RemoteFile.LoadStatus.Complete, GetDataPath(0));
 			return;
+		}
 		
 		var fileToLoad = FileToLoad;
 		var dataurl = GetDataURL(fileToLoad);
@@ -967,9 +971,10 @@ public class StoreEntry {
 		}
 	}
 	
-	public enum BubbleType {
-		none,
-		@new,
-		updated
-	}
+}
+
+public enum BubbleType {
+	None,
+	Star,
+	Sale
 }

@@ -69,6 +69,7 @@ public class StoreProvider
 		set
 		{
 			disableUnlockAllItems = value;
+			if (value)
 			foreach (StoreEntry entry in storeEntries)
 			{
 				entry.unlockMode = UnlockMode.Buy;				
@@ -98,7 +99,7 @@ public class StoreProvider
 	void OnPurchaseItem (string id, Billing.PurchaseResult resultCode)
 	{
 		Debug.Log ("StoreProvider.OnPurchaseItem "+id+" with result code: "+resultCode.ToString());
-		if (resultCode == Billing.PurchaseResult.OK || resultCode == Billing.PurchaseResult.Owned)
+		if (resultCode == Billing.PurchaseResult.Purchased || resultCode == Billing.PurchaseResult.Owned)
 		{
 			FlurryAgent.Instance.logEvent ("BuyComplete_" + id);
 			FlurryAgent.Instance.logEvent ("BuyComplete", new Dictionary<string, string>{{"productID", id}});
@@ -237,7 +238,7 @@ public class StoreProvider
 			string entryId = se.inappID;
 			string key = entryId + "_v";
 			int storedVersion = PlayerPrefs.GetInt(key, 1);
-			if (storedVersion < se.Version && se.LoadedSize > 0)
+			if (storedVersion < se.Version && (se.LoadedSize > 0 || PlayerPrefs.GetInt(entryId + "_extracted", 0) == 1))
 			{
 				// delete
 				se.Uninstall(false);
@@ -498,7 +499,7 @@ public class StoreProvider
 				se.IsFree = isAppOfTheDay;
 				Debug.Log("StoreEntry "+se.inappID+" is free");
 			}
-			makeAllItemsFree = true;
+			makeAllItemsFree = isAppOfTheDay;
 		}
 	}
 	

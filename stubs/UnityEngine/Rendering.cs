@@ -278,6 +278,11 @@ namespace UnityEngine
 		public Rect pixelInset { get; set; }
 	}
 	public partial class GUIText : Behaviour { public string text { get; set; } }
+	// Immediate-mode GUI: OnGUI is never called here, so no button is ever pressed.
+	public static partial class GUI
+	{
+		public static bool Button(Rect position, string text) { return false; }
+	}
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum TextAlignment { Left, Center, Right }

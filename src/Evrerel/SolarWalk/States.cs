@@ -201,7 +201,7 @@ public class States
 		DownloadFile.LoadWithDate (new System.Uri (serverURLFileURL), filePath, (DownloadFile.DownloadStatus status) => {
 			// The downloaded text becomes the URL. Malformed text throws, and the catch keeps the
 			// previous value.
-			if (status == DownloadFile.DownloadStatus.Ok) {
+			if (status == DownloadFile.DownloadStatus.Success) {
 				try {
 					serverURL = new Uri (System.IO.File.ReadAllText(filePath));
 					Debug.Log ("serverURL updated: " + serverURL);

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Store configuration: the catalogue and layout file names, and the content server. The server
+/// address is a setting (environment variable SOLAR_STORE_URL); without it the server is the folder
+/// "StoreServer" beside the player's data folders, read through file:// URLs.
+/// </summary>
+public static class TuneStore
+{
+	public static string ServerURL = Environment.GetEnvironmentVariable("SOLAR_STORE_URL")
+		?? new Uri(Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "StoreServer")).AbsoluteUri;
+
+	/// <summary>Content version per inappID; a product not listed is at version 1.</summary>
+	public static Dictionary<string, int> ProductVersions = new Dictionary<string, int>();
+
+	public static string StoreFileName { get { return "store.json"; } }
+	public static string StorePrefsName { get { return "store_prefs.json"; } }
+
+	/// <summary>Where the layout prefs are refreshed from; ends with "/".</summary>
+	public static string StoreServerURL { get { return ServerURL.TrimEnd('/') + "/Store/"; } }
+
+	/// <summary>Base of the purchased content, without a trailing "/".</summary>
+	public static string StorageURL { get { return ServerURL.TrimEnd('/') + "/Storage"; } }
+
+	public static int GetProductVersion(string inappID)
+	{
+		int version;
+		return ProductVersions.TryGetValue(inappID, out version) ? version : 1;
+	}
+}
