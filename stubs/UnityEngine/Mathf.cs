@@ -114,4 +114,12 @@ namespace UnityEngine
 			return output;
 		}
 	}
+
+	// Seeded, so runs repeat.
+	public static partial class Random
+	{
+		static System.Random _random = new System.Random(0);
+		// max is exclusive, as the engine's int overload.
+		public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
+	}
 }

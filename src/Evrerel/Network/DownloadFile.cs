@@ -46,6 +46,8 @@ namespace Evrerel.Network
 				byte[] data;
 				if (url.IsFile)
 				{
+					if (!File.Exists(url.LocalPath))
+						throw new FileNotFoundException("not on the server", url.LocalPath);
 					modified = File.GetLastWriteTimeUtc(url.LocalPath);
 					if (since.HasValue && modified <= since.Value)
 						return DownloadStatus.NotModified;
