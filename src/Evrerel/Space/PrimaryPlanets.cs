@@ -1,0 +1,142 @@
+using System;
+using Evrerel.Lib;
+using Evrerel.Space.Planets.Celestia;
+using Evrerel.Space.Planets.Celestia.Rotation;
+
+namespace Evrerel.Space
+{
+	/// <summary>
+	/// The sun, the planets and the Moon. Planets are heliocentric on the mean J2000 elements of the
+	/// planets (Standish, JPL), Pluto is the Pluto-Charon barycentre and Earth is the geocentre. Spins
+	/// follow the IAU poles and prime meridians.
+	/// </summary>
+	public static class PrimaryPlanets
+	{
+		public static IBodyMath sun, mercury, venus, earth, moon, mars, jupiter, saturn, uranus, neptune, pluto;
+
+		const double Deg = Math.PI / 180.0;
+		const double AU = 1.495978707e8;
+		const double Obliquity = 23.4392911 * Deg;
+		// Moon's mass over the Earth-Moon system's mass.
+		const double MoonMassFraction = 1.0 / 82.30057;
+
+		static PrimaryPlanets()
+		{
+			sun = new BodyMath(null, Iau(286.13, 63.87, 84.176, 14.1844), BodyMath.EclipticFrame, null);
+			mercury = Planet(0.38709927, 0.20563593, 7.00497902, 252.25032350, 77.45779628, 48.33076593, 149472.67411175,
+				Iau(281.0103, 61.4155, 329.5988, 6.1385108));
+			venus = Planet(0.72333566, 0.00677672, 3.39467605, 181.97909950, 131.60246718, 76.67984255, 58517.81538729,
+				Iau(272.76, 67.16, 160.20, -1.4813688));
+			earth = new Geocentre(Orbit(1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0, 35999.37244981),
+				Iau(0, 90, 190.147, 360.9856235));
+			moon = new BodyMath(
+				new EllipticalOrbit(384400 * (1 - 0.0549), 0.0549, 5.145, 125.0445, 318.3087, 134.9633, 27.55455, Astronomy.J2000,
+					-0.05295377, 0.1643573),
+				Iau(269.9949, 66.5392, 38.3213, 13.17635815), BodyMath.EclipticFrame, earth);
+			mars = Planet(1.52371034, 0.09339410, 1.84969142, -4.55343205, -23.94362959, 49.55953891, 19140.30268499,
+				Iau(317.269, 54.432, 176.049, 350.891983));
+			jupiter = Planet(5.20288700, 0.04838624, 1.30439695, 34.39644051, 14.72847983, 100.47390909, 3034.74612775,
+				Iau(268.056595, 64.495303, 284.95, 870.536));
+			saturn = Planet(9.53667594, 0.05386179, 2.48599187, 49.95424423, 92.59887831, 113.66242448, 1222.49362201,
+				Iau(40.589, 83.537, 38.90, 810.7939024));
+			uranus = Planet(19.18916464, 0.04725744, 0.77263783, 313.23810451, 170.95427630, 74.01692503, 428.48202785,
+				Iau(257.311, -15.175, 203.81, -501.1600928));
+			neptune = Planet(30.06992276, 0.00859048, 1.77004347, -55.12002969, 44.96476227, 131.78422574, 218.45945325,
+				Iau(299.36, 43.46, 249.978, 541.1397757));
+			pluto = Planet(39.48211675, 0.24882730, 17.14001206, 238.92903833, 224.06891629, 110.30393684, 145.20780515,
+				Iau(132.993, -6.163, 302.695, 56.3625225));
+		}
+
+		// Elements at J2000: a (AU), e, i, mean longitude, longitude of perihelion, node (degrees), and the
+		// mean longitude's rate in degrees per Julian century, which gives the period.
+		static EllipticalOrbit Orbit(double a, double e, double i, double meanLongitude, double perihelion, double node, double rate)
+		{
+			return new EllipticalOrbit(a * AU * (1 - e), e, i, node, perihelion - node, meanLongitude - perihelion,
+				360.0 * 36525.0 / rate, Astronomy.J2000);
+		}
+
+		static IBodyMath Planet(double a, double e, double i, double meanLongitude, double perihelion, double node, double rate,
+			UniformRotationModel rotation)
+		{
+			return new BodyMath(Orbit(a, e, i, meanLongitude, perihelion, node, rate), rotation, BodyMath.EclipticFrame, sun);
+		}
+
+		static Vector3D EclipticDirection(double ra, double dec)
+		{
+			ra *= Deg;
+			dec *= Deg;
+			double x = Math.Cos(dec) * Math.Cos(ra), y = Math.Cos(dec) * Math.Sin(ra), z = Math.Sin(dec);
+			return new Vector3D(x, Math.Cos(Obliquity) * y + Math.Sin(Obliquity) * z, -Math.Sin(Obliquity) * y + Math.Cos(Obliquity) * z);
+		}
+
+		// Inclination and ascending node (degrees, on the J2000 ecliptic) of the equator whose north pole
+		// has the given J2000 right ascension and declination.
+		static void Pole(double ra, double dec, out double inclination, out double node)
+		{
+			Vector3D p = EclipticDirection(ra, dec);
+			inclination = 90 - Math.Asin(p.z) / Deg;
+			node = Math.Atan2(p.y, p.x) / Deg + 90;
+		}
+
+		/// <summary>
+		/// Rotation model from the IAU pole (ra, dec), prime meridian w0 at J2000 and rate (degrees per day,
+		/// negative for retrograde spin). IAU counts the meridian from the node of the equator on the Earth's
+		/// equator; the model counts it from the node on the ecliptic, a quarter turn back.
+		/// </summary>
+		internal static UniformRotationModel Iau(double ra, double dec, double w0, double rate)
+		{
+			double inclination, node;
+			Pole(ra, dec, out inclination, out node);
+			Vector3D pole = EclipticDirection(ra, dec);
+			Vector3D eclipticNode = new Vector3D(Math.Cos(node * Deg), Math.Sin(node * Deg), 0);
+			Vector3D equatorNode = EclipticDirection(ra + 90, 0);
+			double shift = Math.Atan2(Vector3D.Dot(Vector3D.Cross(eclipticNode, equatorNode), pole), Vector3D.Dot(eclipticNode, equatorNode)) / Deg;
+			return new UniformRotationModel(360.0 / rate, w0 + shift - 90, Astronomy.J2000, inclination, node);
+		}
+
+		/// <summary>
+		/// Frame of the equator whose north pole is at (ra, dec): x towards its ascending node on the
+		/// ecliptic, z along the pole. Moons' elements referred to their planet's equator use it.
+		/// </summary>
+		internal static QuaternionD Equator(double ra, double dec)
+		{
+			double inclination, node;
+			Pole(ra, dec, out inclination, out node);
+			return QuaternionD.AngleAxis(node * Deg, Vector3D.forward) * QuaternionD.AngleAxis(inclination * Deg, Vector3D.right);
+		}
+
+		/// <summary>
+		/// Moon on an orbit in the plane of the equator whose pole is (ra, dec): a (km), e, inclination to that
+		/// plane and mean longitude at J2000 from its node on the ecliptic (degrees), period (days). Unless a
+		/// rotation is given it turns once per orbit with its meridian 0 towards the planet.
+		/// </summary>
+		internal static BodyMath Moon(double a, double e, double inclination, double longitude, double period,
+			double ra, double dec, IBodyMath center, UniformRotationModel rotation = null)
+		{
+			if (rotation == null)
+			{
+				double i, node;
+				Pole(ra, dec, out i, out node);
+				rotation = new UniformRotationModel(period, longitude + 90, Astronomy.J2000, i, node);
+			}
+			return new BodyMath(new EllipticalOrbit(a * (1 - e), e, inclination, 0, 0, longitude, period, Astronomy.J2000),
+				rotation, Equator(ra, dec), center);
+		}
+
+		/// <summary>
+		/// The Earth's centre: the Earth-Moon barycentre's orbit less the Moon's share of its offset.
+		/// </summary>
+		class Geocentre : BodyMath
+		{
+			public Geocentre(EllipticalOrbit orbit, UniformRotationModel rotation)
+				: base(orbit, rotation, BodyMath.EclipticFrame, sun)
+			{
+			}
+
+			public override Vector3D GetPosition(double jd)
+			{
+				return base.GetPosition(jd) - MoonMassFraction * moon.GetPosition(jd);
+			}
+		}
+	}
+}
