@@ -24,7 +24,7 @@ public static class Dwarfs
         // Ceres is the only body here whose rotation epoch is not J2000.
         Ceres = new Evrerel.Space.BodyMath(
             new EllipticalOrbit(AU * 2.5466561999999997, 0.0793, 10.584, 80.483, 74.043, 232.067, 1680.2011349999998, 2452600.5), 
-            new UniformRotationModel(9.07417, 339.8500061035156, 2449249.91125, 11, 29), 
+            new UniformRotationModel(0.378090, 339.8500061035156, 2449249.91125, 11, 29), 
             Evrerel.Space.BodyMath.EclipticFrame,
             Evrerel.Space.PrimaryPlanets.sun);
 

@@ -1097,8 +1097,8 @@ public class Planet : MonoBehaviour, IInfoObject
 
 					_atmosphereTransform.gameObject.layer = 20;
 					_atmosphereTransformRight.gameObject.layer = 21;
-					_atmosphereTransformRight.position = _atmosphereTransformRight.position;
-					_atmosphereTransformRight.rotation = _atmosphereTransformRight.rotation;
+					_atmosphereTransformRight.position = _atmosphereTransform.position;
+					_atmosphereTransformRight.rotation = _atmosphereTransform.rotation;
 				}
 				// The scattered atmosphere is not drawn in anaglyph. CreateAtmosphere also refuses
 				// to build it while the flag is set.
@@ -1385,10 +1385,11 @@ public class Planet : MonoBehaviour, IInfoObject
 
 			float alpha = Mathf.Clamp01(1 - PlanetScreenSize);
 
-			// The alpha is compared but the old colour is written back unchanged, so the computed
-			// alpha is never applied.
 			if (atmoColor.a != alpha)
+			{
+				atmoColor.a = alpha;
 				_atmosphereTransform.renderer.material.color = atmoColor;
+			}
 
 			if (_atmosphereTransformRight != null)
 			{
@@ -2377,7 +2378,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 	public string GetValueForKey(string key)
 	{
-		string field = key + "_TAG_VALUE_" + this.tag;
+		string field = key + "_TAG_VALUE_" + objectTag;
 		
 		string result = Localization.Localize(field);
 		

@@ -34,12 +34,12 @@ public class PlanetInterior {
 			// "Earth_Outer_Sector".
 			string name = char.ToUpper(ownerPlanet.name[0]) + ownerPlanet.name.Substring(1);
 
-			_interior = (GameObject)UnityEngine.Object.Instantiate (Resources.Load (
-				"PlanetSection/" + ownerPlanet.name + "/dissection"));
-			if (_interior == null)
+			UnityEngine.Object prefab = Resources.Load ("PlanetSection/" + ownerPlanet.name + "/dissection");
+			if (prefab == null)
 			{
 				return;
 			}
+			_interior = (GameObject)UnityEngine.Object.Instantiate (prefab);
 			_interiorTransform = _interior.transform;
 			_interiorTransform.parent = ownerPlanet.TiltTransform;
 			_interiorTransform.localPosition = Vector3.zero;

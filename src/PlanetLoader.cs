@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Evrerel.Space;
 
 public class PlanetLoader
 {
@@ -412,7 +413,7 @@ public class PlanetLoader
 		p21.Init(SolarSystem.Instance.neptune,
 		                    "triton",
 		                    Evrerel.Space.NeptuneMoons.triton,
-		                    0.24515624f,
+		                    0.2122f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 3.0f, true);
 		p21.maxJDPerSecond = 3.0f;
@@ -422,7 +423,7 @@ public class PlanetLoader
 		p22.Init(SolarSystem.Instance.neptune,
 		                    "larissa",
 		                    Evrerel.Space.NeptuneMoons.larissa,
-		                    0.24515624f,
+		                    0.0152f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 6.0f, true);
 		p22.maxJDPerSecond = 0.5f;
@@ -434,7 +435,7 @@ public class PlanetLoader
 		p23.Init(SolarSystem.Instance.neptune,
 		                    "proteus",
 		                    Evrerel.Space.NeptuneMoons.proteus,
-		                    0.24515624f,
+		                    0.0329f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 6.0f, true);
 		p23.maxJDPerSecond = 1.0f;
@@ -443,7 +444,7 @@ public class PlanetLoader
 		p24.Init(SolarSystem.Instance.neptune,
 		                    "nereid",
 		                    Evrerel.Space.NeptuneMoons.nereid,
-		                    0.24515624f,
+		                    0.0267f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 1.0f, false);
 		p24.maxJDPerSecond = 3.0f;
@@ -523,14 +524,13 @@ public class PlanetLoader
 		Planet p44 = Planet.CreatePlanet(GetSatelliteObject("27424", hiResModel));
 		p44.ShaderString = "Surface/SolidNoLit";
 		var o6 = tleOrbits["sat27424"];
-		// Unlike the other satellites, this one never has getTLEStrings called, so its tle1 and
-		// tle2 keep whatever values they had.
 		p44.Init(SolarSystem.Instance.earth,
 		                    "sat27424",
 		                    new ArtificialSatelliteObjectMath(o6),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
+		o6.getTLEStrings(ref p44.tle1, ref p44.tle2);
 		p44.minCameraDistanceToPlanet = 5.0f;
 		p44.maxJDPerSecond = 0.005f;
         

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using Evrerel.Lib;
+using Evrerel.Space;
+using Evrerel.Space.Planets.Celestia;
+using UnityEngine;
+using Xunit;
+using Zeptomoby.OrbitTools;
+
+namespace Tests
+{
+	public class AstroTests
+	{
+		const double AU = 149597870.7 / 6400;
+
+		// The orientation Tilt gets, as PlanetTrajectory.GetLocalRotation builds it.
+		static Quaternion Orientation(IBodyMath body, double jd)
+		{
+			return Mathfx.Rh2LhAndConjugate((Quaternion)body.GetSpin(jd) * (Quaternion)body.GetEquatorOrientation(jd));
+		}
+
+		static void Near(Vector3 expected, Vector3 actual, float tolerance)
+		{
+			Assert.True((expected - actual).magnitude < tolerance, expected + " vs " + actual);
+		}
+
+		[Fact]
+		public void EarthIsNearestTheSunInJanuaryAndFarthestInJuly()
+		{
+			Assert.Equal(0.98330, PrimaryPlanets.earth.GetPosition(2461043.5).magnitude / AU, 3);
+			Assert.Equal(1.01664, PrimaryPlanets.earth.GetPosition(2461227.5).magnitude / AU, 3);
+		}
+
+		[Fact]
+		public void MoonStaysBetween56And64EarthRadiiFromEarth()
+		{
+			for (double jd = 2461041.5; jd < 2461071.5; jd += 0.5)
+			{
+				double r = PrimaryPlanets.moon.GetPosition(jd).magnitude;
+				Assert.InRange(r, 56, 64);
+			}
+		}
+
+		[Fact]
+		public void HalleyIsAtItsPerihelionDistanceOnItsPerihelionDate()
+		{
+			// Perihelion of 1986 February 9.
+			Assert.Equal(0.586, Comets.Halley.GetPosition(2446470.5).magnitude / AU, 2);
+		}
+
+		[Fact]
+		public void HalfARotationTurnsABody180DegreesAboutItsPole()
+		{
+			IBodyMath mars = PrimaryPlanets.mars;
+			double jd = 2461041.5;
+			Quaternion q0 = Orientation(mars, jd), q1 = Orientation(mars, jd + mars.GetRotationPeriod() / 2);
+			Near(q0 * Vector3.up, q1 * Vector3.up, 1e-4f);
+			Near(-(q0 * Vector3.forward), q1 * Vector3.forward, 1e-4f);
+		}
+
+		[Fact]
+		public void SatelliteKeepsItsOrbitalRadiusOverADayAndClampsOutsideItsDates()
+		{
+			Orbit iss = TleOrbits.GetDefaultOrbits()["sat25544"];
+			var math = new ArtificialSatelliteObjectMath(iss);
+			double epoch = iss.Epoch.Date;
+			for (double jd = epoch; jd < epoch + 1; jd += 1.0 / 144)
+				Assert.InRange(math.GetPosition(jd).magnitude * 6400, 6400 + 200, 6400 + 700);
+			Assert.Equal(1 / 15.49815213, math.GetOrbitPeriod(), 6);
+			Assert.False(math.Validate(math.GetMaxValidDate() + 1));
+			Assert.Equal(math.GetPosition(math.GetMaxValidDate()), math.GetPosition(math.GetMaxValidDate() + 100));
+		}
+
+		[Fact]
+		public void OrbitTrailSampledAsThePlanetTrajectoryDoesClosesAfterOnePeriod()
+		{
+			IBodyMath mars = PrimaryPlanets.mars;
+			double period = mars.GetOrbitPeriod();
+			var spline = new Spline { CalcVal = jd => (Vector3)mars.GetPosition(jd), Step = period / 16 };
+			double start = Math.Floor(2461041.5 / (period / 256)) * (period / 256);
+			Vector3 first = spline.GetValue(start);
+			for (int k = 1; k < 256; k++)
+				Assert.True((spline.GetValue(start + k * period / 256) - first).magnitude > 100);
+			Near(first, spline.GetValue(start + period), 0.5f);
+		}
+
+		[Fact]
+		public void KeplerSolverConvergesUpToNearlyParabolicOrbits()
+		{
+			foreach (double e in new[] { 0.0, 0.5, 0.99, 0.995 })
+				for (double m = -Math.PI; m <= Math.PI; m += 0.05)
+				{
+					double ea = EllipticalOrbit.SolveKepler(m, e);
+					Assert.Equal(m, ea - e * Math.Sin(ea), 9);
+				}
+			// Hale-Bopp: perihelion 0.914 AU, aphelion q(1+e)/(1-e) at half a period.
+			double q = 0.914142, ecc = 0.995068;
+			Assert.Equal(q, Comets.HaleBopp.GetPosition(2450538.5).magnitude / AU, 2);
+			Assert.Equal(q * (1 + ecc) / (1 - ecc), Comets.HaleBopp.GetPosition(2450538.5 + 921671.85 / 2).magnitude / AU, 0);
+		}
+
+		[Fact]
+		public void ValidDatesFollowTheDefaultRangeAndTheElementSets()
+		{
+			IBodyMath halley = Comets.Halley;
+			Assert.True(halley.Validate(halley.GetMinValidDate()) && halley.Validate(halley.GetMaxValidDate()));
+			Assert.False(halley.Validate(halley.GetMinValidDate() - 1) || halley.Validate(halley.GetMaxValidDate() + 1));
+
+			var orbits = TleOrbits.GetDefaultOrbits();
+			var math = new ArtificialSatelliteObjectMath(orbits["sat20580"]);
+			double max = math.GetMaxValidDate();
+			Assert.Equal(orbits["sat20580"].Epoch.Date - 365, math.GetMinValidDate(), 6);
+			var older = new Orbit(new Tle("sat20580",
+				"1 20580U 90037B   25349.51000000  .00001103  00000-0  49153-4 0  9028",
+				"2 20580  28.4705 225.5000 0002301 233.0333  66.5000 15.27934970134743"));
+			math.AddTles(new List<Orbit> { older, orbits["sat20580"] });
+			Assert.Equal(older.Epoch.Date, math.GetMinValidDate(), 6);
+			Assert.Equal(max, math.GetMaxValidDate());
+			Assert.False(math.Validate(older.Epoch.Date - 1));
+			Assert.Equal(math.GetPosition(older.Epoch.Date), math.GetPosition(older.Epoch.Date - 30));
+		}
+
+		// Scene direction of a point on the celestial equator at right ascension ra (degrees).
+		static Vector3 Equatorial(float ra, float eps)
+		{
+			ra *= Mathf.Deg2Rad;
+			return new Vector3(-Mathf.Cos(ra), -Mathf.Sin(eps) * Mathf.Sin(ra), -Mathf.Cos(eps) * Mathf.Sin(ra));
+		}
+
+		[Fact]
+		public void SpinsFollowTheirPolesAndEarthsMeridianFollowsSiderealTime()
+		{
+			// Earth at J2000: pole on the celestial pole, meridian 0 towards right ascension 280.15 degrees.
+			float eps = 23.4392911f * Mathf.Deg2Rad;
+			Quaternion earth = Orientation(PrimaryPlanets.earth, 2451545.0);
+			Near(new Vector3(0, Mathf.Cos(eps), -Mathf.Sin(eps)), earth * Vector3.up, 1e-3f);
+			Near(Equatorial(280.147f, eps), earth * Vector3.forward, 5e-3f);
+			// A quarter day later it has turned east by 90.25 degrees.
+			Near(Equatorial(280.147f + 90.246f, eps), Orientation(PrimaryPlanets.earth, 2451545.25) * Vector3.forward, 5e-3f);
+
+			// Eros' pole (Dwarfs data): ecliptic longitude 17.2, latitude 11.3 degrees.
+			float lon = 17.23f * Mathf.Deg2Rad, lat = 11.3f * Mathf.Deg2Rad;
+			Vector3 pole = new Vector3(-Mathf.Cos(lat) * Mathf.Cos(lon), Mathf.Sin(lat), -Mathf.Cos(lat) * Mathf.Sin(lon));
+			Near(pole, Orientation(Dwarfs.Eros, 2451545.0) * Vector3.up, 1e-2f);
+		}
+	}
+}
