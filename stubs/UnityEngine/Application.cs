@@ -117,20 +117,6 @@ namespace UnityEngine
 		public int refreshRate;
 	}
 
-	// The one display: the window the host renders to.
-	public partial class Display
-	{
-		static readonly Display _main = new Display();
-		public static Display main { get { return _main; } }
-		public static Display[] displays { get { return new[] { _main }; } }
-		public int renderingWidth { get { return Screen.width; } }
-		public int renderingHeight { get { return Screen.height; } }
-		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
-		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
-		public static event Action onDisplaysUpdated;
-		public void Activate() { }
-	}
-
 	public static partial class Screen
 	{
 		public static int width { get; set; } = 1024;

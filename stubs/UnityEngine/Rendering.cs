@@ -208,9 +208,6 @@ namespace UnityEngine
 
 	public partial class Cubemap : Texture { }
 
-	// A render target's colour or depth surface.
-	public struct RenderBuffer { }
-
 	public partial class RenderTexture : Texture
 	{
 		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
@@ -227,6 +224,7 @@ namespace UnityEngine
 		public bool IsCreated() { return true; }
 		public void Release() { }
 		public void DiscardContents() { }
+		public void MarkRestoreExpected() { }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) { return new RenderTexture(width, height, depthBuffer, format); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
@@ -283,6 +281,11 @@ namespace UnityEngine
 		public Rect pixelInset { get; set; }
 	}
 	public partial class GUIText : Behaviour { public string text { get; set; } }
+	// Immediate-mode GUI: OnGUI is never called here, so no button is ever pressed.
+	public static partial class GUI
+	{
+		public static bool Button(Rect position, string text) { return false; }
+	}
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum TextAlignment { Left, Center, Right }

@@ -219,18 +219,6 @@ public enum PanelType { Search, Info, Menu, Store, NagScreen, AlertOk, AlertOkCa
 
 public enum CropMode { CropPx, CropY, CropX, HorizontalBanner }
 
-public interface IPanelManager
-{
-	void Close(Panel panel);
-}
-
-public interface IValueProvider
-{
-	double GetValue();
-	bool UpdateValue(double value);
-	float GetMaxSpeed();
-}
-
 public interface IInterfaceObject
 {
 }
