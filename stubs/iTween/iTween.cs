@@ -1,8 +1,11 @@
 // Stand-in for the iTween tween library: the camera fade (a full-screen GUITexture overlay whose
 // alpha is tweened over a time), then the oncomplete message sent to oncompletetarget.
+// It sits in the UnityEngine namespace rather than the global one: every caller imports UnityEngine,
+// and FormMovie's alias "iTween" (for the program's own copy) would clash with a global type.
 using System.Collections;
-using UnityEngine;
 
+namespace UnityEngine
+{
 public class iTween : MonoBehaviour
 {
 	static GameObject _cameraFade;
@@ -90,4 +93,5 @@ public class iTween : MonoBehaviour
 		if (!string.IsNullOrEmpty(_onComplete) && _onCompleteTarget != null)
 			_onCompleteTarget.SendMessage(_onComplete, _onCompleteParams, SendMessageOptions.DontRequireReceiver);
 	}
+}
 }

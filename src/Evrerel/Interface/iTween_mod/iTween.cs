@@ -1,7 +1,7 @@
 namespace Evrerel.Interface.iTween_mod
 {
 	/// <summary>The program's copy of the tween: the same calls as the global iTween.</summary>
-	public class iTween : global::iTween
+	public class iTween : UnityEngine.iTween
 	{
 	}
 }
