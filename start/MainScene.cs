@@ -31,11 +31,12 @@ namespace Start
 			Camera("StarCamera", false);
 			Camera("StarLabelCamera", false);
 			var panels = new GameObject("PanelManager");
-			Child(panels, "BlurManager");
+			Child(panels, "BlurManager").AddComponent<BlurManager>();
+			panels.AddComponent<Evrerel.SolarWalk.PanelManager>();
 			new GameObject("SunLight", typeof(Light));
 			new GameObject("hud");
 			new GameObject("SolarSystem");
-			new GameObject("SolarWalkUI");
+			new GameObject("SolarWalkUI", typeof(Evrerel.SolarWalk.InfoProvider));
 		}
 
 		static Camera Camera(string name, bool orthographic)
