@@ -44,8 +44,8 @@ namespace Start
 						Engine.Run((int)n[0]);
 						break;
 					case "tap":
-						Touches(new Vector2(n[0], n[1]), TouchPhase.Began);
-						Touches(new Vector2(n[0], n[1]), TouchPhase.Ended);
+						Frame(TouchPhase.Began, new Vector2(n[0], n[1]));
+						Frame(TouchPhase.Ended, new Vector2(n[0], n[1]));
 						break;
 					case "drag":
 						Drag(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), (int)n[4]);
@@ -99,8 +99,6 @@ namespace Start
 			if (phase == TouchPhase.Ended)
 				Input.SetTouches();
 		}
-
-		static void Touches(Vector2 position, TouchPhase phase) { Frame(phase, position); }
 
 		static void Drag(Vector2 from, Vector2 to, int steps)
 		{

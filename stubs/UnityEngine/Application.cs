@@ -51,7 +51,7 @@ namespace UnityEngine
 
 	public static partial class Application
 	{
-		static string _root = Environment.GetEnvironmentVariable("SOLAR_DATA") ?? Path.Combine(Path.GetTempPath(), "solarsystem-player");
+		static readonly string _root = Environment.GetEnvironmentVariable("SOLAR_DATA") ?? Path.Combine(Path.GetTempPath(), "solarsystem-player");
 
 		// A player with a managed path for every backend.
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
@@ -63,13 +63,8 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; }
-		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static string loadedLevelName { get { return Engine.LoadedLevel; } }
-		public static string OpenedURL { get; private set; }
 
 		// Where the player keeps its files: a folder under SOLAR_DATA, or under the system's temp folder.
-		public static string DataRoot { get { return _root; } set { _root = value; } }
 		static string Folder(string name)
 		{
 			var path = Path.Combine(_root, name);
@@ -91,11 +86,7 @@ namespace UnityEngine
 			return new AsyncOperation { frames = 1 };
 		}
 		public static void Quit() { Engine.Quit(); }
-		public static void OpenURL(string url)
-		{
-			OpenedURL = url;
-			Debug.Log("OpenURL " + url);
-		}
+		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 
 	public class AsyncOperation : YieldInstruction

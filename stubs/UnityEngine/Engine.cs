@@ -15,14 +15,10 @@ namespace UnityEngine
 		static readonly List<(Object obj, float time)> _destroyQueue = new List<(Object, float)>();
 		static readonly Dictionary<string, Action> _levels = new Dictionary<string, Action>();
 		static string _levelToLoad;
-		internal static int SceneId;
 
 		// While set, new GameObjects are assets (prefabs): outside the scene, never awake.
 		public static bool BuildingAsset { get; set; }
 		public static bool QuitRequested { get; internal set; }
-		// Runs after Update and coroutines, where the engine samples animations.
-		public static event Action AnimationStep;
-		public static string LoadedLevel { get; private set; } = "";
 
 		// A level that Application.LoadLevel can load: the builder creates its objects.
 		public static void RegisterLevel(string name, Action build) { _levels[name] = build; }
@@ -85,7 +81,6 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.Advance();
-			Input.BeginFrame();
 			RunStarts();
 			foreach (var m in Live())
 				m.Message("Update");
@@ -93,8 +88,6 @@ namespace UnityEngine
 				m.RunInvokes();
 			ResumeCoroutines(false);
 			Animation.StepAll(Time.deltaTime);
-			if (AnimationStep != null)
-				AnimationStep();
 			RunStarts();
 			foreach (var m in Live())
 				m.Message("LateUpdate");
@@ -203,8 +196,6 @@ namespace UnityEngine
 			}
 			foreach (var g in _objects.Where(g => g.transform.parent == null && !g._dontDestroy).ToList())
 				g.DestroyNow();
-			SceneId++;
-			LoadedLevel = name;
 			build();
 			foreach (var m in _objects.ToList().SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList())
 				if (m._live)
@@ -223,8 +214,6 @@ namespace UnityEngine
 			_destroyQueue.Clear();
 			_levelToLoad = null;
 			QuitRequested = false;
-			AnimationStep = null;
-			LoadedLevel = "";
 			Time.Reset();
 			Input.Reset();
 			Resources.ClearCache();

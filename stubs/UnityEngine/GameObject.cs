@@ -15,7 +15,6 @@ namespace UnityEngine
 		bool _activeSelf = true;
 		internal bool _dontDestroy;
 		internal bool _asset = Engine.BuildingAsset;
-		internal int _scene;
 		public int layer;
 		public string tag = "Untagged";
 
@@ -23,14 +22,13 @@ namespace UnityEngine
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
-			_scene = Engine.SceneId;
 			AddInternal(new Transform());
 			if (!_asset)
 				Engine.Register(this);
 			foreach (var t in components)
 				AddComponent(t);
 		}
-		GameObject(string name, bool bare) { this.name = name; _scene = Engine.SceneId; _asset = false; }
+		GameObject(string name, bool bare) { this.name = name; _asset = false; }
 
 		public Transform transform { get { return (Transform)_components[0]; } }
 		public GameObject gameObject { get { return this; } }
@@ -221,13 +219,12 @@ namespace UnityEngine
 		{
 			if (_destroyed)
 				return;
-			bool wasActive = activeInHierarchy;
 			foreach (var child in transform._children.ToList())
 				child.gameObject.DestroyNow();
 			foreach (var c in _components.ToList())
 			{
 				if (c is Behaviour)
-					((Behaviour)c).Teardown(wasActive);
+					((Behaviour)c).Teardown();
 				c._destroyed = true;
 			}
 			if (transform._parent != null)
@@ -280,7 +277,7 @@ namespace UnityEngine
 			if (_destroyed || this is Transform)
 				return;
 			if (this is Behaviour)
-				((Behaviour)this).Teardown(gameObject.activeInHierarchy);
+				((Behaviour)this).Teardown();
 			base.DestroyNow();
 			gameObject._components.Remove(this);
 		}
@@ -345,7 +342,7 @@ namespace UnityEngine
 			_live = false;
 			OnDisabled();
 		}
-		internal void Teardown(bool wasActive)
+		internal void Teardown()
 		{
 			if (_live)
 				Disable();

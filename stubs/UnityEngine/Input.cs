@@ -46,7 +46,6 @@ namespace UnityEngine
 		public static void SetKey(KeyCode key, bool down) { if (down) _keys.Add(key); else _keys.Remove(key); }
 		public static void SetAxis(string axisName, float value) { _axes[axisName] = value; }
 
-		internal static void BeginFrame() { }
 		internal static void EndFrame()
 		{
 			for (int i = 0; i < _buttons.Length; i++)

@@ -52,7 +52,5 @@ namespace UnityEngine
 			File.WriteAllLines(FilePath, Values.Select(p => Escape(p.Key) + "\t" + (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t"
 				+ Escape(string.Format(CultureInfo.InvariantCulture, "{0}", p.Value))));
 		}
-		// Forgets what is in memory, so the next read comes from the saved file (a new run of the player).
-		public static void Reload() { _values = null; }
 	}
 }
