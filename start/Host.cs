@@ -37,7 +37,7 @@ namespace Start
 				var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 				if (parts.Length == 0 || parts[0].StartsWith("#"))
 					continue;
-				var n = parts.Skip(1).Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+				var n = parts[0] == "key" ? null : parts.Skip(1).Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
 				switch (parts[0])
 				{
 					case "frames":
