@@ -38,11 +38,12 @@ namespace UnityEngine
 		public WrapMode preWrapMode { get; set; }
 		public WrapMode postWrapMode { get; set; }
 
-		public int AddKey(float time, float value)
+		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
+		public int AddKey(Keyframe key)
 		{
-			_keys.Add(new Keyframe(time, value));
+			_keys.Add(key);
 			_keys = _keys.OrderBy(k => k.time).ToList();
-			return _keys.FindIndex(k => k.time == time);
+			return _keys.FindIndex(k => k.time == key.time);
 		}
 
 		// Cubic Hermite between the keys, clamped outside them.

@@ -108,6 +108,11 @@ namespace UnityEngine
 		public int refreshRate;
 	}
 
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
 	public static partial class Screen
 	{
 		public static int width { get; set; } = 1024;

@@ -128,6 +128,7 @@ namespace UnityEngine
 				return;
 			Engine.ScheduleDestroy(obj, t);
 		}
+		public static void DestroyObject(Object obj) { Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { if (obj != null) obj.DestroyNow(); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		internal virtual void DestroyNow() { _destroyed = true; }

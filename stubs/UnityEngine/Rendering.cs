@@ -303,6 +303,18 @@ namespace UnityEngine
 	}
 
 	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+	public enum LightmapsMode { Single, Dual, Directional }
+	public class LightmapData
+	{
+		public Texture2D lightmapFar { get; set; }
+		public Texture2D lightmapNear { get; set; }
+	}
+	public static class LightmapSettings
+	{
+		public static LightmapsMode lightmapsMode { get; set; }
+		public static LightmapData[] lightmaps { get; set; }
+	}
 	public static partial class RenderSettings
 	{
 		public static bool fog { get; set; }
@@ -380,6 +392,9 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying { get; private set; }
 		public float time { get; set; }
+		public AudioRolloffMode rolloffMode { get; set; }
+		public float minDistance { get; set; } = 1f;
+		public float maxDistance { get; set; } = 500f;
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
 		public void Pause() { isPlaying = false; }
