@@ -57,7 +57,7 @@ namespace Start
 	}
 
 	// The prefabs and assets that Resources.Load returns, with what their callers look up.
-	public static class Prefabs
+	public static partial class Prefabs
 	{
 		public static void Register()
 		{
