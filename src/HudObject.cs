@@ -1,5 +1,4 @@
 using Evrerel.Lib;
-using Evrerel.Data;
 using UnityEngine;
 
 public class HudObject : MonoBehaviour

@@ -6,7 +6,6 @@ using System.Text;
 using UnityEngine;
 
 using Evrerel;
-using Evrerel.FastEngine.Editor.Modeling;
 using Evrerel.Interface;
 using Evrerel.Lib;
 using Evrerel.Space;

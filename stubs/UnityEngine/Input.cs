@@ -25,6 +25,8 @@ namespace UnityEngine
 		static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; set; }
+		// The characters typed this frame.
+		public static string inputString { get; set; } = "";
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
 		public static Touch[] touches { get { return _touches.ToArray(); } }
@@ -52,6 +54,7 @@ namespace UnityEngine
 				_buttonsBefore[i] = _buttons[i];
 			_keysBefore.Clear();
 			_keysBefore.UnionWith(_keys);
+			inputString = "";
 		}
 		internal static void Reset()
 		{
@@ -62,6 +65,7 @@ namespace UnityEngine
 			_keysBefore.Clear();
 			_axes.Clear();
 			mousePosition = Vector3.zero;
+			inputString = "";
 		}
 	}
 }
