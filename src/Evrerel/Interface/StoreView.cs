@@ -32,7 +32,9 @@ namespace Evrerel.Interface
 		{
 			base.Awake ();
 			this._shiftAnimation = new AnimatedFloat();
-			this._shiftAnimation.OnFinish = OnAnimationFinished;
+			// OnFinish fires inside the Update that reaches the target, before Update's value is
+			// assigned, so the finish handler sets the final shift first.
+			this._shiftAnimation.OnFinish = delegate { Shift = _shiftAnimation.target; OnAnimationFinished(); };
 		}
 		
 		public override void WillOpen ()
