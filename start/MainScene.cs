@@ -16,11 +16,14 @@ namespace Start
 		// The named objects, their components and inspector values (shared/gaps/core.md §0).
 		public static void Build()
 		{
-			new GameObject("CameraManager");
-			var animator = new GameObject("SolarAnimator", typeof(Animation));
+			var cameraManager = new GameObject("CameraManager");
+			cameraManager.SetActive(false);
+			var animator = new GameObject("SolarAnimator", typeof(Animation), typeof(SolarAnimator));
 			Child(animator, "planets");
 			var main = Child(animator, "MainCamera");
 			var mainCamera = main.AddComponent<Camera>();
+			main.AddComponent<GLLineRenderer>();
+			main.AddComponent<SunSurfaceEffect>();
 			mainCamera.tag = "MainCamera";
 			mainCamera.nearClipPlane = 0.1f;
 			mainCamera.farClipPlane = 1e9f;
@@ -35,8 +38,29 @@ namespace Start
 			panels.AddComponent<Evrerel.SolarWalk.PanelManager>();
 			new GameObject("SunLight", typeof(Light));
 			new GameObject("hud");
-			new GameObject("SolarSystem");
-			new GameObject("SolarWalkUI", typeof(Evrerel.SolarWalk.InfoProvider));
+			cameraManager.AddComponent<CameraManager>();
+			cameraManager.SetActive(true);
+			var ui = new GameObject("SolarWalkUI", typeof(Evrerel.SolarWalk.InfoProvider));
+			ui.SetActive(false);
+			var timeManager = ui.AddComponent<Evrerel.SolarWalk.TimeManager>();
+			timeManager.timePicker = Child(ui, "TimePicker").AddComponent<Evrerel.SolarWalk.TimePicker>();
+			Child(timeManager.timePicker.gameObject, "Date").AddComponent<Evrerel.Interface.SpriteText>();
+			var spinner = Child(ui, "TimeSpinner");
+			spinner.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Transparent")) { mainTexture = new Texture2D(64, 64) };
+			timeManager.timeSpinner = spinner.AddComponent<OriginalSpinner>();
+			ui.AddComponent<SolarWalkUI>().Anchor = FullScreen();
+			ui.SetActive(true);
+			var solarSystem = new GameObject("SolarSystem");
+			solarSystem.SetActive(false);
+			var system = solarSystem.AddComponent<SolarSystem>();
+			system.Anchor = FullScreen();
+			system.sunGlowFake = solarSystem.AddComponent<SunGlowFake>();
+			solarSystem.SetActive(true);
+		}
+
+		static Evrerel.Interface.Control.anchor[] FullScreen()
+		{
+			return new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 		}
 
 		static Camera Camera(string name, bool orthographic)
@@ -48,7 +72,7 @@ namespace Start
 			return camera;
 		}
 
-		static GameObject Child(GameObject parent, string name)
+		internal static GameObject Child(GameObject parent, string name)
 		{
 			var child = new GameObject(name);
 			child.transform.parent = parent.transform;
@@ -61,6 +85,7 @@ namespace Start
 	{
 		public static void Register()
 		{
+			RegisterMain();
 		}
 	}
 }

@@ -1,0 +1,32 @@
+using Evrerel.Interface;
+
+namespace Evrerel.SolarWalk
+{
+	/// <summary>
+	/// The main menu: its "ViewModeButton" switches orrery and proportional view, "DisplayModeButton"
+	/// steps through the display modes, and the "SoundCheckBox" and "MusicCheckBox" switch sound
+	/// and music.
+	/// </summary>
+	public class MenuView : Panel
+	{
+		public override void WillOpen()
+		{
+			base.WillOpen();
+			GetChild<Button>("ViewModeButton").OnButtonClick = delegate { Owner.Close(this); SolarSystem.TryToToggleViewMode(); };
+			GetChild<Button>("DisplayModeButton").OnButtonClick = delegate { States.displayMode = (States.DisplayMode)(((int)States.displayMode + 1) % 3); States.Save(); };
+			var sound = GetChild<CheckBox>("SoundCheckBox");
+			sound.SetOn(States.isSounds);
+			sound.OnButtonClick = delegate { States.isSounds = sound.GetOn(); States.Save(); };
+			var music = GetChild<CheckBox>("MusicCheckBox");
+			music.SetOn(States.isMusic);
+			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
+		}
+	}
+
+	/// <summary>
+	/// The alert panel PanelManager.ShowAlert fills.
+	/// </summary>
+	public class AlertView : Panel
+	{
+	}
+}
