@@ -120,7 +120,7 @@ public class Audio : MonoBehaviour
 		{
 			Invoke("FadeIn", 2.0f);
 		}
-		else
+		else if (isPaused)
 		{
             Volume = 0;
 		}
@@ -222,8 +222,9 @@ public class Audio : MonoBehaviour
 			if (oneShot)
 			{
 				current = Resources.Load<AudioClip>("Sounds/" + name);
-				// One-shots follow the source volume. For example, 0.15 × 0.5 gives 0.075.
-				audioSource.PlayOneShot(current, OneShotScale * audioSource.volume);
+				// The engine scales one-shots by the source volume. For example, 0.15 at volume 0.5
+				// plays at 0.075.
+				audioSource.PlayOneShot(current, OneShotScale);
 			}
 			else
 			{

@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using Evrerel;
+using Evrerel.Interface;
 using Evrerel.Network;
+using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
 
@@ -156,6 +159,194 @@ namespace Tests
 			var prefs = File.ReadAllText(Path.Combine(store, TuneStore.StorePrefsName));
 			Assert.DoesNotContain("AppOfTheDay", prefs);
 			Assert.DoesNotContain("subscribe", prefs + File.ReadAllText(Path.Combine(store, TuneStore.StoreFileName)));
+		}
+
+		static readonly string[] Gated = new[] { "FullVersion", "Satellites", "HDearth", "HDmars", "HDmoon", "HDvenus" }
+			.Concat(Enumerable.Range(1, 8).Select(n => "Movie0" + n)).Concat(Enumerable.Range(0, 6).Select(n => "Scene0" + n)).ToArray();
+
+		// The store as on a first start: nothing remembered as bought, no content on disk.
+		static StoreProvider FreshStore()
+		{
+			var field = typeof(StoreProvider).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+			((StoreProvider)field.GetValue(null))?.Clear();
+			field.SetValue(null, null);
+			PlayerPrefs.DeleteAll();
+			if (Directory.Exists(StoreEntry.StorageDir()))
+				Directory.Delete(StoreEntry.StorageDir(), true);
+			return StoreProvider.Instance;
+		}
+
+		// The panel manager, under a full-screen control as SolarWalkUI holds it, with the store's panels.
+		static PanelManager Panels()
+		{
+			Engine.Reset();
+			MouseManager.UnregisterAll();
+			Screen.width = 1024;
+			Screen.height = 768;
+			Start.Prefabs.RegisterStore();
+			FreshStore();
+			var ui = new GameObject("SolarWalkUI").AddComponent<Control>();
+			ui.Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
+			var panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+			panels.parentObject = ui.gameObject;
+			panels.AddPanelPath(PanelType.Store, "Store/StoreView");
+			panels.AddPanelPath(PanelType.NagScreen, "NagScreen/NagScreen");
+			return panels;
+		}
+
+		static StoreView OpenStore()
+		{
+			var panels = Panels();
+			panels.Open(PanelType.Store);
+			Engine.Run(30);
+			return (StoreView)panels.GetPanel(PanelType.Store);
+		}
+
+		static StoreActionButton ButtonOf(Control view)
+		{
+			return view.GetChild<StoreActionButton>("ActionButton");
+		}
+
+		static void Click(Button b)
+		{
+			b.OnButtonClick(b);
+		}
+
+		[Fact]
+		public void StoreOpensWithTabsItemsPricesAndAnItemSlidesInAndBack()
+		{
+			var store = OpenStore();
+			var tabs = store.GetComponentInChildren<StoreTabbedView>().GetChild<Control>("TabBar").GetComponentsInChildren<SpriteText>();
+			Assert.Equal(new[] { "Featured", "Movies", "Scenes" }, tabs.Select(t => t.Text));
+			var page = store.GetComponentInChildren<StorePageWithBanner>();
+			var banner = page.GetItem(0, 0);
+			Assert.Equal("All movies", banner.GetChild<SpriteText>("Title").Text);
+			Assert.True(banner.GetChild<CrossedText>("BasePrice").gameObject.activeSelf);
+			Assert.Equal(GooglePlayBilling.Price, ButtonOf(page.GetItem(0, 1)).Text);
+			Assert.Equal("Satellites", page.GetItem(0, 1).GetChild<SpriteText>("Title").Text);
+
+			Click(tabs[2].GetComponentInParent<Button>());
+			Assert.Equal(2, page.TabIndex);
+			Assert.Equal("3D scene 1", page.GetItem(0, 0).GetChild<SpriteText>("Title").Text);
+
+			store.OpenItem("HDmars", false);
+			Engine.Run(20);
+			var description = store.GetChild<StoreDescriptionViewBase>("DescriptionView");
+			Assert.Equal(0, page.TabIndex);
+			Assert.Equal("Mars in high resolution.", description.GetChild<SpriteText>("Description").Text);
+			Assert.False(page.gameObject.activeInHierarchy);
+			Click(store.GetChild<NavigationBar>("DescriptionBar").BackButton);
+			Engine.Run(20);
+			Assert.True(page.gameObject.activeInHierarchy);
+			Assert.False(description.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AnUnpaidPurchaseReturnsToBuyAndTellsTheUser()
+		{
+			var store = OpenStore();
+			var failures = new List<Billing.PurchaseResult>();
+			StoreProvider.Instance.OnUnlockFailed += failures.Add;
+			store.OpenItem("HDmars", true);
+			var button = ButtonOf(store.GetChild<Control>("DescriptionView"));
+			Click(button);
+			Engine.Run(60);
+
+			Assert.Equal(new[] { Billing.PurchaseResult.BillingUnavailable }, failures);
+			Assert.False(StoreProvider.Instance.ItemBought("HDmars"));
+			Assert.Equal(StoreActionButtonState.Buy, StoreProvider.Instance.GetStoreEntryByInAppID("HDmars").ButtonState);
+			Assert.Equal(GooglePlayBilling.Price, button.Text);
+		}
+
+		[Fact]
+		public void RestoreBringsNothingBackAndEveryGatedItemStaysLocked()
+		{
+			var store = OpenStore();
+			Click(store.GetChild<NavigationBar>("StoreBar").RestoreButton);
+			Engine.Run(5);
+			Assert.All(Gated, id => Assert.False(StoreProvider.Instance.ItemBought(id), id));
+			Assert.All(Gated, id => Assert.False(StoreProvider.Instance.ItemInstalled(id), id));
+		}
+
+		// The content server is a local folder holding <inappID>/<platform>/<version>/<file>, each
+		// file of the size the catalogue gives.
+		[Fact]
+		public void AGrantedPurchaseDownloadsUnzipsAndOpens()
+		{
+			var store = OpenStore();
+			var server = TempDir();
+			TuneStore.ServerURL = new Uri(server).AbsoluteUri;
+			var folder = Path.Combine(server, "Storage", "HDmars", Device.PlatformName, "1");
+			Directory.CreateDirectory(folder);
+			var zip = Path.Combine(folder, "Mars.zip");
+			for (int size = 4194304, pass = 0; pass < 2; pass++)
+			{
+				File.Delete(zip);
+				using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+				using (var s = archive.CreateEntry("Mars/surface.bin", CompressionLevel.NoCompression).Open())
+					s.Write(new byte[size], 0, size);
+				size -= (int)new FileInfo(zip).Length - 4194304;
+			}
+			var opened = new List<string>();
+			StoreProvider.Instance.OnItemOpen += opened.Add;
+			var se = StoreProvider.Instance.GetStoreEntryByInAppID("HDmars");
+			store.OpenItem("HDmars", true);
+			var button = ButtonOf(store.GetChild<Control>("DescriptionView"));
+
+			GooglePlayBilling.GrantPurchase("slw.hdmars");
+			Assert.Equal(StoreActionButtonState.Download, se.ButtonState);
+			StepUntil(() => se.State == StoreItemState.Installed);
+			Assert.True(File.Exists(Path.Combine(StoreEntry.StorageDir(), "HDmars", "Mars", "surface.bin")));
+			Engine.Run(30);
+			Assert.Equal("Open", button.Text);
+			Click(button);
+			Assert.Equal(new[] { "HDmars" }, opened);
+			StoreProvider.Instance.OnItemOpen -= opened.Add;
+		}
+
+		[Fact]
+		public void NagScreenListsFeaturesShowsPricesAndItsButtonsStartThePurchase()
+		{
+			var panels = Panels();
+			panels.Open(PanelType.NagScreen);
+			var nag = (NagScreen)panels.GetPanel(PanelType.NagScreen);
+			var full = StoreProvider.Instance.GetStoreEntryByInAppID("FullVersion");
+			nag.LoadData(full, StoreProvider.Instance.GetStoreEntryByInAppID("Moviespack"));
+			Engine.Run(30);
+			nag.Layout(null);
+			var buttons = nag.GetChild<NagListItemWithButtons>("NagListItemWithButtons");
+			Assert.Equal(GooglePlayBilling.Price, buttons.Button1Title);
+			Assert.Equal(GooglePlayBilling.Price, buttons.Button2Title);
+			var list = nag.GetChild<NagList>("NagList");
+			Assert.Equal("All planets and moons", ((NagListItemWithCheckmarks)list.GetItem(0, 0)).Title.Text);
+
+			var purchases = new List<string>();
+			Billing.BillingPurchaseResult onPurchase = (id, result) => purchases.Add(id + " " + result);
+			Billing.Instance.onPurchaseResult += onPurchase;
+			Click(buttons.Button1);
+			Billing.Instance.onPurchaseResult -= onPurchase;
+			Assert.Equal(new[] { "slw.full BillingUnavailable" }, purchases);
+			Assert.False(StoreProvider.Instance.ItemBought("FullVersion"));
+		}
+
+		// The line is tilted to rise 1.2 character sizes over the text's width and lengthened to
+		// reach both ends.
+		[Fact]
+		public void CrossedTextLineSpansTheTextCornerToCorner()
+		{
+			Engine.Reset();
+			var crossed = new GameObject("Price", typeof(CrossedText));
+			new GameObject("Text", typeof(SpriteText)).transform.parent = crossed.transform;
+			new GameObject("Line", typeof(Evrerel.Interface.Sprite)).transform.parent = crossed.transform;
+			var c = crossed.GetComponent<CrossedText>();
+			c.Awake();
+			c.Text = "$1.99";
+			var text = crossed.transform.Find("Text").GetComponent<SpriteText>();
+			float w = text.GetTextWidth("$1.99"), h = text.BaseCharacterSize * 1.2f;
+			Assert.Equal(w, c.DesignSize.x, 3);
+			Assert.Equal(Mathf.Sqrt(w * w + h * h), crossed.transform.Find("Line").GetComponent<Control>().DesignSize.x, 3);
+			var along = crossed.transform.Find("Line").localRotation * Vector3.right;
+			Assert.Equal(h / w, along.y / along.x, 3);
 		}
 	}
 }

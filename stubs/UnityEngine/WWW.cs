@@ -80,11 +80,13 @@ namespace UnityEngine
 	{
 		public AndroidJavaObject(string className, params object[] args) { }
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
-		public T Get<T>(string fieldName) { return default(T); }
-		public T GetStatic<T>(string fieldName) { return default(T); }
+		public T Call<T>(string methodName, params object[] args) { return Nothing<T>(); }
+		public T Get<T>(string fieldName) { return Nothing<T>(); }
+		public T GetStatic<T>(string fieldName) { return Nothing<T>(); }
 		public void CallStatic(string methodName, params object[] args) { }
-		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+		public T CallStatic<T>(string methodName, params object[] args) { return Nothing<T>(); }
+		// A Java object answers as an object that does nothing, so chained calls end in defaults.
+		static T Nothing<T>() { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(null) : default(T); }
 		public void Dispose() { }
 	}
 	public partial class AndroidJavaClass : AndroidJavaObject
