@@ -86,6 +86,7 @@ namespace Start
 		public static void Register()
 		{
 			RegisterMain();
+			RegisterStore();
 		}
 	}
 }
