@@ -61,6 +61,7 @@ namespace Start
 	{
 		public static void Register()
 		{
+			RegisterInfo();
 		}
 	}
 }

@@ -134,7 +134,7 @@ namespace Evrerel.SolarWalk {
 		
 		public override float GetItemSpace(int section, int index)
 		{
-			return InfoProvider.ThumbSize.x + 4.0f;
+			return InfoProvider.ThumbSize.y + 4.0f;
 		}
 		
 		public override void OnItemClick(int section, int index)

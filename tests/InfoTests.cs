@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Threading;
+using Evrerel.Interface;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class InfoTests
+	{
+		static string _server;
+
+		// A PNG header is all the engine stand-in reads of a picture: its size.
+		static void Png(string path, int w, int h)
+		{
+			var d = new byte[33];
+			new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(d, 0);
+			d[18] = (byte)(w >> 8); d[19] = (byte)w; d[22] = (byte)(h >> 8); d[23] = (byte)h;
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, d);
+		}
+
+		// The main level's panel manager and info provider, the info panel open on a scene object
+		// whose gallery is Mars; the content server holds every Mars picture, the device none.
+		static InfoView Open(string objectName = "mars")
+		{
+			Engine.Reset();
+			MouseManager.UnregisterAll();
+			Screen.width = 1024;
+			Screen.height = 768;
+			Screen.dpi = 0;
+			Start.Prefabs.Register();
+			var local = Path.Combine(Application.persistentDataPath, "Gallery");
+			if (Directory.Exists(local))
+				Directory.Delete(local, true);
+			_server = Path.Combine(Path.GetTempPath(), "infotests-" + Guid.NewGuid().ToString("N"));
+			foreach (var id in new[] { "mars_olympus", "mars_valles", "mars_gale" })
+			{
+				Png(Path.Combine(_server, "Gallery", id + ".jpg"), 1024, 768);
+				Png(Path.Combine(_server, "Gallery", id + "_thumb.jpg"), 128, 96);
+			}
+			TuneStore.ServerURL = new Uri(_server).AbsoluteUri;
+			var info = new GameObject("SolarWalkUI").AddComponent<InfoProvider>();
+			var scene = new GameObject("Scene").AddComponent<SceneInfoObject>();
+			scene.sceneName = "Scene01";
+			scene.objectName = objectName;
+			info.InfoObject = scene;
+			var panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+			panels.AddPanelPath(PanelType.Info, "InfoView");
+			panels.Open(PanelType.Info);
+			Engine.Step();
+			return GameObject.Find("InfoView").GetComponent<InfoView>();
+		}
+
+		static void StepUntil(Func<bool> done)
+		{
+			for (int i = 0; i < 500 && !done(); i++)
+			{
+				Engine.Step();
+				Thread.Sleep(2);
+			}
+			Assert.True(done());
+		}
+
+		static void Tap(Control c)
+		{
+			var p = c.ScreenPixelRect.center;
+			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+			{
+				Input.SetTouches(new[] { new Touch { fingerId = 0, position = p, phase = phase } });
+				Engine.Step();
+				MouseManager.Update();
+			}
+			Input.SetTouches(new Touch[0]);
+		}
+
+		static Texture Shown(Transform t)
+		{
+			return t.GetComponent<Evrerel.Interface.Sprite>().material.mainTexture;
+		}
+
+		[Fact]
+		public void ThumbnailsListThePicturesFetchMissingOnesAndATapOpensTheFullScreenGallery()
+		{
+			var view = Open();
+			var grid = view.GetChild<GalleryVList>("GalleryGrid");
+			var row = grid.GetItem(0, 0).transform;
+			Assert.Equal(new[] { "thumb0", "thumb1", "thumb2" }, new[] { row.GetChild(0).name, row.GetChild(1).name, row.GetChild(2).name });
+			Assert.StartsWith("dummy", Shown(row.Find("thumb1")).name);
+
+			// The missing thumbnails come from the server and take the placeholder's place.
+			StepUntil(() => Shown(row.Find("thumb2")).width == 128);
+			Assert.True(File.Exists(InfoProvider.imagePath("mars_valles", true)));
+
+			Tap(view.GetChild<Button>("button1"));
+			var big = view.GetChild<BigGalleryList>("BigGalleryList");
+			Assert.True(big.gameObject.activeInHierarchy);
+			Assert.False(grid.gameObject.activeSelf);
+			var page = big.GetItem(0, 1).transform.Find("itemImage");
+			StepUntil(() => Shown(page).width == 1024);
+			Assert.True(File.Exists(InfoProvider.imagePath("mars_valles", false)));
+
+			Tap(big);
+			Assert.False(big.gameObject.activeInHierarchy);
+			Assert.True(grid.gameObject.activeSelf);
+		}
+	}
+}
