@@ -23,8 +23,9 @@ namespace Tests
 		}
 
 		// The main level's panel manager and info provider, the info panel open on a scene object
-		// whose gallery is Mars; the content server holds every Mars picture, the device none.
-		static InfoView Open(string objectName = "mars")
+		// whose gallery is Mars; the content server holds the Mars pictures (all but the thumbnail
+		// of missing), the device none.
+		static InfoView Open(string missing = null)
 		{
 			Engine.Reset();
 			MouseManager.UnregisterAll();
@@ -39,13 +40,14 @@ namespace Tests
 			foreach (var id in new[] { "mars_olympus", "mars_valles", "mars_gale" })
 			{
 				Png(Path.Combine(_server, "Gallery", id + ".jpg"), 1024, 768);
-				Png(Path.Combine(_server, "Gallery", id + "_thumb.jpg"), 128, 96);
+				if (id != missing)
+					Png(Path.Combine(_server, "Gallery", id + "_thumb.jpg"), 128, 96);
 			}
 			TuneStore.ServerURL = new Uri(_server).AbsoluteUri;
 			var info = new GameObject("SolarWalkUI").AddComponent<InfoProvider>();
 			var scene = new GameObject("Scene").AddComponent<SceneInfoObject>();
 			scene.sceneName = "Scene01";
-			scene.objectName = objectName;
+			scene.objectName = "mars";
 			info.InfoObject = scene;
 			var panels = new GameObject("PanelManager").AddComponent<PanelManager>();
 			panels.AddPanelPath(PanelType.Info, "InfoView");
@@ -88,7 +90,6 @@ namespace Tests
 			var grid = view.GetChild<GalleryVList>("GalleryGrid");
 			var row = grid.GetItem(0, 0).transform;
 			Assert.Equal(new[] { "thumb0", "thumb1", "thumb2" }, new[] { row.GetChild(0).name, row.GetChild(1).name, row.GetChild(2).name });
-			Assert.StartsWith("dummy", Shown(row.Find("thumb1")).name);
 
 			// The missing thumbnails come from the server and take the placeholder's place.
 			StepUntil(() => Shown(row.Find("thumb2")).width == 128);
@@ -105,6 +106,55 @@ namespace Tests
 			Tap(big);
 			Assert.False(big.gameObject.activeInHierarchy);
 			Assert.True(grid.gameObject.activeSelf);
+		}
+
+		static void Back()
+		{
+			Input.SetKey(KeyCode.Escape, true);
+			HardwareInputManager.Update();
+			Engine.Step();
+			Input.SetKey(KeyCode.Escape, false);
+			Engine.Step();
+		}
+
+		[Fact]
+		public void BackLeavesTheFullScreenGalleryThenClosesAndReopeningShowsTheNewObject()
+		{
+			var view = Open();
+			StepUntil(() => view.IsOpen());
+			Panel closed = null;
+			GameObject.Find("PanelManager").GetComponent<PanelManager>().PanelDidClosed += (s, p) => closed = p;
+			var big = view.GetChild<BigGalleryList>("BigGalleryList");
+			Tap(view.GetChild<Button>("button2"));
+			Back();
+			Assert.False(big.gameObject.activeInHierarchy);
+			Assert.True(view.IsOpen());
+			Back();
+			StepUntil(() => closed == view);
+
+			// The moon's gallery replaces the pictures of Mars.
+			var scene = GameObject.Find("Scene").GetComponent<SceneInfoObject>();
+			scene.objectName = "moon";
+			InfoProvider.Instance.InfoObject = scene;
+			GameObject.Find("PanelManager").GetComponent<PanelManager>().Open(PanelType.Info);
+			Engine.Step();
+			var row = view.GetChild<GalleryVList>("GalleryGrid").GetItem(0, 0).transform;
+			Assert.Equal(2, row.childCount);
+			Assert.Null(view.GetChild<Button>("button2", false));
+		}
+
+		[Fact]
+		public void APictureTheServerLacksKeepsThePlaceholderAndAnObjectWithoutGalleryListsNothing()
+		{
+			var view = Open("mars_gale");
+			var row = view.GetChild<GalleryVList>("GalleryGrid").GetItem(0, 0).transform;
+			StepUntil(() => Shown(row.Find("thumb1")).width == 128);
+			Engine.Run(10);
+			Assert.StartsWith("dummy", Shown(row.Find("thumb2")).name);
+			Assert.False(File.Exists(InfoProvider.imagePath("mars_gale", true)));
+
+			InfoProvider.Instance.InfoObject = null;
+			Assert.Empty(InfoProvider.Instance.galleryDescription);
 		}
 	}
 }
