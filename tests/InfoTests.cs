@@ -25,13 +25,13 @@ namespace Tests
 		// The main level's panel manager and info provider, the info panel open on a scene object
 		// whose gallery is Mars; the content server holds the Mars pictures (all but the thumbnail
 		// of missing), the device none.
-		static InfoView Open(string missing = null)
+		static InfoView Open(string missing = null, float dpi = 0)
 		{
 			Engine.Reset();
 			MouseManager.UnregisterAll();
 			Screen.width = 1024;
 			Screen.height = 768;
-			Screen.dpi = 0;
+			Screen.dpi = dpi;
 			Start.Prefabs.Register();
 			var local = Path.Combine(Application.persistentDataPath, "Gallery");
 			if (Directory.Exists(local))
@@ -155,6 +155,18 @@ namespace Tests
 
 			InfoProvider.Instance.InfoObject = null;
 			Assert.Empty(InfoProvider.Instance.galleryDescription);
+		}
+
+		[Fact]
+		public void OnATabletTheThumbnailsAreAStrip()
+		{
+			var view = Open(null, 132);
+			var strip = view.GetChild<GalleryHList>("GalleryStrip");
+			Assert.False(view.GetChild<GalleryVList>("GalleryGrid").gameObject.activeSelf);
+			Assert.Equal("button2", strip.GetItem(0, 2).transform.Find("thumb").GetChild(0).name);
+			Tap(view.GetChild<Button>("button2"));
+			Assert.NotNull(view.GetChild<BigGalleryList>("BigGalleryList").GetItem(0, 2));
+			Screen.dpi = 0;
 		}
 	}
 }

@@ -58,6 +58,13 @@ namespace Evrerel.SolarWalk
 			base.DidClose();
 		}
 
+		// A level load destroys the panel even while it is open.
+		public override void OnDestroy()
+		{
+			HardwareInputManager.BackPressed -= OnBack;
+			base.OnDestroy();
+		}
+
 		ListControl Thumbs
 		{
 			get { return Device.IsTablet ? (ListControl)_strip : _grid; }
