@@ -87,6 +87,7 @@ namespace Start
 		{
 			RegisterMain();
 			RegisterStore();
+			RegisterInfo();
 		}
 	}
 }
