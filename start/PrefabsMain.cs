@@ -51,7 +51,11 @@ namespace Start
 			Resources.RegisterPrefab("Prefabs/Licensing/GooglePlay", go => go.AddComponent<GooglePlay>());
 			Resources.RegisterPrefab("Prefabs/Flurry", go => go.AddComponent<SolarFlurry>());
 			foreach (var name in new[] { "SearchButton", "StoreButton", "MenuButton", "TargetButton", "InfoButton", "CloseButton", "BuyButton" })
-				Resources.RegisterPrefab("Prefabs/Interface/Buttons/" + name, go => MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>().transform.parent.gameObject.AddComponent<Evrerel.Interface.Button>());
+				Resources.RegisterPrefab("Prefabs/Interface/Buttons/" + name, go =>
+				{
+					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>();
+					go.AddComponent<Evrerel.Interface.Button>().DesignSize = new Vector2(44f, 44f);
+				});
 			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton"));
 			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton"));
 			Resources.RegisterPrefab("Prefabs/Interface/SearchView", go =>
@@ -61,11 +65,11 @@ namespace Start
 			});
 			Resources.RegisterPrefab("Prefabs/Interface/MenuView", go =>
 			{
-				go.AddComponent<Evrerel.SolarWalk.MenuView>();
-				Button<Evrerel.Interface.Button>(go, "ViewModeButton");
-				Button<Evrerel.Interface.Button>(go, "DisplayModeButton");
-				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox");
-				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox");
+				go.AddComponent<Evrerel.SolarWalk.MenuView>().Anchor = new[] { Evrerel.Interface.Control.anchor.MIN_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
+				Button<Evrerel.Interface.Button>(go, "ViewModeButton", 0);
+				Button<Evrerel.Interface.Button>(go, "DisplayModeButton", 1);
+				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox", 2);
+				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
 			});
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOk", go => Alert(go, false));
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOkCancel", go => Alert(go, true));
@@ -82,11 +86,16 @@ namespace Start
 			return child;
 		}
 
-		static T Button<T>(GameObject parent, string name) where T : Evrerel.Interface.Button
+		// A text button, the row-th from the top of its panel.
+		static T Button<T>(GameObject parent, string name, int row) where T : Evrerel.Interface.Button
 		{
 			var button = MainScene.Child(parent, name);
 			MainScene.Child(button, "text").AddComponent<Evrerel.Interface.SpriteText>();
-			return button.AddComponent<T>();
+			var control = button.AddComponent<T>();
+			control.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
+			control.DesignSize = new Vector2(0f, 44f);
+			control.BorderMax = new Vector2(0f, 10f + 50f * row);
+			return control;
 		}
 
 		static void Alert(GameObject go, bool cancel)
@@ -94,9 +103,9 @@ namespace Start
 			go.AddComponent<Evrerel.SolarWalk.AlertView>();
 			MainScene.Child(go, "Title").AddComponent<Evrerel.Interface.SpriteText>();
 			MainScene.Child(go, "Text").AddComponent<Evrerel.Interface.SpriteText>();
-			Button<Evrerel.Interface.Button>(go, "OkButton");
+			Button<Evrerel.Interface.Button>(go, "OkButton", 2);
 			if (cancel)
-				Button<Evrerel.Interface.Button>(go, "CancelButton");
+				Button<Evrerel.Interface.Button>(go, "CancelButton", 3);
 		}
 
 		// The object label: a "caption" button with its "text", a "background", and the buttons
