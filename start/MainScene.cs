@@ -44,10 +44,17 @@ namespace Start
 			ui.SetActive(false);
 			var timeManager = ui.AddComponent<Evrerel.SolarWalk.TimeManager>();
 			timeManager.timePicker = Child(ui, "TimePicker").AddComponent<Evrerel.SolarWalk.TimePicker>();
+			timeManager.timePicker.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, Evrerel.Interface.Control.anchor.MIN_SIDE };
+			timeManager.timePicker.DesignSize = new Vector2(200f, 44f);
+			var now = Child(timeManager.timePicker.gameObject, "NowButton").AddComponent<Evrerel.Interface.Button>();
+			now.Anchor = new[] { Evrerel.Interface.Control.anchor.MAX_SIDE, Evrerel.Interface.Control.anchor.CENTER };
+			now.DesignSize = new Vector2(44f, 44f);
 			Child(timeManager.timePicker.gameObject, "Date").AddComponent<Evrerel.Interface.SpriteText>();
 			var spinner = Child(ui, "TimeSpinner");
 			spinner.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Transparent")) { mainTexture = new Texture2D(64, 64) };
 			timeManager.timeSpinner = spinner.AddComponent<OriginalSpinner>();
+			timeManager.timeSpinner.Anchor = new[] { Evrerel.Interface.Control.anchor.MAX_SIDE, Evrerel.Interface.Control.anchor.CENTER };
+			timeManager.timeSpinner.DesignSize = new Vector2(60f, 300f);
 			ui.AddComponent<SolarWalkUI>().Anchor = FullScreen();
 			ui.SetActive(true);
 			var solarSystem = new GameObject("SolarSystem");
