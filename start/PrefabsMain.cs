@@ -48,6 +48,8 @@ namespace Start
 				go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("GUI/Text Shader"));
 				go.AddComponent<TextMesh>();
 			});
+			Resources.RegisterPrefab("_FakeGlow/FakeGlow1", go => Drawn(go));
+			Resources.RegisterPrefab("_FakeGlow/FakeGlow2", go => Drawn(go));
 			Resources.RegisterPrefab("Prefabs/Licensing/GooglePlay", go => go.AddComponent<GooglePlay>());
 			Resources.RegisterPrefab("Prefabs/Flurry", go => go.AddComponent<SolarFlurry>());
 			foreach (var name in new[] { "SearchButton", "StoreButton", "MenuButton", "TargetButton", "InfoButton", "CloseButton", "BuyButton" })
@@ -80,10 +82,14 @@ namespace Start
 		// A child drawn with its own material.
 		static GameObject Shell(GameObject parent, string name)
 		{
-			var child = MainScene.Child(parent, name);
-			child.AddComponent<MeshFilter>();
-			child.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
-			return child;
+			return Drawn(MainScene.Child(parent, name));
+		}
+
+		static GameObject Drawn(GameObject go)
+		{
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+			return go;
 		}
 
 		// A text button, the row-th from the top of its panel.

@@ -53,6 +53,7 @@ namespace Tests
 
 		internal static void Wheel(float dy, int frames)
 		{
+			Input.mousePosition = new Vector3(512, 384, 0);
 			for (int i = 0; i < frames; i++)
 			{
 				Input.SetAxis("Mouse ScrollWheel", dy);
@@ -136,6 +137,110 @@ namespace Tests
 			Steps(2);
 			Assert.True(States.isNow);
 			Assert.Equal(now, TimeMachineManager.JD, 2);
+		}
+	
+
+		static SolarSystem RunProportional()
+		{
+			Engine.Reset();
+			PlayerPrefs.DeleteAll();
+			PlayerPrefs.SetInt("OrreryMode", 0);
+			return Run(200, false);
+		}
+
+		[Fact]
+		public void TheWheelZoomsAndTheDistanceSpringsBackToItsLimit()
+		{
+			var system = RunProportional();
+			var camera = system.SolarCameraManager.MainCamera.transform;
+			float start = camera.position.magnitude;
+			Wheel(0.3f, 20);
+			Steps(60);
+			Assert.True(camera.position.magnitude < start * 0.8f);
+			Wheel(3f, 60);
+			Steps(180);
+			Assert.InRange(camera.position.magnitude, system.SolarCameraManager.MinDistance * 0.99f, system.SolarCameraManager.MinDistance * 1.1f);
+		}
+
+		[Fact]
+		public void TheInfoButtonOpensTheInfoPanelAndClosingItReturns()
+		{
+			var system = RunProportional();
+			var camera = system.SolarCameraManager.MainCamera.transform;
+			float start = camera.position.magnitude;
+			Tap(Centre("SolarWalkUI/BottomDynamicButton/InfoButton"));
+			Steps(180);
+			Assert.Equal(SolarSystem.State.InfoScreen, SolarSystem.SLWState);
+			Assert.Same(system.earth, InfoProvider.Instance.InfoObject);
+			var info = GameObject.Find("SolarWalkUI/InfoView").GetComponent<InfoView>();
+			Assert.True(info.IsOpen());
+			Assert.True(camera.position.magnitude < start);
+			info.Close();
+			Steps(180);
+			Assert.Equal(SolarSystem.State.ProportionalMode, SolarSystem.SLWState);
+			Assert.Equal(start, camera.position.magnitude, 1);
+		}
+
+		[Fact]
+		public void TheViewIsSavedOnLeavingAndRestoredAtTheNextStart()
+		{
+			var system = Run();
+			system.SetSelectedPlanet(system.mars, false, false);
+			Steps(100);
+			Wheel(0.3f, 10);
+			Steps(60);
+			float distance = system.SolarCameraManager.Distance;
+			Engine.Reset();
+			Assert.StartsWith("mars", PlayerPrefs.GetString("CurrentState"));
+			system = Run(100, false);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
+			Engine.Reset();
+			PlayerPrefs.SetString("CurrentState", "mars\nnot a flag");
+			system = Run(100, false);
+			Assert.Equal("earth", system.SelectedPlanet.name);
+		}
+
+		[Fact]
+		public void DisplayModesSwitchTheCamerasAndStereoTvNeedsASecondScreen()
+		{
+			var system = Run();
+			States.displayMode = States.DisplayMode.Anaglyph;
+			Steps(5);
+			Assert.NotNull(GameObject.Find("MainCameraLeft"));
+			Assert.NotNull(GameObject.Find("MainCameraRight"));
+			States.displayMode = States.DisplayMode.StereoTV;
+			Steps(5);
+			Assert.Equal(States.DisplayMode.Plain, States.displayMode);
+			Assert.Null(GameObject.Find("MainCameraLeft"));
+		}
+
+		[Fact]
+		public void TheHdSurfaceIsOfferedUntilBought()
+		{
+			var system = Run();
+			system.SetSelectedPlanet(system.mars, false, false);
+			Steps(60);
+			var offer = GameObject.Find("SolarWalkUI/TopDynamicButton").GetComponent<DynamicLabel>();
+			Assert.True(offer.alpha > 0.5f);
+			Assert.False(system.mars.HiSurfActive);
+		}
+
+		[Fact]
+		public void SinglePlanetModeKeepsTheSelectionOnItsPlanet()
+		{
+			var system = Run();
+			SolarSystem.SetSinglePlanetMode("mars");
+			Steps(150);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			system.SetSelectedPlanet(system.jupiter, false, false);
+			Steps(10);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			system.SetSelectedPlanet(system.mars.Children[0], false, false);
+			Steps(10);
+			Assert.Equal(system.mars.Children[0], system.SelectedPlanet);
+			SolarSystem.SetSinglePlanetMode("nothing");
+			Assert.Null(SolarSystem.TheOnlyPlanet);
 		}
 	}
 }

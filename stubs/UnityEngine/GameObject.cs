@@ -250,7 +250,7 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject == null ? null : _gameObject.transform; } }
-		public override string name { get { return _gameObject == null ? base.name : _gameObject.name; } set { if (_gameObject != null) _gameObject.name = value; } }
+		public override string name { get { Alive(); return _gameObject == null ? base.name : _gameObject.name; } set { if (_gameObject != null) _gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public bool CompareTag(string value) { return gameObject.tag == value; }
 

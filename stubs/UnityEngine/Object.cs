@@ -7,6 +7,11 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+	public class MissingReferenceException : System.Exception
+	{
+		public MissingReferenceException(string message) : base(message) { }
+	}
+
 	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
 
 	public partial class Object
@@ -16,13 +21,20 @@ namespace UnityEngine
 		internal bool _destroyed;
 		string _name = "";
 
-		public virtual string name { get { return _name; } set { _name = value ?? ""; } }
+		public virtual string name { get { Alive(); return _name; } set { _name = value ?? ""; } }
+
+		// A destroyed object's members can't be read, as in the engine.
+		internal void Alive()
+		{
+			if (_destroyed)
+				throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+		}
 		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return _id; }
 		public override int GetHashCode() { return _id; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && _destroyed); }
-		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+		public override string ToString() { return _destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
 		public static bool operator ==(Object a, Object b)
