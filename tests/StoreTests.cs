@@ -348,5 +348,27 @@ namespace Tests
 			var along = crossed.transform.Find("Line").localRotation * Vector3.right;
 			Assert.Equal(h / w, along.y / along.x, 3);
 		}
+
+		[Fact]
+		public void TheMainSceneOpensTheStoreFromItsButtonAndAtALockedHdSurface()
+		{
+			FreshStore();
+			MainSceneTests.Run();
+			var button = GameObject.Find("StoreButton").GetComponent<Button>();
+			Click(button);
+			MainSceneTests.Steps(30);
+			var store = UnityEngine.Object.FindObjectOfType<StoreView>();
+			Assert.True(store.IsOpen());
+			Assert.Equal(3, store.GetComponentInChildren<StoreTabbedView>().GetChild<Control>("TabBar").GetComponentsInChildren<Button>().Length);
+			Click(store.GetChild<NavigationBar>("StoreBar").BackButton);
+			MainSceneTests.Steps(30);
+			Assert.False(store.gameObject.activeSelf);
+
+			SolarWalkUI.Instance.OnBuyHiSurfaceClick();
+			MainSceneTests.Steps(30);
+			Assert.True(store.IsOpen());
+			Assert.Equal("Earth in HD", store.GetChild<NavigationBar>("DescriptionBar").Title.Text);
+			Assert.Equal(GooglePlayBilling.Price, ButtonOf(store.GetChild<Control>("DescriptionView")).Text);
+		}
 	}
 }
