@@ -354,8 +354,7 @@ namespace Tests
 		{
 			FreshStore();
 			MainSceneTests.Run();
-			var button = GameObject.Find("StoreButton").GetComponent<Button>();
-			Click(button);
+			MainSceneTests.Tap(GameObject.Find("StoreButton").GetComponent<Button>().ScreenPixelRect.center);
 			MainSceneTests.Steps(30);
 			var store = UnityEngine.Object.FindObjectOfType<StoreView>();
 			Assert.True(store.IsOpen());
