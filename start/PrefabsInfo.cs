@@ -19,6 +19,7 @@ namespace Start
 				bar.DesignSize.y = 44;
 				InfoAdd<SpriteText>(bar.gameObject, "Title", Control.anchor.CENTER, Control.anchor.CENTER);
 				InfoAdd<Button>(bar.gameObject, "BackButton", Control.anchor.MIN_SIDE, Control.anchor.BOTH_SIDE).DesignSize.x = 60;
+				InfoAdd<Button>(bar.gameObject, "AtlasButton", Control.anchor.MAX_SIDE, Control.anchor.BOTH_SIDE).DesignSize.x = 60;
 				var strip = InfoAdd<GalleryHList>(go, "GalleryStrip", Control.anchor.BOTH_SIDE, Control.anchor.MIN_SIDE);
 				strip.Horizontal = true;
 				strip.DesignSize.y = InfoProvider.ThumbSize.y + 8;
@@ -26,6 +27,8 @@ namespace Start
 				var grid = InfoAdd<GalleryVList>(go, "GalleryGrid", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
 				grid.BorderMax.y = 44;
 				grid.clippingPanel = InfoChild(grid.gameObject, "Clip");
+				var atlas = InfoAdd<AtlasList>(go, "AtlasList", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
+				atlas.BorderMax.y = 44;
 				var holder = InfoAdd<Control>(go, "BigGallery", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
 				var big = InfoAdd<BigGalleryList>(holder.gameObject, "BigGalleryList", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
 				big.Horizontal = true;

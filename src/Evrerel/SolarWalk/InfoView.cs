@@ -7,7 +7,9 @@ namespace Evrerel.SolarWalk
 	/// The info panel of the selected object; SolarWalkUI resumes time when it closes. Its bar shows
 	/// the object's title, the thumbnails of the object's pictures ("GalleryStrip" on tablets,
 	/// "GalleryGrid" on phones), and "BigGalleryList" the full-screen pictures over everything. Back
-	/// (the bar's button or the back key) leaves the full-screen gallery first, then closes.
+	/// (the bar's button or the back key) leaves the full-screen gallery first, then closes. For a body
+	/// with an atlas, the bar's "AtlasButton" shows "AtlasList" in place of the thumbnails and the
+	/// places' labels on the body.
 	/// </summary>
 	public class InfoView : Panel
 	{
@@ -15,6 +17,7 @@ namespace Evrerel.SolarWalk
 		GalleryHList _strip;
 		GalleryVList _grid;
 		BigGalleryList _big;
+		AtlasList _atlas;
 		bool _shown;
 
 		public override void Awake()
@@ -26,6 +29,8 @@ namespace Evrerel.SolarWalk
 			_strip = GetChild<GalleryHList>("GalleryStrip");
 			_grid = GetChild<GalleryVList>("GalleryGrid");
 			_big = GetChild<BigGalleryList>("BigGalleryList");
+			_atlas = GetChild<AtlasList>("AtlasList");
+			_bar.GetChild<Button>("AtlasButton").OnButtonClick = delegate(Button b) { ShowAtlas(!_atlas.gameObject.activeSelf); };
 		}
 
 		public override void WillOpen()
@@ -34,6 +39,8 @@ namespace Evrerel.SolarWalk
 			_strip.infoProvider = _grid.infoProvider = _big.infoProvider = provider;
 			_bar.Title.Text = provider.InfoObject != null ? provider.InfoObject.Title : "";
 			(Device.IsTablet ? (ListControl)_grid : _strip).SetActive(false);
+			_atlas.SetActive(false);
+			_bar.GetChild<Button>("AtlasButton").SetActive(provider.InfoObject != null && provider.InfoObject.AtlasAvailability);
 			HideBigGallery();
 			// The lists keep the pictures of the object shown before until they are rebuilt.
 			if (_shown)
@@ -50,6 +57,13 @@ namespace Evrerel.SolarWalk
 		{
 			base.DidOpen();
 			HardwareInputManager.BackPressed += OnBack;
+		}
+
+		public override void WillClose()
+		{
+			if (_atlas.gameObject.activeSelf)
+				ShowAtlas(false);
+			base.WillClose();
 		}
 
 		public override void DidClose()
@@ -74,8 +88,17 @@ namespace Evrerel.SolarWalk
 		{
 			if (_big.transform.parent.gameObject.activeSelf)
 				HideBigGallery();
-			else
+			else if (!_atlas.gameObject.activeSelf || !_atlas.Back())
 				Close();
+		}
+
+		void ShowAtlas(bool on)
+		{
+			Thumbs.SetActive(!on);
+			_atlas.SetActive(on);
+			SolarSystem.Instance.ShowAtlas(on);
+			if (on)
+				_atlas.Search("");
 		}
 
 		/// <summary>
@@ -94,6 +117,72 @@ namespace Evrerel.SolarWalk
 		{
 			_big.transform.parent.gameObject.SetActive(false);
 			Thumbs.SetActive(true);
+		}
+	}
+
+	/// <summary>
+	/// The atlas of the selected body: its categories, the places of the open category, or, while
+	/// text is typed, the places with a word that begins with it. A tap opens a category or turns
+	/// the body to the place.
+	/// </summary>
+	public class AtlasList : ListControl
+	{
+		public float rowHeight = 40f;
+		readonly AtlasProvider _provider = new AtlasProvider();
+		string _text = "";
+
+		public override int ItemCount(int section) { return _provider.GetItemsCount(section); }
+		public override float GetItemSpace(int section, int index) { return rowHeight; }
+
+		public override Control CreateItem(int section, int index)
+		{
+			var row = new GameObject("Row").AddComponent<SpriteText>();
+			row.Text = _provider.GetAtlasItem(section, index).Title;
+			return row;
+		}
+
+		public override void OnItemClick(int section, int index)
+		{
+			if (_provider.ShouldOpenGroup(section, index))
+			{
+				_provider.CurrentGroup = index;
+				Refresh();
+			}
+			else
+				_provider.SelectItem(section, index);
+		}
+
+		public void Search(string text)
+		{
+			_text = text;
+			_provider.UpdateSearchResults(text);
+			Refresh();
+		}
+
+		/// <summary>
+		/// From an open category back to the categories; false when none is open.
+		/// </summary>
+		public bool Back()
+		{
+			if (_provider.CurrentGroup == -1)
+				return false;
+			_provider.CurrentGroup = -1;
+			Refresh();
+			return true;
+		}
+
+		void Refresh()
+		{
+			ResetContent();
+			ScrollToItem(0, 0, false);
+			Layout(transform.parent.GetComponent<Control>());
+		}
+
+		protected override void Update()
+		{
+			base.Update();
+			foreach (char c in Input.inputString)
+				Search(c != '\b' ? _text + c : _text.Substring(0, System.Math.Max(0, _text.Length - 1)));
 		}
 	}
 }
