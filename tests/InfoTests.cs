@@ -168,5 +168,48 @@ namespace Tests
 			Assert.NotNull(view.GetChild<BigGalleryList>("BigGalleryList").GetItem(0, 2));
 			Screen.dpi = 0;
 		}
+
+		static string[] Rows(AtlasList list)
+		{
+			var rows = new System.Collections.Generic.List<string>();
+			for (int i = 0; list.GetItem(0, i) != null; i++)
+				rows.Add(((SpriteText)list.GetItem(0, i)).Text);
+			return rows.ToArray();
+		}
+
+		[Fact]
+		public void TheAtlasListsCategoriesPlacesAndSearchAndATapTurnsTheBodyToThePlace()
+		{
+			var system = MainSceneTests.Run();
+			system.InfoAppear(true);
+			StepUntil(() => GameObject.Find("InfoView") != null && GameObject.Find("InfoView").GetComponent<InfoView>().IsOpen());
+			var view = GameObject.Find("InfoView").GetComponent<InfoView>();
+			MainSceneTests.Tap(view.GetChild<Button>("AtlasButton").ScreenPixelRect.center);
+			var list = view.GetChild<AtlasList>("AtlasList");
+			Assert.True(system.SelectedPlanet.IsAtlasOnTarget);
+			Assert.Equal(new[] { "Places", "Mountains", "Seas" }, Rows(list));
+
+			list.OnItemClick(0, 1);
+			Assert.Equal(new[] { "Mount Everest", "Kilimanjaro" }, Rows(list));
+			var surface = system.SelectedPlanet.SurfaceTransform;
+			MainSceneTests.Steps(150);
+			var before = surface.localRotation;
+			list.OnItemClick(0, 1);
+			MainSceneTests.Steps(130);
+			Assert.True(Quaternion.Angle(before, surface.localRotation) > 10);
+
+			// Typing searches word beginnings; back returns from a category, then closes.
+			list.Search("sea");
+			Assert.Equal(new[] { "Caspian Sea", "Mediterranean Sea" }, Rows(list));
+			list.Search("ea");
+			Assert.Empty(Rows(list));
+			list.Search("");
+			list.OnItemClick(0, 2);
+			Assert.True(list.Back());
+			Assert.Equal(3, Rows(list).Length);
+			Back();
+			MainSceneTests.Steps(30);
+			Assert.False(system.SelectedPlanet.IsAtlasOnTarget);
+		}
 	}
 }
