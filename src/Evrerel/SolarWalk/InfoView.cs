@@ -5,8 +5,8 @@ namespace Evrerel.SolarWalk
 {
 	/// <summary>
 	/// The info panel of the selected object; SolarWalkUI resumes time when it closes. Its bar shows
-	/// the object's title, the thumbnails of the object's pictures ("GalleryStrip" on tablets,
-	/// "GalleryGrid" on phones), and "BigGalleryList" the full-screen pictures over everything. Back
+	/// the object's title; below it are the thumbnails of the object's pictures ("GalleryStrip" on
+	/// tablets, "GalleryGrid" on phones), and "BigGalleryList" shows them full-screen over everything. Back
 	/// (the bar's button or the back key) leaves the full-screen gallery first, then closes. For a body
 	/// with an atlas, the bar's "AtlasButton" shows "AtlasList" in place of the thumbnails and the
 	/// places' labels on the body.
