@@ -18,6 +18,8 @@ namespace Start
 				Resources.RegisterPrefab("_Planets/" + name, Comet);
 			foreach (var id in Satellites)
 				Resources.RegisterPrefab("_ArtificialSatellites/sat" + id + "Lo", go => Body(go, false).IsArtificialSatellite = true);
+			// The bodies' surface textures: blank placeholders.
+			Resources.RegisterFolder("PlantetTextures", path => new Texture2D(4, 4) { name = path });
 			Resources.RegisterPrefab("HUD/PlanetHUD", Hud);
 			Resources.RegisterPrefab("HUD/ASatHUD", Hud);
 			Resources.RegisterPrefab("RealAtmosphere", go =>

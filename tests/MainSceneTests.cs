@@ -80,6 +80,7 @@ namespace Tests
 			Assert.Equal("earth", system.SelectedPlanet.name);
 			Assert.Equal(55, system.AllPlanets.Count);
 			Assert.True(States.isOrreryMode);
+			Assert.Null(GameObject.Find("iTween Camera Fade"));
 		}
 
 		[Fact]

@@ -26,6 +26,9 @@ namespace UnityEngine
 
 		// The host registers what the project's scenes and prefabs hold; the object is built once, on first load.
 		public static void Register(string path, Func<Object> build) { _registered[path] = build; _cache.Remove(path); }
+		// Every asset under the folder, built from its path.
+		public static void RegisterFolder(string folder, Func<string, Object> build) { _folders[folder + "/"] = build; }
+		static readonly Dictionary<string, Func<string, Object>> _folders = new Dictionary<string, Func<string, Object>>();
 		public static void RegisterPrefab(string path, Action<GameObject> build)
 		{
 			Register(path, () =>
@@ -54,7 +57,8 @@ namespace UnityEngine
 			if (!_cache.TryGetValue(path, out found) || found == null)
 			{
 				Func<Object> build;
-				found = _registered.TryGetValue(path, out build) ? build() : LoadFile(path, type);
+				var folder = _folders.Keys.FirstOrDefault(f => path.StartsWith(f));
+				found = _registered.TryGetValue(path, out build) ? build() : folder != null ? _folders[folder](path) : LoadFile(path, type);
 				if (found != null)
 					_cache[path] = found;
 			}

@@ -46,15 +46,16 @@ namespace Evrerel.Lib
 			return ys[xs.Length - 1];
 		}
 
-		// Longitude and latitude in degrees to a point on the unit sphere: y is up, longitude 0
-		// looks along +z and grows toward -x.
+		// Longitude and latitude in degrees to a point on a planet's unit sphere, as
+		// Planet.RotateToPOI turns it: y is up, longitude 0 looks along +x and grows toward +z.
 		public static Vector3 LonLatDegToDecart(float lon, float lat)
 		{
 			float lo = lon * Mathf.Deg2Rad, la = lat * Mathf.Deg2Rad;
-			return new Vector3(-Mathf.Sin(lo) * Mathf.Cos(la), Mathf.Sin(la), Mathf.Cos(lo) * Mathf.Cos(la));
+			return new Vector3(Mathf.Cos(lo) * Mathf.Cos(la), Mathf.Sin(la), Mathf.Sin(lo) * Mathf.Cos(la));
 		}
 
-		// The inverse of LonLatDegToDecart, in radians, for any non-zero vector.
+		// Longitude and latitude, in radians, of a camera position as CameraManager's alpha and
+		// theta give it: longitude 0 looks along +z and grows toward -x.
 		public static void DecartToLonLatRad(Vector3D v, out double lon, out double lat)
 		{
 			double len = Vector3D.Magnitude(v);
