@@ -14,14 +14,21 @@ namespace UnityEngine
 		static readonly List<Behaviour> _pendingStart = new List<Behaviour>();
 		static readonly List<(Object obj, float time)> _destroyQueue = new List<(Object, float)>();
 		static readonly Dictionary<string, Action> _levels = new Dictionary<string, Action>();
+		static readonly HashSet<string> _bundleLevels = new HashSet<string>();
 		static string _levelToLoad;
 
 		// While set, new GameObjects are assets (prefabs): outside the scene, never awake.
 		public static bool BuildingAsset { get; set; }
 		public static bool QuitRequested { get; internal set; }
 
-		// A level that Application.LoadLevel can load: the builder creates its objects.
-		public static void RegisterLevel(string name, Action build) { _levels[name] = build; }
+		// A level that Application.LoadLevel can load: the builder creates its objects. A level that ships in
+		// an asset bundle loads only while a loaded bundle holds it.
+		public static void RegisterLevel(string name, Action build, bool inBundle = false)
+		{
+			_levels[name] = build;
+			if (inBundle)
+				_bundleLevels.Add(name);
+		}
 
 		internal static void Register(GameObject go) { _objects.Add(go); }
 		internal static void Unregister(GameObject go) { _objects.Remove(go); }
@@ -189,7 +196,7 @@ namespace UnityEngine
 			var name = _levelToLoad;
 			_levelToLoad = null;
 			Action build;
-			if (!_levels.TryGetValue(name, out build))
+			if (!_levels.TryGetValue(name, out build) || _bundleLevels.Contains(name) && !AssetBundle.HoldsScene(name))
 			{
 				Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 				return;
@@ -213,6 +220,7 @@ namespace UnityEngine
 			_pendingStart.Clear();
 			_destroyQueue.Clear();
 			_levelToLoad = null;
+			AssetBundle.UnloadAll();
 			QuitRequested = false;
 			Time.Reset();
 			Input.Reset();

@@ -1,7 +1,9 @@
 // Stand-in for the engine (Unity): WWW (files and HTTP, fetched in the background), asset bundles, and the
 // Android Java bridge, which does nothing on this player.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -57,7 +59,8 @@ namespace UnityEngine
 			}
 		}
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-		public AssetBundle assetBundle { get { return error == null ? new AssetBundle { name = url } : null; } }
+		AssetBundle _bundle;
+		public AssetBundle assetBundle { get { return error == null ? _bundle ?? (_bundle = AssetBundle.FromBytes(url, bytes)) : null; } }
 		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 	}
@@ -67,13 +70,26 @@ namespace UnityEngine
 		public Object asset { get; internal set; }
 	}
 
-	// A bundle serves the assets of the same names that the player's resources hold.
+	// A bundle serves the assets of the same names that the player's resources hold. A bundle file lists
+	// the scenes it holds, one name a line: while it is loaded, Application.LoadLevel can load them.
 	public partial class AssetBundle : Object
 	{
+		static readonly List<AssetBundle> _loaded = new List<AssetBundle>();
+		string[] _scenes = new string[0];
+
+		internal static AssetBundle FromBytes(string url, byte[] bytes)
+		{
+			var bundle = new AssetBundle { name = url };
+			bundle._scenes = Encoding.UTF8.GetString(bytes).Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+			_loaded.Add(bundle);
+			return bundle;
+		}
+		internal static bool HoldsScene(string scene) { return _loaded.Any(b => b._scenes.Contains(scene)); }
+		internal static void UnloadAll() { _loaded.Clear(); }
 		public Object mainAsset { get { return null; } }
 		public Object Load(string name, Type type) { return Resources.Load(name, type); }
 		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type) }; }
-		public void Unload(bool unloadAllLoadedObjects) { }
+		public void Unload(bool unloadAllLoadedObjects) { _loaded.Remove(this); }
 	}
 
 	public partial class AndroidJavaObject : IDisposable

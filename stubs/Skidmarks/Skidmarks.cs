@@ -1,3 +1,5 @@
+// Stand-in for the skid-mark mesh script of the engine maker's car sample project (outside code): a
+// procedural decal mesh of quads joined mark to mark, written from its caller SLW_StaticSkidmarks.
 using UnityEngine;
 
 /// <summary>

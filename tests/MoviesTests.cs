@@ -1,0 +1,261 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Threading;
+using Evrerel.Interface;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	// Movies and 3D scenes, opened from the running main scene through the store gate.
+	public class MoviesTests
+	{
+		const int Movies = 3, Satellites = 1;
+
+		static void StepUntil(Func<bool> done, int frames = 2000)
+		{
+			for (int i = 0; i < frames && !done(); i++)
+			{
+				Engine.Step();
+				Thread.Sleep(1);
+			}
+			Assert.True(done());
+		}
+
+		// The item is bought through the billing stand-in; its content comes from a server folder.
+		static void Buy(string id, string file, byte[] content)
+		{
+			var server = Path.Combine(Path.GetTempPath(), "moviestests-" + Guid.NewGuid().ToString("N"));
+			var dir = Path.Combine(server, "Storage", id, Evrerel.Device.PlatformName, "1");
+			Directory.CreateDirectory(dir);
+			File.WriteAllBytes(Path.Combine(dir, file), content);
+			TuneStore.ServerURL = new Uri(server).AbsoluteUri;
+			GooglePlayBilling.GrantPurchase("slw." + id.ToLower());
+			StepUntil(() => StoreProvider.Instance.ItemInstalled(id));
+		}
+
+		// A zip of exactly the catalogue's size.
+		static byte[] Zip(int size)
+		{
+			Func<int, byte[]> make = n =>
+			{
+				var stream = new MemoryStream();
+				using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+				using (var entry = zip.CreateEntry("voice.bin", CompressionLevel.NoCompression).Open())
+					entry.Write(new byte[n], 0, n);
+				return stream.ToArray();
+			};
+			return make(size - make(0).Length);
+		}
+
+		static void Tap(Control c)
+		{
+			MainSceneTests.Tap(c.ScreenPixelRect.center);
+		}
+
+		static void Touches(params Touch[] touches)
+		{
+			Input.SetTouches(touches);
+			Engine.Step();
+		}
+
+		static Touch T(int finger, Vector2 p, Vector2 delta, TouchPhase phase)
+		{
+			return new Touch { fingerId = finger, position = p, deltaPosition = delta, deltaTime = 1 / 60f, phase = phase };
+		}
+
+		static float Alpha(int text)
+		{
+			return GameObject.Find("text" + text).GetComponent<SpriteText>().alpha;
+		}
+
+		static T Find<T>(string name) where T : Component
+		{
+			return GameObject.Find(name).GetComponent<T>();
+		}
+
+		[Fact]
+		public void ABoughtMoviePlaysWithSubtitlesPausesSeeksAndClosesBackToTheSolarSystem()
+		{
+			MainSceneTests.Run();
+			Buy("Movie01", "Movie01.zip", Zip(1048576));
+			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie01");
+			StepUntil(() => FormMovie.Instance != null && FormMovie.Instance.isPlaying);
+			var movie = FormMovie.Instance;
+			var slider = Find<Slider>("MovieSlider");
+
+			// text0 is the title (0.5-4 s), text1 and text2 the subtitles (5-9.5 s, 12-16 s).
+			StepUntil(() => movie.time > 7);
+			Assert.Equal(new[] { 0f, 1f, 0f }, new[] { Alpha(0), Alpha(1), Alpha(2) });
+			Assert.Equal("The Sun holds 99.8% of the mass of the solar system.", Find<SpriteText>("text1").Text);
+			StepUntil(() => movie.time > 10);
+			Assert.Equal(0f, Alpha(1));
+			Assert.Equal(movie.Progress, slider.Progress, 2);
+
+			Tap(Find<CheckBox>("PlaybackCheckBox"));
+			double paused = movie.time;
+			MainSceneTests.Steps(30);
+			Assert.False(movie.isPlaying);
+			Assert.Equal(paused, movie.time, 3);
+
+			// A tap at three quarters of the slider seeks there and poses the scene.
+			var bar = slider.ScreenPixelRect;
+			MainSceneTests.Tap(new Vector2(bar.x + bar.width * 0.75f, bar.center.y));
+			Assert.Equal(0.75f, movie.Progress, 2);
+			Assert.Equal(-20f, GameObject.Find("MainCamera").transform.localPosition.z, 0);
+
+			// Near the end the movie rewinds to the start and stops.
+			movie.Progress = 0.9995f;
+			Tap(Find<CheckBox>("PlaybackCheckBox"));
+			MainSceneTests.Steps(2);
+			Assert.False(movie.isPlaying);
+			Assert.Equal(0f, movie.Progress);
+
+			Tap(Find<Button>("CloseButton"));
+			StepUntil(() => SolarSystem.Instance != null, 200);
+			Assert.Null(FormMovie.Instance);
+			Assert.Equal(1f, Audio.Volume);
+		}
+
+		[Fact]
+		public void LockedMovieAndLockedSceneOpenTheStoreInstead()
+		{
+			foreach (var item in new[] { Tuple.Create(Movies, "Movie02"), Tuple.Create(Satellites, "Scene02") })
+			{
+				MainSceneTests.Run();
+				SolarWalkUI.Instance.OnSearchViewItemSelected(item.Item1, item.Item2);
+				MainSceneTests.Steps(150);
+				Assert.True(UnityEngine.Object.FindObjectOfType<StoreView>().IsOpen());
+				Assert.NotNull(SolarSystem.Instance);
+				Assert.Null(FormMovie.Instance);
+				Assert.Null(SLW_SceneMain.Instance);
+			}
+		}
+
+		[Fact]
+		public void ABoughtSceneLoadsFromItsBundleAndTouchesOrbitZoomAndSwirlItsCamera()
+		{
+			MainSceneTests.Run();
+			Buy("Scene01", "Scene01.unity3d", Encoding.UTF8.GetBytes("Scene01\n"));
+			SolarWalkUI.Instance.OnSearchViewItemSelected(Satellites, "Scene01");
+			StepUntil(() => SLW_SceneMain.Instance != null, 300);
+			MainSceneTests.Steps(60);
+			Assert.Equal("Mars rover", UnityEngine.Object.FindObjectOfType<DynamicLabel>().Caption);
+			Assert.True(RenderSettings.fog);
+			var camera = GameObject.Find("Main Camera").transform;
+			var start = camera.position;
+			Assert.Equal(6f, start.magnitude, 2);
+
+			// One finger dragged across orbits the camera at the same distance.
+			var c = new Vector2(512, 384);
+			Touches(T(0, c, Vector2.zero, TouchPhase.Began));
+			for (int i = 1; i <= 10; i++)
+				Touches(T(0, c + new Vector2(10 * i, 0), new Vector2(10, 0), TouchPhase.Moved));
+			Touches(T(0, c + new Vector2(100, 0), Vector2.zero, TouchPhase.Ended));
+			Touches();
+			MainSceneTests.Steps(60);
+			Assert.True(Vector3.Angle(start, camera.position) > 10);
+			Assert.Equal(6f, camera.position.magnitude, 1);
+
+			// Two fingers spread apart zoom in.
+			var left = c - new Vector2(100, 0);
+			var right = c + new Vector2(100, 0);
+			Touches(T(0, left, Vector2.zero, TouchPhase.Began), T(1, right, Vector2.zero, TouchPhase.Began));
+			for (int i = 1; i <= 10; i++)
+				Touches(T(0, left - new Vector2(10 * i, 0), new Vector2(-10, 0), TouchPhase.Moved), T(1, right + new Vector2(10 * i, 0), new Vector2(10, 0), TouchPhase.Moved));
+			Touches();
+			MainSceneTests.Steps(60);
+			Assert.True(camera.position.magnitude < 5);
+
+			// Two fingers turning about each other roll the camera about its view.
+			var up = camera.up;
+			var forward = camera.forward;
+			Touches(T(0, left, Vector2.zero, TouchPhase.Began), T(1, right, Vector2.zero, TouchPhase.Began));
+			for (int i = 1; i <= 10; i++)
+			{
+				var r = Quaternion.AngleAxis(3 * i, Vector3.forward) * new Vector3(100, 0, 0);
+				var d = Quaternion.AngleAxis(3 * i, Vector3.forward) * new Vector3(0, 5.2f, 0);
+				Touches(T(0, c - (Vector2)r, -(Vector2)d, TouchPhase.Moved), T(1, c + (Vector2)r, d, TouchPhase.Moved));
+			}
+			Touches();
+			MainSceneTests.Steps(60);
+			Assert.True(Vector3.Angle(up, camera.up) > 10);
+			Assert.True(Vector3.Angle(forward, camera.forward) < 1);
+
+			// The target button brings the camera back to its start.
+			SceneInterface.Instance.OnTargetClick();
+			MainSceneTests.Steps(200);
+			Assert.True(Vector3.Distance(start, camera.position) < 0.05f);
+
+			Tap(Find<Button>("CloseButton"));
+			StepUntil(() => SolarSystem.Instance != null, 200);
+			Assert.Null(SLW_SceneMain.Instance);
+			Assert.False(RenderSettings.fog);
+		}
+
+		// Blocks of an SRT file: hours are dropped, lines of a block are joined, and a bad number line
+		// ends the file with the blocks before it kept.
+		[Fact]
+		public void SubtitleFileParsingDropsHoursAndStopsAtABadNumber()
+		{
+			Engine.Reset();
+			Resources.Register("MovieTexts/edge", () => new TextAsset { text = "1\r\n01:00:02,500 --> 01:00:04,000\r\nOne\r\ntwo\r\n\r\nx\r\n00:00:05,000 --> 00:00:06,000\r\nLost\r\n" });
+			var movie = new GameObject("FormMovie");
+			movie.SetActive(false);
+			var form = movie.AddComponent<FormMovie>();
+			form.AnimationObject = new GameObject("AnimationObject", typeof(Animation));
+			var clip = new AnimationClip { name = "Take 001" };
+			form.AnimationObject.animation.AddClip(clip, clip.name);
+			var prefab = new GameObject("MovieSubtitle", typeof(SpriteText));
+
+			form.LoadTexts(prefab, "edge");
+
+			Assert.Equal(1, form.AnimationObject.transform.childCount);
+			Assert.Equal("One two", Find<SpriteText>("text0").Text);
+			Assert.Equal(4f, clip.length);
+			form.AnimationObject.animation.Play();
+			foreach (var t in new[] { 2.5f, 3f, 4f })
+			{
+				form.AnimationObject.animation[clip.name].time = t;
+				form.AnimationObject.animation.Sample();
+				Assert.Equal(t == 3f ? 1f : 0f, Alpha(0));
+			}
+		}
+
+		// Without a choice of their own, only English users hear the English voice-over.
+		[Fact]
+		public void VoiceOverIsOnByDefaultOnlyForEnglish()
+		{
+			bool Voice(SystemLanguage language, int? choice)
+			{
+				Engine.Reset();
+				PlayerPrefs.DeleteAll();
+				if (choice.HasValue)
+					PlayerPrefs.SetInt("voiceOver", choice.Value);
+				Application.systemLanguage = language;
+				Start.MainScene.Register();
+				Application.LoadLevel("Movie03");
+				MainSceneTests.Steps(3);
+				bool on = FormMovie.Instance.VoiceOverActive;
+				// The back key leaves the movie.
+				Input.SetKey(KeyCode.Escape, true);
+				Engine.Step();
+				Input.SetKey(KeyCode.Escape, false);
+				return on;
+			}
+			try
+			{
+				Assert.True(Voice(SystemLanguage.English, null));
+				Assert.False(Voice(SystemLanguage.German, null));
+				Assert.True(Voice(SystemLanguage.German, 1));
+				Assert.False(Voice(SystemLanguage.English, 0));
+			}
+			finally
+			{
+				Application.systemLanguage = SystemLanguage.English;
+			}
+		}
+	}
+}
