@@ -17,6 +17,7 @@ public class SLW_StaticSkidmarks : MonoBehaviour
 	void Start()
 	{
 		skidmarks = gameObject.AddComponent<Skidmarks>();
+		skidmarks.maxMarks = maxMarks;
 	}
 
 	void FixedUpdate()

@@ -26,7 +26,8 @@ public class Skidmarks : MonoBehaviour
 	bool updated;
 	Mesh mesh;
 
-	void Awake()
+	// The buffer is sized in Start, after the owner has set maxMarks.
+	void Start()
 	{
 		marks = new Mark[maxMarks];
 		var filter = GetComponent<MeshFilter>();

@@ -89,6 +89,9 @@ namespace UnityEngine
 		{
 			Time.Advance();
 			RunStarts();
+			// One physics step a frame.
+			foreach (var m in Live())
+				m.Message("FixedUpdate");
 			foreach (var m in Live())
 				m.Message("Update");
 			foreach (var m in Live())
