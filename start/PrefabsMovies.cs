@@ -34,7 +34,12 @@ namespace Start
 				text.BorderMin.y = 70f;
 			});
 			for (int i = 1; i <= Levels.MovieCount; i++)
+			{
 				Resources.Register("Sounds/Movies/Movie0" + i, () => new AudioClip { length = Levels.MovieLength });
+				Resources.Register("Textures/Interface/Movies/Movie0" + i, () => new Texture2D(64, 64));
+			}
+			for (int i = 0; i < Levels.SceneCount; i++)
+				Resources.Register("Textures/Interface/Scenes/Scene0" + i, () => new Texture2D(64, 64));
 		}
 
 		// A control of the size, anchored with a 10-unit border.
