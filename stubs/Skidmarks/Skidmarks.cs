@@ -1,3 +1,5 @@
+// Stand-in for the skid-mark mesh script of the engine maker's car sample project (outside code): a
+// procedural decal mesh of quads joined mark to mark, written from its caller SLW_StaticSkidmarks.
 using UnityEngine;
 
 /// <summary>
@@ -24,7 +26,8 @@ public class Skidmarks : MonoBehaviour
 	bool updated;
 	Mesh mesh;
 
-	void Awake()
+	// The buffer is sized in Start, after the owner has set maxMarks.
+	void Start()
 	{
 		marks = new Mark[maxMarks];
 		var filter = GetComponent<MeshFilter>();
