@@ -183,8 +183,8 @@ public class SolarAnimator : MonoBehaviour {
         }
         
         
-        // Fades UnityInfo out over the full 4 s, starting at time 0 rather than timeStart.
-        clip.SetCurve("UnityInfo", typeof(Material), "_Color.a", AnimationCurve.EaseInOut(0, 1, timeEnd, 0));
+        // Fades StereoInfo out over the full 4 s, starting at time 0 rather than timeStart.
+        clip.SetCurve("StereoInfo", typeof(Material), "_Color.a", AnimationCurve.EaseInOut(0, 1, timeEnd, 0));
         // Mode flips at 2 s, so the double-aspect switch happens as resizing begins.
         AddEvent(clip, timeEnd/2, "ViewModeMiddle", "orrery_on_middle");//we need to change double aspect in the middle 
         

@@ -72,16 +72,15 @@ namespace Tests
 		}
 
 		[Fact]
-		public void OrbitTrailSampledAsThePlanetTrajectoryDoesClosesAfterOnePeriod()
+		public void ThePlanetTrajectoryTrailClosesAfterOnePeriod()
 		{
-			IBodyMath mars = PrimaryPlanets.mars;
-			double period = mars.GetOrbitPeriod();
-			var spline = new Spline { CalcVal = jd => (Vector3)mars.GetPosition(jd), Step = period / 16 };
+			var trajectory = new PlanetTrajectory("mars", PrimaryPlanets.mars, true);
+			double period = trajectory.OrbitPeriod;
 			double start = Math.Floor(2461041.5 / (period / 256)) * (period / 256);
-			Vector3 first = spline.GetValue(start);
+			Vector3 first = trajectory.GetSplinedPosition(start);
 			for (int k = 1; k < 256; k++)
-				Assert.True((spline.GetValue(start + k * period / 256) - first).magnitude > 100);
-			Near(first, spline.GetValue(start + period), 0.5f);
+				Assert.True((trajectory.GetSplinedPosition(start + k * period / 256) - first).magnitude > 100);
+			Near(first, trajectory.GetSplinedPosition(start + period), 0.5f);
 		}
 
 		[Fact]
