@@ -74,6 +74,8 @@ namespace Start
 				Button<Evrerel.Interface.Button>(go, "DisplayModeButton", 1);
 				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox", 2);
 				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
+				Button<Evrerel.Interface.Button>(go, "HelpButton", 4);
+				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>();
 			});
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOk", go => Alert(go, false));
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOkCancel", go => Alert(go, true));

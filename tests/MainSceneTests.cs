@@ -1,3 +1,4 @@
+using System.Linq;
 using Evrerel.Interface;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -242,6 +243,22 @@ namespace Tests
 			Assert.Equal(system.mars.Children[0], system.SelectedPlanet);
 			SolarSystem.SetSinglePlanetMode("nothing");
 			Assert.Null(SolarSystem.TheOnlyPlanet);
+		}
+	
+
+		[Fact]
+		public void TheMenusHelpShowsTheAboutPageAndHandsItsLinksOn()
+		{
+			Run();
+			Tap(Centre("SolarWalkUI/MenuButton"));
+			Steps(30);
+			Tap(Centre("SolarWalkUI/MenuView/HelpButton"));
+			var webView = GameObject.Find("SolarWalkUI/MenuView/HelpView").GetComponent<WebView>();
+			var page = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(webView.LocalHtmlPath(), "*.html").OrderBy(System.IO.File.GetLastWriteTimeUtc).Last());
+			Assert.Contains("<h1>About</h1>", page);
+			Assert.Contains("About/starabout_iphone.css", page);
+			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
+			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
 		}
 	}
 }

@@ -4,8 +4,8 @@ namespace Evrerel.SolarWalk
 {
 	/// <summary>
 	/// The main menu: its "ViewModeButton" switches orrery and proportional view, "DisplayModeButton"
-	/// steps through the display modes, and the "SoundCheckBox" and "MusicCheckBox" switch sound
-	/// and music.
+	/// steps through the display modes, the "SoundCheckBox" and "MusicCheckBox" switch sound and
+	/// music, and "HelpButton" shows the about page in the "HelpView" web view.
 	/// </summary>
 	public class MenuView : Panel
 	{
@@ -20,6 +20,16 @@ namespace Evrerel.SolarWalk
 			var music = GetChild<CheckBox>("MusicCheckBox");
 			music.SetOn(States.isMusic);
 			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
+			GetChild<Button>("HelpButton").OnButtonClick = delegate { ShowHelp(); };
+		}
+
+		void ShowHelp()
+		{
+			var webView = GetChild<WebView>("HelpView");
+			var html = new HtmlProvider();
+			webView.OnUrlLoading = html.OnUrlLoading;
+			webView.LoadHtmlStringWithLocalHtmlResources(html.LoadHtmlFromTemplate(webView, "about"));
+			webView.SetVisibility(true);
 		}
 	}
 
