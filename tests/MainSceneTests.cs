@@ -82,6 +82,7 @@ namespace Tests
 			Assert.Equal(55, system.AllPlanets.Count);
 			Assert.True(States.isOrreryMode);
 			Assert.Null(GameObject.Find("iTween Camera Fade"));
+			Assert.True(Vector3.Distance(system.SolarCameraManager.MainCamera.transform.position, system.earth.SurfaceTransform.position) < 60);
 		}
 
 		[Fact]
@@ -259,6 +260,19 @@ namespace Tests
 			Assert.Contains("About/starabout_iphone.css", page);
 			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
 			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
+		}
+	
+
+		[Fact]
+		public void TheBodiesStandWhereTheirOrbitsPutThemForTheDate()
+		{
+			var system = RunProportional();
+			TimeMachineManager.Now = false;
+			TimeMachineManager.JD = 2461043.5;
+			Steps(2);
+			var earth = system.earth.SurfaceTransform.position;
+			Assert.Equal((float)Evrerel.Space.PrimaryPlanets.earth.GetPosition(2461043.5).magnitude, (system.sun.SurfaceTransform.position - earth).magnitude, 0);
+			Assert.Equal((float)Evrerel.Space.PrimaryPlanets.moon.GetPosition(2461043.5).magnitude, (system.moon.SurfaceTransform.position - earth).magnitude, 0);
 		}
 	}
 }
