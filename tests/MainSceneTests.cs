@@ -91,6 +91,10 @@ namespace Tests
 			var system = Run();
 			var camera = system.SolarCameraManager.MainCamera.transform;
 			float before = Vector3.Distance(camera.position, system.moon.SurfaceTransform.position);
+			Tap(new Vector2(900, 120));
+			Steps(60);
+			Assert.Equal("earth", system.SelectedPlanet.name);
+			Assert.Null(GameObject.Find("SolarWalkUI/MenuButton"));
 			Tap(OnScreen(system, system.moon));
 			Steps(150);
 			Assert.Equal("moon", system.SelectedPlanet.name);
