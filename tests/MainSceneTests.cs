@@ -145,6 +145,21 @@ namespace Tests
 			Assert.True(States.isNow);
 			Assert.Equal(now, TimeMachineManager.JD, 2);
 		}
+
+		[Fact]
+		public void ASatelliteKeepsTheDateWithinItsElementSets()
+		{
+			var system = Run();
+			var satellite = system.AllPlanets.Find(p => p.name == "sat25544");
+			system.SetSelectedPlanet(satellite, false, false);
+			Steps(10);
+			TimeMachineManager.JD = satellite.MaxValidDate + 400;
+			Steps(2);
+			Assert.Equal(satellite.MaxValidDate, TimeMachineManager.JD, 3);
+			TimeMachineManager.JD = satellite.MinValidDate - 400;
+			Steps(2);
+			Assert.Equal(satellite.MinValidDate, TimeMachineManager.JD, 3);
+		}
 	
 
 		static SolarSystem RunProportional()
