@@ -90,10 +90,10 @@ public class CameraRenderTexture : MonoBehaviour
         }
         else
         {
-            sprite.uv_width = 1.0f;
+            sprite.uv_width = 0.5f;
             sprite.uv_left = 0;
-            sprite.uv_top = (1.0f - imageAspect / cameraAspect) / 4;
-            sprite.uv_height = 0.5f - 2 * sprite.uv_top;
+            sprite.uv_top = (1.0f - imageAspect / cameraAspect) / 2;
+            sprite.uv_height = 1.0f - 2 * sprite.uv_top;
         }
 
         sprite.width = camera.pixelWidth;

@@ -3308,8 +3308,7 @@ public class SolarSystem : Evrerel.Interface.Control
 	
 	/// <summary>
 	/// Writes to the first free bookmarkNNN.txt under the documents path; the number is three
-	/// digits, 1 and up. The title line comes first, so files written here start one line before
-	/// the fields LoadCurrentState reads.
+	/// digits, 1 and up. The file holds the state as LoadCurrentState reads it.
 	/// </summary>
 	private void SaveBookmark()
 	{
@@ -3331,7 +3330,6 @@ public class SolarSystem : Evrerel.Interface.Control
 		using (System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write))
 		{
 			System.IO.StreamWriter wr = new System.IO.StreamWriter(fs);
-			wr.WriteLine(title);
 			SaveCurrentState(wr);
 			wr.Flush();
 			wr.Close();

@@ -95,6 +95,7 @@ namespace Start
 			RegisterMain();
 			RegisterStore();
 			RegisterInfo();
+			RegisterSearch();
 		}
 	}
 }

@@ -157,10 +157,12 @@ namespace UnityEngine
 			var state = this[animation];
 			if (state == null)
 				return false;
+			// The states it stops are rewound; the played one goes on from its own time.
 			foreach (var s in _states.Where(s => s != state && (mode == PlayMode.StopAll || s.layer == state.layer)))
+			{
 				s.enabled = false;
-			if (!state.enabled)
-				state.time = 0f;
+				s.time = 0f;
+			}
 			state.enabled = true;
 			return true;
 		}

@@ -39,6 +39,13 @@ namespace Evrerel.SolarWalk
 				SolarWalkUI.Instance.OnSearchViewItemSelected(entry.category, entry.id);
 		}
 
+		// Each opening starts a new search.
+		public override void WillOpen()
+		{
+			base.WillOpen();
+			Text = "";
+		}
+
 		void Update()
 		{
 			if (!IsOpen())

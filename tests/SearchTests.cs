@@ -1,0 +1,116 @@
+using System.Linq;
+using Evrerel.Interface;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	// Search, bookmarks, the planet interior and the external screen, in the main scene.
+	public class SearchTests
+	{
+		static PanelManager Panels
+		{
+			get { return GameObject.Find("/PanelManager").GetComponent<PanelManager>(); }
+		}
+
+		// Opens the search panel with its HUD button (hidden while the camera flies) and types text
+		// into it.
+		static SearchView Search(string text)
+		{
+			var button = GameObject.Find("SearchButton");
+			for (int i = 0; i < 600 && (button == null || button.GetComponent<Button>().alpha < 1f); i++, button = GameObject.Find("SearchButton"))
+				Engine.Step();
+			MainSceneTests.Tap(button.GetComponent<Button>().ScreenPixelRect.center);
+			MainSceneTests.Steps(30);
+			Input.inputString = text;
+			Engine.Step();
+			return Panels.GetPanel(PanelType.Search).GetComponent<SearchView>();
+		}
+
+		static void Pick(SearchView view, string id)
+		{
+			view.Select(view.Results.FindIndex(e => e.id == id));
+			MainSceneTests.Steps(30);
+		}
+
+		[Fact]
+		public void TypingListsMatchesByCategoryAndPickingSelectsOrOpensTheStore()
+		{
+			var system = MainSceneTests.Run();
+			var view = Search("sat");
+			Assert.Equal(new[] { "saturn", "sat10967" }, view.Results.Take(2).Select(e => e.id));
+			Assert.Equal(new[] { 0, 1, 4 }, view.Results.Select(e => e.category).Distinct());
+			Pick(view, "saturn");
+			Assert.Equal("saturn", system.SelectedPlanet.name);
+			foreach (var id in new[] { "phobos", "halley", "ceres", "star3" })
+			{
+				Pick(Search(id.Substring(0, 3)), id);
+				Assert.Equal(id, system.SelectedPlanet.name);
+			}
+			Pick(Search("sat2"), "sat25544");
+			Assert.Equal("star3", system.SelectedPlanet.name);
+			Assert.True(Panels.GetPanel(PanelType.Store).IsOpen());
+		}
+
+		[Fact]
+		public void PickingABookmarkRestoresItsSelectionCameraAndDate()
+		{
+			var system = MainSceneTests.Run();
+			var view = Search("apollo");
+			Assert.Equal("The Moon as Apollo 11 sets off", view.Results.Single().name);
+			Pick(view, "bookmark002");
+			Assert.Equal("moon", system.SelectedPlanet.name);
+			Assert.False(States.isOrreryMode);
+			Assert.Equal(2440423.5, TimeMachineManager.JD, 2);
+			Assert.Equal(0.9555f, system.SolarCameraManager.Distance, 3);
+		}
+
+		[Fact]
+		public void ShowInteriorShowsTheLayersOfTheSelectedPlanetAndHidesThemAgain()
+		{
+			var system = MainSceneTests.Run();
+			var earth = system.SelectedPlanet;
+			system.ShowInterior(true);
+			MainSceneTests.Steps(240);
+			var core = GameObject.Find("Earth_Core");
+			Assert.NotNull(core);
+			Assert.Same(earth.TiltTransform, core.transform.parent.parent);
+			Assert.Equal(Vector3.zero, GameObject.Find("Earth_Outer_Sector").transform.localScale);
+			Assert.False(earth.SurfaceTransform.gameObject.activeInHierarchy);
+			system.ShowInterior(false);
+			MainSceneTests.Steps(120);
+			Assert.Null(GameObject.Find("Earth_Core"));
+			Assert.True(earth.SurfaceTransform.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void ASecondDisplayTakesTheCamerasOutputAndGivesItBack()
+		{
+			var system = MainSceneTests.Run();
+			var main = system.SolarCameraManager.MainCamera.camera;
+			States.IsMirroring = false;
+			try
+			{
+				Display.Connect(1920, 1080);
+				Engine.Step();
+				var texture = ExternalScreenManager.externalTexture;
+				Assert.Equal(1920, texture.width);
+				Assert.Same(texture, main.targetTexture);
+				var external = GameObject.Find("ExternalCamera").GetComponent<Camera>();
+				Assert.Equal(1 << 27, external.cullingMask);
+				Assert.Same(texture, Object.FindObjectsOfType<Sprite2D>().Single(s => s.gameObject.layer == 27).material.mainTexture);
+				Display.Disconnect();
+				Engine.Step();
+				Assert.Null(main.targetTexture);
+				Assert.Null(GameObject.Find("ExternalCamera"));
+				Assert.Empty(Object.FindObjectsOfType<Sprite2D>());
+			}
+			finally
+			{
+				Display.Disconnect();
+				States.IsMirroring = true;
+			}
+		}
+	}
+}
