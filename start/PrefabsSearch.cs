@@ -1,4 +1,4 @@
-// The planet interiors' prefabs, built as PlanetInterior looks them up.
+// The search panel and the planet interiors' prefabs, built as SearchView and PlanetInterior look them up.
 using UnityEngine;
 
 namespace Start
@@ -11,6 +11,11 @@ namespace Start
 		{
 			foreach (var name in Interiors)
 				Resources.RegisterPrefab("PlanetSection/" + name + "/dissection", go => Dissection(go, char.ToUpper(name[0]) + name.Substring(1)));
+			Resources.RegisterPrefab("Prefabs/Interface/SearchView", go =>
+			{
+				go.AddComponent<Evrerel.SolarWalk.SearchView>().Anchor = new[] { Evrerel.Interface.Control.anchor.MIN_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
+				MainScene.Child(go, "List").AddComponent<Evrerel.SolarWalk.SearchList>().Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
+			});
 		}
 
 		// The cut-away model: the shell "<Name>" (its "Outer" material takes the planet's), the

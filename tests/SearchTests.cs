@@ -24,13 +24,15 @@ namespace Tests
 			MainSceneTests.Tap(button.GetComponent<Button>().ScreenPixelRect.center);
 			MainSceneTests.Steps(30);
 			Input.inputString = text;
-			Engine.Step();
+			MainSceneTests.Steps(3);
 			return Panels.GetPanel(PanelType.Search).GetComponent<SearchView>();
 		}
 
+		// Taps the row of the entry.
 		static void Pick(SearchView view, string id)
 		{
-			view.Select(view.Results.FindIndex(e => e.id == id));
+			var row = view.GetComponentInChildren<SearchList>().GetItem(0, view.Results.FindIndex(e => e.id == id));
+			MainSceneTests.Tap(row.ScreenPixelRect.center);
 			MainSceneTests.Steps(30);
 		}
 
@@ -79,7 +81,10 @@ namespace Tests
 			Assert.Equal(Vector3.zero, GameObject.Find("Earth_Outer_Sector").transform.localScale);
 			Assert.False(earth.SurfaceTransform.gameObject.activeInHierarchy);
 			system.ShowInterior(false);
-			MainSceneTests.Steps(120);
+			MainSceneTests.Steps(20);
+			float closing = GameObject.Find("Earth_Outer_Sector").transform.localScale.x;
+			Assert.InRange(closing, 0.05f, 0.95f);
+			MainSceneTests.Steps(100);
 			Assert.Null(GameObject.Find("Earth_Core"));
 			Assert.True(earth.SurfaceTransform.gameObject.activeInHierarchy);
 		}
@@ -108,6 +113,29 @@ namespace Tests
 			}
 			finally
 			{
+				Display.Disconnect();
+				States.IsMirroring = true;
+			}
+		}
+
+		// Side by side stereo on a square external screen: the device shows the whole left eye,
+		// cropped top and bottom to its own 4:3.
+		[Fact]
+		public void StereoOnASecondDisplayShowsTheLeftEyeOnTheDevice()
+		{
+			MainSceneTests.Run();
+			States.IsMirroring = false;
+			try
+			{
+				Display.Connect(1080, 1080);
+				States.displayMode = States.DisplayMode.StereoTV;
+				MainSceneTests.Steps(2);
+				var device = Object.FindObjectsOfType<Sprite2D>().Single(s => s.gameObject.layer == 28);
+				Assert.Equal(new[] { 0f, 0.5f, 0.125f, 0.75f }, new[] { device.uv_left, device.uv_width, device.uv_top, device.uv_height });
+			}
+			finally
+			{
+				States.displayMode = States.DisplayMode.Plain;
 				Display.Disconnect();
 				States.IsMirroring = true;
 			}
