@@ -66,6 +66,10 @@ namespace Tests
 			Assert.False(States.isOrreryMode);
 			Assert.Equal(2440423.5, TimeMachineManager.JD, 2);
 			Assert.Equal(0.9555f, system.SolarCameraManager.Distance, 3);
+			// A name that is no body of the system is a star, loaded into a star slot.
+			Pick(Search("neighbouring"), "bookmark017");
+			Assert.Equal("star1", system.SelectedPlanet.name);
+			Assert.True(system.SelectedPlanet.IsStar);
 		}
 
 		[Fact]
