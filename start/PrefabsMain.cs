@@ -18,6 +18,8 @@ namespace Start
 				Resources.RegisterPrefab("_Planets/" + name, Comet);
 			foreach (var id in Satellites)
 				Resources.RegisterPrefab("_ArtificialSatellites/sat" + id + "Lo", go => Body(go, false).IsArtificialSatellite = true);
+			// The bodies' surface textures: blank placeholders.
+			Resources.RegisterFolder("PlantetTextures", path => new Texture2D(4, 4) { name = path });
 			Resources.RegisterPrefab("HUD/PlanetHUD", Hud);
 			Resources.RegisterPrefab("HUD/ASatHUD", Hud);
 			Resources.RegisterPrefab("RealAtmosphere", go =>
@@ -48,6 +50,8 @@ namespace Start
 				go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("GUI/Text Shader"));
 				go.AddComponent<TextMesh>();
 			});
+			Resources.RegisterPrefab("_FakeGlow/FakeGlow1", go => Drawn(go));
+			Resources.RegisterPrefab("_FakeGlow/FakeGlow2", go => Drawn(go));
 			Resources.RegisterPrefab("Prefabs/Licensing/GooglePlay", go => go.AddComponent<GooglePlay>());
 			Resources.RegisterPrefab("Prefabs/Flurry", go => go.AddComponent<SolarFlurry>());
 			foreach (var name in new[] { "SearchButton", "StoreButton", "MenuButton", "TargetButton", "InfoButton", "CloseButton", "BuyButton" })
@@ -70,6 +74,8 @@ namespace Start
 				Button<Evrerel.Interface.Button>(go, "DisplayModeButton", 1);
 				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox", 2);
 				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
+				Button<Evrerel.Interface.Button>(go, "HelpButton", 4);
+				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>();
 			});
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOk", go => Alert(go, false));
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOkCancel", go => Alert(go, true));
@@ -80,10 +86,14 @@ namespace Start
 		// A child drawn with its own material.
 		static GameObject Shell(GameObject parent, string name)
 		{
-			var child = MainScene.Child(parent, name);
-			child.AddComponent<MeshFilter>();
-			child.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
-			return child;
+			return Drawn(MainScene.Child(parent, name));
+		}
+
+		static GameObject Drawn(GameObject go)
+		{
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+			return go;
 		}
 
 		// A text button, the row-th from the top of its panel.

@@ -1,3 +1,4 @@
+using System.Linq;
 using Evrerel.Interface;
 using Evrerel.SolarWalk;
 using UnityEngine;
@@ -53,6 +54,7 @@ namespace Tests
 
 		internal static void Wheel(float dy, int frames)
 		{
+			Input.mousePosition = new Vector3(512, 384, 0);
 			for (int i = 0; i < frames; i++)
 			{
 				Input.SetAxis("Mouse ScrollWheel", dy);
@@ -79,6 +81,7 @@ namespace Tests
 			Assert.Equal("earth", system.SelectedPlanet.name);
 			Assert.Equal(55, system.AllPlanets.Count);
 			Assert.True(States.isOrreryMode);
+			Assert.Null(GameObject.Find("iTween Camera Fade"));
 		}
 
 		[Fact]
@@ -136,6 +139,126 @@ namespace Tests
 			Steps(2);
 			Assert.True(States.isNow);
 			Assert.Equal(now, TimeMachineManager.JD, 2);
+		}
+	
+
+		static SolarSystem RunProportional()
+		{
+			Engine.Reset();
+			PlayerPrefs.DeleteAll();
+			PlayerPrefs.SetInt("OrreryMode", 0);
+			return Run(200, false);
+		}
+
+		[Fact]
+		public void TheWheelZoomsAndTheDistanceSpringsBackToItsLimit()
+		{
+			var system = RunProportional();
+			var camera = system.SolarCameraManager.MainCamera.transform;
+			float start = camera.position.magnitude;
+			Wheel(0.3f, 20);
+			Steps(60);
+			Assert.True(camera.position.magnitude < start * 0.8f);
+			Wheel(3f, 60);
+			Steps(180);
+			Assert.InRange(camera.position.magnitude, system.SolarCameraManager.MinDistance * 0.99f, system.SolarCameraManager.MinDistance * 1.1f);
+		}
+
+		[Fact]
+		public void TheInfoButtonOpensTheInfoPanelAndClosingItReturns()
+		{
+			var system = RunProportional();
+			var camera = system.SolarCameraManager.MainCamera.transform;
+			float start = camera.position.magnitude;
+			Tap(Centre("SolarWalkUI/BottomDynamicButton/InfoButton"));
+			Steps(180);
+			Assert.Equal(SolarSystem.State.InfoScreen, SolarSystem.SLWState);
+			Assert.Same(system.earth, InfoProvider.Instance.InfoObject);
+			var info = GameObject.Find("SolarWalkUI/InfoView").GetComponent<InfoView>();
+			Assert.True(info.IsOpen());
+			Assert.True(camera.position.magnitude < start);
+			info.Close();
+			Steps(180);
+			Assert.Equal(SolarSystem.State.ProportionalMode, SolarSystem.SLWState);
+			Assert.Equal(start, camera.position.magnitude, 1);
+		}
+
+		[Fact]
+		public void TheViewIsSavedOnLeavingAndRestoredAtTheNextStart()
+		{
+			var system = Run();
+			system.SetSelectedPlanet(system.mars, false, false);
+			Steps(100);
+			Wheel(0.3f, 10);
+			Steps(60);
+			float distance = system.SolarCameraManager.Distance;
+			Engine.Reset();
+			Assert.StartsWith("mars", PlayerPrefs.GetString("CurrentState"));
+			system = Run(100, false);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
+			Engine.Reset();
+			PlayerPrefs.SetString("CurrentState", "mars\nnot a flag");
+			system = Run(100, false);
+			Assert.Equal("earth", system.SelectedPlanet.name);
+		}
+
+		[Fact]
+		public void DisplayModesSwitchTheCamerasAndStereoTvNeedsASecondScreen()
+		{
+			var system = Run();
+			States.displayMode = States.DisplayMode.Anaglyph;
+			Steps(5);
+			Assert.NotNull(GameObject.Find("MainCameraLeft"));
+			Assert.NotNull(GameObject.Find("MainCameraRight"));
+			States.displayMode = States.DisplayMode.StereoTV;
+			Steps(5);
+			Assert.Equal(States.DisplayMode.Plain, States.displayMode);
+			Assert.Null(GameObject.Find("MainCameraLeft"));
+		}
+
+		[Fact]
+		public void TheHdSurfaceIsOfferedUntilBought()
+		{
+			var system = Run();
+			system.SetSelectedPlanet(system.mars, false, false);
+			Steps(60);
+			var offer = GameObject.Find("SolarWalkUI/TopDynamicButton").GetComponent<DynamicLabel>();
+			Assert.True(offer.alpha > 0.5f);
+			Assert.False(system.mars.HiSurfActive);
+		}
+
+		[Fact]
+		public void SinglePlanetModeKeepsTheSelectionOnItsPlanet()
+		{
+			var system = Run();
+			SolarSystem.SetSinglePlanetMode("mars");
+			Steps(150);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			system.SetSelectedPlanet(system.jupiter, false, false);
+			Steps(10);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			system.SetSelectedPlanet(system.mars.Children[0], false, false);
+			Steps(10);
+			Assert.Equal(system.mars.Children[0], system.SelectedPlanet);
+			SolarSystem.SetSinglePlanetMode("nothing");
+			Assert.Null(SolarSystem.TheOnlyPlanet);
+		}
+	
+
+		[Fact]
+		public void TheMenusHelpShowsTheAboutPageAndHandsItsLinksOn()
+		{
+			Run();
+			Tap(Centre("SolarWalkUI/MenuButton"));
+			Steps(30);
+			Tap(Centre("SolarWalkUI/MenuView/HelpButton"));
+			var webView = GameObject.Find("SolarWalkUI/MenuView/HelpView").GetComponent<WebView>();
+			var page = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(webView.LocalHtmlPath(), "*.html").OrderBy(System.IO.File.GetLastWriteTimeUtc).Last());
+			Assert.Contains("<h1>About</h1>", page);
+			Assert.Contains("About/starabout_iphone.css", page);
+			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
+			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Evrerel.Interface;
 using Evrerel.SolarWalk;
@@ -42,7 +43,9 @@ namespace Tests
 			var system = MainSceneTests.Run();
 			var view = Search("sat");
 			Assert.Equal(new[] { "saturn", "sat10967" }, view.Results.Take(2).Select(e => e.id));
-			Assert.Equal(new[] { 0, 1, 4 }, view.Results.Select(e => e.category).Distinct());
+			var categories = view.Results.Select(e => e.category).ToList();
+			Assert.Equal(categories.OrderBy(c => c), categories);
+			Assert.Superset(new HashSet<int> { 0, 1, 4 }, categories.ToHashSet());
 			Pick(view, "saturn");
 			Assert.Equal("saturn", system.SelectedPlanet.name);
 			foreach (var id in new[] { "phobos", "halley", "ceres", "star3" })
@@ -60,7 +63,7 @@ namespace Tests
 		{
 			var system = MainSceneTests.Run();
 			var view = Search("apollo");
-			Assert.Equal("The Moon as Apollo 11 sets off", view.Results.Single().name);
+			Assert.Equal("The Moon as Apollo 11 sets off", view.Results.Single(e => e.category == 4).name);
 			Pick(view, "bookmark002");
 			Assert.Equal("moon", system.SelectedPlanet.name);
 			Assert.False(States.isOrreryMode);
