@@ -96,6 +96,7 @@ namespace Start
 			RegisterStore();
 			RegisterInfo();
 			RegisterMovies();
+			RegisterSearch();
 		}
 	}
 }
