@@ -62,11 +62,6 @@ namespace Start
 				});
 			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton"));
 			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton"));
-			Resources.RegisterPrefab("Prefabs/Interface/SearchView", go =>
-			{
-				go.AddComponent<Evrerel.SolarWalk.SearchView>();
-				MainScene.Child(go, "List").AddComponent<Evrerel.SolarWalk.SearchList>();
-			});
 			Resources.RegisterPrefab("Prefabs/Interface/MenuView", go =>
 			{
 				go.AddComponent<Evrerel.SolarWalk.MenuView>().Anchor = new[] { Evrerel.Interface.Control.anchor.MIN_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
