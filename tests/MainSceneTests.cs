@@ -99,6 +99,7 @@ namespace Tests
 			Steps(150);
 			Assert.Equal("moon", system.SelectedPlanet.name);
 			Assert.True(Vector3.Distance(camera.position, system.moon.SurfaceTransform.position) < before / 2);
+			Assert.Equal("Moon", SolarWalkUI.Instance.GetComponentsInChildren<DynamicLabel>(true).First(l => l.name == "BottomDynamicButton").Caption);
 		}
 	
 
