@@ -56,16 +56,6 @@ namespace Tests
 			return GameObject.Find("InfoView").GetComponent<InfoView>();
 		}
 
-		static void StepUntil(Func<bool> done)
-		{
-			for (int i = 0; i < 500 && !done(); i++)
-			{
-				Engine.Step();
-				Thread.Sleep(2);
-			}
-			Assert.True(done());
-		}
-
 		static void Tap(Control c)
 		{
 			var p = c.ScreenPixelRect.center;
@@ -92,7 +82,7 @@ namespace Tests
 			Assert.Equal(new[] { "thumb0", "thumb1", "thumb2" }, new[] { row.GetChild(0).name, row.GetChild(1).name, row.GetChild(2).name });
 
 			// The missing thumbnails come from the server and take the placeholder's place.
-			StepUntil(() => Shown(row.Find("thumb2")).width == 128);
+			MainSceneTests.StepUntil(() => Shown(row.Find("thumb2")).width == 128);
 			Assert.True(File.Exists(InfoProvider.imagePath("mars_valles", true)));
 
 			Tap(view.GetChild<Button>("button1"));
@@ -100,7 +90,7 @@ namespace Tests
 			Assert.True(big.gameObject.activeInHierarchy);
 			Assert.False(grid.gameObject.activeSelf);
 			var page = big.GetItem(0, 1).transform.Find("itemImage");
-			StepUntil(() => Shown(page).width == 1024);
+			MainSceneTests.StepUntil(() => Shown(page).width == 1024);
 			Assert.True(File.Exists(InfoProvider.imagePath("mars_valles", false)));
 
 			Tap(big);
@@ -121,7 +111,7 @@ namespace Tests
 		public void BackLeavesTheFullScreenGalleryThenClosesAndReopeningShowsTheNewObject()
 		{
 			var view = Open();
-			StepUntil(() => view.IsOpen());
+			MainSceneTests.StepUntil(() => view.IsOpen());
 			Panel closed = null;
 			GameObject.Find("PanelManager").GetComponent<PanelManager>().PanelDidClosed += (s, p) => closed = p;
 			var big = view.GetChild<BigGalleryList>("BigGalleryList");
@@ -130,7 +120,7 @@ namespace Tests
 			Assert.False(big.gameObject.activeInHierarchy);
 			Assert.True(view.IsOpen());
 			Back();
-			StepUntil(() => closed == view);
+			MainSceneTests.StepUntil(() => closed == view);
 
 			// The moon's gallery replaces the pictures of Mars.
 			var scene = GameObject.Find("Scene").GetComponent<SceneInfoObject>();
@@ -148,7 +138,7 @@ namespace Tests
 		{
 			var view = Open("mars_gale");
 			var row = view.GetChild<GalleryVList>("GalleryGrid").GetItem(0, 0).transform;
-			StepUntil(() => Shown(row.Find("thumb1")).width == 128);
+			MainSceneTests.StepUntil(() => Shown(row.Find("thumb1")).width == 128);
 			Engine.Run(10);
 			Assert.StartsWith("dummy", Shown(row.Find("thumb2")).name);
 			Assert.False(File.Exists(InfoProvider.imagePath("mars_gale", true)));
@@ -182,7 +172,7 @@ namespace Tests
 		{
 			var system = MainSceneTests.Run();
 			system.InfoAppear(true);
-			StepUntil(() => GameObject.Find("InfoView") != null && GameObject.Find("InfoView").GetComponent<InfoView>().IsOpen());
+			MainSceneTests.StepUntil(() => GameObject.Find("InfoView") != null && GameObject.Find("InfoView").GetComponent<InfoView>().IsOpen());
 			var view = GameObject.Find("InfoView").GetComponent<InfoView>();
 			MainSceneTests.Tap(view.GetChild<Button>("AtlasButton").ScreenPixelRect.center);
 			var list = view.GetChild<AtlasList>("AtlasList");

@@ -23,6 +23,17 @@ namespace Tests
 			return SolarSystem.Instance;
 		}
 
+		// Steps until done, giving threaded downloads time: at most frames steps, 2 ms apart.
+		internal static void StepUntil(System.Func<bool> done, int frames = 10000)
+		{
+			for (int i = 0; i < frames && !done(); i++)
+			{
+				Engine.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.True(done());
+		}
+
 		internal static void Steps(int frames)
 		{
 			for (int i = 0; i < frames; i++)

@@ -14,16 +14,6 @@ namespace Tests
 	{
 		const int Movies = 3, Satellites = 1;
 
-		static void StepUntil(Func<bool> done, int frames = 2000)
-		{
-			for (int i = 0; i < frames && !done(); i++)
-			{
-				Engine.Step();
-				Thread.Sleep(1);
-			}
-			Assert.True(done());
-		}
-
 		// The item is bought through the billing stand-in; its content comes from a server folder.
 		static void Buy(string id, string file, byte[] content)
 		{
@@ -33,7 +23,7 @@ namespace Tests
 			File.WriteAllBytes(Path.Combine(dir, file), content);
 			TuneStore.ServerURL = new Uri(server).AbsoluteUri;
 			GooglePlayBilling.GrantPurchase("slw." + id.ToLower());
-			StepUntil(() => StoreProvider.Instance.ItemInstalled(id));
+			MainSceneTests.StepUntil(() => StoreProvider.Instance.ItemInstalled(id));
 		}
 
 		// A zip of exactly the catalogue's size.
@@ -82,15 +72,15 @@ namespace Tests
 			MainSceneTests.Run();
 			Buy("Movie01", "Movie01.zip", Zip(1048576));
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie01");
-			StepUntil(() => FormMovie.Instance != null && FormMovie.Instance.isPlaying);
+			MainSceneTests.StepUntil(() => FormMovie.Instance != null && FormMovie.Instance.isPlaying);
 			var movie = FormMovie.Instance;
 			var slider = Find<Slider>("MovieSlider");
 
 			// text0 is the title (0.5-4 s), text1 and text2 the subtitles (5-9.5 s, 12-16 s).
-			StepUntil(() => movie.time > 7);
+			MainSceneTests.StepUntil(() => movie.time > 7);
 			Assert.Equal(new[] { 0f, 1f, 0f }, new[] { Alpha(0), Alpha(1), Alpha(2) });
 			Assert.Equal("The Sun holds 99.8% of the mass of the solar system.", Find<SpriteText>("text1").Text);
-			StepUntil(() => movie.time > 10);
+			MainSceneTests.StepUntil(() => movie.time > 10);
 			Assert.Equal(0f, Alpha(1));
 			Assert.Equal(movie.Progress, slider.Progress, 2);
 
@@ -114,7 +104,7 @@ namespace Tests
 			Assert.Equal(0f, movie.Progress);
 
 			Tap(Find<Button>("CloseButton"));
-			StepUntil(() => SolarSystem.Instance != null, 200);
+			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 200);
 			Assert.Null(FormMovie.Instance);
 			Assert.Equal(1f, Audio.Volume);
 		}
@@ -140,7 +130,7 @@ namespace Tests
 			MainSceneTests.Run();
 			Buy("Scene01", "Scene01.unity3d", Encoding.UTF8.GetBytes("Scene01\n"));
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Satellites, "Scene01");
-			StepUntil(() => SLW_SceneMain.Instance != null, 300);
+			MainSceneTests.StepUntil(() => SLW_SceneMain.Instance != null, 300);
 			MainSceneTests.Steps(60);
 			Assert.Equal("Mars rover", UnityEngine.Object.FindObjectOfType<DynamicLabel>().Caption);
 			Assert.True(RenderSettings.fog);
@@ -190,7 +180,7 @@ namespace Tests
 			Assert.True(Vector3.Distance(start, camera.position) < 0.05f);
 
 			Tap(Find<Button>("CloseButton"));
-			StepUntil(() => SolarSystem.Instance != null, 200);
+			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 200);
 			Assert.Null(SLW_SceneMain.Instance);
 			Assert.False(RenderSettings.fog);
 		}

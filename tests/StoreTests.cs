@@ -24,16 +24,6 @@ namespace Tests
 			return dir;
 		}
 
-		static void StepUntil(Func<bool> done)
-		{
-			for (int i = 0; i < 1000 && !done(); i++)
-			{
-				Engine.Step();
-				Thread.Sleep(2);
-			}
-			Assert.True(done());
-		}
-
 		// Fetches url to path through the loader as a store entry does; returns the last progress.
 		static long Fetch(string url, string path, List<RemoteFile.LoadStatus> results)
 		{
@@ -42,7 +32,7 @@ namespace Tests
 			RemoteFileLoader.Instance.CreateRemoteFile(url, path);
 			RemoteFileLoader.RemoteFileAdded -= Register;
 			RemoteFileLoader.Instance.StartFileProcessing(path, "Item");
-			StepUntil(() => results.Count > 0);
+			MainSceneTests.StepUntil(() => results.Count > 0);
 			return progress;
 
 			void Register(string local)
@@ -100,7 +90,7 @@ namespace Tests
 
 			bool extracted = false;
 			ThreadedExtractor.Extract(local, Path.Combine(storage, "HDmars"), ThreadedExtractor.ExtractMode.FolderMode, () => extracted = true);
-			StepUntil(() => extracted);
+			MainSceneTests.StepUntil(() => extracted);
 			Assert.Equal(200000, new FileInfo(Path.Combine(storage, "HDmars", "Mars", "surface.txt")).Length);
 		}
 
@@ -133,11 +123,11 @@ namespace Tests
 			Action<DownloadFile.DownloadStatus> done = statuses.Add;
 
 			DownloadFile.LoadWithDate(new Uri(remote), local, done, false);
-			StepUntil(() => statuses.Count == 1);
+			MainSceneTests.StepUntil(() => statuses.Count == 1);
 			DownloadFile.LoadWithDate(new Uri(remote), local, done, false);
-			StepUntil(() => statuses.Count == 2);
+			MainSceneTests.StepUntil(() => statuses.Count == 2);
 			DownloadFile.LoadWithDate(new Uri(Path.Combine(dir, "absent.json")), local, done, false);
-			StepUntil(() => statuses.Count == 3);
+			MainSceneTests.StepUntil(() => statuses.Count == 3);
 
 			Assert.Equal(new[] { DownloadFile.DownloadStatus.Success, DownloadFile.DownloadStatus.NotModified, DownloadFile.DownloadStatus.Error }, statuses);
 			Assert.Equal("{\"Tabs\":[]}", File.ReadAllText(local));
@@ -295,7 +285,7 @@ namespace Tests
 
 			GooglePlayBilling.GrantPurchase("slw.hdmars");
 			Assert.Equal(StoreActionButtonState.Download, se.ButtonState);
-			StepUntil(() => se.State == StoreItemState.Installed);
+			MainSceneTests.StepUntil(() => se.State == StoreItemState.Installed);
 			Assert.True(File.Exists(Path.Combine(StoreEntry.StorageDir(), "HDmars", "Mars", "surface.bin")));
 			Engine.Run(30);
 			Assert.Equal("Open", button.Text);
