@@ -35,15 +35,6 @@ namespace Start
 			return new[] { x, y };
 		}
 
-		static Camera Camera(GameObject parent, string name, bool orthographic)
-		{
-			var camera = (parent == null ? new GameObject(name) : MainScene.Child(parent, name)).AddComponent<Camera>();
-			camera.orthographic = orthographic;
-			if (orthographic)
-				camera.orthographicSize = Screen.height / 2f;
-			return camera;
-		}
-
 		// A movie level: the FormMovie object with its cameras and its AnimationObject, whose "Take 001"
 		// clip moves the camera over the movie's length; a "Planet" child turns on its own clip.
 		static void Movie(string name)
@@ -54,7 +45,7 @@ namespace Start
 			var animationObject = MainScene.Child(movie, "AnimationObject");
 			animationObject.transform.position = new Vector3(0f, 0f, 1000f);
 			animationObject.AddComponent<Control>().Anchor = Anchor(Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
-			var main = Camera(animationObject, "MainCamera", false);
+			var main = MainScene.Camera(animationObject, "MainCamera", false);
 			main.farClipPlane = 1e5f;
 			main.gameObject.AddComponent<CameraSizeChanged>();
 			Clip(animationObject, "MainCamera", "m_LocalPosition.z", -50f, -10f);
@@ -62,7 +53,7 @@ namespace Start
 			planet.AddComponent<MeshFilter>();
 			planet.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
 			Clip(planet, "", "m_LocalScale.x", 1f, 2f);
-			var hud = Camera(movie, "HudCamera", true);
+			var hud = MainScene.Camera(movie, "HudCamera", true);
 			hud.gameObject.AddComponent<Control>();
 			hud.gameObject.AddComponent<CameraSizeChanged>();
 
@@ -70,7 +61,7 @@ namespace Start
 			form.MainCameraCurrent = main;
 			form.MainCameraBase = main;
 			form.hudCamera = hud;
-			form.interfaceCamera = Camera(movie, "InterfaceCamera", true);
+			form.interfaceCamera = MainScene.Camera(movie, "InterfaceCamera", true);
 			form.TitlesPath = name + "_titles";
 			form.SubtitlesPath = name + "_subtitles";
 			form.VoicePath = "Sounds/Movies/" + name;
@@ -111,7 +102,7 @@ namespace Start
 			var managerObject = new GameObject("CameraManager");
 			managerObject.SetActive(false);
 			var manager = managerObject.AddComponent<SceneCameraManager>();
-			var main = Camera(null, "Main Camera", false);
+			var main = MainScene.Camera(null, "Main Camera", false);
 			main.tag = "MainCamera";
 			main.nearClipPlane = 0.1f;
 			var control = main.gameObject.AddComponent<ControlCamera>();
@@ -123,7 +114,7 @@ namespace Start
 			control.startUp = Vector3.up;
 			main.gameObject.AddComponent<TouchEvents>();
 			manager.MainCamera = main.gameObject;
-			manager.HudCamera = Camera(null, "HudCamera", true).gameObject;
+			manager.HudCamera = MainScene.Camera(null, "HudCamera", true).gameObject;
 			managerObject.SetActive(true);
 
 			var ui = new GameObject("SceneInterface");

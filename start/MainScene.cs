@@ -28,11 +28,11 @@ namespace Start
 			mainCamera.nearClipPlane = 0.1f;
 			mainCamera.farClipPlane = 1e9f;
 			main.transform.position = new Vector3(0f, 0f, -10f);
-			Camera("HudCamera", true).gameObject.AddComponent<CameraSizeChanged>();
-			Camera("InterfaceCamera", true).gameObject.AddComponent<CameraSizeChanged>();
-			Camera("SkyCamera", false);
-			Camera("StarCamera", false);
-			Camera("StarLabelCamera", false);
+			Camera(null, "HudCamera", true).gameObject.AddComponent<CameraSizeChanged>();
+			Camera(null, "InterfaceCamera", true).gameObject.AddComponent<CameraSizeChanged>();
+			Camera(null, "SkyCamera", false);
+			Camera(null, "StarCamera", false);
+			Camera(null, "StarLabelCamera", false);
 			var panels = new GameObject("PanelManager");
 			Child(panels, "BlurManager").AddComponent<BlurManager>();
 			panels.AddComponent<Evrerel.SolarWalk.PanelManager>();
@@ -70,9 +70,10 @@ namespace Start
 			return new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 		}
 
-		static Camera Camera(string name, bool orthographic)
+		// A camera at the root, or under parent; an orthographic one shows a pixel a unit.
+		internal static Camera Camera(GameObject parent, string name, bool orthographic)
 		{
-			var camera = new GameObject(name).AddComponent<Camera>();
+			var camera = (parent == null ? new GameObject(name) : Child(parent, name)).AddComponent<Camera>();
 			camera.orthographic = orthographic;
 			if (orthographic)
 				camera.orthographicSize = Screen.height / 2f;

@@ -23,10 +23,10 @@ namespace Start
 				var strip = InfoAdd<GalleryHList>(go, "GalleryStrip", Control.anchor.BOTH_SIDE, Control.anchor.MIN_SIDE);
 				strip.Horizontal = true;
 				strip.DesignSize.y = InfoProvider.ThumbSize.y + 8;
-				strip.clippingPanel = InfoChild(strip.gameObject, "Clip");
+				strip.clippingPanel = MainScene.Child(strip.gameObject, "Clip");
 				var grid = InfoAdd<GalleryVList>(go, "GalleryGrid", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
 				grid.BorderMax.y = 44;
-				grid.clippingPanel = InfoChild(grid.gameObject, "Clip");
+				grid.clippingPanel = MainScene.Child(grid.gameObject, "Clip");
 				var atlas = InfoAdd<AtlasList>(go, "AtlasList", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
 				atlas.BorderMax.y = 44;
 				var holder = InfoAdd<Control>(go, "BigGallery", Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE);
@@ -38,16 +38,9 @@ namespace Start
 
 		static T InfoAdd<T>(GameObject parent, string name, Control.anchor x, Control.anchor y) where T : Control
 		{
-			var c = InfoChild(parent, name).AddComponent<T>();
+			var c = MainScene.Child(parent, name).AddComponent<T>();
 			c.Anchor = new[] { x, y };
 			return c;
-		}
-
-		static GameObject InfoChild(GameObject parent, string name)
-		{
-			var child = new GameObject(name);
-			child.transform.parent = parent.transform;
-			return child;
 		}
 	}
 }

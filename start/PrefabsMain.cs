@@ -117,7 +117,9 @@ namespace Start
 		// either side.
 		static void Label(GameObject go, string left, string right)
 		{
-			MainScene.Child(MainScene.Child(go, "caption"), "text").AddComponent<Evrerel.Interface.SpriteText>().transform.parent.gameObject.AddComponent<Evrerel.Interface.Button>();
+			var caption = MainScene.Child(go, "caption");
+			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			caption.AddComponent<Evrerel.Interface.Button>();
 			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>();
 			var label = go.AddComponent<DynamicLabel>();
 			label.LeftButtonPrefab = left;

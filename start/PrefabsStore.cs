@@ -118,9 +118,7 @@ namespace Start
 
 		static T Add<T>(GameObject parent, string name, float w, float h, A x = A.CENTER, A y = A.CENTER, System.Type type = null) where T : Control
 		{
-			var go = new GameObject(name);
-			go.transform.parent = parent.transform;
-			var c = (T)go.AddComponent(type ?? typeof(T));
+			var c = (T)MainScene.Child(parent, name).AddComponent(type ?? typeof(T));
 			c.Anchor = new[] { x, y };
 			c.DesignSize = new Vector2(w, h);
 			return c;
