@@ -536,4 +536,18 @@ public class Utils
         // absent from the instance.
         return ((GameObject)UnityEngine.Object.Instantiate(Resources.Load(prefabName))).GetComponent<T>();
     }
+
+    /// <summary>
+    /// The instance, made first on a hidden object named after T that outlives level loads.
+    /// </summary>
+    public static T PersistentComponent<T>(ref T instance) where T : Component
+    {
+        if (instance == null)
+        {
+            var go = new GameObject(typeof(T).Name);
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            instance = go.AddComponent<T>();
+        }
+        return instance;
+    }
 }

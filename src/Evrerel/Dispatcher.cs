@@ -16,12 +16,7 @@ namespace Evrerel
 
 		public static void EnsureDispatcher()
 		{
-			if (_instance == null)
-			{
-				var go = new GameObject("Dispatcher");
-				DontDestroyOnLoad(go);
-				_instance = go.AddComponent<Dispatcher>();
-			}
+			Utils.PersistentComponent(ref _instance);
 		}
 
 		public static void Add(Action action)

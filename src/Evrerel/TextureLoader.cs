@@ -15,13 +15,7 @@ namespace Evrerel
 
 		public static void LoadTextureDirect(string url, Action<Texture2D> done)
 		{
-			if (_instance == null)
-			{
-				var go = new GameObject("TextureLoader");
-				DontDestroyOnLoad(go);
-				_instance = go.AddComponent<TextureLoader>();
-			}
-			_instance.StartCoroutine(Load(url, done));
+			Utils.PersistentComponent(ref _instance).StartCoroutine(Load(url, done));
 		}
 
 		static IEnumerator Load(string url, Action<Texture2D> done)

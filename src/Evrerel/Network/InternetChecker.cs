@@ -23,13 +23,7 @@ namespace Evrerel.Network
 		{
 			get
 			{
-				if (_instance == null)
-				{
-					var go = new GameObject("InternetChecker");
-					DontDestroyOnLoad(go);
-					_instance = go.AddComponent<InternetChecker>();
-				}
-				return _instance;
+				return Utils.PersistentComponent(ref _instance);
 			}
 		}
 

@@ -32,13 +32,7 @@ namespace Evrerel.Network
 		{
 			get
 			{
-				if (_instance == null)
-				{
-					var go = new GameObject("RemoteFileLoader");
-					DontDestroyOnLoad(go);
-					_instance = go.AddComponent<RemoteFileLoader>();
-				}
-				return _instance;
+				return Utils.PersistentComponent(ref _instance);
 			}
 		}
 
