@@ -9,18 +9,24 @@ namespace Evrerel.SolarWalk
 	/// </summary>
 	public class MenuView : Panel
 	{
-		public override void WillOpen()
+		public override void Awake()
 		{
-			base.WillOpen();
+			base.Awake();
 			GetChild<Button>("ViewModeButton").OnButtonClick = delegate { Owner.Close(this); SolarSystem.TryToToggleViewMode(); };
 			GetChild<Button>("DisplayModeButton").OnButtonClick = delegate { States.displayMode = (States.DisplayMode)(((int)States.displayMode + 1) % 3); States.Save(); };
 			var sound = GetChild<CheckBox>("SoundCheckBox");
-			sound.SetOn(States.isSounds);
 			sound.OnButtonClick = delegate { States.isSounds = sound.GetOn(); States.Save(); };
 			var music = GetChild<CheckBox>("MusicCheckBox");
-			music.SetOn(States.isMusic);
 			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
 			GetChild<Button>("HelpButton").OnButtonClick = delegate { ShowHelp(); };
+		}
+
+		// The check boxes show the settings as they are when the menu opens.
+		public override void WillOpen()
+		{
+			base.WillOpen();
+			GetChild<CheckBox>("SoundCheckBox").SetOn(States.isSounds);
+			GetChild<CheckBox>("MusicCheckBox").SetOn(States.isMusic);
 		}
 
 		void ShowHelp()
