@@ -5,13 +5,13 @@ using UnityEngine;
 
 /// <summary>
 /// Store configuration: the catalogue and layout file names, and the content server. The server
-/// address is a setting (environment variable SOLAR_STORE_URL); without it the server is the folder
-/// "StoreServer" beside the player's data folders, read through file:// URLs.
+/// address is a setting (environment variable SOLAR_STORE_URL); without it the server is the shipped
+/// folder "stubs/StoreServer" beside Assets, read through file:// URLs.
 /// </summary>
 public static class TuneStore
 {
 	public static string ServerURL = Environment.GetEnvironmentVariable("SOLAR_STORE_URL")
-		?? new Uri(Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "StoreServer")).AbsoluteUri;
+		?? new Uri(Path.Combine(Path.GetDirectoryName(Application.dataPath), "stubs", "StoreServer")).AbsoluteUri;
 
 	/// <summary>Content version per inappID; a product not listed is at version 1.</summary>
 	public static Dictionary<string, int> ProductVersions = new Dictionary<string, int>();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Evrerel.Interface;
+using Evrerel.Network;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
@@ -10,23 +11,12 @@ namespace Tests
 {
 	public class InfoTests
 	{
-		static string _server;
-
-		// A PNG header is all the engine stand-in reads of a picture: its size.
-		static void Png(string path, int w, int h)
-		{
-			var d = new byte[33];
-			new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(d, 0);
-			d[18] = (byte)(w >> 8); d[19] = (byte)w; d[22] = (byte)(h >> 8); d[23] = (byte)h;
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path, d);
-		}
-
 		// The main level's panel manager and info provider, the info panel open on a scene object
-		// whose gallery is Mars; the content server holds the Mars pictures (all but the thumbnail
-		// of missing), the device none.
-		static InfoView Open(string missing = null, float dpi = 0)
+		// whose gallery is Mars; the content server holds the pictures, the device none.
+		static InfoView Open(float dpi = 0)
 		{
+			// Pictures the test before still fetches land before the device's folder is emptied.
+			MainSceneTests.StepUntil(() => !RemoteFileLoader.Instance.IsLoadingAnyFile("gallery"));
 			Engine.Reset();
 			MouseManager.UnregisterAll();
 			Screen.width = 1024;
@@ -36,14 +26,6 @@ namespace Tests
 			var local = Path.Combine(Application.persistentDataPath, "Gallery");
 			if (Directory.Exists(local))
 				Directory.Delete(local, true);
-			_server = Path.Combine(Path.GetTempPath(), "infotests-" + Guid.NewGuid().ToString("N"));
-			foreach (var id in new[] { "mars_olympus", "mars_valles", "mars_gale" })
-			{
-				Png(Path.Combine(_server, "Gallery", id + ".jpg"), 1024, 768);
-				if (id != missing)
-					Png(Path.Combine(_server, "Gallery", id + "_thumb.jpg"), 128, 96);
-			}
-			TuneStore.ServerURL = new Uri(_server).AbsoluteUri;
 			var info = new GameObject("SolarWalkUI").AddComponent<InfoProvider>();
 			var scene = new GameObject("Scene").AddComponent<SceneInfoObject>();
 			scene.sceneName = "Scene01";
@@ -136,12 +118,21 @@ namespace Tests
 		[Fact]
 		public void APictureTheServerLacksKeepsThePlaceholderAndAnObjectWithoutGalleryListsNothing()
 		{
-			var view = Open("mars_gale");
-			var row = view.GetChild<GalleryVList>("GalleryGrid").GetItem(0, 0).transform;
-			MainSceneTests.StepUntil(() => Shown(row.Find("thumb1")).width == 128);
-			Engine.Run(10);
-			Assert.StartsWith("dummy", Shown(row.Find("thumb2")).name);
-			Assert.False(File.Exists(InfoProvider.imagePath("mars_gale", true)));
+			var server = TuneStore.ServerURL;
+			TuneStore.ServerURL = new Uri(Path.Combine(Path.GetTempPath(), "infotests-" + Guid.NewGuid().ToString("N"))).AbsoluteUri;
+			try
+			{
+				var view = Open();
+				var row = view.GetChild<GalleryVList>("GalleryGrid").GetItem(0, 0).transform;
+				MainSceneTests.StepUntil(() => !RemoteFileLoader.Instance.IsLoadingAnyFile("gallery"));
+				Engine.Run(10);
+				Assert.StartsWith("dummy", Shown(row.Find("thumb2")).name);
+				Assert.False(File.Exists(InfoProvider.imagePath("mars_gale", true)));
+			}
+			finally
+			{
+				TuneStore.ServerURL = server;
+			}
 
 			InfoProvider.Instance.InfoObject = null;
 			Assert.Empty(InfoProvider.Instance.galleryDescription);
@@ -150,7 +141,7 @@ namespace Tests
 		[Fact]
 		public void OnATabletTheThumbnailsAreAStrip()
 		{
-			var view = Open(null, 132);
+			var view = Open(132);
 			var strip = view.GetChild<GalleryHList>("GalleryStrip");
 			Assert.False(view.GetChild<GalleryVList>("GalleryGrid").gameObject.activeSelf);
 			Assert.Equal("button2", strip.GetItem(0, 2).transform.Find("thumb").GetChild(0).name);

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using System.Threading;
 using Evrerel.Interface;
 using UnityEngine;
@@ -14,30 +12,11 @@ namespace Tests
 	{
 		const int Movies = 3, Satellites = 1;
 
-		// The item is bought through the billing stand-in; its content comes from a server folder.
-		static void Buy(string id, string file, byte[] content)
+		// The item is bought through the billing stand-in; its content comes from the content server.
+		static void Buy(string id)
 		{
-			var server = Path.Combine(Path.GetTempPath(), "moviestests-" + Guid.NewGuid().ToString("N"));
-			var dir = Path.Combine(server, "Storage", id, Evrerel.Device.PlatformName, "1");
-			Directory.CreateDirectory(dir);
-			File.WriteAllBytes(Path.Combine(dir, file), content);
-			TuneStore.ServerURL = new Uri(server).AbsoluteUri;
 			GooglePlayBilling.GrantPurchase("slw." + id.ToLower());
 			MainSceneTests.StepUntil(() => StoreProvider.Instance.ItemInstalled(id));
-		}
-
-		// A zip of exactly the catalogue's size.
-		static byte[] Zip(int size)
-		{
-			Func<int, byte[]> make = n =>
-			{
-				var stream = new MemoryStream();
-				using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
-				using (var entry = zip.CreateEntry("voice.bin", CompressionLevel.NoCompression).Open())
-					entry.Write(new byte[n], 0, n);
-				return stream.ToArray();
-			};
-			return make(size - make(0).Length);
 		}
 
 		static void Tap(Control c)
@@ -70,7 +49,7 @@ namespace Tests
 		public void ABoughtMoviePlaysWithSubtitlesPausesSeeksAndClosesBackToTheSolarSystem()
 		{
 			MainSceneTests.Run();
-			Buy("Movie01", "Movie01.zip", Zip(1048576));
+			Buy("Movie01");
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie01");
 			MainSceneTests.StepUntil(() => FormMovie.Instance != null && FormMovie.Instance.isPlaying);
 			var movie = FormMovie.Instance;
@@ -128,7 +107,7 @@ namespace Tests
 		public void ABoughtSceneLoadsFromItsBundleAndTouchesOrbitZoomAndSwirlItsCamera()
 		{
 			MainSceneTests.Run();
-			Buy("Scene01", "Scene01.unity3d", Encoding.UTF8.GetBytes("Scene01\n"));
+			Buy("Scene01");
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Satellites, "Scene01");
 			MainSceneTests.StepUntil(() => SLW_SceneMain.Instance != null, 300);
 			MainSceneTests.Steps(60);

@@ -41,20 +41,21 @@ namespace Tests
 		public void TypingListsMatchesByCategoryAndPickingSelectsOrOpensTheStore()
 		{
 			var system = MainSceneTests.Run();
-			var view = Search("sat");
-			Assert.Equal(new[] { "saturn", "sat10967" }, view.Results.Take(2).Select(e => e.id));
+			var view = Search("saturn");
+			Assert.Equal(new[] { "saturn", "Scene04" }, view.Results.Take(2).Select(e => e.id));
 			var categories = view.Results.Select(e => e.category).ToList();
 			Assert.Equal(categories.OrderBy(c => c), categories);
 			Assert.Superset(new HashSet<int> { 0, 1, 4 }, categories.ToHashSet());
 			Pick(view, "saturn");
 			Assert.Equal("saturn", system.SelectedPlanet.name);
-			foreach (var id in new[] { "phobos", "halley", "ceres", "star3" })
+			foreach (var pick in new[] { "Phobos phobos", "hal halley", "cer ceres", "Vega star4" })
 			{
-				Pick(Search(id.Substring(0, 3)), id);
+				var id = pick.Split(' ')[1];
+				Pick(Search(pick.Split(' ')[0]), id);
 				Assert.Equal(id, system.SelectedPlanet.name);
 			}
-			Pick(Search("sat2"), "sat25544");
-			Assert.Equal("star3", system.SelectedPlanet.name);
+			Pick(Search("ISS"), "sat25544");
+			Assert.Equal("star4", system.SelectedPlanet.name);
 			Assert.True(Panels.GetPanel(PanelType.Store).IsOpen());
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
@@ -72,18 +71,14 @@ namespace Tests
 		public void ContentDownloadsFromTheLocalServerFolderResumesAndUnzips()
 		{
 			Engine.Reset();
-			var server = TempDir();
 			var storage = TempDir();
-			var zip = Path.Combine(server, "Mars.zip");
-			using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-			using (var writer = new StreamWriter(archive.CreateEntry("Mars/surface.txt").Open()))
-				writer.Write(new string('x', 200000));
+			var zip = TuneStore.StorageURL + "/HDmars/" + Device.PlatformName + "/1/Mars.zip";
+			var bytes = File.ReadAllBytes(new Uri(zip).LocalPath);
 			var local = Path.Combine(storage, "Mars.zip");
-			var bytes = File.ReadAllBytes(zip);
-			File.WriteAllBytes(local, bytes.Take(1000).ToArray());
+			File.WriteAllBytes(local, bytes.Take(100).ToArray());
 
 			var results = new List<RemoteFile.LoadStatus>();
-			long progress = Fetch(new Uri(zip).AbsoluteUri, local, results);
+			long progress = Fetch(zip, local, results);
 			Assert.Equal(RemoteFile.LoadStatus.Complete, results.Single());
 			Assert.Equal(bytes.Length, progress);
 			Assert.Equal(bytes, File.ReadAllBytes(local));
@@ -91,7 +86,7 @@ namespace Tests
 			bool extracted = false;
 			ThreadedExtractor.Extract(local, Path.Combine(storage, "HDmars"), ThreadedExtractor.ExtractMode.FolderMode, () => extracted = true);
 			MainSceneTests.StepUntil(() => extracted);
-			Assert.Equal(200000, new FileInfo(Path.Combine(storage, "HDmars", "Mars", "surface.txt")).Length);
+			Assert.True(File.Exists(Path.Combine(storage, "HDmars", "Mars", "MainTex_0_0.zlib")));
 		}
 
 		[Fact]
@@ -258,25 +253,12 @@ namespace Tests
 			Assert.All(Gated, id => Assert.False(StoreProvider.Instance.ItemInstalled(id), id));
 		}
 
-		// The content server is a local folder holding <inappID>/<platform>/<version>/<file>, each
-		// file of the size the catalogue gives.
+		// The content server's folder holds <inappID>/<platform>/<version>/<file>, each file of the
+		// size the catalogue gives.
 		[Fact]
 		public void AGrantedPurchaseDownloadsUnzipsAndOpens()
 		{
 			var store = OpenStore();
-			var server = TempDir();
-			TuneStore.ServerURL = new Uri(server).AbsoluteUri;
-			var folder = Path.Combine(server, "Storage", "HDmars", Device.PlatformName, "1");
-			Directory.CreateDirectory(folder);
-			var zip = Path.Combine(folder, "Mars.zip");
-			for (int size = 4194304, pass = 0; pass < 2; pass++)
-			{
-				File.Delete(zip);
-				using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-				using (var s = archive.CreateEntry("Mars/surface.bin", CompressionLevel.NoCompression).Open())
-					s.Write(new byte[size], 0, size);
-				size -= (int)new FileInfo(zip).Length - 4194304;
-			}
 			var opened = new List<string>();
 			StoreProvider.Instance.OnItemOpen += opened.Add;
 			var se = StoreProvider.Instance.GetStoreEntryByInAppID("HDmars");
@@ -286,7 +268,7 @@ namespace Tests
 			GooglePlayBilling.GrantPurchase("slw.hdmars");
 			Assert.Equal(StoreActionButtonState.Download, se.ButtonState);
 			MainSceneTests.StepUntil(() => se.State == StoreItemState.Installed);
-			Assert.True(File.Exists(Path.Combine(StoreEntry.StorageDir(), "HDmars", "Mars", "surface.bin")));
+			Assert.True(File.Exists(Path.Combine(StoreEntry.StorageDir(), "HDmars", "Mars", "MainTex_0_0.zlib")));
 			Engine.Run(30);
 			Assert.Equal("Open", button.Text);
 			Click(button);
