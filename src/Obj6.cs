@@ -6,10 +6,10 @@ using Evrerel;
 /// <summary>
 /// Tiled high-detail planet surface: a cube sphere of six faces (diameter 1, like the "Surface"
 /// object it replaces), one child per layer (surface, clouds) and face. Each face texture of a layer
-/// comes from the tile file "planety/<base>/<property>_<face>_<level>.zlib" under the streaming
-/// assets (pattern "planety/@1/@2_@3_@4.zlib"); the level follows the camera distance up to the LOD
-/// given to Init and the draw-level limit. The surface is ready once the main layer's faces of the
-/// wanted level are loaded.
+/// comes from the tile file "<base>/<property>_<face>_<level>.zlib" that the purchased hi-detail
+/// surface ("HD" + lower-case base) unpacks into its folder in the store's storage; the level
+/// follows the camera distance up to the LOD given to Init and the draw-level limit. The surface
+/// is ready once the main layer's faces of the wanted level are loaded.
 /// </summary>
 public class Obj6 : MonoBehaviour
 {
@@ -87,7 +87,7 @@ public class Obj6 : MonoBehaviour
 
 	string TilePath(string prop, int face, int level)
 	{
-		return Path.Combine(Application.streamingAssetsPath, "planety", _baseName, prop.TrimStart('_') + "_" + face + "_" + level + ".zlib");
+		return Path.Combine(StoreEntry.StorageDir(), "HD" + _baseName.ToLower(), _baseName, prop.TrimStart('_') + "_" + face + "_" + level + ".zlib");
 	}
 
 	/// <summary>
