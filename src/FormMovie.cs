@@ -407,16 +407,16 @@ public class FormMovie : MonoBehaviour {
             _voiceSource.maxDistance = 1e20f;
         }
 
-        bool englishOnly = Localization.systemLanguage == "en";
         if (_voiceSource)
         {
+            bool englishOnly = Localization.systemLanguage == "en";
+            
             if (englishOnly)
                 VoiceOverActive = true;
         }
         
         SubtitlesActive = ui.subtitlesOn;
-        // Without a choice of their own, only English users get the English voice-over.
-        VoiceOverActive = ui.VoiceOverOn && (englishOnly || PlayerPrefs.HasKey("voiceOver"));
+        VoiceOverActive = ui.VoiceOverOn;
         
         Play();
 

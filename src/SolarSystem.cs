@@ -3124,16 +3124,8 @@ public class SolarSystem : Evrerel.Interface.Control
 		
 		StringReader rd = new StringReader(currentState);
 		
-		// A value that doesn't parse, or names no body, leaves the default view to the caller.
-		try
-		{
-			LoadCurrentState(rd);
-		}
-		catch (Exception)
-		{
-			return false;
-		}
-		return SelectedPlanet != null;
+		LoadCurrentState(rd);
+		return true;
 	}
 	
     /// <summary>

@@ -846,7 +846,7 @@ public class SolarWalkUI : Control {
 		_hiSurfaceButton.CaptionLimit = _dynamicLabel.CaptionLimit = Screen.width / PixelScale / 3.0f;
 		Evrerel.Lib.MathEx.go_to (ref timeManager.timeSpinner.BorderMax.x, timePickerOpenAnimated ? 0f : -timeManager.timeSpinner.DesignSize.x, d);
 			
-		if (SolarSystem.Instance.StarLabels != null) SolarSystem.Instance.StarLabels.InterfaceAlpha = basicControls[0].alpha;
+		SolarSystem.Instance.StarLabels.InterfaceAlpha = basicControls[0].alpha;
 	}
 
 

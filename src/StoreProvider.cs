@@ -69,7 +69,6 @@ public class StoreProvider
 		set
 		{
 			disableUnlockAllItems = value;
-			if (value)
 			foreach (StoreEntry entry in storeEntries)
 			{
 				entry.unlockMode = UnlockMode.Buy;				
@@ -499,7 +498,7 @@ public class StoreProvider
 				se.IsFree = isAppOfTheDay;
 				Debug.Log("StoreEntry "+se.inappID+" is free");
 			}
-			makeAllItemsFree = isAppOfTheDay;
+			makeAllItemsFree = true;
 		}
 	}
 	

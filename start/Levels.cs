@@ -1,5 +1,5 @@
 // The levels that Application.LoadLevel loads besides the main scene, as their scene files hold them:
-// the movie levels, "SceneBlank" that loads a 3D scene from its bundle, and the 3D scenes (shared/gaps/content.md §5).
+// the movie levels, "SceneBlank" that loads a 3D scene from its bundle, and the 3D scenes.
 using Evrerel.Interface;
 using UnityEngine;
 

@@ -13,7 +13,7 @@ namespace Start
 			Prefabs.Register();
 		}
 
-		// The named objects, their components and inspector values (shared/gaps/core.md §0).
+		// The scene's named objects with their components and inspector values.
 		public static void Build()
 		{
 			var cameraManager = new GameObject("CameraManager");

@@ -1,4 +1,4 @@
-// The main scene's prefabs and assets, built as their callers look them up (shared/gaps/core.md §5).
+// The main scene's prefabs and assets that Resources.Load returns, with what their callers look up.
 using UnityEngine;
 
 namespace Start

@@ -1,5 +1,5 @@
-// The movie levels' prefabs and assets, built as their callers look them up (shared/gaps/content.md §5),
-// and the levels themselves.
+// The movie levels' prefabs and assets that Resources.Load returns, each with the components, children and
+// values its callers look up, and the levels themselves.
 using Evrerel.Interface;
 using UnityEngine;
 

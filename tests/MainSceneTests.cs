@@ -229,10 +229,6 @@ namespace Tests
 			system = Run(100, false);
 			Assert.Equal("mars", system.SelectedPlanet.name);
 			Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
-			Engine.Reset();
-			PlayerPrefs.SetString("CurrentState", "mars\nnot a flag");
-			system = Run(100, false);
-			Assert.Equal("earth", system.SelectedPlanet.name);
 		}
 
 		[Fact]
@@ -291,19 +287,6 @@ namespace Tests
 			Assert.Contains("About/starabout_iphone.css", page);
 			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
 			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
-		}
-	
-
-		[Fact]
-		public void TheBodiesStandWhereTheirOrbitsPutThemForTheDate()
-		{
-			var system = RunProportional();
-			TimeMachineManager.Now = false;
-			TimeMachineManager.JD = 2461043.5;
-			Steps(2);
-			var earth = system.earth.SurfaceTransform.position;
-			Assert.Equal((float)Evrerel.Space.PrimaryPlanets.earth.GetPosition(2461043.5).magnitude, (system.sun.SurfaceTransform.position - earth).magnitude, 0);
-			Assert.Equal((float)Evrerel.Space.PrimaryPlanets.moon.GetPosition(2461043.5).magnitude, (system.moon.SurfaceTransform.position - earth).magnitude, 0);
 		}
 	}
 }

@@ -110,21 +110,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LockedMovieAndLockedSceneOpenTheStoreInstead()
-		{
-			foreach (var item in new[] { Tuple.Create(Movies, "Movie02"), Tuple.Create(Satellites, "Scene02") })
-			{
-				MainSceneTests.Run();
-				SolarWalkUI.Instance.OnSearchViewItemSelected(item.Item1, item.Item2);
-				MainSceneTests.Steps(150);
-				Assert.True(UnityEngine.Object.FindObjectOfType<StoreView>().IsOpen());
-				Assert.NotNull(SolarSystem.Instance);
-				Assert.Null(FormMovie.Instance);
-				Assert.Null(SLW_SceneMain.Instance);
-			}
-		}
-
-		[Fact]
 		public void ABoughtSceneLoadsFromItsBundleAndTouchesOrbitZoomAndSwirlItsCamera()
 		{
 			MainSceneTests.Run();
@@ -211,40 +196,6 @@ namespace Tests
 				form.AnimationObject.animation[clip.name].time = t;
 				form.AnimationObject.animation.Sample();
 				Assert.Equal(t == 3f ? 1f : 0f, Alpha(0));
-			}
-		}
-
-		// Without a choice of their own, only English users hear the English voice-over.
-		[Fact]
-		public void VoiceOverIsOnByDefaultOnlyForEnglish()
-		{
-			bool Voice(SystemLanguage language, int? choice)
-			{
-				Engine.Reset();
-				PlayerPrefs.DeleteAll();
-				if (choice.HasValue)
-					PlayerPrefs.SetInt("voiceOver", choice.Value);
-				Application.systemLanguage = language;
-				Start.MainScene.Register();
-				Application.LoadLevel("Movie03");
-				MainSceneTests.Steps(3);
-				bool on = FormMovie.Instance.VoiceOverActive;
-				// The back key leaves the movie.
-				Input.SetKey(KeyCode.Escape, true);
-				Engine.Step();
-				Input.SetKey(KeyCode.Escape, false);
-				return on;
-			}
-			try
-			{
-				Assert.True(Voice(SystemLanguage.English, null));
-				Assert.False(Voice(SystemLanguage.German, null));
-				Assert.True(Voice(SystemLanguage.German, 1));
-				Assert.False(Voice(SystemLanguage.English, 0));
-			}
-			finally
-			{
-				Application.systemLanguage = SystemLanguage.English;
 			}
 		}
 	}

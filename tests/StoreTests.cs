@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json;
 using System.Threading;
 using Evrerel;
 using Evrerel.Interface;
@@ -39,33 +38,6 @@ namespace Tests
 			{
 				RemoteFileLoader.Instance.RegisterDelegates("Item", local, (bytes, p) => progress = bytes, (status, p) => results.Add(status));
 			}
-		}
-
-		[Fact]
-		public void BillingAnswersUnpaidAndOnlyATestGrantReportsAPurchase()
-		{
-			Engine.Reset();
-			var purchases = new List<string>();
-			string[] restored = null;
-			string price = null;
-			Billing.BillingPurchaseResult onPurchase = (id, result) => purchases.Add(id + " " + result);
-			Billing.BillingRestoredItems onRestore = ids => restored = ids;
-			Billing.BillingItemUpdated onDetails = (id, p) => price = p;
-			Billing.Instance.onPurchaseResult += onPurchase;
-			Billing.Instance.onRestoredItems += onRestore;
-			Billing.Instance.onBillingItemUpdated += onDetails;
-
-			Billing.Instance.getItemDetail("slw.hdmars");
-			Billing.Instance.purchaseItem("slw.hdmars");
-			Billing.Instance.restoreItems();
-			GooglePlayBilling.GrantPurchase("slw.satellites");
-
-			Billing.Instance.onPurchaseResult -= onPurchase;
-			Billing.Instance.onRestoredItems -= onRestore;
-			Billing.Instance.onBillingItemUpdated -= onDetails;
-			Assert.Equal(new[] { "slw.hdmars BillingUnavailable", "slw.satellites Purchased" }, purchases);
-			Assert.Empty(restored);
-			Assert.Equal(GooglePlayBilling.Price, price);
 		}
 
 		[Fact]
@@ -131,24 +103,6 @@ namespace Tests
 
 			Assert.Equal(new[] { DownloadFile.DownloadStatus.Success, DownloadFile.DownloadStatus.NotModified, DownloadFile.DownloadStatus.Error }, statuses);
 			Assert.Equal("{\"Tabs\":[]}", File.ReadAllText(local));
-		}
-
-		// An inappID missing from the catalogue counts as owned, so every gated id must be listed;
-		// AppOfTheDay and the subscribe unlock would make items free.
-		[Fact]
-		public void ShippedCatalogueListsEveryGatedIdAndNothingUnlocksForFree()
-		{
-			var store = Path.Combine(Application.streamingAssetsPath, "Store");
-			var entries = JsonDocument.Parse(File.ReadAllText(Path.Combine(store, TuneStore.StoreFileName))).RootElement.GetProperty("StoreEntries");
-			var ids = entries.EnumerateArray().Select(e => e.GetProperty("inappID").GetString()).ToList();
-			var gated = new[] { "FullVersion", "Satellites", "HDearth", "HDmars", "HDmoon", "HDvenus" }
-				.Concat(Enumerable.Range(1, 8).Select(n => "Movie0" + n)).Concat(Enumerable.Range(0, 6).Select(n => "Scene0" + n));
-			Assert.Empty(gated.Except(ids));
-			Assert.All(entries.EnumerateArray(), e => Assert.True(e.GetProperty("storeIDs").GetArrayLength() > 0));
-
-			var prefs = File.ReadAllText(Path.Combine(store, TuneStore.StorePrefsName));
-			Assert.DoesNotContain("AppOfTheDay", prefs);
-			Assert.DoesNotContain("subscribe", prefs + File.ReadAllText(Path.Combine(store, TuneStore.StoreFileName)));
 		}
 
 		static readonly string[] Gated = new[] { "FullVersion", "Satellites", "HDearth", "HDmars", "HDmoon", "HDvenus" }

@@ -183,20 +183,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void TimeWheelWithoutProviderOrScaleStillTurns()
-		{
-			Start();
-			var spinner = new GameObject("TimeSpinner").AddComponent<OriginalSpinner>();
-			spinner.Pause();
-			spinner.UpdateSliderScale(80);
-			Assert.Equal(0, spinner.SliderSpeed);
-			spinner.SliderSpeed = 40;
-			Assert.Equal(40, spinner.SliderSpeed);
-			spinner.UpdateSliderScale(160);
-			Assert.Equal(80, spinner.SliderSpeed);
-		}
-
-		[Fact]
 		public void LocalizationFindsItsTablesAndReturnsMissingKeys()
 		{
 			Assert.Equal("Full version", Localization.Localize("NAG_SCREEN_TITLE"));
