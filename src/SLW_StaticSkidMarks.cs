@@ -12,7 +12,7 @@ public class SLW_StaticSkidmarks : MonoBehaviour
 	
 	public Transform wheelTransform;
 	Vector3 prevPosition = Vector3.zero;
-	int lastIndex = -1;
+	int lastIndex;
 
 	void Start()
 	{
@@ -36,8 +36,6 @@ public class SLW_StaticSkidmarks : MonoBehaviour
 				// The returned index is passed back so the next mark links to this one.
 				lastIndex = skidmarks.AddSkidMark(hit.point, hit.normal, 1, lastIndex);
 			}
-			else
-				lastIndex = -1;
 		}
 		
 		prevPosition = position;

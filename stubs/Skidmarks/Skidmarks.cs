@@ -1,113 +1,88 @@
-// Stand-in for the skid-mark mesh script of the engine maker's car sample project (outside code): a
-// procedural decal mesh of quads joined mark to mark, written from its caller SLW_StaticSkidmarks.
+// Stand-in for the skid-mark mesh script of the engine maker's car sample project (outside code),
+// written from its one caller, SLW_StaticSkidmarks: it keeps the marks it is given and joins each to
+// the mark it continues with a flat quad in its mesh.
 using UnityEngine;
 
 /// <summary>
-/// Skid-mark decal mesh: each mark joined to its previous mark becomes a quad strip segment
-/// lying on the ground (a ring buffer of maxMarks marks). The mesh is rebuilt in LateUpdate after
-/// marks were added.
+/// Holds the last maxMarks marks (the owner sets maxMarks before the first mark); the oldest gives way
+/// to the newest. The mesh is rebuilt at the end of a frame that added marks.
 /// </summary>
 public class Skidmarks : MonoBehaviour
 {
-	public int maxMarks = 1024;
-	public float markWidth = 0.275f;
-	public float groundOffset = 0.02f;
-	public float minDistance = 0.1f;
+	public int maxMarks;
 
-	class Mark
-	{
-		public Vector3 pos, normal, left, right;
-		public float intensity;
-		public int lastIndex;
-	}
+	// Across the track, in world units.
+	const float Width = 0.3f;
 
-	Mark[] marks;
-	int numMarks;
-	bool updated;
-	Mesh mesh;
-
-	// The buffer is sized in Start, after the owner has set maxMarks.
-	void Start()
-	{
-		marks = new Mark[maxMarks];
-		var filter = GetComponent<MeshFilter>();
-		if (filter == null)
-			filter = gameObject.AddComponent<MeshFilter>();
-		mesh = filter.mesh;
-	}
+	Vector3[] points;
+	Vector3[] normals;
+	float[] strengths;
+	// The slot of the mark each mark continues, -1 for the first of a track.
+	int[] joins;
+	int count;
+	bool changed;
 
 	/// <summary>
-	/// Adds a mark at pos and returns its index; lastIndex -1 starts a new strip. A mark closer than
-	/// minDistance to its previous one is not added (the previous index is returned).
+	/// Keeps a mark and returns its slot. The caller hands that slot back with its next mark to
+	/// continue the track; a slot that holds no mark yet starts a new one.
 	/// </summary>
-	public int AddSkidMark(Vector3 pos, Vector3 normal, float intensity, int lastIndex)
+	public int AddSkidMark(Vector3 point, Vector3 normal, float intensity, int lastIndex)
 	{
-		if (intensity <= 0)
-			return -1;
-		Mark last = lastIndex >= 0 ? marks[lastIndex] : null;
-		if (last != null && (pos - last.pos).magnitude < minDistance)
-			return lastIndex;
-
-		int index = numMarks % maxMarks;
-		var mark = new Mark();
-		mark.pos = pos + normal * groundOffset;
-		mark.normal = normal;
-		mark.intensity = Mathf.Clamp01(intensity);
-		mark.lastIndex = last != null ? lastIndex : -1;
-		Vector3 dir = last != null ? mark.pos - last.pos : Vector3.forward;
-		Vector3 side = Vector3.Cross(dir, normal).normalized * markWidth * 0.5f;
-		mark.left = mark.pos + side;
-		mark.right = mark.pos - side;
-		if (last != null && last.lastIndex < 0)
+		if (points == null)
 		{
-			last.left = last.pos + side;
-			last.right = last.pos - side;
+			points = new Vector3[maxMarks];
+			normals = new Vector3[maxMarks];
+			strengths = new float[maxMarks];
+			joins = new int[maxMarks];
 		}
-		marks[index] = mark;
-		numMarks++;
-		updated = true;
-		return index;
+		int slot = count % maxMarks;
+		int next = (slot + 1) % maxMarks;
+		// The mark after this slot no longer continues the one being replaced.
+		if (count >= maxMarks && joins[next] == slot)
+			joins[next] = -1;
+		points[slot] = point;
+		normals[slot] = normal;
+		strengths[slot] = intensity;
+		joins[slot] = lastIndex >= 0 && lastIndex < Mathf.Min(count, maxMarks) && lastIndex != slot ? lastIndex : -1;
+		count++;
+		changed = true;
+		return slot;
 	}
 
 	void LateUpdate()
 	{
-		if (!updated)
+		if (!changed)
 			return;
-		updated = false;
-
-		int count = Mathf.Min(numMarks, maxMarks);
-		var vertices = new Vector3[count * 4];
-		var normals = new Vector3[count * 4];
-		var colors = new Color[count * 4];
-		var uv = new Vector2[count * 4];
-		var triangles = new int[count * 6];
-		for (int i = 0; i < count; i++)
+		changed = false;
+		int n = Mathf.Min(count, maxMarks);
+		var vertices = new Vector3[n * 4];
+		var colors = new Color[n * 4];
+		var triangles = new int[n * 6];
+		for (int i = 0; i < n; i++)
 		{
-			Mark mark = marks[i];
-			// A strip start draws nothing.
-			if (mark.lastIndex < 0)
+			int from = joins[i];
+			if (from < 0)
 				continue;
-			Mark last = marks[mark.lastIndex];
+			Vector3 across = Vector3.Cross(points[i] - points[from], normals[i]).normalized * (Width / 2);
 			int v = i * 4;
-			vertices[v] = last.left; vertices[v + 1] = last.right;
-			vertices[v + 2] = mark.left; vertices[v + 3] = mark.right;
-			uv[v] = new Vector2(0, 0); uv[v + 1] = new Vector2(1, 0);
-			uv[v + 2] = new Vector2(0, 1); uv[v + 3] = new Vector2(1, 1);
-			for (int k = 0; k < 4; k++)
-			{
-				normals[v + k] = mark.normal;
-				colors[v + k] = new Color(0, 0, 0, k < 2 ? last.intensity : mark.intensity);
-			}
+			vertices[v] = points[from] - across;
+			vertices[v + 1] = points[from] + across;
+			vertices[v + 2] = points[i] - across;
+			vertices[v + 3] = points[i] + across;
+			colors[v] = colors[v + 1] = new Color(0, 0, 0, strengths[from]);
+			colors[v + 2] = colors[v + 3] = new Color(0, 0, 0, strengths[i]);
 			int t = i * 6;
-			triangles[t] = v; triangles[t + 1] = v + 2; triangles[t + 2] = v + 1;
-			triangles[t + 3] = v + 2; triangles[t + 4] = v + 3; triangles[t + 5] = v + 1;
+			triangles[t] = v;
+			triangles[t + 1] = triangles[t + 4] = v + 2;
+			triangles[t + 2] = triangles[t + 3] = v + 1;
+			triangles[t + 5] = v + 3;
 		}
-		mesh.Clear();
-		mesh.vertices = vertices;
-		mesh.normals = normals;
-		mesh.colors = colors;
-		mesh.uv = uv;
-		mesh.triangles = triangles;
-		mesh.RecalculateBounds();
+		var filter = GetComponent<MeshFilter>();
+		if (filter == null)
+			filter = gameObject.AddComponent<MeshFilter>();
+		filter.mesh.Clear();
+		filter.mesh.vertices = vertices;
+		filter.mesh.colors = colors;
+		filter.mesh.triangles = triangles;
 	}
 }
