@@ -35,10 +35,7 @@ namespace UnityEngine
 		public Keyframe[] keys { get { return _keys.ToArray(); } set { _keys = value.OrderBy(k => k.time).ToList(); } }
 		public int length { get { return _keys.Count; } }
 		public Keyframe this[int index] { get { return _keys[index]; } }
-		public WrapMode preWrapMode { get; set; }
-		public WrapMode postWrapMode { get; set; }
 
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
 		public int AddKey(Keyframe key)
 		{
 			_keys.Add(key);
@@ -81,7 +78,6 @@ namespace UnityEngine
 		public string stringParameter { get; set; }
 		public float floatParameter { get; set; }
 		public int intParameter { get; set; }
-		public Object objectReferenceParameter { get; set; }
 		public float time { get; set; }
 		public AnimationState animationState { get; internal set; }
 	}
@@ -91,8 +87,6 @@ namespace UnityEngine
 		internal readonly List<(string path, Type type, string property, AnimationCurve curve)> _curves = new List<(string, Type, string, AnimationCurve)>();
 		internal readonly List<AnimationEvent> _events = new List<AnimationEvent>();
 		public WrapMode wrapMode { get; set; }
-		public bool legacy { get; set; } = true;
-		public float frameRate { get; set; } = 60f;
 		public float length
 		{
 			get
@@ -107,9 +101,7 @@ namespace UnityEngine
 			if (curve != null)
 				_curves.Add((relativePath, type, propertyName, curve));
 		}
-		public void ClearCurves() { _curves.Clear(); }
 		public void AddEvent(AnimationEvent evt) { _events.Add(evt); }
-		public AnimationEvent[] events { get { return _events.ToArray(); } }
 	}
 
 	public partial class AnimationState
@@ -119,7 +111,6 @@ namespace UnityEngine
 		public bool enabled { get; set; }
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
-		public float weight { get; set; } = 1f;
 		public int layer { get; set; }
 		public WrapMode wrapMode { get; set; }
 		public float length { get { return clip.length; } }
@@ -146,12 +137,9 @@ namespace UnityEngine
 			if (this.clip == null)
 				this.clip = clip;
 		}
-		public void RemoveClip(string clipName) { _states.RemoveAll(s => s.name == clipName); }
-		public void RemoveClip(AnimationClip clip) { _states.RemoveAll(s => s.clip == clip); }
 		public AnimationClip GetClip(string name) { var s = this[name]; return s == null ? null : s.clip; }
 
 		public bool Play() { return clip != null && Play(_states.First(s => s.clip == clip).name); }
-		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
 		{
 			var state = this[animation];
@@ -166,8 +154,6 @@ namespace UnityEngine
 			state.enabled = true;
 			return true;
 		}
-		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }
-		public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f) { var s = this[animation]; if (s != null) s.enabled = true; }
 		public void Stop() { _queued.Clear(); foreach (var s in _states) { s.enabled = false; s.time = 0f; } }
 		// CompleteOthers starts the clip once nothing else plays; PlayNow starts it at once.
 		public AnimationState PlayQueued(string animation, QueueMode queue = QueueMode.CompleteOthers)
@@ -188,8 +174,6 @@ namespace UnityEngine
 			}
 		}
 		public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
-		public void Rewind() { foreach (var s in _states) s.time = 0f; }
-		public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0f; }
 		public void Sample() { foreach (var s in _states.Where(s => s.enabled).ToList()) Apply(s, WrappedTime(s)); }
 
 		internal override void OnAwake()

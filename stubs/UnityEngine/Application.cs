@@ -9,11 +9,7 @@ namespace UnityEngine
 		public const float Step = 1f / 60f;
 		public static float time { get; private set; }
 		public static float deltaTime { get { return Step * timeScale; } }
-		public static float unscaledDeltaTime { get { return Step; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 
@@ -35,14 +31,8 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine(message); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.WriteLine(exception); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 
 	public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Russian = 30, Spanish = 34, Unknown = 42 }
@@ -80,11 +70,6 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(string name) { Engine.ScheduleLevel(name); }
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			Engine.ScheduleLevel(name);
-			return new AsyncOperation { frames = 1 };
-		}
 		public static void Quit() { Engine.Quit(); }
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
@@ -94,8 +79,6 @@ namespace UnityEngine
 		internal int frames;
 		int _startFrame = Time.frameCount;
 		public bool isDone { get { return Time.frameCount - _startFrame >= frames; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
@@ -126,7 +109,6 @@ namespace UnityEngine
 		public static bool autorotateToLandscapeLeft { get; set; } = true;
 		public static bool autorotateToLandscapeRight { get; set; } = true;
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
 		public static void SetResolution(int w, int h, bool full)
 		{
 			width = w;

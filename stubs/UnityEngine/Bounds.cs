@@ -12,12 +12,6 @@ namespace UnityEngine
 			m_Extents = size * 0.5f;
 		}
 
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
-
 		// Full size; extents is half of it.
 		public Vector3 size
 		{
@@ -30,9 +24,6 @@ namespace UnityEngine
 			get { return m_Extents; }
 			set { m_Extents = value; }
 		}
-
-		public Vector3 min { get { return m_Center - m_Extents; } }
-		public Vector3 max { get { return m_Center + m_Extents; } }
 
 		public override string ToString()
 		{

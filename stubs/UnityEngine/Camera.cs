@@ -4,8 +4,6 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Color = 2, Depth = 3, Nothing = 4 }
-	public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2 }
 
 	public partial class Camera : Behaviour
 	{
@@ -22,15 +20,7 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
-		public DepthTextureMode depthTextureMode { get; set; }
-		public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-		public bool useOcclusionCulling { get; set; } = true;
-		public bool hdr { get; set; }
 		public float aspect { get { return pixelHeight == 0 ? 1f : pixelWidth / pixelHeight; } set { } }
-
-		public static Camera main { get { return allCameras.FirstOrDefault(c => c.tag == "MainCamera") ?? allCameras.FirstOrDefault(); } }
-		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
-		public static Camera current { get { return null; } }
 
 		float TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		float TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -64,7 +54,6 @@ namespace UnityEngine
 			get { return _worldToCamera ?? Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix; }
 			set { _worldToCamera = value; }
 		}
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 		public void ResetWorldToCameraMatrix() { _worldToCamera = null; }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
@@ -97,11 +86,6 @@ namespace UnityEngine
 			var r = pixelRect;
 			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
 		}
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			var r = pixelRect;
-			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-		}
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 		public Ray ViewportPointToRay(Vector3 position)
 		{
@@ -114,7 +98,6 @@ namespace UnityEngine
 		public void Render() { }
 		public void RenderWithShader(Shader shader, string replacementTag) { }
 		public bool RenderToCubemap(RenderTexture rt, int faceMask = 63) { return true; }
-		public bool RenderToCubemap(Cubemap cubemap, int faceMask = 63) { return true; }
 		public void CopyFrom(Camera other)
 		{
 			fieldOfView = other.fieldOfView;

@@ -20,13 +20,10 @@ namespace UnityEngine
 		// The main display is the screen; an external one has its own size.
 		public int renderingWidth { get { return this == main ? Screen.width : _width; } }
 		public int renderingHeight { get { return this == main ? Screen.height : _height; } }
-		public int systemWidth { get { return renderingWidth; } }
-		public int systemHeight { get { return renderingHeight; } }
 		public bool active { get; private set; }
 		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
 		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
 		public void Activate() { active = true; }
-		public void SetRenderingResolution(int w, int h) { }
 
 		// The host's side: a second display is plugged in or taken away.
 		public static void Connect(int width, int height)

@@ -45,11 +45,6 @@ namespace UnityEngine
 						yield return c;
 			}
 		}
-		internal static Type FindType(string name)
-		{
-			return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-				.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
-		}
 
 		internal static void ScheduleStart(Behaviour b) { if (!_pendingStart.Contains(b)) _pendingStart.Add(b); }
 		internal static void ScheduleDestroy(Object o, float t) { _destroyQueue.Add((o, Time.time + t)); }

@@ -33,7 +33,6 @@ namespace UnityEngine
 		public Transform transform { get { return (Transform)_components[0]; } }
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _activeSelf; } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public bool activeInHierarchy
 		{
 			get { return _activeSelf && !_destroyed && !_asset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
@@ -53,11 +52,6 @@ namespace UnityEngine
 				else if (!now && before.Contains(g))
 					g.OnBecameInactive();
 			}
-		}
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (var g in Hierarchy().ToList())
-				g.SetActive(state);
 		}
 
 		internal IEnumerable<GameObject> Hierarchy()
@@ -102,15 +96,9 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className)
-		{
-			var type = Engine.FindType(className);
-			return type == null ? null : AddComponent(type);
-		}
 
 		public Component GetComponent(Type type) { return _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type) { return _components.FirstOrDefault(c => c.GetType().Name == type && !c._destroyed); }
 		public Component[] GetComponents(Type type) { return Typed(_components.Where(c => type.IsInstanceOfType(c) && !c._destroyed), type); }
 		public T[] GetComponents<T>() { return (T[])(object)GetComponents(typeof(T)); }
 		public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
@@ -143,8 +131,6 @@ namespace UnityEngine
 			return (Component[])result;
 		}
 
-		public bool CompareTag(string value) { return tag == value; }
-
 		// Finds an active object by name, or by a path such as "/a/b" from a root.
 		public static GameObject Find(string name)
 		{
@@ -164,8 +150,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return Engine.GameObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -176,19 +160,11 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			for (var t = transform; t != null; t = t.parent)
 				t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var g in Hierarchy().Where(g => g.activeInHierarchy).ToList())
-				g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		internal GameObject CloneHierarchy(Dictionary<object, object> map, Transform parent)
 		{
@@ -237,11 +213,8 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
 		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 	}
 
 	public partial class Component : Object
@@ -252,25 +225,12 @@ namespace UnityEngine
 		public Transform transform { get { return _gameObject == null ? null : _gameObject.transform; } }
 		public override string name { get { Alive(); return _gameObject == null ? base.name : _gameObject.name; } set { if (_gameObject != null) _gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-		public bool CompareTag(string value) { return gameObject.tag == value; }
 
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(string type) { return gameObject.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return gameObject.GetComponents(type); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return gameObject.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObject.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public Component GetComponentInParent(Type type) { return gameObject.GetComponentInParent(type); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessageUpwards(methodName, value, options); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { gameObject.SendMessageUpwards(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(methodName, value, options); }
 
 		internal override void DestroyNow()
 		{
@@ -287,9 +247,6 @@ namespace UnityEngine
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 	}
 
 	public partial class Behaviour : Component
@@ -313,7 +270,6 @@ namespace UnityEngine
 					Disable();
 			}
 		}
-		public bool isActiveAndEnabled { get { return _enabled && gameObject.activeInHierarchy; } }
 
 		internal void Activate()
 		{
@@ -354,8 +310,6 @@ namespace UnityEngine
 		internal virtual void OnDisabled() { }
 		internal virtual void OnDestroyed() { }
 	}
-
-	public enum Space { World, Self }
 
 	public partial class Transform : Component, IEnumerable
 	{
@@ -410,9 +364,6 @@ namespace UnityEngine
 		public int childCount { get { return _children.Count; } }
 		public Transform GetChild(int index) { return _children[index]; }
 		public IEnumerator GetEnumerator() { return _children.ToList().GetEnumerator(); }
-		public void DetachChildren() { foreach (var c in _children.ToList()) c.parent = null; }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-		public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
 
 		// Finds a descendant by name or by a relative path "a/b", active or not.
 		public Transform Find(string name)
@@ -469,43 +420,12 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-		public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
 			var dir = worldPosition - position;
 			if (dir != Vector3.zero)
 				rotation = Quaternion.LookRotation(dir, worldUp);
-		}
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-		public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
-		{
-			var q = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self)
-				_localRotation = _localRotation * q;
-			else
-				rotation = q * rotation;
-		}
-		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			if (relativeTo == Space.Self)
-				_localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
-			else
-				rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			var q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 	}
 }

@@ -20,26 +20,21 @@ namespace UnityEngine
 	public static partial class Input
 	{
 		static Touch[] _touches = new Touch[0];
-		static readonly bool[] _buttons = new bool[3], _buttonsBefore = new bool[3];
+		static readonly bool[] _buttons = new bool[3];
 		static readonly HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysBefore = new HashSet<KeyCode>();
 		static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; set; }
 		// The characters typed this frame.
 		public static string inputString { get; set; } = "";
-		public static bool multiTouchEnabled { get; set; } = true;
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
 		public static Touch[] touches { get { return _touches.ToArray(); } }
 		public static int touchCount { get { return _touches.Length; } }
 		public static Touch GetTouch(int index) { return _touches[index]; }
-		public static bool anyKey { get { return _keys.Count > 0 || _buttons.Any(b => b); } }
 
 		public static bool GetMouseButton(int button) { return _buttons[button]; }
-		public static bool GetMouseButtonDown(int button) { return _buttons[button] && !_buttonsBefore[button]; }
-		public static bool GetMouseButtonUp(int button) { return !_buttons[button] && _buttonsBefore[button]; }
 		public static bool GetKey(KeyCode key) { return _keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return _keys.Contains(key) && !_keysBefore.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !_keys.Contains(key) && _keysBefore.Contains(key); }
 		public static float GetAxis(string axisName) { float v; return _axes.TryGetValue(axisName, out v) ? v : 0f; }
 
 		// The host's side: what the devices report for the coming frame.
@@ -50,8 +45,6 @@ namespace UnityEngine
 
 		internal static void EndFrame()
 		{
-			for (int i = 0; i < _buttons.Length; i++)
-				_buttonsBefore[i] = _buttons[i];
 			_keysBefore.Clear();
 			_keysBefore.UnionWith(_keys);
 			inputString = "";
@@ -60,7 +53,7 @@ namespace UnityEngine
 		{
 			_touches = new Touch[0];
 			for (int i = 0; i < _buttons.Length; i++)
-				_buttons[i] = _buttonsBefore[i] = false;
+				_buttons[i] = false;
 			_keys.Clear();
 			_keysBefore.Clear();
 			_axes.Clear();

@@ -11,8 +11,6 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
 		public static Matrix4x4 identity
 		{
 			get
@@ -119,15 +117,6 @@ namespace UnityEngine
 				m20 * p.x + m21 * p.y + m22 * p.z + m23);
 		}
 
-		// Transforms a direction (no translation).
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			// Columns are the rotated axes scaled by s, and the translation.
@@ -141,22 +130,6 @@ namespace UnityEngine
 			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
 			m.m33 = 1f;
 			return m;
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int row = 0; row < 4; row++)
-				{
-					for (int col = 0; col < 4; col++)
-					{
-						r[row, col] = this[col, row];
-					}
-				}
-				return r;
-			}
 		}
 
 		// Zero matrix if singular, as in Unity.
@@ -219,16 +192,6 @@ namespace UnityEngine
 			m.m13 = -(top + bottom) / (top - bottom);
 			m.m23 = -(zFar + zNear) / (zFar - zNear);
 			return m;
-		}
-
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
-		{
-			return a.Equals(b);
-		}
-
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b)
-		{
-			return !a.Equals(b);
 		}
 
 		public bool Equals(Matrix4x4 other)

@@ -9,7 +9,6 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public class WaitForEndOfFrame : YieldInstruction { }
-	public class WaitForFixedUpdate : YieldInstruction { }
 	public class WaitForSeconds : YieldInstruction
 	{
 		internal float seconds;
@@ -30,8 +29,7 @@ namespace UnityEngine
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 		internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-		internal readonly List<(string method, float time, float repeat)> _invokes = new List<(string, float, float)>();
-		public bool useGUILayout = true;
+		internal readonly List<(string method, float time)> _invokes = new List<(string, float)>();
 
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
@@ -100,41 +98,8 @@ namespace UnityEngine
 			Engine.Advance(c);
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			var m = FindMethod(GetType(), methodName);
-			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-			return StartCoroutine(routine);
-		}
-		public void StopCoroutine(string methodName) { StopAllCoroutines(); }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (var c in _coroutines.Where(c => c.stack.Contains(routine)).ToList())
-			{
-				c.done = true;
-				_coroutines.Remove(c);
-			}
-		}
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine == null)
-				return;
-			routine.done = true;
-			_coroutines.Remove(routine);
-		}
-		public void StopAllCoroutines()
-		{
-			foreach (var c in _coroutines)
-				c.done = true;
-			_coroutines.Clear();
-		}
 
-		public void Invoke(string methodName, float time) { _invokes.Add((methodName, Time.time + time, -1f)); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { _invokes.Add((methodName, Time.time + time, repeatRate)); }
-		public void CancelInvoke() { _invokes.Clear(); }
-		public void CancelInvoke(string methodName) { _invokes.RemoveAll(i => i.method == methodName); }
-		public bool IsInvoking(string methodName) { return _invokes.Any(i => i.method == methodName); }
-		public bool IsInvoking() { return _invokes.Count > 0; }
+		public void Invoke(string methodName, float time) { _invokes.Add((methodName, Time.time + time)); }
 
 		internal void RunInvokes()
 		{
@@ -143,14 +108,9 @@ namespace UnityEngine
 				var inv = _invokes[i];
 				if (inv.time > Time.time + 1e-5f)
 					continue;
-				if (inv.repeat > 0f)
-					_invokes[i] = (inv.method, inv.time + inv.repeat, inv.repeat);
-				else
-					_invokes.RemoveAt(i--);
+				_invokes.RemoveAt(i--);
 				Message(inv.method);
 			}
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

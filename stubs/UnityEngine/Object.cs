@@ -142,7 +142,6 @@ namespace UnityEngine
 		}
 		public static void DestroyObject(Object obj) { Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { if (obj != null) obj.DestroyNow(); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		internal virtual void DestroyNow() { _destroyed = true; }
 
 		public static void DontDestroyOnLoad(Object target)
@@ -174,6 +173,4 @@ namespace UnityEngine
 	public class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)]
 	public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 }

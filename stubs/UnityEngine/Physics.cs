@@ -1,4 +1,4 @@
-// Stand-in for the engine (Unity): colliders and ray casts against spheres, boxes and meshes (by their bounds).
+// Stand-in for the engine (Unity): colliders and ray casts against spheres and boxes.
 using System.Linq;
 
 namespace UnityEngine
@@ -9,13 +9,11 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; set; }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
 	public partial class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 		internal virtual bool Hit(Ray ray, out float distance) { distance = 0f; return false; }
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -85,20 +83,6 @@ namespace UnityEngine
 		static float At(Vector3 v, int i) { return i == 0 ? v.x : i == 1 ? v.y : v.z; }
 	}
 
-	public partial class MeshCollider : Collider
-	{
-		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
-		// The mesh is taken as the sphere around its vertices.
-		internal override bool Hit(Ray ray, out float distance)
-		{
-			float r = sharedMesh == null || sharedMesh.vertices.Length == 0 ? 0.5f : sharedMesh.vertices.Max(v => v.magnitude);
-			var sphere = new SphereCollider { radius = r };
-			sphere._gameObject = gameObject;
-			return sphere.Hit(ray, out distance);
-		}
-	}
-
 	public partial class TerrainCollider : Collider { }
 
 	public static partial class Physics
@@ -120,11 +104,6 @@ namespace UnityEngine
 			}
 			return hit;
 		}
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit h;
-			return Raycast(ray, out h, maxDistance, layerMask);
-		}
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
@@ -132,11 +111,6 @@ namespace UnityEngine
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
 		{
 			return Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask);
-		}
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit h;
-			return Linecast(start, end, out h, layerMask);
 		}
 	}
 }

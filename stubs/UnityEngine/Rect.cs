@@ -54,16 +54,6 @@ namespace UnityEngine
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		}
 
-		public static bool operator ==(Rect a, Rect b)
-		{
-			return a.Equals(b);
-		}
-
-		public static bool operator !=(Rect a, Rect b)
-		{
-			return !a.Equals(b);
-		}
-
 		public bool Equals(Rect other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && width.Equals(other.width) && height.Equals(other.height);

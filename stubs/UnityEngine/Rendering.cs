@@ -11,10 +11,6 @@ namespace UnityEngine
 	{
 		Material[] _shared = new Material[0];
 		public bool enabled { get; set; } = true;
-		public bool castShadows { get; set; }
-		public bool receiveShadows { get; set; }
-		public int lightmapIndex { get; set; } = -1;
-		public Vector4 lightmapTilingOffset { get; set; }
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 
@@ -48,27 +44,11 @@ namespace UnityEngine
 		}
 	}
 	public partial class MeshRenderer : Renderer { }
-	public partial class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
 	public partial class ParticleRenderer : Renderer { }
-	public partial class LineRenderer : Renderer { }
 
 	public partial class Shader : Object
 	{
-		static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
-		public bool isSupported { get { return true; } }
-		public int maximumLOD { get; set; }
 		public static Shader Find(string name) { return new Shader { name = name }; }
-		public static int PropertyToID(string name)
-		{
-			int id;
-			if (!_ids.TryGetValue(name, out id))
-				_ids[name] = id = _ids.Count + 1;
-			return id;
-		}
-		public static void SetGlobalFloat(string name, float value) { }
-		public static void SetGlobalColor(string name, Color value) { }
-		public static void SetGlobalVector(string name, Vector4 value) { }
-		public static void SetGlobalTexture(string name, Texture value) { }
 	}
 
 	public partial class Material : Object
@@ -77,7 +57,6 @@ namespace UnityEngine
 		readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 		public Shader shader { get; set; }
 		public int renderQueue { get; set; } = -1;
-		public int passCount { get { return 1; } }
 
 		public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
 		public Material(Material source)
@@ -88,7 +67,6 @@ namespace UnityEngine
 			foreach (var p in source._props)
 				_props[p.Key] = p.Value;
 		}
-		public Material(string contents) { name = contents; }
 
 		T Get<T>(string name, T fallback) { object v; return _props.TryGetValue(name, out v) && v is T ? (T)v : fallback; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
@@ -100,12 +78,7 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { _props[name] = value; }
 		public Color GetColor(string name) { return Get(name, Color.white); }
 		public void SetFloat(string name, float value) { _props[name] = value; }
-		public float GetFloat(string name) { return Get(name, 0f); }
-		public void SetInt(string name, int value) { _props[name] = (float)value; }
 		public void SetVector(string name, Vector4 value) { _props[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-		public void SetMatrix(string name, Matrix4x4 value) { _props[name] = value; }
-		public Matrix4x4 GetMatrix(string name) { return Get(name, Matrix4x4.identity); }
 		public void SetTexture(string name, Texture value) { _props[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetTextureOffset(string name, Vector2 value) { _props[name + "_ST_offset"] = value; }
@@ -113,7 +86,6 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 value) { _props[name + "_ST_scale"] = value; }
 		public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
 		public bool SetPass(int pass) { return true; }
-		public void CopyPropertiesFromMaterial(Material mat) { foreach (var p in mat._props) _props[p.Key] = p.Value; }
 		protected internal override Object CloneAsset() { return new Material(this); }
 	}
 
@@ -129,7 +101,6 @@ namespace UnityEngine
 		public TextureWrapMode wrapMode { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
 		public IntPtr GetNativeTexturePtr() { return new IntPtr(GetInstanceID()); }
 		public int GetNativeTextureID() { return GetInstanceID(); }
 	}
@@ -138,7 +109,6 @@ namespace UnityEngine
 	{
 		Color[] _pixels;
 		public TextureFormat format { get; private set; }
-		public int mipmapCount { get; private set; } = 1;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
@@ -148,23 +118,12 @@ namespace UnityEngine
 			this.format = format;
 			_pixels = new Color[width * height];
 		}
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap) { }
 
-		public Color GetPixel(int x, int y) { return _pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
 		public Color[] GetPixels() { return _pixels.ToArray(); }
 		public void SetPixels(Color[] colors) { _pixels = colors.ToArray(); }
-		public Color32[] GetPixels32() { return _pixels.Select(c => (Color32)c).ToArray(); }
-		public void SetPixels32(Color32[] colors) { _pixels = colors.Select(c => (Color)c).ToArray(); }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 		public bool Resize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; return true; }
-		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-		public void LoadRawTextureData(byte[] data) { }
-		public void LoadRawTextureData(IntPtr data, int size) { }
-		public byte[] EncodeToPNG() { return new byte[0]; }
-		public void UpdateExternalTexture(IntPtr nativeTex) { }
 
 		// Takes the size from a PNG or JPEG file's header; the picture itself is not decoded.
 		public bool LoadImage(byte[] data)
@@ -206,8 +165,6 @@ namespace UnityEngine
 		}
 	}
 
-	public partial class Cubemap : Texture { }
-
 	public partial class RenderTexture : Texture
 	{
 		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
@@ -215,15 +172,10 @@ namespace UnityEngine
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool isCubemap { get; set; }
-		public bool useMipMap { get; set; }
 		public static RenderTexture active { get; set; }
 
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-		public bool Create() { return true; }
-		public bool IsCreated() { return true; }
-		public void Release() { }
-		public void DiscardContents() { }
 		public void MarkRestoreExpected() { }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) { return new RenderTexture(width, height, depthBuffer, format); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
@@ -233,21 +185,12 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Vector3[] normals { get; set; } = new Vector3[0];
-		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public Vector2[] uv2 { get; set; } = new Vector2[0];
 		public Color[] colors { get; set; } = new Color[0];
 		public int[] triangles { get; set; } = new int[0];
-		public Bounds bounds { get; set; }
-		public int vertexCount { get { return vertices.Length; } }
-		public int subMeshCount { get; set; } = 1;
 		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
-		public void RecalculateNormals() { }
 		public void RecalculateBounds() { }
-		public void Optimize() { }
-		public void SetTriangles(int[] tris, int submesh) { triangles = tris; }
-		public int[] GetTriangles(int submesh) { return triangles; }
-		public void MarkDynamic() { }
 		protected internal override Object CloneAsset()
 		{
 			var m = (Mesh)base.CloneAsset();
@@ -270,35 +213,24 @@ namespace UnityEngine
 		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public int cullingMask { get; set; } = -1;
 	}
 
 	public partial class GUITexture : Behaviour
 	{
 		public Texture texture { get; set; }
 		public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-		public Rect pixelInset { get; set; }
 	}
-	public partial class GUIText : Behaviour { public string text { get; set; } }
 	// Immediate-mode GUI: OnGUI is never called here, so no button is ever pressed.
 	public static partial class GUI
 	{
 		public static bool Button(Rect position, string text) { return false; }
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextAlignment { Left, Center, Right }
-	public partial class Font : Object { public Material material { get; set; } }
 	public partial class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Font font { get; set; }
 		public int fontSize { get; set; }
 		public float characterSize { get; set; } = 1f;
-		public float lineSpacing { get; set; } = 1f;
-		public TextAnchor anchor { get; set; }
-		public TextAlignment alignment { get; set; }
 		public Color color { get; set; } = Color.white;
 	}
 
@@ -308,7 +240,6 @@ namespace UnityEngine
 	public class LightmapData
 	{
 		public Texture2D lightmapFar { get; set; }
-		public Texture2D lightmapNear { get; set; }
 	}
 	public static class LightmapSettings
 	{
@@ -333,13 +264,10 @@ namespace UnityEngine
 	{
 		public static void PushMatrix() { }
 		public static void PopMatrix() { }
-		public static void LoadPixelMatrix() { }
 		public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
-		public static void LoadOrtho() { }
 		public static void Viewport(Rect pixelRect) { }
 		public static void InvalidateState() { }
 		public static void IssuePluginEvent(int eventID) { }
-		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
 	}
 
 	public static partial class Graphics
@@ -347,10 +275,7 @@ namespace UnityEngine
 		public static void Blit(Texture source, RenderTexture dest) { }
 		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
 		public static void BlitMultiTap(Texture source, RenderTexture dest, Material mat, params Vector2[] offsets) { }
-		public static void DrawTexture(Rect screenRect, Texture texture, Material mat = null) { }
 		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Material mat = null) { }
-		public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
-		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
 	}
 
 	public partial struct LayerMask
@@ -360,36 +285,25 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 		public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < _names.Length ? _names[layer] : ""; }
 	}
 
 	public partial class ParticleEmitter : Component
 	{
-		public bool emit { get; set; } = true;
 		public bool enabled { get; set; } = true;
 		public float minSize { get; set; }
 		public float maxSize { get; set; }
-		public float minEmission { get; set; }
-		public float maxEmission { get; set; }
 		public Vector3 worldVelocity { get; set; }
-		public Vector3 localVelocity { get; set; }
-		public void ClearParticles() { }
-		public void Emit() { }
 	}
 
 	public partial class AudioClip : Object
 	{
 		public float length { get; set; }
-		public bool isReadyToPlay { get { return true; } }
 	}
 	public partial class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying { get; private set; }
 		public float time { get; set; }
 		public AudioRolloffMode rolloffMode { get; set; }
@@ -400,7 +314,7 @@ namespace UnityEngine
 		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
-	public partial class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
+	public partial class AudioListener : Behaviour { }
 
 	public static partial class GUI
 	{

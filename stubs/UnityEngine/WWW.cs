@@ -36,7 +36,6 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return _task.IsCompleted; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		public string error
 		{
 			get
@@ -49,20 +48,9 @@ namespace UnityEngine
 		}
 		public byte[] bytes { get { _task.Wait(); return error == null ? _task.Result : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
-		public Texture2D texture
-		{
-			get
-			{
-				var tex = new Texture2D(2, 2);
-				tex.LoadImage(bytes);
-				return tex;
-			}
-		}
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 		AssetBundle _bundle;
 		public AssetBundle assetBundle { get { return error == null ? _bundle ?? (_bundle = AssetBundle.FromBytes(url, bytes)) : null; } }
 		public void Dispose() { }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 	}
 
 	public class AssetBundleRequest : AsyncOperation
@@ -86,7 +74,6 @@ namespace UnityEngine
 		}
 		internal static bool HoldsScene(string scene) { return _loaded.Any(b => b._scenes.Contains(scene)); }
 		internal static void UnloadAll() { _loaded.Clear(); }
-		public Object mainAsset { get { return null; } }
 		public Object Load(string name, Type type) { return Resources.Load(name, type); }
 		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type) }; }
 		public void Unload(bool unloadAllLoadedObjects) { _loaded.Remove(this); }
@@ -99,8 +86,6 @@ namespace UnityEngine
 		public T Call<T>(string methodName, params object[] args) { return Nothing<T>(); }
 		public T Get<T>(string fieldName) { return Nothing<T>(); }
 		public T GetStatic<T>(string fieldName) { return Nothing<T>(); }
-		public void CallStatic(string methodName, params object[] args) { }
-		public T CallStatic<T>(string methodName, params object[] args) { return Nothing<T>(); }
 		// A Java object answers as an object that does nothing, so chained calls end in defaults.
 		static T Nothing<T>() { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(null) : default(T); }
 		public void Dispose() { }

@@ -10,11 +10,6 @@ namespace Zeptomoby.OrbitTools
 	{
 		public double Date { get; private set; }
 
-		public Julian(double date)
-		{
-			Date = date;
-		}
-
 		// Day 1.0 is 0h on 1 January of the year.
 		public Julian(int year, double dayOfYear)
 		{
