@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -13,9 +12,6 @@ public static class TuneStore
 	public static string ServerURL = Environment.GetEnvironmentVariable("SOLAR_STORE_URL")
 		?? new Uri(Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "StoreServer")).AbsoluteUri;
 
-	/// <summary>Content version per inappID; a product not listed is at version 1.</summary>
-	public static Dictionary<string, int> ProductVersions = new Dictionary<string, int>();
-
 	public static string StoreFileName { get { return "store.json"; } }
 	public static string StorePrefsName { get { return "store_prefs.json"; } }
 
@@ -25,9 +21,12 @@ public static class TuneStore
 	/// <summary>Base of the purchased content, without a trailing "/".</summary>
 	public static string StorageURL { get { return ServerURL.TrimEnd('/') + "/Storage"; } }
 
+	/// <summary>
+	/// The content version, in the download path and the version check: every product's content is
+	/// at version 1.
+	/// </summary>
 	public static int GetProductVersion(string inappID)
 	{
-		int version;
-		return ProductVersions.TryGetValue(inappID, out version) ? version : 1;
+		return 1;
 	}
 }

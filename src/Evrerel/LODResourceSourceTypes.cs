@@ -6,9 +6,6 @@ namespace Evrerel
 	public enum LODResourceSourceTypes
 	{
 		Resources,
-		StreamingAssets,
-		Server,
-		Download,
-		Local
+		StreamingAssets
 	}
 }

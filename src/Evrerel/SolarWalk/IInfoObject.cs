@@ -6,13 +6,8 @@ namespace Evrerel.SolarWalk
 	/// </summary>
 	public interface IInfoObject
 	{
-		string objectTag { get; }
 		string Title { get; set; }
-		string ParentName { get; }
 		bool AtlasAvailability { get; }
-		string[] GetFactsIdentifiers();
-		string GetFiguresKind();
-		string GetValueForKey(string key);
 		string galleryTag { get; }
 	}
 }
