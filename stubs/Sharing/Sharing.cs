@@ -10,7 +10,7 @@ namespace Evrerel.Interface
 	public class Sharing
 	{
 		public enum SharingMode { Email, Facebook, Twitter, Other }
-		public enum SharingResult { Successful, Cancelled, Error }
+		public enum SharingResult { Successful, Error }
 
 		public delegate void SharingFinishedHandler(SharingMode mode, SharingResult result);
 
