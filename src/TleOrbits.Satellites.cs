@@ -5,19 +5,21 @@ using Zeptomoby.OrbitTools;
 public static partial class TleOrbits
 {
 	/// <summary>
-	/// Hands every satellite all its element sets, current and older, so each date uses the latest set
-	/// before it.
+	/// Hands every satellite that has older element sets all its sets, current and older, so each date
+	/// uses the latest set before it. A satellite without older sets keeps its one set's dates.
 	/// </summary>
 	public static void LoadAllSatellites(List<Planet> planets)
 	{
-		List<Tle> sets = Read("TLE/history");
-		sets.AddRange(Read("TLE/default"));
+		List<Tle> history = Read("TLE/history");
+		List<Tle> current = Read("TLE/default");
 		foreach (Planet p in planets)
 		{
 			var math = p.Trajectory.ObjectMath as ArtificialSatelliteObjectMath;
-			if (math == null)
+			List<Tle> sets = history.FindAll(t => t.Name == p.name);
+			if (math == null || sets.Count == 0)
 				continue;
-			math.AddTles(sets.FindAll(t => t.Name == p.name).ConvertAll(t => new Orbit(t)));
+			sets.AddRange(current.FindAll(t => t.Name == p.name));
+			math.AddTles(sets.ConvertAll(t => new Orbit(t)));
 		}
 	}
 

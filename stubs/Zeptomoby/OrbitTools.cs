@@ -1,6 +1,7 @@
 // Stand-in for Zeptomoby.OrbitTools (the SGP4/SDP4 two-line-element propagator): reads a two-line element
-// set and propagates it as a Kepler orbit with the secular drift Earth's oblateness (J2) gives the node, the
-// perigee and the mean anomaly. Positions are in the true-equator (TEME) frame, in Earth radii.
+// set and propagates it as a Kepler orbit with the secular drift Earth's oblateness (J2) gives the node and the
+// perigee (the set's mean motion already holds the mean anomaly's), and the drag the set's first derivative
+// of the mean motion gives. Positions are in the true-equator (TEME) frame, in Earth radii.
 using System;
 using System.Globalization;
 
@@ -85,7 +86,7 @@ namespace Zeptomoby.OrbitTools
 		const double Deg = Math.PI / 180.0;
 
 		readonly Tle _tle;
-		readonly double _a, _e, _i, _node, _peri, _m0, _n, _nodeRate, _periRate, _mRate;
+		readonly double _a, _e, _i, _node, _peri, _m0, _n, _nodeRate, _periRate, _decay;
 
 		public Julian Epoch { get; private set; }
 		public string SatNoradId { get; private set; }
@@ -107,19 +108,20 @@ namespace Zeptomoby.OrbitTools
 			_n = tle.Field(l2, 53, 11) * 2 * Math.PI / 1440.0;
 			_a = Math.Pow(Mu / Math.Pow(_n / 60.0, 2), 1.0 / 3.0);
 			Period = TimeSpan.FromMinutes(2 * Math.PI / _n);
+			// Half the mean motion's first derivative, from revolutions per day squared.
+			_decay = tle.Field(l1, 34, 10) * 2 * Math.PI / (1440.0 * 1440.0);
 
 			double p = _a * (1 - _e * _e) / EarthRadiusKm;
 			double k = 0.75 * _n * J2 / (p * p);
 			double c = Math.Cos(_i);
 			_nodeRate = -2 * k * c;
 			_periRate = k * (5 * c * c - 1);
-			_mRate = _n + k * Math.Sqrt(1 - _e * _e) * (3 * c * c - 1);
 		}
 
 		public Eci getPosition(double minutesSinceEpoch)
 		{
 			double t = minutesSinceEpoch;
-			double m = _m0 + _mRate * t;
+			double m = _m0 + (_n + _decay * t) * t;
 			double node = _node + _nodeRate * t;
 			double peri = _peri + _periRate * t;
 
