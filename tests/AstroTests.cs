@@ -129,18 +129,56 @@ namespace Tests
 		[Fact]
 		public void SpinsFollowTheirPolesAndEarthsMeridianFollowsSiderealTime()
 		{
-			// Earth at J2000: pole on the celestial pole, meridian 0 towards right ascension 280.15 degrees.
+			// Earth at J2000: pole on the celestial pole, meridian 0 (the surface's +x) towards right ascension 280.15 degrees.
 			float eps = 23.4392911f * Mathf.Deg2Rad;
 			Quaternion earth = Orientation(PrimaryPlanets.earth, 2451545.0);
 			Near(new Vector3(0, Mathf.Cos(eps), -Mathf.Sin(eps)), earth * Vector3.up, 1e-3f);
-			Near(Equatorial(280.147f, eps), earth * Vector3.forward, 5e-3f);
+			Near(Equatorial(280.147f, eps), earth * Vector3.right, 5e-3f);
 			// A quarter day later it has turned east by 90.25 degrees.
-			Near(Equatorial(280.147f + 90.246f, eps), Orientation(PrimaryPlanets.earth, 2451545.25) * Vector3.forward, 5e-3f);
+			Near(Equatorial(280.147f + 90.246f, eps), Orientation(PrimaryPlanets.earth, 2451545.25) * Vector3.right, 5e-3f);
 
 			// Eros' pole (Dwarfs data): ecliptic longitude 17.2, latitude 11.3 degrees.
 			float lon = 17.23f * Mathf.Deg2Rad, lat = 11.3f * Mathf.Deg2Rad;
 			Vector3 pole = new Vector3(-Mathf.Cos(lat) * Mathf.Cos(lon), Mathf.Sin(lat), -Mathf.Cos(lat) * Mathf.Sin(lon));
 			Near(pole, Orientation(Dwarfs.Eros, 2451545.0) * Vector3.up, 1e-2f);
+		}
+
+		// Longitude (east towards +z) and latitude, in degrees, of a scene direction in a body's surface frame.
+		static Vector2 SurfaceLonLat(IBodyMath body, double jd, Vector3D direction)
+		{
+			Vector3 v = Quaternion.Inverse(Orientation(body, jd)) * ((Vector3)direction).normalized;
+			return new Vector2(Mathf.Atan2(v.z, v.x) * Mathf.Rad2Deg, Mathf.Asin(v.y) * Mathf.Rad2Deg);
+		}
+
+		[Fact]
+		public void TheSunStandsOverItsTrueLongitudeAndTheMoonShowsEarthItsNearSide()
+		{
+			// 2026 December 7, 12h UT: the Sun overhead at longitude -1.46, latitude -23.17 (PyEphem).
+			double jd = 2461388.0;
+			Vector2 sun = SurfaceLonLat(PrimaryPlanets.earth, jd, -PrimaryPlanets.earth.GetPosition(jd));
+			Assert.InRange(sun.x, -2.46f, -0.46f);
+			Assert.InRange(sun.y, -23.67f, -22.67f);
+			Vector2 earth = SurfaceLonLat(PrimaryPlanets.moon, jd, -PrimaryPlanets.moon.GetPosition(jd));
+			Assert.InRange(earth.x, -8, 8);
+		}
+
+		[Fact]
+		public void MoonsStandWhereAnEphemerisPutsThem()
+		{
+			// Directions from the planet on 2026 December 7, 12h UT, in scene axes (PyEphem: L1 and TASS
+			// theories, light time removed).
+			double jd = 2461388.0;
+			Assert.InRange(Vector3.Angle(new Vector3(-0.1741f, -0.0323f, 0.9842f), (Vector3)JupiterMoons.io.GetPosition(jd)), 0, 5);
+			Assert.InRange(Vector3.Angle(new Vector3(0.4884f, 0.4368f, 0.7554f), (Vector3)SaturnMoons.titan.GetPosition(jd)), 0, 5);
+		}
+
+		[Fact]
+		public void HubbleFollowsSgp4AWeekAfterItsElementSet()
+		{
+			// SGP4 (WGS-72) on the shipped set, 7.7 days after its epoch, in scene axes and units.
+			Orbit hst = TleOrbits.GetDefaultOrbits()["sat20580"];
+			Vector3D p = new ArtificialSatelliteObjectMath(hst).GetPosition(hst.Epoch.Date + 7.7);
+			Assert.InRange(Vector3D.Distance(new Vector3D(0.378791, 0.011011, 1.002555), p) * 6400, 0, 100);
 		}
 	}
 }

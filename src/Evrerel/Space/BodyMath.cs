@@ -28,6 +28,11 @@ namespace Evrerel.Space
 			_center = center;
 		}
 
+		protected BodyMath(BodyMath body)
+			: this(body._orbit, body._rotation, body._frame, body._center)
+		{
+		}
+
 		public virtual Vector3D GetPosition(double jd)
 		{
 			if (_orbit == null)

@@ -81,7 +81,7 @@ namespace Evrerel.Space
 		/// <summary>
 		/// Rotation model from the IAU pole (ra, dec), prime meridian w0 at J2000 and rate (degrees per day,
 		/// negative for retrograde spin). IAU counts the meridian from the node of the equator on the Earth's
-		/// equator; the model counts it from the node on the ecliptic, a quarter turn back.
+		/// equator; the model counts it from the node on the ecliptic, so the angle between the nodes is added.
 		/// </summary>
 		internal static UniformRotationModel Iau(double ra, double dec, double w0, double rate)
 		{
@@ -91,7 +91,7 @@ namespace Evrerel.Space
 			Vector3D eclipticNode = new Vector3D(Math.Cos(node * Deg), Math.Sin(node * Deg), 0);
 			Vector3D equatorNode = EclipticDirection(ra + 90, 0);
 			double shift = Math.Atan2(Vector3D.Dot(Vector3D.Cross(eclipticNode, equatorNode), pole), Vector3D.Dot(eclipticNode, equatorNode)) / Deg;
-			return new UniformRotationModel(360.0 / rate, w0 + shift - 90, Astronomy.J2000, inclination, node);
+			return new UniformRotationModel(360.0 / rate, w0 + shift, Astronomy.J2000, inclination, node);
 		}
 
 		/// <summary>
@@ -106,21 +106,37 @@ namespace Evrerel.Space
 		}
 
 		/// <summary>
-		/// Moon on an orbit in the plane of the equator whose pole is (ra, dec): a (km), e, inclination to that
-		/// plane and mean longitude at J2000 from its node on the ecliptic (degrees), period (days). Unless a
-		/// rotation is given it turns once per orbit with its meridian 0 towards the planet.
+		/// Moon on mean elements referred to the Laplace plane whose pole is (ra, dec), angles counted from that
+		/// plane's ascending node on the J2000 Earth equator, at epoch J2000 (the convention of JPL's planetary
+		/// satellite mean elements): a (km), e, argument of periapsis, mean anomaly, inclination, node (degrees),
+		/// the mean longitude's rate (degrees a day), and the periods (years) of the periapsis' advance and of
+		/// the node's regression (0 where none is given). Unless a rotation is given it turns once per orbit about
+		/// its orbit's pole with its meridian 0 towards the planet.
 		/// </summary>
-		internal static BodyMath Moon(double a, double e, double inclination, double longitude, double period,
-			double ra, double dec, IBodyMath center, UniformRotationModel rotation = null)
+		internal static BodyMath Moon(double a, double e, double periapsis, double meanAnomaly, double inclination, double node,
+			double rate, double apsisYears, double nodeYears, double ra, double dec, IBodyMath center,
+			UniformRotationModel rotation = null)
 		{
+			double apsisRate = apsisYears == 0 ? 0 : 360.0 / (apsisYears * 365.25);
+			double nodeRate = nodeYears == 0 ? 0 : -360.0 / (nodeYears * 365.25);
+			var orbit = new EllipticalOrbit(a * (1 - e), e, inclination, node, periapsis, meanAnomaly, 360.0 / (rate - apsisRate),
+				Astronomy.J2000, nodeRate, apsisRate - nodeRate);
+			QuaternionD frame = QuaternionD.AngleAxis(-Obliquity, Vector3D.right) * QuaternionD.AngleAxis((ra + 90) * Deg, Vector3D.forward)
+				* QuaternionD.AngleAxis((90 - dec) * Deg, Vector3D.right);
 			if (rotation == null)
 			{
-				double i, node;
-				Pole(ra, dec, out i, out node);
-				rotation = new UniformRotationModel(period, longitude + 90, Astronomy.J2000, i, node);
+				// Pole along the orbit's angular momentum at J2000, in the ecliptic.
+				Vector3D pole = frame * new Vector3D(Math.Sin(inclination * Deg) * Math.Sin(node * Deg),
+					-Math.Sin(inclination * Deg) * Math.Cos(node * Deg), Math.Cos(inclination * Deg));
+				double i = Math.Acos(pole.z) / Deg, equatorNode = Math.Atan2(pole.y, pole.x) / Deg + 90;
+				QuaternionD equator = QuaternionD.AngleAxis(equatorNode * Deg, Vector3D.forward) * QuaternionD.AngleAxis(i * Deg, Vector3D.right);
+				Vector3D p = frame * orbit.PositionAtTime(Astronomy.J2000);
+				double longitude = Math.Atan2(Vector3D.Dot(p, equator * Vector3D.up), Vector3D.Dot(p, equator * Vector3D.right)) / Deg;
+				// The moon's rate about that pole: a retrograde orbit's regressing node adds to it.
+				double spin = rate - nodeRate * (1 - Math.Cos(inclination * Deg));
+				rotation = new UniformRotationModel(360.0 / spin, longitude + 180, Astronomy.J2000, i, equatorNode);
 			}
-			return new BodyMath(new EllipticalOrbit(a * (1 - e), e, inclination, 0, 0, longitude, period, Astronomy.J2000),
-				rotation, Equator(ra, dec), center);
+			return new BodyMath(orbit, rotation, frame, center);
 		}
 
 		/// <summary>

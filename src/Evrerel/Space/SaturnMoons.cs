@@ -1,22 +1,47 @@
+using System;
+using Evrerel.Lib;
+using Evrerel.Space.Planets.Celestia;
+
 namespace Evrerel.Space
 {
 	/// <summary>
-	/// Saturn's major moons, about Saturn's equator (mean orbital elements).
+	/// Saturn's major moons on JPL's planetary satellite mean elements (epoch J2000, each on its Laplace
+	/// plane: Saturn's equator for the inner moons, tilted towards Saturn's orbit for Titan, Hyperion and
+	/// Iapetus). Mimas' mean longitude also swings about its mean through its resonance with Tethys.
 	/// </summary>
 	public static class SaturnMoons
 	{
-		public static IBodyMath mimas = Moon(185539, 0.0196, 1.574, 14, 0.942421959);
-		public static IBodyMath enceladus = Moon(237948, 0.0047, 0.009, 199, 1.370218);
-		public static IBodyMath tethys = Moon(294619, 0.0001, 1.091, 243, 1.887802);
-		public static IBodyMath dione = Moon(377396, 0.0022, 0.028, 290, 2.736915);
-		public static IBodyMath rhea = Moon(527108, 0.0012583, 0.345, 31, 4.518212);
-		public static IBodyMath titan = Moon(1221870, 0.0288, 0.34854, 163, 15.945);
-		public static IBodyMath hyperion = Moon(1500934, 0.1230061, 0.43, 86, 21.276609);
-		public static IBodyMath iapetus = Moon(3560820, 0.0286125, 15.47, 357, 79.3215);
+		public static IBodyMath mimas = new Librating((BodyMath)Moon(185539, 0.0196, 332.499, 14.848, 1.574, 173.027, 381.994497, 0.493, 0.986, 40.590, 83.538));
+		public static IBodyMath enceladus = Moon(238042, 0.0000, 0.076, 199.686, 0.003, 342.507, 262.7318996, 0, 0, 40.590, 83.538);
+		public static IBodyMath tethys = Moon(294672, 0.0001, 45.202, 243.367, 1.091, 259.842, 190.6979085, 0, 4.991, 40.590, 83.538);
+		public static IBodyMath dione = Moon(377415, 0.0022, 284.315, 322.232, 0.028, 290.415, 131.5349316, 0, 0, 40.590, 83.538);
+		public static IBodyMath rhea = Moon(527068, 0.0002, 241.619, 179.781, 0.333, 351.042, 79.6900472, 0, 35.8, 40.599, 83.533);
+		public static IBodyMath titan = Moon(1221865, 0.0288, 180.532, 163.310, 0.306, 28.060, 22.5769768, 0, 703.1, 36.413, 83.943);
+		public static IBodyMath hyperion = Moon(1500933, 0.0232, 303.178, 86.342, 0.615, 263.847, 16.9199514, 0, 0, 36.468, 83.448);
+		public static IBodyMath iapetus = Moon(3560854, 0.0293, 271.606, 201.789, 8.298, 81.105, 4.5379572, 0, 3225.8, 288.818, 78.716);
 
-		static IBodyMath Moon(double a, double e, double i, double longitude, double period)
+		static IBodyMath Moon(double a, double e, double periapsis, double meanAnomaly, double i, double node, double rate,
+			double apsisYears, double nodeYears, double ra, double dec)
 		{
-			return PrimaryPlanets.Moon(a, e, i, longitude, period, 40.589, 83.537, PrimaryPlanets.saturn);
+			return PrimaryPlanets.Moon(a, e, periapsis, meanAnomaly, i, node, rate, apsisYears, nodeYears, ra, dec, PrimaryPlanets.saturn);
+		}
+
+		/// <summary>
+		/// Mimas moved along its orbit by its libration: 41.4 degrees over 67.6 years about a mean 2.1 degrees
+		/// behind the mean elements' (amplitude, period and phase fitted to the TASS theory over 1985-2040).
+		/// </summary>
+		class Librating : BodyMath
+		{
+			public Librating(BodyMath mean)
+				: base(mean)
+			{
+			}
+
+			public override Vector3D GetPosition(double jd)
+			{
+				double phase = 2 * Math.PI * (jd - Astronomy.J2000) / (67.6 * 365.25) + 135.2 * Math.PI / 180;
+				return base.GetPosition(jd + (-2.1 + 41.4 * Math.Sin(phase)) / 381.994497);
+			}
 		}
 	}
 }

@@ -1,20 +1,22 @@
 namespace Evrerel.Space
 {
 	/// <summary>
-	/// Uranus' major moons (mean orbital elements). They orbit in Uranus' equator the way Uranus spins,
-	/// so their plane is taken about the spin's pole, opposite the IAU north pole (RA 257.311, Dec -15.175).
+	/// Uranus' major moons on the mean longitudes and mean motions of the GUST86 theory (Laskar and Jacobson),
+	/// carried to J2000, on near-circular orbits in Uranus' equator. They orbit the way Uranus spins, so their
+	/// plane is taken about the spin's pole, opposite the IAU north pole (RA 257.311, Dec -15.175); GUST86
+	/// counts the longitudes from the point of that equator at the pole's RA less 90 degrees.
 	/// </summary>
 	public static class UranusMoons
 	{
-		public static IBodyMath miranda = Moon(129390, 0.0013, 4.338, 72, 1.413479);
-		public static IBodyMath ariel = Moon(191020, 0.0012, 0.260, 220, 2.520379);
-		public static IBodyMath umbriel = Moon(266000, 0.0039, 0.128, 5, 4.144177);
-		public static IBodyMath titania = Moon(435910, 0.0011, 0.340, 28, 8.705872);
-		public static IBodyMath oberon = Moon(583520, 0.0014, 0.058, 110, 13.463239);
+		public static IBodyMath miranda = Moon(129900, 0.0013, 4.338, 148.960, 254.6906576);
+		public static IBodyMath ariel = Moon(190900, 0.0012, 0.041, 23.403, 142.8356579);
+		public static IBodyMath umbriel = Moon(266000, 0.0039, 0.128, 71.604, 86.8688879);
+		public static IBodyMath titania = Moon(436300, 0.0011, 0.079, 101.898, 41.3514246);
+		public static IBodyMath oberon = Moon(583500, 0.0014, 0.068, 172.876, 26.7394888);
 
-		static IBodyMath Moon(double a, double e, double i, double longitude, double period)
+		static IBodyMath Moon(double a, double e, double i, double longitude, double rate)
 		{
-			return PrimaryPlanets.Moon(a, e, i, longitude, period, 77.311, 15.175, PrimaryPlanets.uranus);
+			return PrimaryPlanets.Moon(a, e, 0, longitude + 180, i, 0, rate, 0, 0, 77.311, 15.175, PrimaryPlanets.uranus);
 		}
 	}
 }
