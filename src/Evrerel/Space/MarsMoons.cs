@@ -7,9 +7,9 @@ namespace Evrerel.Space
 	/// </summary>
 	public static class MarsMoons
 	{
-		public static IBodyMath phobos = PrimaryPlanets.Moon(9376, 0.0151, 0, 35.06 + 180, 1.075, 0, 1128.8445850, 0, 0,
+		public static IBodyMath phobos = PrimaryPlanets.Moon(9376, 0.0151, 0, 35.06 + 180, 0, 0, 1128.8445850, 0, 0,
 			317.68, 52.90, PrimaryPlanets.mars);
-		public static IBodyMath deimos = PrimaryPlanets.Moon(23458, 0.0002, 0, 79.41 + 180, 1.788, 0, 285.1618970, 0, 0,
+		public static IBodyMath deimos = PrimaryPlanets.Moon(23458, 0.0002, 0, 79.41 + 180, 0, 0, 285.1618970, 0, 0,
 			316.65, 53.52, PrimaryPlanets.mars);
 	}
 }

@@ -95,17 +95,6 @@ namespace Evrerel.Space
 		}
 
 		/// <summary>
-		/// Frame of the equator whose north pole is at (ra, dec): x towards its ascending node on the
-		/// ecliptic, z along the pole. Moons' elements referred to their planet's equator use it.
-		/// </summary>
-		internal static QuaternionD Equator(double ra, double dec)
-		{
-			double inclination, node;
-			Pole(ra, dec, out inclination, out node);
-			return QuaternionD.AngleAxis(node * Deg, Vector3D.forward) * QuaternionD.AngleAxis(inclination * Deg, Vector3D.right);
-		}
-
-		/// <summary>
 		/// Moon on mean elements referred to the Laplace plane whose pole is (ra, dec), angles counted from that
 		/// plane's ascending node on the J2000 Earth equator, at epoch J2000 (the convention of JPL's planetary
 		/// satellite mean elements): a (km), e, argument of periapsis, mean anomaly, inclination, node (degrees),
@@ -119,8 +108,11 @@ namespace Evrerel.Space
 		{
 			double apsisRate = apsisYears == 0 ? 0 : 360.0 / (apsisYears * 365.25);
 			double nodeRate = nodeYears == 0 ? 0 : -360.0 / (nodeYears * 365.25);
+			// The mean longitude runs at rate: node plus argument of latitude on a prograde orbit, node less it on
+			// a retrograde one.
+			double sense = inclination > 90 ? -1 : 1;
 			var orbit = new EllipticalOrbit(a * (1 - e), e, inclination, node, periapsis, meanAnomaly, 360.0 / (rate - apsisRate),
-				Astronomy.J2000, nodeRate, apsisRate - nodeRate);
+				Astronomy.J2000, nodeRate, apsisRate - sense * nodeRate);
 			QuaternionD frame = QuaternionD.AngleAxis(-Obliquity, Vector3D.right) * QuaternionD.AngleAxis((ra + 90) * Deg, Vector3D.forward)
 				* QuaternionD.AngleAxis((90 - dec) * Deg, Vector3D.right);
 			if (rotation == null)
@@ -129,11 +121,12 @@ namespace Evrerel.Space
 				Vector3D pole = frame * new Vector3D(Math.Sin(inclination * Deg) * Math.Sin(node * Deg),
 					-Math.Sin(inclination * Deg) * Math.Cos(node * Deg), Math.Cos(inclination * Deg));
 				double i = Math.Acos(pole.z) / Deg, equatorNode = Math.Atan2(pole.y, pole.x) / Deg + 90;
-				QuaternionD equator = QuaternionD.AngleAxis(equatorNode * Deg, Vector3D.forward) * QuaternionD.AngleAxis(i * Deg, Vector3D.right);
+				// The moon's longitude along that equator from its node on the ecliptic.
 				Vector3D p = frame * orbit.PositionAtTime(Astronomy.J2000);
-				double longitude = Math.Atan2(Vector3D.Dot(p, equator * Vector3D.up), Vector3D.Dot(p, equator * Vector3D.right)) / Deg;
-				// The moon's rate about that pole: a retrograde orbit's regressing node adds to it.
-				double spin = rate - nodeRate * (1 - Math.Cos(inclination * Deg));
+				Vector3D x = new Vector3D(Math.Cos(equatorNode * Deg), Math.Sin(equatorNode * Deg), 0);
+				double longitude = Math.Atan2(Vector3D.Dot(p, Vector3D.Cross(pole, x)), Vector3D.Dot(p, x)) / Deg;
+				// The moon's rate about that pole, the node's motion projected on it.
+				double spin = rate - nodeRate * (sense - Math.Cos(inclination * Deg));
 				rotation = new UniformRotationModel(360.0 / spin, longitude + 180, Astronomy.J2000, i, equatorNode);
 			}
 			return new BodyMath(orbit, rotation, frame, center);
