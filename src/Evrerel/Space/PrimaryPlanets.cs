@@ -98,21 +98,21 @@ namespace Evrerel.Space
 		/// Moon on mean elements referred to the Laplace plane whose pole is (ra, dec), angles counted from that
 		/// plane's ascending node on the J2000 Earth equator, at epoch J2000 (the convention of JPL's planetary
 		/// satellite mean elements): a (km), e, argument of periapsis, mean anomaly, inclination, node (degrees),
-		/// the mean longitude's rate (degrees a day), and the periods (years) of the periapsis' advance and of
-		/// the node's regression (0 where none is given). Unless a rotation is given it turns once per orbit about
+		/// the mean longitude's rate (degrees a day), and the periods (years) of the argument of periapsis'
+		/// advance and of the node's regression (0 where none is given; negative for a node that advances). Unless a rotation is given it turns once per orbit about
 		/// its orbit's pole with its meridian 0 towards the planet.
 		/// </summary>
 		internal static BodyMath Moon(double a, double e, double periapsis, double meanAnomaly, double inclination, double node,
-			double rate, double apsisYears, double nodeYears, double ra, double dec, IBodyMath center,
+			double rate, double periapsisYears, double nodeYears, double ra, double dec, IBodyMath center,
 			UniformRotationModel rotation = null)
 		{
-			double apsisRate = apsisYears == 0 ? 0 : 360.0 / (apsisYears * 365.25);
+			double periapsisRate = periapsisYears == 0 ? 0 : 360.0 / (periapsisYears * 365.25);
 			double nodeRate = nodeYears == 0 ? 0 : -360.0 / (nodeYears * 365.25);
 			// The mean longitude runs at rate: node plus argument of latitude on a prograde orbit, node less it on
 			// a retrograde one.
 			double sense = inclination > 90 ? -1 : 1;
-			var orbit = new EllipticalOrbit(a * (1 - e), e, inclination, node, periapsis, meanAnomaly, 360.0 / (rate - apsisRate),
-				Astronomy.J2000, nodeRate, apsisRate - sense * nodeRate);
+			var orbit = new EllipticalOrbit(a * (1 - e), e, inclination, node, periapsis, meanAnomaly,
+				360.0 / (rate - sense * nodeRate - periapsisRate), Astronomy.J2000, nodeRate, periapsisRate);
 			QuaternionD frame = QuaternionD.AngleAxis(-Obliquity, Vector3D.right) * QuaternionD.AngleAxis((ra + 90) * Deg, Vector3D.forward)
 				* QuaternionD.AngleAxis((90 - dec) * Deg, Vector3D.right);
 			if (rotation == null)

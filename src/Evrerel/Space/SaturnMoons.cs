@@ -11,7 +11,8 @@ namespace Evrerel.Space
 	/// </summary>
 	public static class SaturnMoons
 	{
-		public static IBodyMath mimas = new Librating((BodyMath)Moon(185539, 0.0196, 332.499, 14.848, 1.574, 173.027, 381.994497, 0.493, 0.986, 40.590, 83.538));
+		public static IBodyMath mimas = new Librating((BodyMath)Moon(185539, 0.0196, 332.499, 14.848, 1.574, 173.027, 381.994497, 0.493, 0.986,
+			40.590, 83.538));
 		public static IBodyMath enceladus = Moon(238042, 0.0000, 0.076, 199.686, 0.003, 342.507, 262.7318996, 0, 0, 40.590, 83.538);
 		public static IBodyMath tethys = Moon(294672, 0.0001, 45.202, 243.367, 1.091, 259.842, 190.6979085, 0, 4.991, 40.590, 83.538);
 		public static IBodyMath dione = Moon(377415, 0.0022, 284.315, 322.232, 0.028, 290.415, 131.5349316, 0, 0, 40.590, 83.538);
@@ -21,9 +22,9 @@ namespace Evrerel.Space
 		public static IBodyMath iapetus = Moon(3560854, 0.0293, 271.606, 201.789, 8.298, 81.105, 4.5379572, 0, 3225.8, 288.818, 78.716);
 
 		static IBodyMath Moon(double a, double e, double periapsis, double meanAnomaly, double i, double node, double rate,
-			double apsisYears, double nodeYears, double ra, double dec)
+			double periapsisYears, double nodeYears, double ra, double dec)
 		{
-			return PrimaryPlanets.Moon(a, e, periapsis, meanAnomaly, i, node, rate, apsisYears, nodeYears, ra, dec, PrimaryPlanets.saturn);
+			return PrimaryPlanets.Moon(a, e, periapsis, meanAnomaly, i, node, rate, periapsisYears, nodeYears, ra, dec, PrimaryPlanets.saturn);
 		}
 
 		/// <summary>
