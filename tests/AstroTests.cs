@@ -165,8 +165,8 @@ namespace Tests
 		[Fact]
 		public void MoonsStandWhereAnEphemerisPutsThem()
 		{
-			// Directions from the planet on 2026 December 7, 12h UT, in scene axes (PyEphem: L1 and TASS
-			// theories, light time removed).
+			// Io's and Titan's directions from their planet on 2026 December 7, 12h UT, in scene axes (PyEphem,
+			// light time removed).
 			double jd = 2461388.0;
 			Assert.InRange(Vector3.Angle(new Vector3(-0.1741f, -0.0323f, 0.9842f), (Vector3)JupiterMoons.io.GetPosition(jd)), 0, 5);
 			Assert.InRange(Vector3.Angle(new Vector3(0.4884f, 0.4368f, 0.7554f), (Vector3)SaturnMoons.titan.GetPosition(jd)), 0, 5);
