@@ -13,8 +13,11 @@ public class FisheyeCameras
     public Camera bottomCamera;
     public int depth;
 
+    // A set left empty is skipped, as FisheyeCamera.AddCameras skips it.
     public void RenderWithShader(Shader shader, string replacementTag)
     {
+        if (leftCamera == null)
+            return;
         leftCamera.RenderWithShader(shader, replacementTag);
         rightCamera.RenderWithShader(shader, replacementTag);
         topCamera.RenderWithShader(shader, replacementTag);

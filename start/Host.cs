@@ -13,8 +13,11 @@ namespace Start
 		// What runs when the script gives no command: ten seconds of frames.
 		public const int DefaultFrames = 600;
 
+		// --fisheye before the script builds the main scene with the dome output.
 		public static int Main(string[] args)
 		{
+			Fisheye.On = args.Length > 0 && args[0] == "--fisheye";
+			args = args.Skip(Fisheye.On ? 1 : 0).ToArray();
 			var script = args.Length > 0 ? File.ReadAllText(args[0]) : "frames " + DefaultFrames;
 			Load();
 			Run(new StringReader(script), Console.Out);

@@ -33,6 +33,8 @@ namespace Start
 			Camera(null, "SkyCamera", false);
 			Camera(null, "StarCamera", false);
 			Camera(null, "StarLabelCamera", false);
+			if (Fisheye.On)
+				Fisheye.Add(main);
 			var panels = new GameObject("PanelManager");
 			Child(panels, "BlurManager").AddComponent<BlurManager>();
 			panels.AddComponent<Evrerel.SolarWalk.PanelManager>();
