@@ -71,6 +71,8 @@ namespace Start
 				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
 				Button<Evrerel.Interface.Button>(go, "HelpButton", 4);
 				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>();
+				Button<Evrerel.Interface.Button>(go, "ShareButton", 5);
+				Button<Evrerel.Interface.CheckBox>(go, "MirroringCheckBox", 6);
 			});
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOk", go => Alert(go, false));
 			Resources.RegisterPrefab("Prefabs/Interface/AlertOkCancel", go => Alert(go, true));

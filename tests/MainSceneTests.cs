@@ -292,6 +292,58 @@ namespace Tests
 			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
 			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
 		}
+
+		// The share dialog opens on the screenshot once it is written; the stand-in's refusal of
+		// that dialog raises no alert.
+		[Fact]
+		public void TheMenusShareWritesTheScreenshotAndOpensTheShareDialog()
+		{
+			Run();
+			var screenshot = System.IO.Path.Combine(Application.persistentDataPath, "screenshot.png");
+			System.IO.File.Delete(screenshot);
+			var finished = new System.Collections.Generic.List<Sharing.SharingMode>();
+			Sharing.SharingFinishedHandler record = (mode, result) => finished.Add(mode);
+			Sharing.Instance.onSharingFinished += record;
+			Tap(Centre("SolarWalkUI/MenuButton"));
+			Steps(30);
+			Tap(Centre("SolarWalkUI/MenuView/ShareButton"));
+			Steps(60);
+			Sharing.Instance.onSharingFinished -= record;
+			Assert.Equal(new[] { Sharing.SharingMode.Other }, finished);
+			Assert.True(System.IO.File.Exists(screenshot));
+			Assert.Null(GameObject.Find("SolarWalkUI/AlertOk"));
+		}
+
+		[Fact]
+		public void TheMenusMirroringSwitchShowsWithASecondDisplayAndTurnsExternalOnAndOff()
+		{
+			Run();
+			var menuButton = Centre("SolarWalkUI/MenuButton");
+			Tap(menuButton);
+			Steps(30);
+			Assert.False(GameObject.Find("SolarWalkUI/MenuView").transform.Find("MirroringCheckBox").gameObject.activeSelf);
+			Tap(new Vector2(900, 120));
+			Steps(60);
+			try
+			{
+				Display.Connect(1920, 1080);
+				Tap(menuButton);
+				Steps(30);
+				var mirroring = Centre("SolarWalkUI/MenuView/MirroringCheckBox");
+				Tap(mirroring);
+				Assert.Equal(ScreenStatus.External, States.screenStatus);
+				Assert.Equal(1920, ExternalScreenManager.externalTexture.width);
+				Assert.NotNull(GameObject.Find("DeviceCamera"));
+				Tap(mirroring);
+				Assert.Equal(ScreenStatus.Mirroring, States.screenStatus);
+				Assert.Null(ExternalScreenManager.externalTexture);
+			}
+			finally
+			{
+				Display.Disconnect();
+				States.IsMirroring = true;
+			}
+		}
 	
 
 		[Fact]

@@ -1,5 +1,5 @@
-// Stand-in for the native social-sharing plugin (e-mail, Facebook, Twitter, share dialog): no
-// sharing service exists here, so every share finishes with an error and never succeeds.
+// Stand-in for the native social-sharing plugin (e-mail, Facebook, Twitter, share dialog, screenshot):
+// no sharing service exists here, so every share finishes with an error and never succeeds.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,11 +35,23 @@ namespace Evrerel.Interface
 		public void ShareTwitter(string text, string attachmentPath, string mimeType) { Finish(SharingMode.Twitter); }
 		public static void ShowShareOtherDialog(string title, string path, string mimeType) { _instance.Finish(SharingMode.Other); }
 
-		// Nothing is rendered here, so no screenshot file is written.
+		// Nothing is rendered here: at the end of the frame the screenshot is written as a blank
+		// picture (one black pixel).
 		public static IEnumerator CaptureScreenshot(string fileName, Action done, int width, int height)
 		{
 			yield return new WaitForEndOfFrame();
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, fileName ?? "screenshot.png"), BlankPng);
+			if (done != null)
+				done();
 		}
+
+		static readonly byte[] BlankPng =
+		{
+			0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0x00, 0x00, 0x0D, 0x49, 0x48, 0x44, 0x52, 0x00, 0x00, 0x00, 0x01,
+			0x00, 0x00, 0x00, 0x01, 0x08, 0x00, 0x00, 0x00, 0x00, 0x3A, 0x7E, 0x9B, 0x55, 0x00, 0x00, 0x00, 0x0A, 0x49, 0x44, 0x41,
+			0x54, 0x78, 0xDA, 0x63, 0x60, 0x00, 0x00, 0x00, 0x02, 0x00, 0x01, 0xE5, 0x27, 0xDE, 0xFC, 0x00, 0x00, 0x00, 0x00, 0x49,
+			0x45, 0x4E, 0x44, 0xAE, 0x42, 0x60, 0x82
+		};
 
 		// Runs the action once the screenshot file exists.
 		public static IEnumerator actionWithScreenshot(Action action, string path)

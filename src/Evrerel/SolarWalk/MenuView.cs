@@ -5,7 +5,9 @@ namespace Evrerel.SolarWalk
 	/// <summary>
 	/// The main menu: its "ViewModeButton" switches orrery and proportional view, "DisplayModeButton"
 	/// steps through the display modes, the "SoundCheckBox" and "MusicCheckBox" switch sound and
-	/// music, and "HelpButton" shows the about page in the "HelpView" web view.
+	/// music, "HelpButton" shows the about page in the "HelpView" web view, "ShareButton" shares a
+	/// screenshot once the menu has gone, and "MirroringCheckBox", shown while a second display is
+	/// connected, switches it between mirroring the device and showing the view on its own.
 	/// </summary>
 	public class MenuView : Panel
 	{
@@ -19,6 +21,9 @@ namespace Evrerel.SolarWalk
 			var music = GetChild<CheckBox>("MusicCheckBox");
 			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
 			GetChild<Button>("HelpButton").OnButtonClick = delegate { ShowHelp(); };
+			GetChild<Button>("ShareButton").OnButtonClick = delegate { ((PanelManager)Owner).PanelDidClosed += Share; Owner.Close(this); };
+			var mirroring = GetChild<CheckBox>("MirroringCheckBox");
+			mirroring.OnButtonClick = delegate { States.IsMirroring = mirroring.GetOn(); };
 		}
 
 		// The check boxes show the settings as they are when the menu opens.
@@ -27,6 +32,17 @@ namespace Evrerel.SolarWalk
 			base.WillOpen();
 			GetChild<CheckBox>("SoundCheckBox").SetOn(States.isSounds);
 			GetChild<CheckBox>("MusicCheckBox").SetOn(States.isMusic);
+			GetChild<CheckBox>("MirroringCheckBox").SetOn(States.IsMirroring);
+			GetChild<CheckBox>("MirroringCheckBox").SetActive(ExternalScreenManager.HasMultipleDisplays);
+		}
+
+		// The screenshot leaves the menu out, and sharing waits for no open panel.
+		void Share(object sender, Panel panel)
+		{
+			if (panel != this)
+				return;
+			((PanelManager)sender).PanelDidClosed -= Share;
+			SolarWalkUI.Instance.OnShareButtonClick(GetChild<Button>("ShareButton"));
 		}
 
 		void ShowHelp()
