@@ -20,6 +20,9 @@ namespace Start
 				InfoAdd<SpriteText>(bar.gameObject, "Title", Control.anchor.CENTER, Control.anchor.CENTER);
 				InfoAdd<Button>(bar.gameObject, "BackButton", Control.anchor.MIN_SIDE, Control.anchor.BOTH_SIDE).DesignSize.x = 60;
 				InfoAdd<Button>(bar.gameObject, "AtlasButton", Control.anchor.MAX_SIDE, Control.anchor.BOTH_SIDE).DesignSize.x = 60;
+				var interior = InfoAdd<Button>(bar.gameObject, "InteriorButton", Control.anchor.MAX_SIDE, Control.anchor.BOTH_SIDE);
+				interior.DesignSize.x = 60;
+				interior.BorderMax.x = 60;
 				var strip = InfoAdd<GalleryHList>(go, "GalleryStrip", Control.anchor.BOTH_SIDE, Control.anchor.MIN_SIDE);
 				strip.Horizontal = true;
 				strip.DesignSize.y = InfoProvider.ThumbSize.y + 8;

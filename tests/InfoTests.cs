@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Evrerel.Interface;
 using Evrerel.SolarWalk;
@@ -157,6 +158,41 @@ namespace Tests
 			Tap(view.GetChild<Button>("button2"));
 			Assert.NotNull(view.GetChild<BigGalleryList>("BigGalleryList").GetItem(0, 2));
 			Screen.dpi = 0;
+		}
+
+		// The body's info panel, opened from its label's info button as a user does.
+		static InfoView InfoOf(SolarSystem system, Planet body)
+		{
+			system.SetSelectedPlanet(body, false, false);
+			MainSceneTests.Steps(150);
+			MainSceneTests.Tap(GameObject.Find("SolarWalkUI/BottomDynamicButton/InfoButton").GetComponent<Control>().ScreenPixelRect.center);
+			MainSceneTests.StepUntil(() => GameObject.Find("SolarWalkUI/InfoView") != null && GameObject.Find("SolarWalkUI/InfoView").GetComponent<InfoView>().IsOpen());
+			return GameObject.Find("SolarWalkUI/InfoView").GetComponent<InfoView>();
+		}
+
+		static void CloseInfo(InfoView view)
+		{
+			view.Close();
+			MainSceneTests.Steps(180);
+		}
+
+		[Fact]
+		public void TheInteriorButtonOpensAndClosesTheCutAwayOfABodyWithAnInteriorModel()
+		{
+			var system = MainSceneTests.Run();
+			var view = InfoOf(system, system.earth);
+			var button = view.GetChild<Button>("InteriorButton");
+			MainSceneTests.Tap(button.ScreenPixelRect.center);
+			MainSceneTests.Steps(240);
+			Assert.NotNull(GameObject.Find("Earth_Core"));
+			Assert.False(system.earth.SurfaceTransform.gameObject.activeInHierarchy);
+			MainSceneTests.Tap(button.ScreenPixelRect.center);
+			MainSceneTests.Steps(120);
+			Assert.Null(GameObject.Find("Earth_Core"));
+			CloseInfo(view);
+
+			view = InfoOf(system, system.mars.Children.First(c => c.name == "phobos"));
+			Assert.False(view.GetChild<Button>("InteriorButton").gameObject.activeSelf);
 		}
 
 		static string[] Rows(AtlasList list)

@@ -9,7 +9,8 @@ namespace Evrerel.SolarWalk
 	/// tablets, "GalleryGrid" on phones), and "BigGalleryList" shows them full-screen over everything. Back
 	/// (the bar's button or the back key) leaves the full-screen gallery first, then closes. For a body
 	/// with an atlas, the bar's "AtlasButton" shows "AtlasList" in place of the thumbnails and the
-	/// places' labels on the body.
+	/// places' labels on the body; for a body with an interior model, its "InteriorButton" opens and
+	/// closes the cut-away (closing the panel closes it too).
 	/// </summary>
 	public class InfoView : Panel
 	{
@@ -19,6 +20,7 @@ namespace Evrerel.SolarWalk
 		BigGalleryList _big;
 		AtlasList _atlas;
 		bool _shown;
+		bool _interior;
 
 		public override void Awake()
 		{
@@ -31,6 +33,7 @@ namespace Evrerel.SolarWalk
 			_big = GetChild<BigGalleryList>("BigGalleryList");
 			_atlas = GetChild<AtlasList>("AtlasList");
 			_bar.GetChild<Button>("AtlasButton").OnButtonClick = delegate(Button b) { ShowAtlas(!_atlas.gameObject.activeSelf); };
+			_bar.GetChild<Button>("InteriorButton").OnButtonClick = delegate(Button b) { SolarSystem.Instance.ShowInterior(_interior = !_interior); };
 		}
 
 		public override void WillOpen()
@@ -41,6 +44,9 @@ namespace Evrerel.SolarWalk
 			(Device.IsTablet ? (ListControl)_grid : _strip).SetActive(false);
 			_atlas.SetActive(false);
 			_bar.GetChild<Button>("AtlasButton").SetActive(provider.InfoObject != null && provider.InfoObject.AtlasAvailability);
+			var body = provider.InfoObject as Planet;
+			_bar.GetChild<Button>("InteriorButton").SetActive(body != null && Resources.Load("PlanetSection/" + body.name + "/dissection") != null);
+			_interior = false;
 			HideBigGallery();
 			// The lists keep the pictures of the object shown before until they are rebuilt.
 			if (_shown)
