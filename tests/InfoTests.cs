@@ -195,6 +195,21 @@ namespace Tests
 			Assert.False(view.GetChild<Button>("InteriorButton").gameObject.activeSelf);
 		}
 
+		[Fact]
+		public void TheInfoPanelListsTheFiguresOfTheBodyOrOfItsGroup()
+		{
+			var system = MainSceneTests.Run();
+			var view = InfoOf(system, system.earth);
+			var facts = view.GetChild<SpriteText>("Facts");
+			Assert.Equal("Radius: 6,371 km\nMass: 5.97 × 10^24 kg\nRotation period: 23 h 56 min\nOrbital period: 365.26 days\nDistance from parent: 149.6 million km", facts.Text);
+			CloseInfo(view);
+			InfoOf(system, system.moon);
+			Assert.Contains("Distance from parent: 384,400 km", facts.Text);
+			CloseInfo(view);
+			InfoOf(system, system.AllPlanets.Find(p => p.name == "sat25544"));
+			Assert.Equal("Mass: about 420,000 kg\nOrbital period: 92.9 min\nAltitude: 417 km", facts.Text);
+		}
+
 		static string[] Rows(AtlasList list)
 		{
 			var rows = new System.Collections.Generic.List<string>();

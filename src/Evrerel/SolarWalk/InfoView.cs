@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using Evrerel.Interface;
 
@@ -5,12 +8,13 @@ namespace Evrerel.SolarWalk
 {
 	/// <summary>
 	/// The info panel of the selected object; SolarWalkUI resumes time when it closes. Its bar shows
-	/// the object's title; below it are the thumbnails of the object's pictures ("GalleryStrip" on
-	/// tablets, "GalleryGrid" on phones), and "BigGalleryList" shows them full-screen over everything. Back
-	/// (the bar's button or the back key) leaves the full-screen gallery first, then closes. For a body
-	/// with an atlas, the bar's "AtlasButton" shows "AtlasList" in place of the thumbnails and the
-	/// places' labels on the body; for a body with an interior model, its "InteriorButton" opens and
-	/// closes the cut-away (closing the panel closes it too).
+	/// the object's title, "Facts" under it the object's figures; below are the thumbnails of the
+	/// object's pictures ("GalleryStrip" on tablets, "GalleryGrid" on phones), and "BigGalleryList"
+	/// shows them full-screen over everything. Back (the bar's button or the back key) leaves the
+	/// full-screen gallery first, then closes. For a body with an atlas, the bar's "AtlasButton" shows
+	/// "AtlasList" in place of the thumbnails and the places' labels on the body; for a body with an
+	/// interior model, its "InteriorButton" opens and closes the cut-away (closing the panel closes
+	/// it too).
 	/// </summary>
 	public class InfoView : Panel
 	{
@@ -21,6 +25,8 @@ namespace Evrerel.SolarWalk
 		AtlasList _atlas;
 		bool _shown;
 		bool _interior;
+		SpriteText _facts;
+		static Dictionary<string, object> _factKeys;
 
 		public override void Awake()
 		{
@@ -33,6 +39,7 @@ namespace Evrerel.SolarWalk
 			_big = GetChild<BigGalleryList>("BigGalleryList");
 			_atlas = GetChild<AtlasList>("AtlasList");
 			_bar.GetChild<Button>("AtlasButton").OnButtonClick = delegate(Button b) { ShowAtlas(!_atlas.gameObject.activeSelf); };
+			_facts = GetChild<SpriteText>("Facts");
 			_bar.GetChild<Button>("InteriorButton").OnButtonClick = delegate(Button b) { SolarSystem.Instance.ShowInterior(_interior = !_interior); };
 		}
 
@@ -41,6 +48,7 @@ namespace Evrerel.SolarWalk
 			var provider = InfoProvider.Instance;
 			_strip.infoProvider = _grid.infoProvider = _big.infoProvider = provider;
 			_bar.Title.Text = provider.InfoObject != null ? provider.InfoObject.Title : "";
+			_facts.Text = provider.InfoObject != null ? Facts(provider.InfoObject) : "";
 			(Device.IsTablet ? (ListControl)_grid : _strip).SetActive(false);
 			_atlas.SetActive(false);
 			_bar.GetChild<Button>("AtlasButton").SetActive(provider.InfoObject != null && provider.InfoObject.AtlasAvailability);
@@ -83,6 +91,22 @@ namespace Evrerel.SolarWalk
 		{
 			HardwareInputManager.BackPressed -= OnBack;
 			base.OnDestroy();
+		}
+
+		/// <summary>
+		/// A row for each key of the first of the object's facts identifiers that has a key list
+		/// (StreamingAssets/Localization/facts.json): the key's name and the object's value, for
+		/// the keys the object has a value for.
+		/// </summary>
+		static string Facts(IInfoObject o)
+		{
+			if (_factKeys == null)
+				_factKeys = MiniJSON.Json.Deserialize(Utils.LoadTextFromStreamingAssets(Path.Combine(Application.streamingAssetsPath, Path.Combine("Localization", "facts.json")))) as Dictionary<string, object>;
+			var id = o.GetFactsIdentifiers().FirstOrDefault(i => _factKeys.ContainsKey(i));
+			if (id == null)
+				return "";
+			var keys = ((List<object>)_factKeys[id]).Cast<string>().Where(k => o.GetValueForKey(k) != null);
+			return string.Join("\n", keys.Select(k => Localization.Localize(k) + ": " + o.GetValueForKey(k)).ToArray());
 		}
 
 		ListControl Thumbs
