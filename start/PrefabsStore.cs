@@ -33,6 +33,8 @@ namespace Start
 			Resources.RegisterPrefab(Store + "StoreDescriptionView", go => Description(go, false));
 			Resources.RegisterPrefab(Store + "StoreDescriptionViewSimple", go => Description(go, true));
 			Resources.RegisterPrefab(Store + "StoreItem", go => Entry(go.AddComponent<StoreDescriptionViewBase>(), true));
+			// The entries' pictures: blank placeholders.
+			Resources.RegisterFolder("Textures/Store", path => new Texture2D(128, 128) { name = path });
 
 			Resources.RegisterPrefab(Nag + "NagScreen", go =>
 			{
@@ -64,7 +66,7 @@ namespace Start
 		}
 
 		// The description layouts: a bar with title and back button (and share in the one-tab
-		// layout) over the entry's description.
+		// layout) over the entry's description and its remove button.
 		static void Description(GameObject go, bool simple)
 		{
 			Fill(go.AddComponent<Control>());
@@ -73,16 +75,20 @@ namespace Start
 			view.BorderMax.y = BarHeight;
 			Entry((StoreDescriptionViewBase)view, simple);
 			Add<SpriteText>(view.gameObject, "Description", 300, 200);
+			var remove = Add<Button>(view.gameObject, "RemoveButton", 80, 32, A.MAX_SIDE, A.MIN_SIDE);
+			Add<SpriteText>(remove.gameObject, "Text", 0, 24, A.BOTH_SIDE);
 			if (simple)
 				((StoreDescriptionViewSimple)view).shareButton = bar.GetComponentInChildren<Button>();
 		}
 
-		// The parts of a store entry's view: title, bubble, crossed base price and action button.
+		// The parts of a store entry's view: icon, title, bubble, crossed base price and action button.
 		static void Entry(StoreDescriptionViewBase view, bool title)
 		{
 			view.Anchor = new[] { A.BOTH_SIDE, view.Anchor[1] };
+			var icon = Add<CroppedSprite>(view.gameObject, "Icon", 56, 56, A.MIN_SIDE);
+			Add<Sprite>(icon.gameObject, "Sprite", 0, 0, A.BOTH_SIDE, A.BOTH_SIDE);
 			if (title)
-				Add<SpriteText>(view.gameObject, "Title", 200, 24, A.MIN_SIDE);
+				Add<SpriteText>(view.gameObject, "Title", 200, 24, A.MIN_SIDE).BorderMin.x = 64;
 			Add<SpriteText>(view.gameObject, "Bubble", 60, 20, A.MIN_SIDE, A.MAX_SIDE);
 			var crossed = Add<CrossedText>(view.gameObject, "BasePrice", 60, 20, A.MAX_SIDE, A.MAX_SIDE);
 			Add<SpriteText>(crossed.gameObject, "Text", 0, 20, A.BOTH_SIDE);

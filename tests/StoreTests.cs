@@ -231,6 +231,38 @@ namespace Tests
 			Assert.False(description.gameObject.activeSelf);
 		}
 
+		static string IconOf(Control cell)
+		{
+			return cell.GetChild<CroppedSprite>("Icon").GetChild<Evrerel.Interface.Sprite>("Sprite").material.mainTexture.name;
+		}
+
+		// HDmars bought before, its content on the device.
+		[Fact]
+		public void CellsShowTheirPicturesAndAnInstalledItemIsRemovedFromItsDescription()
+		{
+			var store = OpenStore();
+			var page = store.GetComponentInChildren<StorePageWithBanner>();
+			Assert.Equal("Textures/Store/Moviespack_banner" + StoreProvider.Instance.GetStoreEntryByInAppID("Moviespack").bannerIndex, IconOf(page.GetItem(0, 0)));
+			Assert.Equal("Textures/Store/Satellites", IconOf(page.GetItem(0, 1)));
+
+			var content = Path.Combine(StoreEntry.StorageDir(), "HDmars");
+			Directory.CreateDirectory(content);
+			File.WriteAllBytes(Path.Combine(content, "surface.bin"), new byte[16]);
+			PlayerPrefs.SetInt("HDmars_extracted", 1);
+			GooglePlayBilling.GrantPurchase("slw.hdmars");
+			store.OpenItem("HDmars", false);
+			Engine.Run(30);
+			var description = store.GetChild<Control>("DescriptionView");
+			var remove = description.GetChild<Button>("RemoveButton");
+			Assert.Equal("Open", ButtonOf(description).Text);
+			Assert.True(remove.gameObject.activeInHierarchy);
+			Click(remove);
+			Engine.Run(30);
+			Assert.False(Directory.Exists(content));
+			Assert.Equal("Install", ButtonOf(description).Text);
+			Assert.False(remove.gameObject.activeSelf);
+		}
+
 		[Fact]
 		public void AnUnpaidPurchaseReturnsToBuyAndTellsTheUser()
 		{

@@ -3,10 +3,11 @@ using UnityEngine;
 namespace Evrerel.Interface
 {
 /// <summary>
-/// Shows one store entry: title, description, bubble, the base price crossed out while a sale
-/// price is active, and the action button, kept current through the entry's events. The button
-/// performs the entry's action. StorePage uses it for its list cells too. Each part is an optional
-/// child, except "ActionButton".
+/// Shows one store entry: icon, title, description, bubble, the base price crossed out while a sale
+/// price is active, the action button, and the remove button while the entry's content is installed
+/// and the store lets it be removed, kept current through the entry's events. The button performs
+/// the entry's action. StorePage uses it for its list cells too. Each part is an optional child,
+/// except "ActionButton".
 /// </summary>
 public class StoreDescriptionViewBase : Control
 {
@@ -14,6 +15,8 @@ public class StoreDescriptionViewBase : Control
 	SpriteText _title, _description, _bubble;
 	CrossedText _basePrice;
 	StoreActionButton _button;
+	CroppedSprite _icon;
+	Button _remove;
 
 	public override void Awake()
 	{
@@ -24,6 +27,13 @@ public class StoreDescriptionViewBase : Control
 		_basePrice = GetChild<CrossedText>("BasePrice", false);
 		_button = GetChild<StoreActionButton>("ActionButton");
 		_button.Clicked = b => Entry.PerformAction(b);
+		_icon = GetChild<CroppedSprite>("Icon", false);
+		_remove = GetChild<Button>("RemoveButton", false);
+		if (_remove != null)
+		{
+			_remove.GetChild<SpriteText>("Text").Text = Localization.Localize("Remove", "store");
+			_remove.OnButtonClick = b => Entry.Uninstall(true);
+		}
 	}
 
 	public void LoadData(StoreEntry se)
@@ -43,14 +53,25 @@ public class StoreDescriptionViewBase : Control
 			_bubble.Text = se.bubbleText;
 			_bubble.SetActive(se.bubbleType != BubbleType.None);
 		}
+		// The entry's picture: one of its banners, when it has some.
+		if (_icon != null)
+			_icon.SetTexture("Textures/Store", se.bannerCount > 0 ? se.inappID + "_banner" + se.bannerIndex : se.inappID);
 		StoreUtils.SetStoreButtonWithStoreEntry(_button, se);
 		ShowBasePrice(se);
+		ShowRemove(se);
 	}
 
 	void Refresh(StoreEntry se)
 	{
 		StoreUtils.UpdateActionButton(_button, se, false);
 		ShowBasePrice(se);
+		ShowRemove(se);
+	}
+
+	void ShowRemove(StoreEntry se)
+	{
+		if (_remove != null)
+			_remove.SetActive(se.State == StoreItemState.Installed && se.files != null && StoreProvider.Instance.RemoveEnabled);
 	}
 
 	void ProgressChanged(StoreEntry se, float progress)
