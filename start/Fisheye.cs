@@ -44,7 +44,7 @@ namespace Start
 				cameras[i] = MainScene.Child(scene, "Fisheye" + Sides[i] + "Side").AddComponent<Camera>();
 				cameras[i].CopyFrom(scene.camera);
 				cameras[i].fieldOfView = 90f;
-				cameras[i].transform.localRotation = Quaternion.Euler(Turns[i]);
+				cameras[i].transform.localRotation = Quaternion.Euler(Turns[i].x, Turns[i].y, Turns[i].z);
 			}
 			return new FisheyeCameras { leftCamera = cameras[0], rightCamera = cameras[1], topCamera = cameras[2], bottomCamera = cameras[3], depth = (int)scene.camera.depth };
 		}

@@ -9,5 +9,7 @@ namespace Evrerel.SolarWalk
 		string Title { get; set; }
 		bool AtlasAvailability { get; }
 		string galleryTag { get; }
+		string[] GetFactsIdentifiers();
+		string GetValueForKey(string key);
 	}
 }
