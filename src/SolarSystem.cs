@@ -3296,6 +3296,7 @@ public class SolarSystem : Evrerel.Interface.Control
 		QAddRotation = rotQ;
 		
 		_autoMove = prevAutoMove;
+		_actionIsZoom = previousActionIsZoom;
         // The next Update skips the satellite rotation delta, since prevRotation there belongs to
         // the old selection.
         _waitForPlanetPositioning = true;
