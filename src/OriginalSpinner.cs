@@ -117,7 +117,7 @@ public class OriginalSpinner : SpriteBase
 			_touchSliderSpeed = 0;
 			// The more displacement has built up, the less a real spin moves the wheel. With
 			// repeat_height 80 and 40 accumulated, the multiplier is 0.375 and a real spin keeps
-			// 0.625 of its delta. Each accepted real spin also decays the speed by 10%.
+			// 0.625 of its delta. Each held-back real spin also decays the speed by 10%.
 			float deltaMultiplier = Mathf.Clamp01(3.0f / 4.0f * Mathf.Abs(_fictiveSliderPosDelta) / repeat_height);
 			if ( ! fictive ) {
 				deltaMultiplier = 1 - deltaMultiplier;
@@ -126,7 +126,7 @@ public class OriginalSpinner : SpriteBase
 			delta *= deltaMultiplier;
 			_fictiveSliderPosDelta += delta;
 		} else {
-			// A value the provider rejects drops any accumulated displacement.
+			// A value the provider takes freely drops any accumulated displacement.
 			_fictiveSliderPosDelta = 0f;
 		}
 		// Less than half a pixel of displacement ends the fictive animation.
@@ -246,7 +246,7 @@ public class OriginalSpinner : SpriteBase
 	private void UpdateSpeeds() {
 		// -1 means no limit. The field is clamped directly so the SliderSpeed setter is not
 		// re-entered.
-		if (valueProvider != null && valueProvider.GetMaxSpeed() != -1) {
+		if (valueProvider.GetMaxSpeed() != -1) {
 			float speedLimit = Mathf.Abs(valueProvider.GetMaxSpeed() * _sliderScale);
 			_sliderSpeed = Mathf.Clamp(_sliderSpeed, -speedLimit, speedLimit);
 			_touchSliderSpeed = Mathf.Clamp(_touchSliderSpeed, -speedLimit, speedLimit);

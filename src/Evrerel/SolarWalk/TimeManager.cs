@@ -79,12 +79,13 @@ namespace Evrerel.SolarWalk
 		}
 
 		/// <summary>
-		/// Takes the wheel's new date; false when a date limit held it back.
+		/// Takes the wheel's new date; true when a date limit held it back, and the wheel then
+		/// strains against the limit.
 		/// </summary>
 		public bool UpdateValue(double value)
 		{
 			TimeMachineManager.JD = value;
-			return TimeMachineManager.JD == value;
+			return TimeMachineManager.JD != value;
 		}
 
 		public float GetMaxSpeed()
