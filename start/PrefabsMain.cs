@@ -103,11 +103,17 @@ namespace Start
 			return control;
 		}
 
+		// An alert in the screen's centre: the title and text rows, then the buttons.
 		static void Alert(GameObject go, bool cancel)
 		{
-			go.AddComponent<Evrerel.SolarWalk.AlertView>();
-			MainScene.Child(go, "Title").AddComponent<Evrerel.Interface.SpriteText>();
-			MainScene.Child(go, "Text").AddComponent<Evrerel.Interface.SpriteText>();
+			go.AddComponent<Evrerel.SolarWalk.AlertView>().DesignSize = new Vector2(300f, cancel ? 264f : 214f);
+			for (int row = 0; row < 2; row++)
+			{
+				var text = MainScene.Child(go, row == 0 ? "Title" : "Text").AddComponent<Evrerel.Interface.SpriteText>();
+				text.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
+				text.DesignSize = new Vector2(0f, 44f);
+				text.BorderMax = new Vector2(0f, 10f + 50f * row);
+			}
 			Button<Evrerel.Interface.Button>(go, "OkButton", 2);
 			if (cancel)
 				Button<Evrerel.Interface.Button>(go, "CancelButton", 3);

@@ -21,6 +21,24 @@ namespace Tests
 			Engine.Step();
 		}
 
+		[Fact]
+		public void AnUnpaidPurchaseShowsTheStoreAlertAndItsOkClosesIt()
+		{
+			MainSceneTests.Run();
+			MainSceneTests.Tap(RectOf("SolarWalkUI/TopDynamicButton/BuyButton").center);
+			MainSceneTests.Steps(30);
+			var store = Object.FindObjectOfType<StoreView>();
+			MainSceneTests.Tap(store.GetChild<Control>("DescriptionView").GetChild<StoreActionButton>("ActionButton").ScreenPixelRect.center);
+			MainSceneTests.Steps(30);
+			var alert = GameObject.Find("SolarWalkUI/AlertOk").GetComponent<AlertView>();
+			Assert.Equal("Store", alert.GetChild<SpriteText>("Title").Text);
+			Assert.StartsWith("The store is not available right now", alert.GetChild<SpriteText>("Text").Text);
+			MainSceneTests.Tap(RectOf("SolarWalkUI/AlertOk/OkButton").center);
+			MainSceneTests.Steps(30);
+			Assert.False(alert.gameObject.activeSelf);
+			Assert.True(store.IsOpen());
+		}
+
 		// A fling on the wheel leaves it turning: the date runs on at a speed that follows the fling's.
 		[Fact]
 		public void AFlingOnTheTimeWheelKeepsTheDateRunning()

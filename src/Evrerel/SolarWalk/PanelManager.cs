@@ -120,6 +120,8 @@ namespace Evrerel.SolarWalk
 		{
 			var type = cancelCaption == null ? PanelType.AlertOk : PanelType.AlertOkCancel;
 			var panel = GetPanel(type);
+			// Opening activates the panel, so that its texts can be found.
+			Open(panel);
 			SetText(panel, "Title", title);
 			SetText(panel, "Text", text);
 			SetText(panel, "OkButton", okCaption);
@@ -135,7 +137,6 @@ namespace Evrerel.SolarWalk
 				SetText(panel, "CancelButton", cancelCaption);
 				panel.transform.Find("CancelButton").GetComponent<Button>().OnButtonClick = delegate(Button b) { Close(panel); };
 			}
-			Open(panel);
 		}
 
 		static void SetText(Panel panel, string child, string text)
