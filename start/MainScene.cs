@@ -44,7 +44,7 @@ namespace Start
 			ui.SetActive(false);
 			var timeManager = ui.AddComponent<Evrerel.SolarWalk.TimeManager>();
 			timeManager.timePicker = Child(ui, "TimePicker").AddComponent<Evrerel.SolarWalk.TimePicker>();
-			timeManager.timePicker.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, Evrerel.Interface.Control.anchor.MIN_SIDE };
+			timeManager.timePicker.Anchor = new[] { Evrerel.Interface.Control.anchor.MAX_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
 			timeManager.timePicker.DesignSize = new Vector2(200f, 44f);
 			var now = Child(timeManager.timePicker.gameObject, "NowButton").AddComponent<Evrerel.Interface.Button>();
 			now.Anchor = new[] { Evrerel.Interface.Control.anchor.MAX_SIDE, Evrerel.Interface.Control.anchor.CENTER };

@@ -27,7 +27,17 @@ namespace Start
 				Shell(go, "AtmFromSpace").AddComponent<AtmosphereFromSpace>();
 				Shell(go, "GroundFromSpace").AddComponent<GroundFromSpace>();
 			});
-			Resources.RegisterPrefab("_Labels/StarLabels", go => go.AddComponent<StarLabels>());
+			Resources.RegisterPrefab("_Labels/StarLabels", go =>
+			{
+				var labels = go.AddComponent<StarLabels>();
+				labels.timeForAnimation = 2f;
+				labels.animationSpeed = 2f;
+				labels.visibilityRadius = 0.05f;
+				labels.alphaHideLimit = 0.1f;
+				labels.cameraSpeedLimit = 0.5f;
+				labels.alphaSpeedDown = 2f;
+				labels.alphaSpeedUp = 1f;
+			});
 			Resources.RegisterPrefab("_Labels/StarLabel", go =>
 			{
 				Shell(go, "StarLabelText").AddComponent<TextMesh>().fontSize = 12;
@@ -60,8 +70,8 @@ namespace Start
 					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>();
 					go.AddComponent<Evrerel.Interface.Button>().DesignSize = new Vector2(44f, 44f);
 				});
-			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton"));
-			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton"));
+			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton", Evrerel.Interface.Control.anchor.MIN_SIDE));
+			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton", Evrerel.Interface.Control.anchor.MAX_SIDE));
 			Resources.RegisterPrefab("Prefabs/Interface/MenuView", go =>
 			{
 				go.AddComponent<Evrerel.SolarWalk.MenuView>().Anchor = new[] { Evrerel.Interface.Control.anchor.MIN_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
@@ -119,15 +129,18 @@ namespace Start
 				Button<Evrerel.Interface.Button>(go, "CancelButton", 3);
 		}
 
-		// The object label: a "caption" button with its "text", a "background", and the buttons
-		// either side.
-		static void Label(GameObject go, string left, string right)
+		// The object label, centred on the screen's bottom or top edge: a "caption" button with its
+		// "text", a "background", and the buttons either side.
+		static void Label(GameObject go, string left, string right, Evrerel.Interface.Control.anchor edge)
 		{
+			var fill = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 			var caption = MainScene.Child(go, "caption");
 			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>();
-			caption.AddComponent<Evrerel.Interface.Button>();
-			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>();
+			caption.AddComponent<Evrerel.Interface.Button>().Anchor = fill;
+			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>().Anchor = fill;
 			var label = go.AddComponent<DynamicLabel>();
+			label.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, edge };
+			label.DesignSize = new Vector2(0f, 44f);
 			label.LeftButtonPrefab = left;
 			label.RightButtonPrefab = right;
 		}

@@ -22,6 +22,37 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheLabelSitsAtTheBottomAGestureOnItPansAndAStarLabelTapFliesThere()
+		{
+			var system = MainSceneTests.Run();
+			var label = RectOf("SolarWalkUI/BottomDynamicButton");
+			Assert.Equal(new Vector2(512, 22), label.center);
+			Assert.Equal(44, label.height);
+			Assert.Equal(768, RectOf("SolarWalkUI/TopDynamicButton").yMax);
+
+			// Two fingers, the first on the label's target button, pan the view.
+			var a = RectOf("SolarWalkUI/BottomDynamicButton/TargetButton").center;
+			var b = a + new Vector2(200, 100);
+			Fingers(TouchPhase.Began, a, b);
+			for (int i = 1; i <= 10; i++)
+				Fingers(TouchPhase.Moved, a + new Vector2(0, 20 * i), b + new Vector2(0, 20 * i));
+			Fingers(TouchPhase.Ended, a + new Vector2(0, 200), b + new Vector2(0, 200));
+			Input.SetTouches();
+			MainSceneTests.Steps(120);
+			Assert.True(Quaternion.Angle(Quaternion.identity, system.QAddRotation) > 5);
+
+			MainSceneTests.Wheel(-3f, 30);
+			MainSceneTests.Steps(120);
+			var camera = system.SolarCameraManager.StarLabelCamera.camera;
+			var star = system.StarLabels._starLabels.First(l => l.gameObject.activeSelf && l.Hide == 1
+				&& new Rect(100, 100, 824, 568).Contains(camera.WorldToScreenPoint(l.transform.position)));
+			MainSceneTests.Tap(camera.WorldToScreenPoint(star.transform.position));
+			MainSceneTests.Steps(200);
+			Assert.Equal(star.name, system.SelectedPlanet.name);
+			Assert.True(system.SolarCameraManager.Distance < 1e6f);
+		}
+
+		[Fact]
 		public void AnUnpaidPurchaseShowsTheStoreAlertAndItsOkClosesIt()
 		{
 			MainSceneTests.Run();

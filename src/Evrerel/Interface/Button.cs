@@ -52,6 +52,12 @@ public class Button : Control
 		ShowPressed(ScreenPixelRect.Contains(pos));
 	}
 
+	// A second finger turns the press into a gesture: the button lets go without a click.
+	public override void OnMove2(Vector2[] pos, Vector2[] delta)
+	{
+		ShowPressed(false);
+	}
+
 	public override void OnEnd()
 	{
 		bool click = _down;

@@ -81,10 +81,10 @@ public static class MouseManager
 	}
 
 	// The front-most control under the point: the deepest in the hierarchy, then the nearest to the
-	// camera, then the smallest.
-	public static Control ControlAt(Vector2 pos)
+	// camera, then the smallest; only those that also pass, when it is given.
+	public static Control ControlAt(Vector2 pos, System.Func<Control, bool> also = null)
 	{
-		return _controls.Where(c => TakesInput(c) && c.ScreenPixelRect.Contains(pos))
+		return _controls.Where(c => TakesInput(c) && (also == null || also(c)) && c.ScreenPixelRect.Contains(pos))
 			.OrderByDescending(c => Depth(c.transform))
 			.ThenBy(c => c.transform.position.z)
 			.ThenBy(c => c.ScreenPixelRect.width * c.ScreenPixelRect.height)
@@ -170,11 +170,21 @@ public static class MouseManager
 			return;
 		var first = _tracks[live[0].fingerId];
 		var second = _tracks[live[1].fingerId];
+		var pos = new[] { live[0].position, live[1].position };
+		// A button takes no gesture: it lets go of the press, and the finger moves on to the
+		// control behind it.
+		foreach (var tr in new[] { first, second })
+			if (!tr.gesture && tr.target is Button)
+			{
+				tr.target.OnMove2(pos, new Vector2[2]);
+				tr.target = ControlAt(tr.start, c => !(c is Button));
+				if (tr.target != null)
+					tr.target.OnBegin(tr.start);
+			}
 		first.gesture = second.gesture = true;
 		var target = first.target ?? second.target;
 		if (target == null)
 			return;
-		var pos = new[] { live[0].position, live[1].position };
 		var delta = new[] { first.lastDelta, second.lastDelta };
 		if (live[0].phase == TouchPhase.Began)
 			delta[0] = Vector2.zero;
