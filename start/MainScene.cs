@@ -49,7 +49,7 @@ namespace Start
 			var now = Child(timeManager.timePicker.gameObject, "NowButton").AddComponent<Evrerel.Interface.Button>();
 			now.Anchor = new[] { Evrerel.Interface.Control.anchor.MAX_SIDE, Evrerel.Interface.Control.anchor.CENTER };
 			now.DesignSize = new Vector2(44f, 44f);
-			Child(timeManager.timePicker.gameObject, "Date").AddComponent<Evrerel.Interface.SpriteText>();
+			Child(timeManager.timePicker.gameObject, "Date").AddComponent<Evrerel.Interface.SpriteText>().colorTag = "text";
 			var spinner = Child(ui, "TimeSpinner");
 			spinner.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Transparent")) { mainTexture = new Texture2D(64, 64) };
 			timeManager.timeSpinner = spinner.AddComponent<OriginalSpinner>();

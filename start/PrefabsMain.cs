@@ -67,7 +67,15 @@ namespace Start
 			foreach (var name in new[] { "SearchButton", "StoreButton", "MenuButton", "TargetButton", "InfoButton", "CloseButton", "BuyButton" })
 				Resources.RegisterPrefab("Prefabs/Interface/Buttons/" + name, go =>
 				{
-					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>();
+					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>().colorTag = "button";
+					// The button's looks, shown in turn while it is up and pressed.
+					foreach (var state in new[] { "normal", "pressed" })
+					{
+						var look = MainScene.Child(go, state).AddComponent<Evrerel.Interface.Sprite9>();
+						look.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
+						look.colorTag = "button";
+						look.gameObject.SetActive(state == "normal");
+					}
 					go.AddComponent<Evrerel.Interface.Button>().DesignSize = new Vector2(44f, 44f);
 				});
 			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton", Evrerel.Interface.Control.anchor.MIN_SIDE));
@@ -101,11 +109,21 @@ namespace Start
 			return go;
 		}
 
-		// A text button, the row-th from the top of its panel.
+		static readonly System.Collections.Generic.Dictionary<string, string> Captions = new System.Collections.Generic.Dictionary<string, string>
+		{
+			{ "ViewModeButton", "View mode" }, { "DisplayModeButton", "Display mode" }, { "SoundCheckBox", "Sound" },
+			{ "MusicCheckBox", "Music" }, { "HelpButton", "Help" }
+		};
+
+		// A text button, the row-th from the top of its panel, with its caption.
 		static T Button<T>(GameObject parent, string name, int row) where T : Evrerel.Interface.Button
 		{
 			var button = MainScene.Child(parent, name);
-			MainScene.Child(button, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			var text = MainScene.Child(button, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			text.colorTag = "text";
+			string caption;
+			if (Captions.TryGetValue(name, out caption))
+				text.Text = caption;
 			var control = button.AddComponent<T>();
 			control.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
 			control.DesignSize = new Vector2(0f, 44f);
@@ -123,6 +141,7 @@ namespace Start
 				text.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
 				text.DesignSize = new Vector2(0f, 44f);
 				text.BorderMax = new Vector2(0f, 10f + 50f * row);
+				text.colorTag = "text";
 			}
 			Button<Evrerel.Interface.Button>(go, "OkButton", 2);
 			if (cancel)
@@ -135,7 +154,7 @@ namespace Start
 		{
 			var fill = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 			var caption = MainScene.Child(go, "caption");
-			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>().colorTag = "text";
 			caption.AddComponent<Evrerel.Interface.Button>().Anchor = fill;
 			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>().Anchor = fill;
 			var label = go.AddComponent<DynamicLabel>();

@@ -206,7 +206,8 @@ public class ListControl : Control
 		_dragging = false;
 		if (Paging)
 		{
-			int index = Mathf.Max(0, IndexAt(_scroll + (_velocity > 0 ? ViewLength / 2 : 0)));
+			// The page that shows more than half: a drag past half a page turns it either way.
+			int index = Mathf.Max(0, IndexAt(_scroll + ViewLength / 2));
 			ScrollToItem(0, index);
 			_velocity = 0;
 		}

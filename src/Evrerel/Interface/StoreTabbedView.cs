@@ -40,8 +40,11 @@ public class StoreTabbedView : Control
 		_tabs.Add(tab);
 		page.transform.parent = transform;
 		_pages.Add(page);
+		// The first tab starts selected, the ones after it dimmed.
 		if (index == 0)
 			SelectTab(0);
+		else
+			tab.GetChild<SpriteText>("Title").alpha = 0.5f;
 	}
 
 	// An index outside the tabs (an entry shown in no tab) leaves the selection as it is.

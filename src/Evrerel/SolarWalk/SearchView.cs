@@ -74,6 +74,8 @@ namespace Evrerel.SolarWalk
 		public override Control CreateItem(int section, int index)
 		{
 			var row = new GameObject("Row").AddComponent<SpriteText>();
+			row.Anchor[0] = anchor.BOTH_SIDE;
+			row.colorTag = "text";
 			row.Text = View.Results[index].name;
 			return row;
 		}
