@@ -27,7 +27,17 @@ namespace Start
 				Shell(go, "AtmFromSpace").AddComponent<AtmosphereFromSpace>();
 				Shell(go, "GroundFromSpace").AddComponent<GroundFromSpace>();
 			});
-			Resources.RegisterPrefab("_Labels/StarLabels", go => go.AddComponent<StarLabels>());
+			Resources.RegisterPrefab("_Labels/StarLabels", go =>
+			{
+				var labels = go.AddComponent<StarLabels>();
+				labels.timeForAnimation = 2f;
+				labels.animationSpeed = 2f;
+				labels.visibilityRadius = 0.05f;
+				labels.alphaHideLimit = 0.1f;
+				labels.cameraSpeedLimit = 0.5f;
+				labels.alphaSpeedDown = 2f;
+				labels.alphaSpeedUp = 1f;
+			});
 			Resources.RegisterPrefab("_Labels/StarLabel", go =>
 			{
 				Shell(go, "StarLabelText").AddComponent<TextMesh>().fontSize = 12;
@@ -57,11 +67,19 @@ namespace Start
 			foreach (var name in new[] { "SearchButton", "StoreButton", "MenuButton", "TargetButton", "InfoButton", "CloseButton", "BuyButton" })
 				Resources.RegisterPrefab("Prefabs/Interface/Buttons/" + name, go =>
 				{
-					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>();
+					MainScene.Child(go, "icon").AddComponent<Evrerel.Interface.Sprite>().colorTag = "button";
+					// The button's looks, shown in turn while it is up and pressed.
+					foreach (var state in new[] { "normal", "pressed" })
+					{
+						var look = MainScene.Child(go, state).AddComponent<Evrerel.Interface.Sprite9>();
+						look.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
+						look.colorTag = "button";
+						look.gameObject.SetActive(state == "normal");
+					}
 					go.AddComponent<Evrerel.Interface.Button>().DesignSize = new Vector2(44f, 44f);
 				});
-			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton"));
-			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton"));
+			Resources.RegisterPrefab("Prefabs/Interface/DynamicLabel", go => Label(go, "TargetButton", "InfoButton", Evrerel.Interface.Control.anchor.MIN_SIDE));
+			Resources.RegisterPrefab("Prefabs/Interface/BuyHD", go => Label(go, "CloseButton", "BuyButton", Evrerel.Interface.Control.anchor.MAX_SIDE));
 			Resources.RegisterPrefab("Prefabs/Interface/MenuView", go =>
 			{
 				go.AddComponent<Evrerel.SolarWalk.MenuView>().Anchor = new[] { Evrerel.Interface.Control.anchor.MIN_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
@@ -93,11 +111,21 @@ namespace Start
 			return go;
 		}
 
-		// A text button, the row-th from the top of its panel.
+		static readonly System.Collections.Generic.Dictionary<string, string> Captions = new System.Collections.Generic.Dictionary<string, string>
+		{
+			{ "ViewModeButton", "View mode" }, { "DisplayModeButton", "Display mode" }, { "SoundCheckBox", "Sound" },
+			{ "MusicCheckBox", "Music" }, { "HelpButton", "Help" }
+		};
+
+		// A text button, the row-th from the top of its panel, with its caption.
 		static T Button<T>(GameObject parent, string name, int row) where T : Evrerel.Interface.Button
 		{
 			var button = MainScene.Child(parent, name);
-			MainScene.Child(button, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			var text = MainScene.Child(button, "text").AddComponent<Evrerel.Interface.SpriteText>();
+			text.colorTag = "text";
+			string caption;
+			if (Captions.TryGetValue(name, out caption))
+				text.Text = caption;
 			var control = button.AddComponent<T>();
 			control.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
 			control.DesignSize = new Vector2(0f, 44f);
@@ -105,25 +133,35 @@ namespace Start
 			return control;
 		}
 
+		// An alert in the screen's centre: the title and text rows, then the buttons.
 		static void Alert(GameObject go, bool cancel)
 		{
-			go.AddComponent<Evrerel.SolarWalk.AlertView>();
-			MainScene.Child(go, "Title").AddComponent<Evrerel.Interface.SpriteText>();
-			MainScene.Child(go, "Text").AddComponent<Evrerel.Interface.SpriteText>();
+			go.AddComponent<Evrerel.SolarWalk.AlertView>().DesignSize = new Vector2(300f, cancel ? 264f : 214f);
+			for (int row = 0; row < 2; row++)
+			{
+				var text = MainScene.Child(go, row == 0 ? "Title" : "Text").AddComponent<Evrerel.Interface.SpriteText>();
+				text.Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.MAX_SIDE };
+				text.DesignSize = new Vector2(0f, 44f);
+				text.BorderMax = new Vector2(0f, 10f + 50f * row);
+				text.colorTag = "text";
+			}
 			Button<Evrerel.Interface.Button>(go, "OkButton", 2);
 			if (cancel)
 				Button<Evrerel.Interface.Button>(go, "CancelButton", 3);
 		}
 
-		// The object label: a "caption" button with its "text", a "background", and the buttons
-		// either side.
-		static void Label(GameObject go, string left, string right)
+		// The object label, centred on the screen's bottom or top edge: a "caption" button with its
+		// "text", a "background", and the buttons either side.
+		static void Label(GameObject go, string left, string right, Evrerel.Interface.Control.anchor edge)
 		{
+			var fill = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 			var caption = MainScene.Child(go, "caption");
-			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>();
-			caption.AddComponent<Evrerel.Interface.Button>();
-			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>();
+			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>().colorTag = "text";
+			caption.AddComponent<Evrerel.Interface.Button>().Anchor = fill;
+			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>().Anchor = fill;
 			var label = go.AddComponent<DynamicLabel>();
+			label.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, edge };
+			label.DesignSize = new Vector2(0f, 44f);
 			label.LeftButtonPrefab = left;
 			label.RightButtonPrefab = right;
 		}
