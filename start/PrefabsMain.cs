@@ -114,7 +114,8 @@ namespace Start
 		static readonly System.Collections.Generic.Dictionary<string, string> Captions = new System.Collections.Generic.Dictionary<string, string>
 		{
 			{ "ViewModeButton", "View mode" }, { "DisplayModeButton", "Display mode" }, { "SoundCheckBox", "Sound" },
-			{ "MusicCheckBox", "Music" }, { "HelpButton", "Help" }
+			{ "MusicCheckBox", "Music" }, { "HelpButton", "Help" }, { "ShareButton", "Share" },
+			{ "MirroringCheckBox", "Mirroring" }
 		};
 
 		// A text button, the row-th from the top of its panel, with its caption.
