@@ -24,16 +24,18 @@ public class iTween : MonoBehaviour
 		return table;
 	}
 
-	// The overlay starts transparent; returns null when one already exists.
+	// The overlay shows the texture untinted and starts invisible; callers that need it to cover the
+	// screen at once raise its alpha themselves. Returns null when one already exists.
 	public static GameObject CameraFadeAdd(Texture2D texture)
 	{
 		if (_cameraFade != null)
 			return null;
 		_cameraFade = new GameObject("iTween Camera Fade");
-		_cameraFade.transform.position = new Vector3(0.5f, 0.5f, 1000);
 		var gui = _cameraFade.AddComponent<GUITexture>();
 		gui.texture = texture;
-		gui.color = new Color(0.5f, 0.5f, 0.5f, 0);
+		var tint = gui.color;
+		tint.a = 0;
+		gui.color = tint;
 		return _cameraFade;
 	}
 
@@ -56,9 +58,12 @@ public class iTween : MonoBehaviour
 	{
 		if (_cameraFade == null)
 		{
-			Debug.LogError("iTween Error: You must first add a camera fade object with CameraFadeAdd() before attempting to use camera fading.");
+			Debug.LogError("CameraFadeTo: there is no fade overlay to fade");
 			return;
 		}
+		// A new fade takes over from one still running: the older one stops and never completes.
+		foreach (var running in _cameraFade.GetComponents<iTween>())
+			DestroyImmediate(running);
 		var tween = _cameraFade.AddComponent<iTween>();
 		tween._from = _cameraFade.guiTexture.color.a;
 		tween._to = args.ContainsKey("amount") ? System.Convert.ToSingle(args["amount"]) : 0f;
