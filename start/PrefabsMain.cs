@@ -20,6 +20,8 @@ namespace Start
 				Resources.RegisterPrefab("_ArtificialSatellites/sat" + id + "Lo", go => Body(go, false).IsArtificialSatellite = true);
 			// The bodies' surface textures: blank placeholders.
 			Resources.RegisterFolder("PlantetTextures", path => new Texture2D(4, 4) { name = path });
+			// The detailed sphere that the loader swaps in for the bodies' finest level of detail.
+			Resources.Register("Models/Planet4096", () => new Mesh { name = "Planet4096" });
 			Resources.RegisterPrefab("HUD/PlanetHUD", Hud);
 			Resources.RegisterPrefab("HUD/ASatHUD", Hud);
 			Resources.RegisterPrefab("RealAtmosphere", go =>

@@ -109,6 +109,37 @@ namespace Tests
 			Assert.Equal(1f, Audio.Volume);
 		}
 
+		// Leaving for a movie saves the view; closing it brings the whole solar system back on it.
+		[Fact]
+		public void ClosingAMovieReturnsToTheBodySelectedBefore()
+		{
+			var system = MainSceneTests.Run();
+			Buy("Movie02", "Movie02.zip", Zip(1048576));
+			system.SetSelectedPlanet(system.mars, false, false);
+			MainSceneTests.Steps(100);
+			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie02");
+			MainSceneTests.StepUntil(() => FormMovie.Instance != null && FormMovie.Instance.isPlaying);
+			MainSceneTests.Steps(60);
+			Tap(Find<Button>("CloseButton"));
+			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 200);
+			MainSceneTests.Steps(100);
+			Assert.Equal(55, SolarSystem.Instance.AllPlanets.Count);
+			Assert.Equal("mars", SolarSystem.Instance.SelectedPlanet.name);
+		}
+
+		// A close tapped while the movie is still fading in ends it all the same.
+		[Fact]
+		public void CloseDuringTheOpeningFadeEndsTheMovie()
+		{
+			MainSceneTests.Run();
+			Buy("Movie01", "Movie01.zip", Zip(1048576));
+			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie01");
+			MainSceneTests.StepUntil(() => FormMovie.Instance != null && GameObject.Find("CloseButton") != null);
+			Tap(Find<Button>("CloseButton"));
+			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 200);
+			Assert.Null(FormMovie.Instance);
+		}
+
 		[Fact]
 		public void LockedMovieAndLockedSceneOpenTheStoreInstead()
 		{

@@ -204,12 +204,21 @@ namespace UnityEngine
 				Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
-			foreach (var g in _objects.Where(g => g.transform.parent == null && !g._dontDestroy).ToList())
-				g.DestroyNow();
+			Unload(_objects.Where(g => g.transform.parent == null && !g._dontDestroy).ToList());
 			build();
 			foreach (var m in _objects.ToList().SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList())
 				if (m._live)
 					m.Message("OnLevelWasLoaded");
+		}
+
+		// A scene goes as the engine unloads it: every object is disabled before any is destroyed.
+		static void Unload(List<GameObject> roots)
+		{
+			foreach (var g in roots.SelectMany(r => r.Hierarchy()).ToList())
+				foreach (var b in g._components.OfType<Behaviour>().ToList())
+					b.Deactivate();
+			foreach (var g in roots)
+				g.DestroyNow();
 		}
 
 		// Ends the running scene: every object goes, as when the player stops (tests call it between runs).
@@ -217,8 +226,7 @@ namespace UnityEngine
 		{
 			foreach (var m in Live().ToList())
 				m.Message("OnApplicationQuit");
-			foreach (var g in _objects.Where(g => g.transform.parent == null).ToList())
-				g.DestroyNow();
+			Unload(_objects.Where(g => g.transform.parent == null).ToList());
 			_objects.Clear();
 			_pendingStart.Clear();
 			_destroyQueue.Clear();
