@@ -42,6 +42,11 @@ namespace Tests
 			Engine.Run(30);
 			Assert.True(source.isPlaying);
 			Assert.NotEqual(track, source.clip.name);
+			// A track that has played to its end makes way for the other.
+			track = source.clip.name;
+			Engine.Run((int)(source.clip.length * 60) + 30);
+			Assert.True(source.isPlaying);
+			Assert.NotEqual(track, source.clip.name);
 		}
 
 		[Fact]

@@ -382,22 +382,44 @@ namespace UnityEngine
 		public float length { get; set; }
 		public bool isReadyToPlay { get { return true; } }
 	}
+	// Nothing is heard, but the play position runs on in real time: a clip that doesn't loop ends
+	// when its length has passed.
 	public partial class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
+		AudioClip _clip;
+		float _position, _since;
+		bool _playing;
+		public AudioClip clip { get { return _clip; } set { _clip = value; Stop(); } }
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public bool isPlaying { get; private set; }
-		public float time { get; set; }
+		public bool isPlaying { get { return _playing && (loop || time < _clip.length); } }
+		public float time
+		{
+			get
+			{
+				if (!_playing)
+					return _position;
+				float t = _position + Time.realtimeSinceStartup - _since;
+				return _clip.length <= 0 ? 0 : loop ? t % _clip.length : Mathf.Min(t, _clip.length);
+			}
+			set { _position = value; _since = Time.realtimeSinceStartup; }
+		}
 		public AudioRolloffMode rolloffMode { get; set; }
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
+		public void Play()
+		{
+			if (_clip == null)
+				return;
+			float at = time < _clip.length ? time : 0;
+			_playing = true;
+			time = at;
+		}
+		public void Stop() { _playing = false; _position = 0; }
+		public void Pause() { _position = time; _playing = false; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
 	public partial class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }

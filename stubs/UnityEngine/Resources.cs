@@ -75,6 +75,21 @@ namespace UnityEngine
 				.Select(n => Load(path + "/" + n, type)).Where(o => o != null).ToArray();
 		}
 
+		// A RIFF wave's length in seconds: the "data" chunk's size over the byte rate of its "fmt " chunk.
+		static float WaveLength(byte[] wave)
+		{
+			int byteRate = 0;
+			for (int at = 12; at + 8 <= wave.Length; at += 8 + (BitConverter.ToInt32(wave, at + 4) + 1 & ~1))
+			{
+				var id = System.Text.Encoding.ASCII.GetString(wave, at, 4);
+				if (id == "fmt ")
+					byteRate = BitConverter.ToInt32(wave, at + 16);
+				else if (id == "data" && byteRate > 0)
+					return (float)BitConverter.ToInt32(wave, at + 4) / byteRate;
+			}
+			return 0f;
+		}
+
 		static Object LoadFile(string path, Type type)
 		{
 			var dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path) ?? "");
@@ -91,7 +106,9 @@ namespace UnityEngine
 					tex.LoadImage(File.ReadAllBytes(file));
 					o = tex;
 				}
-				else if (ext == ".wav" || ext == ".ogg" || ext == ".mp3")
+				else if (ext == ".wav")
+					o = new AudioClip { length = WaveLength(File.ReadAllBytes(file)) };
+				else if (ext == ".ogg" || ext == ".mp3")
 					o = new AudioClip();
 				else if (ext == ".txt" || ext == ".json" || ext == ".xml" || ext == ".bytes" || ext == ".csv" || ext == ".html")
 					o = new TextAsset { text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
