@@ -93,7 +93,7 @@ namespace Tests
 		public void ClosingAMovieReturnsToTheBodySelectedBefore()
 		{
 			var system = MainSceneTests.Run();
-			Buy("Movie02", "Movie02.zip", Zip(1048576));
+			Buy("Movie02");
 			system.SetSelectedPlanet(system.mars, false, false);
 			MainSceneTests.Steps(100);
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie02");
@@ -111,7 +111,7 @@ namespace Tests
 		public void CloseDuringTheOpeningFadeEndsTheMovie()
 		{
 			MainSceneTests.Run();
-			Buy("Movie01", "Movie01.zip", Zip(1048576));
+			Buy("Movie01");
 			SolarWalkUI.Instance.OnSearchViewItemSelected(Movies, "Movie01");
 			MainSceneTests.StepUntil(() => FormMovie.Instance != null && GameObject.Find("CloseButton") != null);
 			Tap(Find<Button>("CloseButton"));
