@@ -6,13 +6,10 @@ using UnityEngine;
 /// The program's strings. Each table is StreamingAssets/Localization/&lt;language&gt;/&lt;table&gt;.json,
 /// a flat object of key to string; the default table is "default". A key missing from the
 /// system language is looked up in English, and a key missing there too comes back unchanged.
-/// The default table also takes in the "facts" table: the info panel's figure names and each
-/// body's figures.
 /// </summary>
 public static class Localization
 {
 	const string DefaultTable = "default";
-	const string FactsTable = "facts";
 	static readonly Dictionary<string, Dictionary<string, string>> _tables = new Dictionary<string, Dictionary<string, string>>();
 
 	// Two-letter code of the system language.
@@ -61,9 +58,6 @@ public static class Localization
 		if (json != null)
 			foreach (var pair in json)
 				result[pair.Key] = pair.Value as string;
-		if (table == DefaultTable)
-			foreach (var pair in Table(language, FactsTable))
-				result[pair.Key] = pair.Value;
 		_tables[id] = result;
 		return result;
 	}
