@@ -68,6 +68,7 @@ namespace Tests
 			MainSceneTests.Steps(30);
 			Assert.False(alert.gameObject.activeSelf);
 			Assert.True(store.IsOpen());
+			Assert.Equal(StoreActionButtonState.Buy, StoreProvider.Instance.GetStoreEntryByInAppID("HDearth").ButtonState);
 		}
 
 		// A fling on the wheel leaves it turning: the date runs on at a speed that follows the fling's.

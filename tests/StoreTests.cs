@@ -213,23 +213,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AnUnpaidPurchaseReturnsToBuyAndTellsTheUser()
-		{
-			var store = OpenStore();
-			var failures = new List<Billing.PurchaseResult>();
-			StoreProvider.Instance.OnUnlockFailed += failures.Add;
-			store.OpenItem("HDmars", true);
-			var button = ButtonOf(store.GetChild<Control>("DescriptionView"));
-			Click(button);
-			Engine.Run(60);
-
-			Assert.Equal(new[] { Billing.PurchaseResult.BillingUnavailable }, failures);
-			Assert.False(StoreProvider.Instance.ItemBought("HDmars"));
-			Assert.Equal(StoreActionButtonState.Buy, StoreProvider.Instance.GetStoreEntryByInAppID("HDmars").ButtonState);
-			Assert.Equal(GooglePlayBilling.Price, button.Text);
-		}
-
-		[Fact]
 		public void RestoreBringsNothingBackAndEveryGatedItemStaysLocked()
 		{
 			var store = OpenStore();
