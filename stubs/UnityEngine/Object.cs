@@ -115,11 +115,13 @@ namespace UnityEngine
 				return null;
 			if (map.TryGetValue(value, out mapped))
 				return mapped;
-			if (value is Array && value.GetType().GetElementType().IsSubclassOf(typeof(Object)))
+			// Each copy gets arrays of its own, as the engine's copy does.
+			if (value is Array)
 			{
 				var a = (Array)((Array)value).Clone();
-				for (int i = 0; i < a.Length; i++)
-					a.SetValue(Remap(a.GetValue(i), map), i);
+				if (value.GetType().GetElementType().IsSubclassOf(typeof(Object)))
+					for (int i = 0; i < a.Length; i++)
+						a.SetValue(Remap(a.GetValue(i), map), i);
 				return a;
 			}
 			var type = value.GetType();
