@@ -153,7 +153,7 @@ namespace Tests
 		[Fact]
 		public void TheSunStandsOverItsTrueLongitudeAndTheMoonShowsEarthItsNearSide()
 		{
-			// 2026 December 7, 12h UT: the Sun overhead at longitude -1.46, latitude -23.17 (PyEphem).
+			// 2026 December 13, 12h UT: the Sun overhead at longitude -1.46, latitude -23.17 (PyEphem).
 			double jd = 2461388.0;
 			Vector2 sun = SurfaceLonLat(PrimaryPlanets.earth, jd, -PrimaryPlanets.earth.GetPosition(jd));
 			Assert.InRange(sun.x, -2.46f, -0.46f);
@@ -165,11 +165,14 @@ namespace Tests
 		[Fact]
 		public void MoonsStandWhereAnEphemerisPutsThem()
 		{
-			// Io's and Titan's directions from their planet on 2026 December 7, 12h UT, in scene axes (PyEphem,
+			// Io's and Titan's directions from their planet on 2026 December 13, 12h UT, in scene axes (PyEphem,
 			// light time removed).
 			double jd = 2461388.0;
 			Assert.InRange(Vector3.Angle(new Vector3(-0.1741f, -0.0323f, 0.9842f), (Vector3)JupiterMoons.io.GetPosition(jd)), 0, 5);
 			Assert.InRange(Vector3.Angle(new Vector3(0.4884f, 0.4368f, 0.7554f), (Vector3)SaturnMoons.titan.GetPosition(jd)), 0, 5);
+			// Triton's on that date and on 2010 June 1, 0h UT, from JPL's mean elements (node turning forwards).
+			Assert.InRange(Vector3.Angle(new Vector3(0.8459f, 0.4505f, 0.2855f), (Vector3)NeptuneMoons.triton.GetPosition(jd)), 0, 5);
+			Assert.InRange(Vector3.Angle(new Vector3(-0.4628f, 0.3984f, -0.7919f), (Vector3)NeptuneMoons.triton.GetPosition(2455348.5)), 0, 5);
 		}
 
 		[Fact]

@@ -29,12 +29,12 @@ namespace Evrerel.Space
 				Iau(272.76, 67.16, 160.20, -1.4813688));
 			earth = new Geocentre(Orbit(1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0, 35999.37244981),
 				Iau(0, 90, 190.147, 360.9856235));
-			moon = new BodyMath(
+			moon = new LunarOrbit(
 				new EllipticalOrbit(384400 * (1 - 0.0549), 0.0549, 5.145, 125.0445, 318.3087, 134.9633, 27.55455, Astronomy.J2000,
 					-0.05295377, 0.1643573),
-				Iau(269.9949, 66.5392, 38.3213, 13.17635815), BodyMath.EclipticFrame, earth);
+				new LunarRotation());
 			mars = Planet(1.52371034, 0.09339410, 1.84969142, -4.55343205, -23.94362959, 49.55953891, 19140.30268499,
-				Iau(317.269, 54.432, 176.049, 350.891983));
+				Iau(317.68143, 52.88650, 176.630, 350.89198226));
 			jupiter = Planet(5.20288700, 0.04838624, 1.30439695, 34.39644051, 14.72847983, 100.47390909, 3034.74612775,
 				Iau(268.056595, 64.495303, 284.95, 870.536));
 			saturn = Planet(9.53667594, 0.05386179, 2.48599187, 49.95424423, 92.59887831, 113.66242448, 1222.49362201,
@@ -85,13 +85,20 @@ namespace Evrerel.Space
 		/// </summary>
 		internal static UniformRotationModel Iau(double ra, double dec, double w0, double rate)
 		{
-			double inclination, node;
+			double inclination, node, shift;
+			Equator(ra, dec, out inclination, out node, out shift);
+			return new UniformRotationModel(360.0 / rate, w0 + shift, Astronomy.J2000, inclination, node);
+		}
+
+		// The equator's inclination and node as Pole gives them, and the angle (degrees) from that node to the
+		// equator's node on the Earth's equator, where IAU counts the meridian from.
+		static void Equator(double ra, double dec, out double inclination, out double node, out double shift)
+		{
 			Pole(ra, dec, out inclination, out node);
 			Vector3D pole = EclipticDirection(ra, dec);
 			Vector3D eclipticNode = new Vector3D(Math.Cos(node * Deg), Math.Sin(node * Deg), 0);
 			Vector3D equatorNode = EclipticDirection(ra + 90, 0);
-			double shift = Math.Atan2(Vector3D.Dot(Vector3D.Cross(eclipticNode, equatorNode), pole), Vector3D.Dot(eclipticNode, equatorNode)) / Deg;
-			return new UniformRotationModel(360.0 / rate, w0 + shift, Astronomy.J2000, inclination, node);
+			shift = Math.Atan2(Vector3D.Dot(Vector3D.Cross(eclipticNode, equatorNode), pole), Vector3D.Dot(eclipticNode, equatorNode)) / Deg;
 		}
 
 		/// <summary>
@@ -117,19 +124,120 @@ namespace Evrerel.Space
 				* QuaternionD.AngleAxis((90 - dec) * Deg, Vector3D.right);
 			if (rotation == null)
 			{
-				// Pole along the orbit's angular momentum at J2000, in the ecliptic.
-				Vector3D pole = frame * new Vector3D(Math.Sin(inclination * Deg) * Math.Sin(node * Deg),
-					-Math.Sin(inclination * Deg) * Math.Cos(node * Deg), Math.Cos(inclination * Deg));
-				double i = Math.Acos(pole.z) / Deg, equatorNode = Math.Atan2(pole.y, pole.x) / Deg + 90;
-				// The moon's longitude along that equator from its node on the ecliptic.
-				Vector3D p = frame * orbit.PositionAtTime(Astronomy.J2000);
-				Vector3D x = new Vector3D(Math.Cos(equatorNode * Deg), Math.Sin(equatorNode * Deg), 0);
-				double longitude = Math.Atan2(Vector3D.Dot(p, Vector3D.Cross(pole, x)), Vector3D.Dot(p, x)) / Deg;
-				// The moon's rate about that pole, the node's motion projected on it.
+				// The moon's rate about its orbit's pole, the node's motion projected on it.
 				double spin = rate - nodeRate * (sense - Math.Cos(inclination * Deg));
-				rotation = new UniformRotationModel(360.0 / spin, longitude + 180, Astronomy.J2000, i, equatorNode);
+				rotation = new OrbitRotation(360.0 / spin, new EllipticalOrbit(a, 0, inclination, node, periapsis, meanAnomaly,
+					orbit.Period, Astronomy.J2000, nodeRate, periapsisRate), frame);
 			}
 			return new BodyMath(orbit, rotation, frame, center);
+		}
+
+		/// <summary>
+		/// A moon's spin about the angular momentum of its orbit at the date, its prime meridian towards the
+		/// planet; both follow the orbit's mean (circular) motion, so the spin turns with the orbit's node.
+		/// </summary>
+		class OrbitRotation : UniformRotationModel
+		{
+			EllipticalOrbit _mean;
+			QuaternionD _frame;
+
+			public OrbitRotation(double period, EllipticalOrbit mean, QuaternionD frame)
+				: base(period, 0, Astronomy.J2000, 0, 0)
+			{
+				_mean = mean;
+				_frame = frame;
+			}
+
+			// Inclination and node (degrees, on the ecliptic) of the equator about the orbit's pole at the date,
+			// and the moon's longitude along it from that node.
+			void Equator(double jd, out double inclination, out double node, out double longitude)
+			{
+				Vector3D p = _frame * _mean.PositionAtTime(jd);
+				Vector3D pole = Vector3D.Cross(p, _frame * _mean.PositionAtTime(jd + _mean.Period / 360)).normalized;
+				inclination = Math.Acos(pole.z) / Deg;
+				node = Math.Atan2(pole.y, pole.x) / Deg + 90;
+				Vector3D x = new Vector3D(Math.Cos(node * Deg), Math.Sin(node * Deg), 0);
+				longitude = Math.Atan2(Vector3D.Dot(p, Vector3D.Cross(pole, x)), Vector3D.Dot(p, x)) / Deg;
+			}
+
+			public override QuaternionD GetEquatorOrientation(double jd)
+			{
+				double inclination, node, longitude;
+				Equator(jd, out inclination, out node, out longitude);
+				return QuaternionD.AngleAxis(-inclination * Deg, Vector3D.right) * QuaternionD.AngleAxis(-node * Deg, Vector3D.up);
+			}
+
+			public override QuaternionD GetSpin(double jd)
+			{
+				double inclination, node, longitude;
+				Equator(jd, out inclination, out node, out longitude);
+				return QuaternionD.AngleAxis(-Math.PI - (longitude + 180) * Deg, Vector3D.up);
+			}
+		}
+
+		/// <summary>
+		/// The Moon's IAU rotation model (Archinal et al.) with its periodic terms in E1 (the node of the Moon's
+		/// orbit), E2 and E3, which tilt the pole about 1.5 degrees from the constant terms' place.
+		/// </summary>
+		class LunarRotation : UniformRotationModel
+		{
+			public LunarRotation()
+				: base(360.0 / 13.17635815, 0, Astronomy.J2000, 0, 0)
+			{
+			}
+
+			// Pole (right ascension, declination) and prime meridian at the date, degrees.
+			static void Model(double jd, out double ra, out double dec, out double w)
+			{
+				double d = jd - Astronomy.J2000, t = d / 36525;
+				double e1 = (125.045 - 0.0529921 * d) * Deg, e2 = (250.089 - 0.1059842 * d) * Deg, e3 = (260.008 + 13.0120009 * d) * Deg;
+				ra = 269.9949 + 0.0031 * t - 3.8787 * Math.Sin(e1) - 0.1204 * Math.Sin(e2) + 0.0700 * Math.Sin(e3);
+				dec = 66.5392 + 0.0130 * t + 1.5419 * Math.Cos(e1) + 0.0239 * Math.Cos(e2) - 0.0278 * Math.Cos(e3);
+				w = 38.3213 + 13.17635815 * d + 3.5610 * Math.Sin(e1) + 0.1208 * Math.Sin(e2) - 0.0642 * Math.Sin(e3);
+			}
+
+			public override QuaternionD GetEquatorOrientation(double jd)
+			{
+				double ra, dec, w, inclination, node, shift;
+				Model(jd, out ra, out dec, out w);
+				Equator(ra, dec, out inclination, out node, out shift);
+				return QuaternionD.AngleAxis(-inclination * Deg, Vector3D.right) * QuaternionD.AngleAxis(-node * Deg, Vector3D.up);
+			}
+
+			public override QuaternionD GetSpin(double jd)
+			{
+				double ra, dec, w, inclination, node, shift;
+				Model(jd, out ra, out dec, out w);
+				Equator(ra, dec, out inclination, out node, out shift);
+				return QuaternionD.AngleAxis(-Math.PI - (w + shift) * Deg, Vector3D.up);
+			}
+		}
+
+		/// <summary>
+		/// The Moon on its mean orbit, moved along the ecliptic by the largest periodic terms of its longitude
+		/// that a Kepler orbit leaves out (Meeus, Astronomical Algorithms, ch. 47): the evection, the variation,
+		/// the annual equation and the next five.
+		/// </summary>
+		class LunarOrbit : BodyMath
+		{
+			public LunarOrbit(EllipticalOrbit orbit, UniformRotationModel rotation)
+				: base(orbit, rotation, BodyMath.EclipticFrame, earth)
+			{
+			}
+
+			public override Vector3D GetPosition(double jd)
+			{
+				double t = (jd - Astronomy.J2000) / 36525;
+				double elongation = (297.8501921 + 445267.1114034 * t) * Deg, sun = (357.5291092 + 35999.0502909 * t) * Deg;
+				double anomaly = (134.9633964 + 477198.8675055 * t) * Deg;
+				double shift = (1.274027 * Math.Sin(2 * elongation - anomaly) + 0.658314 * Math.Sin(2 * elongation)
+					- 0.185116 * Math.Sin(sun) - 0.058793 * Math.Sin(2 * elongation - 2 * anomaly)
+					+ 0.057066 * Math.Sin(2 * elongation - sun - anomaly) + 0.053322 * Math.Sin(2 * elongation + anomaly)
+					+ 0.045758 * Math.Sin(2 * elongation - sun) - 0.040923 * Math.Sin(sun - anomaly)) * Deg;
+				// Scene axes are (-x, z, -y) of the ecliptic's.
+				Vector3D p = base.GetPosition(jd);
+				return new Vector3D(p.x * Math.Cos(shift) - p.z * Math.Sin(shift), p.y, p.x * Math.Sin(shift) + p.z * Math.Cos(shift));
+			}
 		}
 
 		/// <summary>

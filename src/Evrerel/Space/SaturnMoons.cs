@@ -28,8 +28,8 @@ namespace Evrerel.Space
 		}
 
 		/// <summary>
-		/// Mimas moved along its orbit by its libration: 41.4 degrees over 67.6 years about a mean 2.1 degrees
-		/// behind the mean elements' (amplitude, period and phase fitted to the TASS theory over 1985-2040).
+		/// Mimas moved along its orbit by its libration, the leading term of its longitude in Meeus'
+		/// Astronomical Algorithms (ch. 46): -43.57 sin W0 degrees, W0 = 5.095 degrees a year since 1866.39.
 		/// </summary>
 		class Librating : BodyMath
 		{
@@ -40,8 +40,9 @@ namespace Evrerel.Space
 
 			public override Vector3D GetPosition(double jd)
 			{
-				double phase = 2 * Math.PI * (jd - Astronomy.J2000) / (67.6 * 365.25) + 135.2 * Math.PI / 180;
-				return base.GetPosition(jd + (-2.1 + 41.4 * Math.Sin(phase)) / 381.994497);
+				double year = 1950.0 + (jd - 2433282.423) / 365.25;
+				double w0 = 5.095 * (year - 1866.39) * Math.PI / 180;
+				return base.GetPosition(jd - 43.57 * Math.Sin(w0) / 381.994497);
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace Evrerel.Space.Planets.Celestia.Rotation
             return QuaternionD.AngleAxis(-_inclination, Vector3D.right) * QuaternionD.AngleAxis(-_node, Vector3D.up);
         }
 
-        public QuaternionD GetSpin(double jd)
+        public virtual QuaternionD GetSpin(double jd)
         {
             double turns = (jd - _epoch) / _period;
             turns -= Math.Floor(turns);
