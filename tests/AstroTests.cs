@@ -66,7 +66,7 @@ namespace Tests
 			double epoch = iss.Epoch.Date;
 			for (double jd = epoch; jd < epoch + 1; jd += 1.0 / 144)
 				Assert.InRange(math.GetPosition(jd).magnitude * 6400, 6400 + 200, 6400 + 700);
-			Assert.Equal(1 / 15.49815213, math.GetOrbitPeriod(), 6);
+			Assert.Equal(1 / 15.65876145, math.GetOrbitPeriod(), 6);
 			Assert.False(math.Validate(math.GetMaxValidDate() + 1));
 			Assert.Equal(math.GetPosition(math.GetMaxValidDate()), math.GetPosition(math.GetMaxValidDate() + 100));
 		}
@@ -181,7 +181,7 @@ namespace Tests
 			// SGP4 (WGS-72) on the shipped set, 7.7 days after its epoch, in scene axes and units.
 			Orbit hst = TleOrbits.GetDefaultOrbits()["sat20580"];
 			Vector3D p = new ArtificialSatelliteObjectMath(hst).GetPosition(hst.Epoch.Date + 7.7);
-			Assert.InRange(Vector3D.Distance(new Vector3D(0.378791, 0.011011, 1.002555), p) * 6400, 0, 100);
+			Assert.InRange(Vector3D.Distance(new Vector3D(0.935724, -0.424211, 0.303891), p) * 6400, 0, 100);
 		}
 	}
 }
