@@ -166,7 +166,7 @@ namespace Tests
 
 			Click(tabs[2].GetComponentInParent<Button>());
 			Assert.Equal(2, page.TabIndex);
-			Assert.Equal("3D scene 1", page.GetItem(0, 0).GetChild<SpriteText>("Title").Text);
+			Assert.Equal("Apollo 11", page.GetItem(0, 0).GetChild<SpriteText>("Title").Text);
 
 			store.OpenItem("HDmars", false);
 			Engine.Run(20);
