@@ -223,13 +223,16 @@ namespace Tests
 		}
 
 		// The content server's folder holds <inappID>/<platform>/<version>/<file>, each file of the
-		// size the catalogue gives.
+		// size the catalogue gives. Opened, HD Mars is selected and its surface shows when the camera
+		// comes close.
 		[Fact]
-		public void AGrantedPurchaseDownloadsUnzipsAndOpens()
+		public void AGrantedPurchaseDownloadsUnzipsOpensAndShowsTheHdSurface()
 		{
-			var store = OpenStore();
-			var opened = new List<string>();
-			StoreProvider.Instance.OnItemOpen += opened.Add;
+			FreshStore();
+			var system = MainSceneTests.Run();
+			MainSceneTests.Tap(GameObject.Find("StoreButton").GetComponent<Button>().ScreenPixelRect.center);
+			MainSceneTests.Steps(30);
+			var store = UnityEngine.Object.FindObjectOfType<StoreView>();
 			var se = StoreProvider.Instance.GetStoreEntryByInAppID("HDmars");
 			store.OpenItem("HDmars", true);
 			var button = ButtonOf(store.GetChild<Control>("DescriptionView"));
@@ -241,8 +244,13 @@ namespace Tests
 			Engine.Run(30);
 			Assert.Equal("Open", button.Text);
 			Click(button);
-			Assert.Equal(new[] { "HDmars" }, opened);
-			StoreProvider.Instance.OnItemOpen -= opened.Add;
+			MainSceneTests.Steps(150);
+			Assert.Equal("mars", system.SelectedPlanet.name);
+			MainSceneTests.Wheel(3f, 60);
+			MainSceneTests.Steps(60);
+			Assert.True(system.mars.HiSurfActive);
+			Assert.True(system.mars.TiltTransform.GetComponentInChildren<Obj6>().IsReady);
+			Assert.False(system.mars.SurfaceTransform.gameObject.activeSelf);
 		}
 
 		[Fact]
