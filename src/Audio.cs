@@ -222,9 +222,8 @@ public class Audio : MonoBehaviour
 			if (oneShot)
 			{
 				current = Resources.Load<AudioClip>("Sounds/" + name);
-				// The engine scales one-shots by the source volume. For example, 0.15 at volume 0.5
-				// plays at 0.075.
-				audioSource.PlayOneShot(current, OneShotScale);
+				// One-shots follow the source volume. For example, 0.15 × 0.5 gives 0.075.
+				audioSource.PlayOneShot(current, OneShotScale * audioSource.volume);
 			}
 			else
 			{

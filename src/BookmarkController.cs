@@ -12,7 +12,7 @@ public class BookmarkItem {
     public BookmarkItem(string id) {
         Id = id;
         Name = Localization.Localize(id);
-        // Falls back to the icon without a suffix when no "@2x" version exists for high density
+        // Falls back to the icon without a suffix when no "@2" version exists for high density
         // screens.
         Icon = LoadIcon(GetIconSuffix()) ?? LoadIcon(string.Empty);
         // Keywords are split only on a comma followed by a space, and empty entries are kept.
@@ -24,7 +24,7 @@ public class BookmarkItem {
     public Texture Icon { get; private set; }
     public IEnumerable<string> Keywords { get; private set; }
 
-    private string GetIconSuffix() { return Utils.PixelScale(1) >= 2.0f ? "@2x" : string.Empty; }
+    private string GetIconSuffix() { return Utils.PixelScale(1) >= 2.0f ? "@2" : string.Empty; }
 
     private string TranslateKeyWord(string keyword) {
         // A keyword written as "%key%" is looked up with both marker characters removed; it must

@@ -41,7 +41,7 @@ public class SmoothQuaternion
             if (IsComplete)
                 _target = value;
             else
-                _target = value;
+                _target = Quaternion.Slerp(Quaternion.identity, _target, 1f - _spline.GetValue()) * value;
         }
     }
 
