@@ -142,9 +142,7 @@ namespace Evrerel.SolarWalk
 		static void SetText(Panel panel, string child, string text)
 		{
 			var t = panel.transform.Find(child);
-			var label = t == null ? null : t.GetComponentInChildren<SpriteText>();
-			if (label != null)
-				label.Text = text;
+			t.GetComponentInChildren<SpriteText>().Text = text;
 		}
 
 		void Update()

@@ -95,8 +95,7 @@ namespace Evrerel.SolarWalk
 
 		void Update()
 		{
-			if (timePicker != null)
-				timePicker.ShowDate(TimeMachineManager.JD);
+			timePicker.ShowDate(TimeMachineManager.JD);
 		}
 	}
 }
