@@ -9,7 +9,6 @@ using System.Reflection;
 namespace UnityEngine
 {
 	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
 	public struct Keyframe
@@ -76,8 +75,6 @@ namespace UnityEngine
 	{
 		public string functionName { get; set; }
 		public string stringParameter { get; set; }
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
 		public float time { get; set; }
 		public AnimationState animationState { get; internal set; }
 	}
@@ -123,7 +120,6 @@ namespace UnityEngine
 		readonly List<AnimationState> _states = new List<AnimationState>();
 		readonly Queue<string> _queued = new Queue<string>();
 		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
 		public bool isPlaying { get { return _states.Any(s => s.enabled); } }
 		public AnimationState this[string name] { get { return _states.FirstOrDefault(s => s.name == name); } }
@@ -140,13 +136,13 @@ namespace UnityEngine
 		public AnimationClip GetClip(string name) { var s = this[name]; return s == null ? null : s.clip; }
 
 		public bool Play() { return clip != null && Play(_states.First(s => s.clip == clip).name); }
-		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
+		public bool Play(string animation)
 		{
 			var state = this[animation];
 			if (state == null)
 				return false;
 			// The states it stops are rewound; the played one goes on from its own time.
-			foreach (var s in _states.Where(s => s != state && (mode == PlayMode.StopAll || s.layer == state.layer)))
+			foreach (var s in _states.Where(s => s != state && s.layer == state.layer))
 			{
 				s.enabled = false;
 				s.time = 0f;
@@ -178,7 +174,7 @@ namespace UnityEngine
 
 		internal override void OnAwake()
 		{
-			if (playAutomatically && clip != null)
+			if (clip != null)
 			{
 				if (!_states.Any(s => s.clip == clip))
 					AddClip(clip, clip.name);
@@ -241,8 +237,7 @@ namespace UnityEngine
 				if (method == null)
 					continue;
 				var p = method.GetParameters();
-				object arg = p.Length == 0 ? null : p[0].ParameterType == typeof(string) ? e.stringParameter
-					: p[0].ParameterType == typeof(float) ? e.floatParameter : p[0].ParameterType == typeof(int) ? (object)e.intParameter : e;
+				object arg = p.Length == 0 ? null : p[0].ParameterType == typeof(string) ? (object)e.stringParameter : e;
 				try
 				{
 					method.Invoke(m, p.Length == 0 ? null : new[] { arg });

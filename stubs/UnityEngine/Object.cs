@@ -12,7 +12,7 @@ namespace UnityEngine
 		public MissingReferenceException(string message) : base(message) { }
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { HideInHierarchy = 1, HideInInspector = 2, DontSave = 52 }
 
 	public partial class Object
 	{

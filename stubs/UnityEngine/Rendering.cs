@@ -56,14 +56,12 @@ namespace UnityEngine
 		internal bool _instance;
 		readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = -1;
 
 		public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
 		public Material(Material source)
 		{
 			shader = source.shader;
 			name = source.name;
-			renderQueue = source.renderQueue;
 			foreach (var p in source._props)
 				_props[p.Key] = p.Value;
 		}
@@ -89,7 +87,7 @@ namespace UnityEngine
 		protected internal override Object CloneAsset() { return new Material(this); }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, DXT1 = 10, DXT5 = 12, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
 	public enum TextureWrapMode { Repeat, Clamp }
 	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
@@ -207,10 +205,8 @@ namespace UnityEngine
 		public Mesh mesh { get { return _mesh ?? (_mesh = new Mesh()); } set { _mesh = value; } }
 	}
 
-	public enum LightType { Spot, Directional, Point }
 	public partial class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
 	}
@@ -234,9 +230,9 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 	}
 
-	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-	public enum LightmapsMode { Single, Dual, Directional }
+	public enum FogMode { Linear = 1, ExponentialSquared = 3 }
+	public enum AudioRolloffMode { Linear = 1 }
+	public enum LightmapsMode { Single }
 	public class LightmapData
 	{
 		public Texture2D lightmapFar { get; set; }
