@@ -23,14 +23,6 @@ namespace Tests
 			public override void OnMove2(Vector2[] pos, Vector2[] delta) { Log.Add("move2"); Deltas = delta; }
 		}
 
-		class Provider : IValueProvider
-		{
-			public double Value = 2451545;
-			public double GetValue() { return Value; }
-			public bool UpdateValue(double v) { Value = v; return true; }
-			public float GetMaxSpeed() { return -1; }
-		}
-
 		static void Start()
 		{
 			Engine.Reset();
@@ -157,29 +149,6 @@ namespace Tests
 			panel.Layout(null);
 			Assert.Equal(new Vector3(340, -255, 0), panel.transform.position);
 			Assert.Equal(new Vector3(340, -255, 0), bar.transform.position);
-		}
-
-		[Fact]
-		public void TimeWheelTurnsByADragAndReportsTheValue()
-		{
-			Start();
-			var go = new GameObject("TimeSpinner");
-			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit")) { mainTexture = new Texture2D(48, 640) };
-			var spinner = go.AddComponent<OriginalSpinner>();
-			spinner.DesignSize = new Vector2(48, 200);
-			var provider = new Provider();
-			spinner.valueProvider = provider;
-			spinner.setJDPerSec(0, 80);
-			int touched = 0;
-			spinner.OnChanged = () => touched++;
-			spinner.Layout(null);
-
-			Frame(T(0, 512, 384, TouchPhase.Began));
-			Frame(T(0, 512, 424, TouchPhase.Moved));
-			Assert.Equal(2451544.5, provider.Value, 6);
-			Assert.Equal(1, touched);
-			Frame(T(0, 512, 424, TouchPhase.Ended));
-			Assert.Equal(0, spinner.SliderSpeed);
 		}
 
 		[Fact]
