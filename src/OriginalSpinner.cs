@@ -220,6 +220,7 @@ public class OriginalSpinner : SpriteBase
 	}
 	
 	public override void OnWheel(float deltaY) {
+		if (OnChanged != null) OnChanged();
 		deltaY = deltaY / SpinnerPixelScale;
 		if (_fictiveSliderPosDelta != 0) {
 			_isFictiveScrollAnimationOn = true;

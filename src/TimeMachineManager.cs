@@ -38,7 +38,7 @@ public static class TimeMachineManager
 	}
 
 	/// <summary>
-	/// Setting it true jumps to the real date; the UI then keeps the wheel in "now" mode.
+	/// Setting it true jumps to the real date and turns the wheel at one day a day.
 	/// </summary>
 	public static bool Now
 	{
@@ -47,7 +47,11 @@ public static class TimeMachineManager
 		{
 			States.isNow = value;
 			if (value)
+			{
 				JD = RealJD;
+				if (Spinner != null)
+					Spinner.TurnNowMode(true);
+			}
 		}
 	}
 

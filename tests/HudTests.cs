@@ -102,5 +102,33 @@ namespace Tests
 			MainSceneTests.Steps(600);
 			Assert.Equal(10, (TimeMachineManager.JD - start) * 86400, 1);
 		}
+
+		// "Now" runs the date a second a second after a restart with a fling saved, and again after
+		// the mouse wheel on the time wheel has left it.
+		[Fact]
+		public void NowRunsASecondASecondAfterARestartAndAfterTheWheel()
+		{
+			MainSceneTests.Run();
+			MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker").center);
+			MainSceneTests.Steps(40);
+			var wheel = RectOf("SolarWalkUI/TimeSpinner").center;
+			MainSceneTests.Drag(wheel, wheel - new Vector2(0, 120), 4);
+			Engine.Reset();
+			MainSceneTests.Run(200, false);
+			MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker").center);
+			for (int i = 0; i < 2; i++)
+			{
+				double start = TimeMachineManager.JD;
+				MainSceneTests.Steps(600);
+				Assert.Equal(10, (TimeMachineManager.JD - start) * 86400, 1);
+				Input.mousePosition = wheel;
+				Input.SetAxis("Mouse ScrollWheel", 0.3f);
+				MainSceneTests.Steps(1);
+				Input.SetAxis("Mouse ScrollWheel", 0f);
+				Assert.False(States.isNow);
+				MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker/NowButton").center);
+				MainSceneTests.Steps(2);
+			}
+		}
 	}
 }

@@ -37,10 +37,7 @@ namespace Evrerel.SolarWalk
 					return;
 				_now = value;
 				if (value)
-				{
 					TimeMachineManager.Now = true;
-					timeSpinner.TurnNowMode(true);
-				}
 				if (NowChanged != null)
 					NowChanged();
 			}
