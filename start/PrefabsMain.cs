@@ -90,7 +90,8 @@ namespace Start
 				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox", 2);
 				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
 				Button<Evrerel.Interface.Button>(go, "HelpButton", 4);
-				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>();
+				// The about page takes the menu's place.
+				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>().Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 				Button<Evrerel.Interface.Button>(go, "ShareButton", 5);
 				Button<Evrerel.Interface.CheckBox>(go, "MirroringCheckBox", 6);
 			});
