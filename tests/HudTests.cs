@@ -71,6 +71,25 @@ namespace Tests
 			Assert.Equal(StoreActionButtonState.Buy, StoreProvider.Instance.GetStoreEntryByInAppID("HDearth").ButtonState);
 		}
 
+		// The alert of a purchase from a row of the store's list lies over the list: one tap on its OK
+		// closes it, and the list behind stays as it was.
+		[Fact]
+		public void TheAlertsOkOverTheStoresListClosesItAtOneTap()
+		{
+			MainSceneTests.Run();
+			MainSceneTests.Tap(RectOf("SolarWalkUI/StoreButton").center);
+			MainSceneTests.Steps(30);
+			var store = Object.FindObjectOfType<StoreView>();
+			var row = store.GetComponentInChildren<StorePageWithBanner>().GetItem(0, 1);
+			MainSceneTests.Tap(row.GetChild<StoreActionButton>("ActionButton").ScreenPixelRect.center);
+			MainSceneTests.Steps(30);
+			var alert = GameObject.Find("SolarWalkUI/AlertOk");
+			MainSceneTests.Tap(RectOf("SolarWalkUI/AlertOk/OkButton").center);
+			MainSceneTests.Steps(30);
+			Assert.False(alert.activeSelf);
+			Assert.False(store.GetChild<Control>("DescriptionView").gameObject.activeSelf);
+		}
+
 		// A fling on the wheel leaves it turning: the date runs on at a speed that follows the fling's.
 		[Fact]
 		public void AFlingOnTheTimeWheelKeepsTheDateRunning()

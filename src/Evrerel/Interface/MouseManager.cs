@@ -72,20 +72,44 @@ public static class MouseManager
 	static readonly string[] _hooks = { "OnBegin", "OnClick", "OnMove", "OnSlide", "OnWheel", "OnMove2", "OnMoveRight" };
 	static readonly Dictionary<System.Type, bool> _handles = new Dictionary<System.Type, bool>();
 
-	static int Depth(Transform t)
+	// The order controls are drawn in under one root: a control after its parent, and after an
+	// earlier sibling with all that sibling holds, as a panel opened later lies over those before
+	// it. Controls under different roots compare by their depth in the hierarchy.
+	static int DrawOrder(Transform a, Transform b)
 	{
-		int d = 0;
-		for (; t.parent != null; t = t.parent)
-			d++;
-		return d;
+		var pa = Ancestry(a);
+		var pb = Ancestry(b);
+		int i = 0;
+		while (i < pa.Count && i < pb.Count && pa[i] == pb[i])
+			i++;
+		if (i == 0 || i == pa.Count || i == pb.Count)
+			return pa.Count.CompareTo(pb.Count);
+		return SiblingIndex(pa[i]).CompareTo(SiblingIndex(pb[i]));
 	}
 
-	// The front-most control under the point: the deepest in the hierarchy, then the nearest to the
-	// camera, then the smallest; only those that also pass, when it is given.
+	// The transforms from the root down to t.
+	static List<Transform> Ancestry(Transform t)
+	{
+		var path = new List<Transform>();
+		for (; t != null; t = t.parent)
+			path.Insert(0, t);
+		return path;
+	}
+
+	static int SiblingIndex(Transform t)
+	{
+		int i = 0;
+		while (t.parent.GetChild(i) != t)
+			i++;
+		return i;
+	}
+
+	// The front-most control under the point: the last drawn, then the nearest to the camera, then
+	// the smallest; only those that also pass, when it is given.
 	public static Control ControlAt(Vector2 pos, System.Func<Control, bool> also = null)
 	{
 		return _controls.Where(c => TakesInput(c) && (also == null || also(c)) && c.ScreenPixelRect.Contains(pos))
-			.OrderByDescending(c => Depth(c.transform))
+			.OrderByDescending(c => c.transform, Comparer<Transform>.Create(DrawOrder))
 			.ThenBy(c => c.transform.position.z)
 			.ThenBy(c => c.ScreenPixelRect.width * c.ScreenPixelRect.height)
 			.FirstOrDefault();
