@@ -78,12 +78,12 @@ public class ListControl : Control
 			Destroy(c.gameObject);
 	}
 
+	// New content: the items are made again and the list starts at its top.
 	public void ResetContent()
 	{
 		foreach (var index in new List<int>(_items.Keys))
 			DestroyItem(index);
-		_scroll = Mathf.Clamp(_scroll, 0, MaxScroll);
-		PlaceItems();
+		ScrollToItem(0, 0, false);
 	}
 
 	// Keeps the items that exist and places them again, e.g. after their sizes changed.
