@@ -162,7 +162,9 @@ namespace Start
 			var caption = MainScene.Child(go, "caption");
 			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>().colorTag = "text";
 			caption.AddComponent<Evrerel.Interface.Button>().Anchor = fill;
-			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>().Anchor = fill;
+			var background = MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>();
+			background.Anchor = fill;
+			background.colorTag = "button";
 			var label = go.AddComponent<DynamicLabel>();
 			label.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, edge };
 			label.DesignSize = new Vector2(0f, 44f);

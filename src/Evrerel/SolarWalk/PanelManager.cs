@@ -56,6 +56,7 @@ namespace Evrerel.SolarWalk
 			obj.name = prefab.name;
 			if (parentObject != null)
 				obj.transform.parent = parentObject.transform;
+			Utils.ColorizeRecursively(obj.transform, Styles.Instance.ColorByKey);
 			panel = obj.GetComponent<Panel>();
 			panel.Owner = this;
 			obj.SetActive(false);

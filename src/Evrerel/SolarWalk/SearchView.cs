@@ -77,6 +77,7 @@ namespace Evrerel.SolarWalk
 			row.Anchor[0] = anchor.BOTH_SIDE;
 			row.colorTag = "text";
 			row.Text = View.Results[index].name;
+			Utils.ColorizeRecursively(row.transform, Styles.Instance.ColorByKey);
 			return row;
 		}
 	}
