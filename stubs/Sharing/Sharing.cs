@@ -35,12 +35,14 @@ namespace Evrerel.Interface
 		public void ShareTwitter(string text, string attachmentPath, string mimeType) { Finish(SharingMode.Twitter); }
 		public static void ShowShareOtherDialog(string title, string path, string mimeType) { _instance.Finish(SharingMode.Other); }
 
-		// Nothing is rendered here: at the end of the frame the screenshot is written as a blank
-		// picture (one black pixel).
+		// Nothing is rendered here: the old screenshot goes when a capture starts, and at the end of
+		// the frame the new one is written as a blank picture (one black pixel).
 		public static IEnumerator CaptureScreenshot(string fileName, Action done, int width, int height)
 		{
+			string path = System.IO.Path.Combine(Application.persistentDataPath, fileName ?? "screenshot.png");
+			System.IO.File.Delete(path);
 			yield return new WaitForEndOfFrame();
-			System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, fileName ?? "screenshot.png"), BlankPng);
+			System.IO.File.WriteAllBytes(path, BlankPng);
 			if (done != null)
 				done();
 		}

@@ -21,7 +21,8 @@ namespace Evrerel.SolarWalk
 			var music = GetChild<CheckBox>("MusicCheckBox");
 			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
 			GetChild<Button>("HelpButton").OnButtonClick = delegate { ShowHelp(); };
-			GetChild<Button>("ShareButton").OnButtonClick = delegate { ((PanelManager)Owner).PanelDidClosed += Share; Owner.Close(this); };
+			// A second tap while the menu goes shares once.
+			GetChild<Button>("ShareButton").OnButtonClick = delegate { ((PanelManager)Owner).PanelDidClosed -= Share; ((PanelManager)Owner).PanelDidClosed += Share; Owner.Close(this); };
 			var mirroring = GetChild<CheckBox>("MirroringCheckBox");
 			mirroring.OnButtonClick = delegate { States.IsMirroring = mirroring.GetOn(); };
 		}
