@@ -37,6 +37,17 @@ namespace Evrerel.SolarWalk
 			GetChild<CheckBox>("MirroringCheckBox").SetActive(ExternalScreenManager.HasMultipleDisplays);
 		}
 
+		// While the menu shows, the mirroring switch comes and goes with a second display.
+		public override void OnEnableImplEvrerel()
+		{
+			ExternalScreenManager.DisplaysChanged += GetChild<CheckBox>("MirroringCheckBox").SetActive;
+		}
+
+		public override void OnDisableImplEvrerel()
+		{
+			ExternalScreenManager.DisplaysChanged -= GetChild<CheckBox>("MirroringCheckBox").SetActive;
+		}
+
 		// The screenshot leaves the menu out, and sharing waits for no open panel.
 		void Share(object sender, Panel panel)
 		{
