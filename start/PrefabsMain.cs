@@ -90,7 +90,8 @@ namespace Start
 				Button<Evrerel.Interface.CheckBox>(go, "SoundCheckBox", 2);
 				Button<Evrerel.Interface.CheckBox>(go, "MusicCheckBox", 3);
 				Button<Evrerel.Interface.Button>(go, "HelpButton", 4);
-				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>();
+				// The about page takes the menu's place.
+				MainScene.Child(go, "HelpView").AddComponent<Evrerel.Interface.WebView>().Anchor = new[] { Evrerel.Interface.Control.anchor.BOTH_SIDE, Evrerel.Interface.Control.anchor.BOTH_SIDE };
 				Button<Evrerel.Interface.Button>(go, "ShareButton", 5);
 				Button<Evrerel.Interface.CheckBox>(go, "MirroringCheckBox", 6);
 			});
@@ -161,7 +162,9 @@ namespace Start
 			var caption = MainScene.Child(go, "caption");
 			MainScene.Child(caption, "text").AddComponent<Evrerel.Interface.SpriteText>().colorTag = "text";
 			caption.AddComponent<Evrerel.Interface.Button>().Anchor = fill;
-			MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>().Anchor = fill;
+			var background = MainScene.Child(go, "background").AddComponent<Evrerel.Interface.Sprite9>();
+			background.Anchor = fill;
+			background.colorTag = "button";
 			var label = go.AddComponent<DynamicLabel>();
 			label.Anchor = new[] { Evrerel.Interface.Control.anchor.CENTER, edge };
 			label.DesignSize = new Vector2(0f, 44f);

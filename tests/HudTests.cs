@@ -71,6 +71,25 @@ namespace Tests
 			Assert.Equal(StoreActionButtonState.Buy, StoreProvider.Instance.GetStoreEntryByInAppID("HDearth").ButtonState);
 		}
 
+		// The alert of a purchase from a row of the store's list lies over the list: one tap on its OK
+		// closes it, and the list behind stays as it was.
+		[Fact]
+		public void TheAlertsOkOverTheStoresListClosesItAtOneTap()
+		{
+			MainSceneTests.Run();
+			MainSceneTests.Tap(RectOf("SolarWalkUI/StoreButton").center);
+			MainSceneTests.Steps(30);
+			var store = Object.FindObjectOfType<StoreView>();
+			var row = store.GetComponentInChildren<StorePageWithBanner>().GetItem(0, 1);
+			MainSceneTests.Tap(row.GetChild<StoreActionButton>("ActionButton").ScreenPixelRect.center);
+			MainSceneTests.Steps(30);
+			var alert = GameObject.Find("SolarWalkUI/AlertOk");
+			MainSceneTests.Tap(RectOf("SolarWalkUI/AlertOk/OkButton").center);
+			MainSceneTests.Steps(30);
+			Assert.False(alert.activeSelf);
+			Assert.False(store.GetChild<Control>("DescriptionView").gameObject.activeSelf);
+		}
+
 		// A fling on the wheel leaves it turning: the date runs on at a speed that follows the fling's.
 		[Fact]
 		public void AFlingOnTheTimeWheelKeepsTheDateRunning()
@@ -101,6 +120,34 @@ namespace Tests
 			double start = TimeMachineManager.JD;
 			MainSceneTests.Steps(600);
 			Assert.Equal(10, (TimeMachineManager.JD - start) * 86400, 1);
+		}
+
+		// "Now" runs the date a second a second after a restart with a fling saved, and again after
+		// the mouse wheel on the time wheel has left it.
+		[Fact]
+		public void NowRunsASecondASecondAfterARestartAndAfterTheWheel()
+		{
+			MainSceneTests.Run();
+			MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker").center);
+			MainSceneTests.Steps(40);
+			var wheel = RectOf("SolarWalkUI/TimeSpinner").center;
+			MainSceneTests.Drag(wheel, wheel - new Vector2(0, 120), 4);
+			Engine.Reset();
+			MainSceneTests.Run(200, false);
+			MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker").center);
+			for (int i = 0; i < 2; i++)
+			{
+				double start = TimeMachineManager.JD;
+				MainSceneTests.Steps(600);
+				Assert.Equal(10, (TimeMachineManager.JD - start) * 86400, 1);
+				Input.mousePosition = wheel;
+				Input.SetAxis("Mouse ScrollWheel", 0.3f);
+				MainSceneTests.Steps(1);
+				Input.SetAxis("Mouse ScrollWheel", 0f);
+				Assert.False(States.isNow);
+				MainSceneTests.Tap(RectOf("SolarWalkUI/TimePicker/NowButton").center);
+				MainSceneTests.Steps(2);
+			}
 		}
 	}
 }

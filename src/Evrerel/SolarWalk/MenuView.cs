@@ -21,7 +21,8 @@ namespace Evrerel.SolarWalk
 			var music = GetChild<CheckBox>("MusicCheckBox");
 			music.OnButtonClick = delegate { States.isMusic = music.GetOn(); States.Save(); };
 			GetChild<Button>("HelpButton").OnButtonClick = delegate { ShowHelp(); };
-			GetChild<Button>("ShareButton").OnButtonClick = delegate { ((PanelManager)Owner).PanelDidClosed += Share; Owner.Close(this); };
+			// A second tap while the menu goes shares once.
+			GetChild<Button>("ShareButton").OnButtonClick = delegate { ((PanelManager)Owner).PanelDidClosed -= Share; ((PanelManager)Owner).PanelDidClosed += Share; Owner.Close(this); };
 			var mirroring = GetChild<CheckBox>("MirroringCheckBox");
 			mirroring.OnButtonClick = delegate { States.IsMirroring = mirroring.GetOn(); };
 		}
@@ -34,6 +35,17 @@ namespace Evrerel.SolarWalk
 			GetChild<CheckBox>("MusicCheckBox").SetOn(States.isMusic);
 			GetChild<CheckBox>("MirroringCheckBox").SetOn(States.IsMirroring);
 			GetChild<CheckBox>("MirroringCheckBox").SetActive(ExternalScreenManager.HasMultipleDisplays);
+		}
+
+		// While the menu shows, the mirroring switch comes and goes with a second display.
+		public override void OnEnableImplEvrerel()
+		{
+			ExternalScreenManager.DisplaysChanged += GetChild<CheckBox>("MirroringCheckBox").SetActive;
+		}
+
+		public override void OnDisableImplEvrerel()
+		{
+			ExternalScreenManager.DisplaysChanged -= GetChild<CheckBox>("MirroringCheckBox").SetActive;
 		}
 
 		// The screenshot leaves the menu out, and sharing waits for no open panel.
