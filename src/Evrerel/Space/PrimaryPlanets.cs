@@ -133,45 +133,59 @@ namespace Evrerel.Space
 		}
 
 		/// <summary>
+		/// A spin whose equator and prime meridian are worked out at each date.
+		/// </summary>
+		abstract class DatedRotation : UniformRotationModel
+		{
+			protected DatedRotation(double period)
+				: base(period, 0, Astronomy.J2000, 0, 0)
+			{
+			}
+
+			// Inclination and node (degrees, on the ecliptic) of the equator at the date, and the prime
+			// meridian's angle along it from that node.
+			protected abstract void Equator(double jd, out double inclination, out double node, out double meridian);
+
+			public override QuaternionD GetEquatorOrientation(double jd)
+			{
+				double inclination, node, meridian;
+				Equator(jd, out inclination, out node, out meridian);
+				return QuaternionD.AngleAxis(-inclination * Deg, Vector3D.right) * QuaternionD.AngleAxis(-node * Deg, Vector3D.up);
+			}
+
+			public override QuaternionD GetSpin(double jd)
+			{
+				double inclination, node, meridian;
+				Equator(jd, out inclination, out node, out meridian);
+				return QuaternionD.AngleAxis(-Math.PI - meridian * Deg, Vector3D.up);
+			}
+		}
+
+		/// <summary>
 		/// A moon's spin about the angular momentum of its orbit at the date, its prime meridian towards the
 		/// planet; both follow the orbit's mean (circular) motion, so the spin turns with the orbit's node.
 		/// </summary>
-		class OrbitRotation : UniformRotationModel
+		class OrbitRotation : DatedRotation
 		{
 			EllipticalOrbit _mean;
 			QuaternionD _frame;
 
 			public OrbitRotation(double period, EllipticalOrbit mean, QuaternionD frame)
-				: base(period, 0, Astronomy.J2000, 0, 0)
+				: base(period)
 			{
 				_mean = mean;
 				_frame = frame;
 			}
 
-			// Inclination and node (degrees, on the ecliptic) of the equator about the orbit's pole at the date,
-			// and the moon's longitude along it from that node.
-			void Equator(double jd, out double inclination, out double node, out double longitude)
+			// The equator about the orbit's pole; the meridian faces the planet, opposite the moon's longitude.
+			protected override void Equator(double jd, out double inclination, out double node, out double meridian)
 			{
 				Vector3D p = _frame * _mean.PositionAtTime(jd);
 				Vector3D pole = Vector3D.Cross(p, _frame * _mean.PositionAtTime(jd + _mean.Period / 360)).normalized;
 				inclination = Math.Acos(pole.z) / Deg;
 				node = Math.Atan2(pole.y, pole.x) / Deg + 90;
 				Vector3D x = new Vector3D(Math.Cos(node * Deg), Math.Sin(node * Deg), 0);
-				longitude = Math.Atan2(Vector3D.Dot(p, Vector3D.Cross(pole, x)), Vector3D.Dot(p, x)) / Deg;
-			}
-
-			public override QuaternionD GetEquatorOrientation(double jd)
-			{
-				double inclination, node, longitude;
-				Equator(jd, out inclination, out node, out longitude);
-				return QuaternionD.AngleAxis(-inclination * Deg, Vector3D.right) * QuaternionD.AngleAxis(-node * Deg, Vector3D.up);
-			}
-
-			public override QuaternionD GetSpin(double jd)
-			{
-				double inclination, node, longitude;
-				Equator(jd, out inclination, out node, out longitude);
-				return QuaternionD.AngleAxis(-Math.PI - (longitude + 180) * Deg, Vector3D.up);
+				meridian = Math.Atan2(Vector3D.Dot(p, Vector3D.Cross(pole, x)), Vector3D.Dot(p, x)) / Deg + 180;
 			}
 		}
 
@@ -179,37 +193,23 @@ namespace Evrerel.Space
 		/// The Moon's IAU rotation model (Archinal et al.) with its periodic terms in E1 (the node of the Moon's
 		/// orbit), E2 and E3, which tilt the pole about 1.5 degrees from the constant terms' place.
 		/// </summary>
-		class LunarRotation : UniformRotationModel
+		class LunarRotation : DatedRotation
 		{
 			public LunarRotation()
-				: base(360.0 / 13.17635815, 0, Astronomy.J2000, 0, 0)
+				: base(360.0 / 13.17635815)
 			{
 			}
 
-			// Pole (right ascension, declination) and prime meridian at the date, degrees.
-			static void Model(double jd, out double ra, out double dec, out double w)
+			protected override void Equator(double jd, out double inclination, out double node, out double meridian)
 			{
 				double d = jd - Astronomy.J2000, t = d / 36525;
 				double e1 = (125.045 - 0.0529921 * d) * Deg, e2 = (250.089 - 0.1059842 * d) * Deg, e3 = (260.008 + 13.0120009 * d) * Deg;
-				ra = 269.9949 + 0.0031 * t - 3.8787 * Math.Sin(e1) - 0.1204 * Math.Sin(e2) + 0.0700 * Math.Sin(e3);
-				dec = 66.5392 + 0.0130 * t + 1.5419 * Math.Cos(e1) + 0.0239 * Math.Cos(e2) - 0.0278 * Math.Cos(e3);
-				w = 38.3213 + 13.17635815 * d + 3.5610 * Math.Sin(e1) + 0.1208 * Math.Sin(e2) - 0.0642 * Math.Sin(e3);
-			}
-
-			public override QuaternionD GetEquatorOrientation(double jd)
-			{
-				double ra, dec, w, inclination, node, shift;
-				Model(jd, out ra, out dec, out w);
-				Equator(ra, dec, out inclination, out node, out shift);
-				return QuaternionD.AngleAxis(-inclination * Deg, Vector3D.right) * QuaternionD.AngleAxis(-node * Deg, Vector3D.up);
-			}
-
-			public override QuaternionD GetSpin(double jd)
-			{
-				double ra, dec, w, inclination, node, shift;
-				Model(jd, out ra, out dec, out w);
-				Equator(ra, dec, out inclination, out node, out shift);
-				return QuaternionD.AngleAxis(-Math.PI - (w + shift) * Deg, Vector3D.up);
+				double ra = 269.9949 + 0.0031 * t - 3.8787 * Math.Sin(e1) - 0.1204 * Math.Sin(e2) + 0.0700 * Math.Sin(e3);
+				double dec = 66.5392 + 0.0130 * t + 1.5419 * Math.Cos(e1) + 0.0239 * Math.Cos(e2) - 0.0278 * Math.Cos(e3);
+				double w = 38.3213 + 13.17635815 * d + 3.5610 * Math.Sin(e1) + 0.1208 * Math.Sin(e2) - 0.0642 * Math.Sin(e3);
+				double shift;
+				PrimaryPlanets.Equator(ra, dec, out inclination, out node, out shift);
+				meridian = w + shift;
 			}
 		}
 
