@@ -170,6 +170,8 @@ namespace Tests
 			double jd = 2461388.0;
 			Assert.InRange(Vector3.Angle(new Vector3(-0.1741f, -0.0323f, 0.9842f), (Vector3)JupiterMoons.io.GetPosition(jd)), 0, 5);
 			Assert.InRange(Vector3.Angle(new Vector3(0.4884f, 0.4368f, 0.7554f), (Vector3)SaturnMoons.titan.GetPosition(jd)), 0, 5);
+			// Umbriel's, closer: its perigee turned round puts it a degree off.
+			Assert.InRange(Vector3.Angle(new Vector3(0.4566f, -0.8894f, 0.0234f), (Vector3)UranusMoons.umbriel.GetPosition(jd)), 0, 0.8f);
 			// Triton's on that date and on 2010 June 1, 0h UT, from JPL's mean elements (node turning forwards).
 			Assert.InRange(Vector3.Angle(new Vector3(0.8459f, 0.4505f, 0.2855f), (Vector3)NeptuneMoons.triton.GetPosition(jd)), 0, 5);
 			Assert.InRange(Vector3.Angle(new Vector3(-0.4628f, 0.3984f, -0.7919f), (Vector3)NeptuneMoons.triton.GetPosition(2455348.5)), 0, 5);

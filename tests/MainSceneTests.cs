@@ -49,13 +49,19 @@ namespace Tests
 			Input.SetTouches();
 		}
 
-		internal static void Drag(Vector2 from, Vector2 to, int steps)
+		internal static void Drag(Vector2 from, Vector2 to, int steps, bool fling = true)
 		{
 			Input.SetTouches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
 			Engine.Step();
 			for (int i = 1; i <= steps; i++)
 			{
 				Input.SetTouches(new Touch { fingerId = 0, position = from + (to - from) * ((float)i / steps), phase = TouchPhase.Moved });
+				Engine.Step();
+			}
+			if (!fling)
+			{
+				// Held still before it lifts, so the view stops with it.
+				Input.SetTouches(new Touch { fingerId = 0, position = to, phase = TouchPhase.Moved });
 				Engine.Step();
 			}
 			Input.SetTouches(new Touch { fingerId = 0, position = to, phase = TouchPhase.Ended });
@@ -79,7 +85,7 @@ namespace Tests
 			return GameObject.Find(path).GetComponent<Control>().ScreenPixelRect.center;
 		}
 
-		static Vector2 OnScreen(SolarSystem system, Planet planet)
+		static Vector3 OnScreen(SolarSystem system, Planet planet)
 		{
 			return system.SolarCameraManager.MainCamera.camera.WorldToScreenPoint(planet.SurfaceTransform.position);
 		}
@@ -96,16 +102,49 @@ namespace Tests
 			Assert.True(Vector3.Distance(system.SolarCameraManager.MainCamera.transform.position, system.earth.SurfaceTransform.position) < 60);
 		}
 
+		// Where a body lies on screen changes with the date: a point of the sky with no body near it now.
+		internal static Vector2 EmptySky(SolarSystem system)
+		{
+			return new[] { new Vector2(900, 120), new Vector2(900, 600), new Vector2(124, 120), new Vector2(124, 600) }.First(p =>
+				system.AllPlanets.All(b => OnScreen(system, b).z < 0 || ((Vector2)OnScreen(system, b) - p).magnitude > 60));
+		}
+
+		// Whether a body's point lies on screen clear of the buttons, and not behind the Earth's disc.
+		static bool InView(SolarSystem system, Planet planet)
+		{
+			Vector3 p = OnScreen(system, planet);
+			var hit = new RaycastHit();
+			return p.z > 0 && new Rect(60, 60, 904, 648).Contains(p) && (!system.earth.ColliderHitTest(system.SolarCameraManager.MainCamera.camera.ScreenPointToRay(p), ref hit)
+				|| hit.distance > p.z);
+		}
+
 		[Fact]
 		public void TappingTheMoonSelectsIt()
 		{
 			var system = Run();
 			var camera = system.SolarCameraManager.MainCamera.transform;
-			float before = Vector3.Distance(camera.position, system.moon.SurfaceTransform.position);
-			Tap(new Vector2(900, 120));
+			// A satellite not bought opens the store at its page.
+			var satellite = system.AllPlanets.First(p => p.IsArtificialSatellite && InView(system, p));
+			Tap(OnScreen(system, satellite));
+			Steps(30);
+			var store = Object.FindObjectOfType<StoreView>();
+			Assert.True(store.IsOpen());
+			Assert.Equal(StoreProvider.Instance.GetStoreEntryByInAppID("Satellites").title, store.GetChild<NavigationBar>("DescriptionBar").Title.Text);
+			Tap(store.GetChild<NavigationBar>("DescriptionBar").BackButton.ScreenPixelRect.center);
+			Steps(30);
+			Tap(store.GetChild<NavigationBar>("StoreBar").BackButton.ScreenPixelRect.center);
+			Steps(30);
+			Assert.False(store.gameObject.activeSelf);
+			Tap(EmptySky(system));
 			Steps(60);
 			Assert.Equal("earth", system.SelectedPlanet.name);
 			Assert.Null(GameObject.Find("SolarWalkUI/MenuButton"));
+			for (int i = 0; i < 100 && !InView(system, system.moon); i++)
+			{
+				Drag(new Vector2(300, 400), new Vector2(400, 400), 10, false);
+				Steps(30);
+			}
+			float before = Vector3.Distance(camera.position, system.moon.SurfaceTransform.position);
 			Tap(OnScreen(system, system.moon));
 			Steps(150);
 			Assert.Equal("moon", system.SelectedPlanet.name);
@@ -155,7 +194,8 @@ namespace Tests
 			Tap(Centre("SolarWalkUI/TimePicker/NowButton"));
 			Steps(2);
 			Assert.True(States.isNow);
-			Assert.Equal(now, TimeMachineManager.JD, 2);
+			// The Now button takes the system clock, some seconds on from the game's.
+			Assert.Equal(now, TimeMachineManager.JD, 5e-4);
 		}
 
 		[Fact]
@@ -318,7 +358,7 @@ namespace Tests
 			Tap(menuButton);
 			Steps(30);
 			Assert.False(GameObject.Find("SolarWalkUI/MenuView").transform.Find("MirroringCheckBox").gameObject.activeSelf);
-			Tap(new Vector2(900, 120));
+			Tap(EmptySky(SolarSystem.Instance));
 			Steps(60);
 			try
 			{

@@ -35,7 +35,7 @@ namespace UnityEngine
 		public static void LogException(Exception exception) { Console.WriteLine(exception); }
 	}
 
-	public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Russian = 30, Spanish = 34, Unknown = 42 }
+	public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Russian = 30, Spanish = 34 }
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WP8Player = 20 }
 	public enum ThreadPriority { Low = 0 }
 
@@ -81,8 +81,8 @@ namespace UnityEngine
 		public bool isDone { get { return Time.frameCount - _startFrame >= frames; } }
 	}
 
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+	public enum ScreenOrientation { Unknown = 0, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+	public enum DeviceOrientation { Unknown, LandscapeLeft = 3, LandscapeRight = 4 }
 
 	public struct Resolution
 	{

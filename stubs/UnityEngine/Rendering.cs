@@ -89,8 +89,8 @@ namespace UnityEngine
 
 	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, DXT1 = 10, DXT5 = 12, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+	public enum FilterMode { Bilinear = 1 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
 	public partial class Texture : Object
 	{

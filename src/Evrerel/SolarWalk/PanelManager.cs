@@ -27,6 +27,8 @@ namespace Evrerel.SolarWalk
 		// Appearance progress of each panel that is opening, open or closing, and where it is heading.
 		Dictionary<Panel, float> _progress = new Dictionary<Panel, float>();
 		Dictionary<Panel, bool> _opening = new Dictionary<Panel, bool>();
+		// The frame each panel was last opened in: the touch that opens a panel doesn't close it as it ends.
+		Dictionary<Panel, int> _openedFrame = new Dictionary<Panel, int>();
 		BlurManager _blurManager;
 
 		void Awake()
@@ -77,6 +79,7 @@ namespace Evrerel.SolarWalk
 			panel.WillOpen();
 			_progress[panel] = _progress.ContainsKey(panel) ? _progress[panel] : 0f;
 			_opening[panel] = true;
+			_openedFrame[panel] = Time.frameCount;
 		}
 
 		public void Close(PanelType type)
@@ -96,7 +99,7 @@ namespace Evrerel.SolarWalk
 
 		public void CloseAll()
 		{
-			foreach (var panel in _progress.Keys.ToList())
+			foreach (var panel in _progress.Keys.Where(p => _openedFrame[p] != Time.frameCount).ToList())
 				Close(panel);
 		}
 

@@ -31,7 +31,7 @@ namespace Evrerel.Space
 				Iau(0, 90, 190.147, 360.9856235));
 			moon = new LunarOrbit(
 				new EllipticalOrbit(384400 * (1 - 0.0549), 0.0549, 5.145, 125.0445, 318.3087, 134.9633, 27.55455, Astronomy.J2000,
-					-0.05295377, 0.1643573),
+					-0.05299201, 0.1643573),
 				new LunarRotation());
 			mars = Planet(1.52371034, 0.09339410, 1.84969142, -4.55343205, -23.94362959, 49.55953891, 19140.30268499,
 				Iau(317.68143, 52.88650, 176.630, 350.89198226));
@@ -231,7 +231,7 @@ namespace Evrerel.Space
 				double elongation = (297.8501921 + 445267.1114034 * t) * Deg, sun = (357.5291092 + 35999.0502909 * t) * Deg;
 				double anomaly = (134.9633964 + 477198.8675055 * t) * Deg;
 				double shift = (1.274027 * Math.Sin(2 * elongation - anomaly) + 0.658314 * Math.Sin(2 * elongation)
-					- 0.185116 * Math.Sin(sun) - 0.058793 * Math.Sin(2 * elongation - 2 * anomaly)
+					- 0.185116 * Math.Sin(sun) + 0.058793 * Math.Sin(2 * elongation - 2 * anomaly)
 					+ 0.057066 * Math.Sin(2 * elongation - sun - anomaly) + 0.053322 * Math.Sin(2 * elongation + anomaly)
 					+ 0.045758 * Math.Sin(2 * elongation - sun) - 0.040923 * Math.Sin(sun - anomaly)) * Deg;
 				// Scene axes are (-x, z, -y) of the ecliptic's.

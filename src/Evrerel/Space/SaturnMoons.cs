@@ -28,8 +28,9 @@ namespace Evrerel.Space
 		}
 
 		/// <summary>
-		/// Mimas moved along its orbit by its libration, the leading term of its longitude in Meeus'
-		/// Astronomical Algorithms (ch. 46): -43.57 sin W0 degrees, W0 = 5.095 degrees a year since 1866.39.
+		/// Mimas moved along its orbit by its libration, the terms of its longitude in Meeus' Astronomical
+		/// Algorithms (ch. 46): -43.57 sin W0 - 0.720 sin 3W0 - 0.02144 sin 5W0 degrees, W0 = 5.095 degrees a year
+		/// since 1866.39.
 		/// </summary>
 		class Librating : BodyMath
 		{
@@ -42,7 +43,7 @@ namespace Evrerel.Space
 			{
 				double year = 1950.0 + (jd - 2433282.423) / 365.25;
 				double w0 = 5.095 * (year - 1866.39) * Math.PI / 180;
-				return base.GetPosition(jd - 43.57 * Math.Sin(w0) / 381.994497);
+				return base.GetPosition(jd - (43.57 * Math.Sin(w0) + 0.720 * Math.Sin(3 * w0) + 0.02144 * Math.Sin(5 * w0)) / 381.994497);
 			}
 		}
 	}

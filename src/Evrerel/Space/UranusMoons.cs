@@ -18,7 +18,8 @@ namespace Evrerel.Space
 
 		static IBodyMath Moon(double a, double e, double i, double longitude, double rate, double node = 0, double nodeYears = 0)
 		{
-			return PrimaryPlanets.Moon(a, e, 0, longitude - node, i, node + 180, rate, 0, nodeYears, 77.311, 15.175, PrimaryPlanets.uranus);
+			// The frame is turned 180 degrees from GUST86's origin; the perigee stays on the frame's zero whatever the node.
+			return PrimaryPlanets.Moon(a, e, -node - 180, longitude + 180, i, node + 180, rate, 0, nodeYears, 77.311, 15.175, PrimaryPlanets.uranus);
 		}
 	}
 }

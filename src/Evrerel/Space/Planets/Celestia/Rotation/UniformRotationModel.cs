@@ -4,10 +4,12 @@ using Evrerel.Lib;
 namespace Evrerel.Space.Planets.Celestia.Rotation
 {
     /// <summary>
-    /// Steady spin about a fixed pole. The equator is inclined by inclination to the ecliptic with its
+    /// A body's spin: its equator's orientation and the prime meridian's turn at a date. This base is a
+    /// steady spin about a fixed pole: the equator is inclined by inclination to the ecliptic with its
     /// ascending node at ascendingNode (pole at ecliptic longitude node - 90, latitude 90 - inclination);
     /// the prime meridian turns once per period (days; negative turns backwards) from meridianOffset
-    /// at epoch. Angles are given in degrees; quaternions are in Celestia's right-handed frame.
+    /// at epoch. Subclasses may work out the pole and meridian at each date instead. Angles are given in
+    /// degrees; quaternions are in Celestia's right-handed frame.
     /// </summary>
     public class UniformRotationModel
     {
