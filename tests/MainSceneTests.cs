@@ -106,16 +106,32 @@ namespace Tests
 		internal static Vector2 EmptySky(SolarSystem system)
 		{
 			return new[] { new Vector2(900, 120), new Vector2(900, 600), new Vector2(124, 120), new Vector2(124, 600) }.First(p =>
-				system.AllPlanets.All(b => OnScreen(system, b).z < 0 || ((Vector2)OnScreen(system, b) - p).magnitude > 60));
+				system.AllPlanets.All(b =>
+				{
+					Vector3 s = OnScreen(system, b);
+					return s.z < 0 || ((Vector2)s - p).magnitude > 60;
+				}));
 		}
 
 		// Whether a body's point lies on screen clear of the buttons, and not behind the Earth's disc.
 		static bool InView(SolarSystem system, Planet planet)
 		{
+			var camera = system.SolarCameraManager.MainCamera.camera;
 			Vector3 p = OnScreen(system, planet);
 			var hit = new RaycastHit();
-			return p.z > 0 && new Rect(60, 60, 904, 648).Contains(p) && (!system.earth.ColliderHitTest(system.SolarCameraManager.MainCamera.camera.ScreenPointToRay(p), ref hit)
-				|| hit.distance > p.z);
+			return p.z > 0 && new Rect(60, 60, 904, 648).Contains(p) && (!system.earth.ColliderHitTest(camera.ScreenPointToRay(p), ref hit)
+				|| hit.distance > Vector3.Distance(camera.transform.position, planet.SurfaceTransform.position));
+		}
+
+		// Turns the view about the Earth until a body that fits lies in view: where each lies changes with the date.
+		static Planet TurnToView(SolarSystem system, System.Func<Planet, bool> fits)
+		{
+			for (int i = 0; i < 100 && !system.AllPlanets.Any(p => fits(p) && InView(system, p)); i++)
+			{
+				Drag(new Vector2(300, 400), new Vector2(400, 400), 10, false);
+				Steps(30);
+			}
+			return system.AllPlanets.First(p => fits(p) && InView(system, p));
 		}
 
 		[Fact]
@@ -123,8 +139,11 @@ namespace Tests
 		{
 			var system = Run();
 			var camera = system.SolarCameraManager.MainCamera.transform;
-			// A satellite not bought opens the store at its page.
-			var satellite = system.AllPlanets.First(p => p.IsArtificialSatellite && InView(system, p));
+			// A satellite not bought opens the store at its page. Satellites show only within their element sets'
+			// dates, so the clock is kept there.
+			TimeMachineManager.JD = System.Math.Min(TimeMachineManager.JD, system.AllPlanets.Where(p => p.IsArtificialSatellite).Min(p => p.MaxValidDate));
+			Steps(60);
+			var satellite = TurnToView(system, p => p.IsArtificialSatellite);
 			Tap(OnScreen(system, satellite));
 			Steps(30);
 			var store = Object.FindObjectOfType<StoreView>();
@@ -139,11 +158,7 @@ namespace Tests
 			Steps(60);
 			Assert.Equal("earth", system.SelectedPlanet.name);
 			Assert.Null(GameObject.Find("SolarWalkUI/MenuButton"));
-			for (int i = 0; i < 100 && !InView(system, system.moon); i++)
-			{
-				Drag(new Vector2(300, 400), new Vector2(400, 400), 10, false);
-				Steps(30);
-			}
+			TurnToView(system, p => p == system.moon);
 			float before = Vector3.Distance(camera.position, system.moon.SurfaceTransform.position);
 			Tap(OnScreen(system, system.moon));
 			Steps(150);
