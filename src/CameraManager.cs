@@ -354,13 +354,14 @@ public class CameraManager : BaseCameraManager {
       TurnStereoTvOff();
     }
 
+    // The new mode is taken before it is built, so SetZNear there gives its side cameras their
+    // projections.
+    cameraManagerDisplayMode = newDisplayMode;
     if (newDisplayMode == Evrerel.SolarWalk.States.DisplayMode.Anaglyph) {
       TurnAnaglyphOn();
     } else if (newDisplayMode == Evrerel.SolarWalk.States.DisplayMode.StereoTV) {
       TurnStereoTvOn();
     }
-
-    cameraManagerDisplayMode = newDisplayMode;
   }
 
   private void PrepareAnaglyphCamera(ref GameObject sideCamera, bool isLeftSide) {

@@ -300,6 +300,32 @@ namespace Tests
 			Assert.Null(GameObject.Find("MainCameraLeft"));
 		}
 
+		// Stereo TV on a second display, zoomed out so the near plane stays put: the main eye cameras
+		// keep the stereo (background) projection the star camera has, not the default one their new
+		// target texture left them with.
+		[Fact]
+		public void StereoTvGivesTheEyeCamerasTheStereoProjection()
+		{
+			var cameras = Run().SolarCameraManager;
+			Wheel(-3f, 60);
+			Steps(120);
+			States.IsMirroring = false;
+			try
+			{
+				Display.Connect(1920, 1080);
+				States.displayMode = States.DisplayMode.StereoTV;
+				Steps(60);
+				Assert.Equal(cameras.StarCamera.camera.projectionMatrix, cameras.Main.Left.projectionMatrix);
+				Assert.Equal(cameras.StarCamera.camera.projectionMatrix, cameras.Main.Right.projectionMatrix);
+			}
+			finally
+			{
+				States.displayMode = States.DisplayMode.Plain;
+				Display.Disconnect();
+				States.IsMirroring = true;
+			}
+		}
+
 		[Fact]
 		public void TheHdSurfaceIsOfferedUntilBought()
 		{
