@@ -26,4 +26,13 @@ public class GLLine : MonoBehaviour {
 		// Lines start fully targeted visible; color.a then eases toward this value each frame.
 		TargetAlpha = 1;
 	}
+
+	/// <summary>
+	/// Leaves every renderer that draws it, the eye cameras' copies too, so none reads it once gone.
+	/// </summary>
+	void OnDestroy()
+	{
+		foreach (GLLineRenderer renderer in FindObjectsOfType(typeof(GLLineRenderer)))
+			renderer.Lines.Remove(this);
+	}
 }

@@ -114,6 +114,20 @@ namespace Tests
 			Assert.False(shown.activeSelf);
 		}
 
+		// A line registers with the renderer when made and leaves it when destroyed, so the next
+		// draw reads no destroyed line.
+		[Fact]
+		public void ADestroyedLineLeavesItsRenderer()
+		{
+			Engine.Reset();
+			var renderer = new GameObject("camera", typeof(Camera)).AddComponent<GLLineRenderer>();
+			var line = new GameObject("Line").AddComponent<GLLine>();
+			Assert.Same(line, Assert.Single(renderer.Lines));
+			UnityEngine.Object.Destroy(line.gameObject);
+			Engine.Step();
+			Assert.Empty(renderer.Lines);
+		}
+
 		[Fact]
 		public void AnimateLoopPlaysTheClipsOneAfterAnother()
 		{
