@@ -253,6 +253,11 @@ public class Styles
 
 	public int FontSizeByKey(string key)
 	{
+		// Before a successful load this returns 100 without logging.
+		if(!this.isLoaded) {
+			return 100;
+		}
+
 		int result;
 		if(this.modes[CurrentModeTag].fontSize.TryGetValue(key, out result)) {
 			return result;
