@@ -228,7 +228,7 @@ public class Utils
     /// </summary>
     public static bool? IsFileExists(string path, Action falseAction)
     {
-        if (IsFilePath(path))
+        if (path != null && IsFilePath(path))
         {
             return null;
         }
@@ -383,9 +383,9 @@ public class Utils
     
     public static bool SearchFunction(string text, string search)
     {
-        // The search string is used as a regex pattern, not escaped. It matches only at the start
+        // The search string is escaped, so it matches as plain text. It matches only at the start
         // of the text or after whitespace, so it acts as a word-prefix search.
-        return Regex.IsMatch(text, @"(\s|^)" + search, RegexOptions.IgnoreCase);
+        return Regex.IsMatch(text, @"(\s|^)" + Regex.Escape(search), RegexOptions.IgnoreCase);
     }
 
     public static void SetLayerRecursively(GameObject obj, int newLayer)

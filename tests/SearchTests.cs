@@ -37,6 +37,15 @@ namespace Tests
 			MainSceneTests.Steps(30);
 		}
 
+		// The word-prefix match takes the typed text as it is: a bracket or a dot is no pattern.
+		[Fact]
+		public void TheSearchFunctionMatchesTypedTextAsPlainText()
+		{
+			Assert.True(Utils.SearchFunction("Comet C/2020 F3 (NEOWISE)", "(neo"));
+			Assert.False(Utils.SearchFunction("Mars", "m.rs"));
+			Assert.True(Utils.SearchFunction("Comet Halley", "hal"));
+		}
+
 		[Fact]
 		public void TypingListsMatchesByCategoryAndPickingSelectsOrOpensTheStore()
 		{
