@@ -116,7 +116,8 @@ public class BlurManager : MonoBehaviour {
 
 		
 		// The kept blur is reused only when the new rects equal the last ones element by element
-		// and in the same order.
+		// and in the same order, and only for a single rect: the one kept buffer holds the blur of
+		// the last rect drawn.
 		if(!needRedraw && CheckLastBlur(this.m_bluredRects)){
 			DrawLastBlur();
 		}
@@ -145,7 +146,7 @@ public class BlurManager : MonoBehaviour {
 	}
 
 	bool CheckLastBlur(RectInfo[] rects){
-		if(lastBluredRects==null || lastBluredRects.Length!=rects.Length){
+		if(lastBluredRects==null || lastBluredRects.Length!=rects.Length || rects.Length!=1){
 			return false;
 		}
 		for(int i=0;i!=rects.Length;i++){

@@ -69,12 +69,12 @@ public class SunSurfaceEffect : MonoBehaviour
     }
 
     /// <summary>
-    /// Offset grows with blurIterations, not with the iteration argument, so every pass uses the
-    /// same tap spread; e.g. 3 iterations at spread 0.3 gives 0.5 + 0.9 = 1.4 texels.
+    /// Offset grows with the iteration, so each pass spreads its taps wider; e.g. at spread 0.3
+    /// passes 0, 1 and 2 take 0.5, 0.8 and 1.1 texels.
     /// </summary>
     public void FourTapCone(RenderTexture source, RenderTexture dest, int iteration, Material bm)
     {
-        float off = 0.5f + blurIterations * blurSpread;
+        float off = 0.5f + iteration * blurSpread;
         // Overwriting dest without clearing it first is intended, so the restore warning is
         // suppressed.
         dest.MarkRestoreExpected();
