@@ -11,12 +11,16 @@ public class CountInstance : MonoBehaviour
     public CountInstance()
     {
         string className = GetType().Name;
-        if (!instanceCount.ContainsKey(className))
+        // The finalizer thread changes the same tallies, so both sides lock them.
+        lock (instanceCount)
         {
-            instanceCount[className] = 0;
+            if (!instanceCount.ContainsKey(className))
+            {
+                instanceCount[className] = 0;
+            }
+            instanceCount[className]++;
+            Debug.Log(className + " constructor count = " + instanceCount[className]);
         }
-        instanceCount[className]++;
-        Debug.Log(className + " constructor count = " + instanceCount[className]);
     }
 
     /// <summary>
@@ -25,7 +29,10 @@ public class CountInstance : MonoBehaviour
     ~CountInstance()
     {
         string className = GetType().Name;
-        instanceCount[className]--;
-        Debug.Log(className + " destructor count = " + instanceCount[className]);
+        lock (instanceCount)
+        {
+            instanceCount[className]--;
+            Debug.Log(className + " destructor count = " + instanceCount[className]);
+        }
     }
 }

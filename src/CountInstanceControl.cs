@@ -13,18 +13,25 @@ public class CountInstanceControl : Control
     public CountInstanceControl()
     {
         string className = GetType().Name;
-        if (!instanceCount.ContainsKey(className))
+        // The finalizer thread changes the same tallies, so both sides lock them.
+        lock (instanceCount)
         {
-            instanceCount[className] = 0;
+            if (!instanceCount.ContainsKey(className))
+            {
+                instanceCount[className] = 0;
+            }
+            instanceCount[className]++;
+            Debug.Log(className + " constructor count = " + instanceCount[className]);
         }
-        instanceCount[className]++;
-        Debug.Log(className + " constructor count = " + instanceCount[className]);
     }
 
     ~CountInstanceControl()
     {
         string className = GetType().Name;
-        instanceCount[className]--;
-        Debug.Log(className + " destructor count = " + instanceCount[className]);
+        lock (instanceCount)
+        {
+            instanceCount[className]--;
+            Debug.Log(className + " destructor count = " + instanceCount[className]);
+        }
     }
 }
