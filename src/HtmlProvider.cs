@@ -133,9 +133,9 @@ public class HtmlProvider
 			int idx = src.IndexOf("%%", start);
 			if (idx == -1)
 				break;
-			// The search for the closing marker begins one past the opening one, so "%%%" is not
-			// read as an empty key.
-			start = idx + 1;
+			// The search for the closing marker begins past the opening one, so the two never
+			// overlap: "%%%" holds no pair, and "%%%%" is an empty key.
+			start = idx + 2;
 
 			int idx2 = src.IndexOf("%%", start);
 			if (idx2 == -1)
