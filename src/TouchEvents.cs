@@ -222,9 +222,10 @@ public class TouchEvents : MonoBehaviour
 			
 			if (!mouseOnMove && Input.GetMouseButton(0))
 			{
-				// The first pressed frame only records the position, so the first delta isn't
-				// measured from a stale point.
+				// The first pressed frame only records the position and time, so the first delta
+				// and its time aren't measured from a stale point.
 				lastMousePosition = Input.mousePosition;
+				lastMousePositionTime = Time.time;
 				mouseOnMove = true;
 			}
 			
