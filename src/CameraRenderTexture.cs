@@ -118,8 +118,8 @@ public class CameraRenderTexture : MonoBehaviour
     }
 
     /// <summary>
-    /// The sprite was marked DontDestroyOnLoad, so it must be destroyed here or it outlives this
-    /// component.
+    /// The sprite was marked DontDestroyOnLoad, so it must be destroyed here, with the material
+    /// made for it, or it outlives this component.
     /// </summary>
     void OnDestroy()
     {
@@ -127,6 +127,7 @@ public class CameraRenderTexture : MonoBehaviour
         {
             if (sprite.gameObject != null)
             {
+                DestroyImmediate(sprite.material);
                 DestroyImmediate(sprite.gameObject);
                 sprite = null;
             }

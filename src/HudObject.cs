@@ -74,7 +74,7 @@ public class HudObject : MonoBehaviour
 
 	/// <summary>
 	/// Makes the left and right HUD copies on separate layers for each eye; disabling destroys
-	/// them. Enabling twice leaks the earlier copies.
+	/// them. Enabling again while the copies exist keeps them.
 	/// </summary>
 	public void SetStereoModeTV(bool enabled)
 	{
@@ -83,7 +83,7 @@ public class HudObject : MonoBehaviour
 			{
 				if (enabled)
 				{
-					if (_hudTargetObject != null)
+					if (_hudTargetObject != null && _hudTargetObjectL == null)
 					{
 						_hudTargetObjectL = CloneTarget();
 						_hudTargetObjectR = CloneTarget();

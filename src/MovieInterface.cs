@@ -188,7 +188,10 @@ public class MovieInterface : Control
 		{
 			AndroidJavaObject plugin = new AndroidJavaObject("com.renranix.plugin.FullscreenPlugin");
 			if (plugin != null)
+			{
 				plugin.Call("SetFullscreen", true);
+				plugin.Dispose();
+			}
 		}
 	}
 }

@@ -946,6 +946,7 @@ public class SolarWalkUI : Control {
 		
 		StoreProvider.Instance.OnItemOpen -= HandleOnItemOpen;
 		StoreProvider.Instance.OnUnlockFailed -= HandleOnUnlockFailed;
+		Sharing.Instance.onSharingFinished -= HandleOnSharingFinished;
 	}
 
 
@@ -960,6 +961,7 @@ public class SolarWalkUI : Control {
             if (java != null)
             {
                 java.Call("SetFullscreen", true);
+                java.Dispose();
             }
         }
     }
