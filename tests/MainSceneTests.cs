@@ -342,6 +342,11 @@ namespace Tests
 			Assert.Contains("About/starabout_iphone.css", page);
 			Assert.False(webView.OnUrlLoading(webView, "file:///x/HTML/http.esa"));
 			Assert.True(webView.OnUrlLoading(webView, "file:///x/HTML/About/about.html"));
+			// A link to the bundled page, then another URL: the bundled page stays on disk.
+			var about = System.IO.Path.Combine(webView.LocalHtmlPath(), "About", "about.html");
+			webView.OnLoadingMessageAndroid(new System.Uri(about).AbsoluteUri);
+			webView.LoadURL("https://vendor.example/");
+			Assert.True(System.IO.File.Exists(about));
 		}
 
 		// The share dialog opens on the screenshot once it is written; the stand-in's refusal of

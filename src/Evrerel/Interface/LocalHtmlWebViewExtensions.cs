@@ -57,6 +57,7 @@ namespace Evrerel.Interface
                 string localUrl = LocalHtmlUrl(null);
                 string url = Path.Combine(localUrl, localFileName);
                 result = webView.LoadURL(url);
+                webView.tmpPath = localFile;
             }
 
             return result;

@@ -28,6 +28,10 @@ namespace Evrerel.Interface
 
 		private Material m_blacktoalphamaterial;
 
+		// The page last written from a string, by LoadHTMLstring or LoadHtmlStringWithLocalHtmlResources:
+		// the only local file the view deletes.
+		internal string tmpPath;
+
 		public override void Awake()
 		{
 			Init();
@@ -52,7 +56,7 @@ namespace Evrerel.Interface
 
 		private void OnDestroy()
 		{
-			// Passing an empty string deletes any loaded file URL.
+			// Passing an empty string deletes the loaded page written from a string.
 			DeleteTMP(string.Empty);
 			if (webView != null)
 			{
@@ -96,9 +100,10 @@ namespace Evrerel.Interface
 			if (!(loadedURL == string.Empty))
 			{
 				Uri uri = new Uri(loadedURL);
+				// Only a page written from a string is deleted, not a local file a link loaded.
 				// Reloading the same path keeps the file, since LoadHTMLstring rewrites tmp.html
 				// just before loading it.
-				if (loadedURL != url && uri.IsFile)
+				if (loadedURL != url && uri.IsFile && uri.LocalPath == tmpPath)
 				{
 					File.Delete(uri.LocalPath);
 				}
@@ -137,9 +142,10 @@ namespace Evrerel.Interface
 
 		public void LoadHTMLstring(string htmlString)
 		{
-			string text = Path.Combine(Application.dataPath, "tmp.html");
+			string text = Path.Combine(Application.temporaryCachePath, "tmp.html");
 			Utils.WriteAllText(text, htmlString);
 			LoadURL(text);
+			tmpPath = text;
 		}
 
 		public void CallFromJS(string message)
