@@ -12,8 +12,8 @@ namespace Platform
 		private static IGLPointsImpl _impl;
 
 		/// <summary>
-		/// Picks the implementation once per process. On iPhone no case assigns _impl, so it stays
-		/// null there and any GLPoints call throws NullReferenceException.
+		/// Picks the implementation once per process. iPhone uses the same native renderer as the Mac,
+		/// bound to the library linked into the player.
 		/// </summary>
 		static GLPoints()
 		{
@@ -32,6 +32,7 @@ namespace Platform
 			        }
 			        break;
 			    case RuntimePlatform.IPhonePlayer:
+			        _impl = new Platform.Mac.GLPointsImpl();
 			        break;
 			    default:
 			        _impl = new GLPointsImplNULL();
@@ -66,15 +67,15 @@ namespace Platform
 			
 			// The count comes from vertices only; colors and sizes must hold at least as many
 			// entries, because the native side reads them by that count.
-			PointRendererArrays arrays = _impl.GenerateArrays(addr, caddr, saddr, vertices.Length);
-			
-			// Handles are freed as soon as the call returns, so the native side must copy the
-			// data, not keep the pointers. An exception in GenerateArrays would skip these frees
-			// and leave the arrays pinned.
-			h.Free();
-			c.Free();
-			s.Free();			
-			return arrays;
+			try {
+				return _impl.GenerateArrays(addr, caddr, saddr, vertices.Length);
+			} finally {
+				// Handles are freed as soon as the call returns or throws, so the native side must
+				// copy the data, not keep the pointers.
+				h.Free();
+				c.Free();
+				s.Free();
+			}
 		}
 		
 		/// <summary>
@@ -134,9 +135,11 @@ namespace Platform
 			GCHandle c = GCHandle.Alloc(colors, GCHandleType.Pinned);
 			IntPtr caddr = c.AddrOfPinnedObject();
 
-			_impl.UpdatePointColor(arrays, index, caddr);
-
-			c.Free();
+			try {
+				_impl.UpdatePointColor(arrays, index, caddr);
+			} finally {
+				c.Free();
+			}
 		}
 		
 		/// <summary>
@@ -156,9 +159,11 @@ namespace Platform
 			GCHandle c = GCHandle.Alloc(positions, GCHandleType.Pinned);
 			IntPtr caddr = c.AddrOfPinnedObject();
 			
-			_impl.UpdatePointPosition(arrays, index, caddr);
-			
-			c.Free();
+			try {
+				_impl.UpdatePointPosition(arrays, index, caddr);
+			} finally {
+				c.Free();
+			}
 		}
 	}
 

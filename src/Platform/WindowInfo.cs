@@ -38,6 +38,12 @@ namespace Platform
 			/// </summary>
 			static int shouldToggleFullscreen = 0;
 
+			/// <summary>
+			/// Held for the life of the process, so the GC cannot collect the delegate native code
+			/// calls back through.
+			/// </summary>
+			static OnFullscreenDelegate onFullscreen = OnFullscreenPrivate;
+
 
 			[DllImport(ExtLib, EntryPoint="__searchWindowsHitTest")]
 			private static extern bool __searchWindowsHitTest();
@@ -100,10 +106,7 @@ namespace Platform
 
 			public DesktopWindowInfo()
 			{
-				// A method group passed straight to native code makes a delegate that only the
-				// native side refers to, so the GC may collect it while the callback is still
-				// registered.
-				__registerOnFullscreenCallback(OnFullscreenPrivate);
+				__registerOnFullscreenCallback(onFullscreen);
 				__SetIsEditor(Application.platform == RuntimePlatform.OSXEditor);
 			}
 			
