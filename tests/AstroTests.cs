@@ -119,6 +119,17 @@ namespace Tests
 			Assert.Equal(math.GetPosition(older.Epoch.Date), math.GetPosition(older.Epoch.Date - 30));
 		}
 
+		[Fact]
+		public void AnEmptyListOfElementSetsLeavesTheSatelliteOnItsOwnSet()
+		{
+			Orbit hst = TleOrbits.GetDefaultOrbits()["sat20580"];
+			var math = new ArtificialSatelliteObjectMath(hst);
+			Vector3D before = math.GetPosition(hst.Epoch.Date + 0.1);
+			math.AddTles(new List<Orbit>());
+			Assert.Equal(before, math.GetPosition(hst.Epoch.Date + 0.1));
+			Assert.Equal(hst.Epoch.Date - 365, math.GetMinValidDate(), 6);
+		}
+
 		// Scene direction of a point on the celestial equator at right ascension ra (degrees).
 		static Vector3 Equatorial(float ra, float eps)
 		{

@@ -113,6 +113,10 @@ namespace Evrerel.Space
 		}
 
 		public void AddTles(List<Orbit> tles) {
+			// No sets leaves the orbits and dates as they are.
+			if (tles.Count == 0) {
+				return;
+			}
 			if (_orbits == null) {
 				_orbits = new List<Orbit>();
 			}
