@@ -42,6 +42,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ATextureThatCannotBeReadDoesNotHoldUpTheNextLoad()
+		{
+			Engine.Reset();
+			var path = WritePng("after-missing");
+			Texture loaded = null;
+			TextureManager.Instance.GetTexture(Path.Combine(Path.GetTempPath(), "visuals-missing.png"), 512);
+			TextureManager.Instance.GetTexture(path, 512, t => loaded = t);
+
+			Assert.NotNull(loaded);
+		}
+
+		[Fact]
 		public void TextureStaysCachedWhileReferencedAndIsDroppedAtTheLastRelease()
 		{
 			Engine.Reset();

@@ -65,8 +65,9 @@ public class QLoader {
     }
 
     /// <summary>
-    /// A duplicate request returns true without replacing its handler. Only an empty queue starts
-    /// loading, because otherwise the completion callback advances the queue.
+    /// A duplicate request returns true without replacing its handler. Only an empty queue with no
+    /// load in flight starts loading, because otherwise the completion callback advances the queue;
+    /// an unloaded item stays in flight until its native callback returns.
     /// </summary>
     public bool Load(TextureLoadItem item, OnTextureLoadedDelegate handler)
     {
@@ -75,7 +76,7 @@ public class QLoader {
         _queue.Add(item);
         _requests.Add(item, handler);
 
-        if (_queue.Count == 1)
+        if (_queue.Count == 1 && _currentLoadItem == null)
         {
             StartLoadingFirstItem();
         }
@@ -113,6 +114,15 @@ public class QLoader {
     }
 
     /// <summary>
+    /// A read that failed drops its item, as an unloaded one is dropped, and the queue moves on.
+    /// </summary>
+    public static void OnDataFailedStatic()
+    {
+        Instance.Unload(Instance._currentLoadItem);
+        Instance.OnDataLoadedPrivate(0, 0, 0);
+    }
+
+    /// <summary>
     /// Only the asynchronous completion advances the queue. Synchronous loads from LoadTextureSynch
     /// report sync=true and are ignored, so they do not disturb the current item.
     /// </summary>
@@ -121,8 +131,11 @@ public class QLoader {
         if (!sync)
         {
             // The handler runs before the item is removed, so a handler that calls Load for the
-            // same item sees it as still pending.
-            _requests[_currentLoadItem](_currentLoadItem, _texture);
+            // same item sees it as still pending. An item unloaded since its data arrived has no
+            // handler left.
+            OnTextureLoadedDelegate handler;
+            if (_requests.TryGetValue(_currentLoadItem, out handler))
+                handler(_currentLoadItem, _texture);
             _queue.Remove(_currentLoadItem);
             _requests.Remove(_currentLoadItem);
 

@@ -21,11 +21,14 @@ namespace Evrerel
             int height = Convert.ToInt16(args[1]);
             int alpha = Convert.ToInt16(args[2]);
             int error = Convert.ToInt16(args[3]);
-            // On a nonzero error, nothing is forwarded. The current item then stays in flight and
-            // the queue does not advance.
+            // On a nonzero error the current item is dropped and the queue moves on.
             if (error == 0)
             {
                 QLoader.OnDataLoadedStatic(width, height, alpha);
+            }
+            else
+            {
+                QLoader.OnDataFailedStatic();
             }
         }
     }

@@ -44,9 +44,11 @@ namespace Evrerel.Android
 		public void LoadTextureData(TextureLoadItem item)
 		{
 			int width, height, alpha;
-			// As on the native path, a file that cannot be read reports nothing.
+			// As on the native path, a file that cannot be read drops its item.
 			if (ReadData(item, out width, out height, out alpha))
 				QLoader.OnDataLoadedStatic(width, height, alpha);
+			else
+				QLoader.OnDataFailedStatic();
 		}
 
 		public bool FileExists(string path)
