@@ -79,6 +79,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CopyFromStreamingAssetsKeepsABinaryFileByteForByte()
+		{
+			var copy = Path.Combine(TempDir(), "Stars.dat");
+			StoreUtils.CopyFileFromStreamingAssets("Stars.dat", copy);
+			Assert.Equal(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "Stars.dat")), File.ReadAllBytes(copy));
+		}
+
+		[Fact]
 		public void StorePrefsRefreshOnlyWhenTheServerCopyIsNewer()
 		{
 			Engine.Reset();

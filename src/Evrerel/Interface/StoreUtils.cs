@@ -164,8 +164,8 @@ namespace Evrerel.Interface
 		}
 		
 		/// <summary>
-		/// Goes through text: the bytes are decoded by StreamReader and written back with
-		/// File.WriteAllText. A null load writes nothing. Exceptions are logged, not rethrown.
+		/// The bytes are written as they are read, so binary files copy unchanged. A null load writes
+		/// nothing. Exceptions are logged, not rethrown.
 		/// </summary>
 		public static void CopyFileFromStreamingAssets(string src_path, string dst_path){
 			try {
@@ -174,10 +174,7 @@ namespace Evrerel.Interface
 				byte[] result = Utils.LoadBinaryFromStreamingAssets(Path.Combine(Application.streamingAssetsPath,url));
 				
 				if (result != null) {
-					using (var data = new MemoryStream(result)) {
-						var reader = new StreamReader(data); 
-						File.WriteAllText(dst_path, reader.ReadToEnd());
-					}
+					File.WriteAllBytes(dst_path, result);
 				}
 				
 			} catch (System.Exception exception){
