@@ -21,6 +21,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SplineDKeepsItsSegmentStepWhenTheErrorNeverPasses()
+		{
+			// x is linear, which the spline follows exactly; y = x^4 keeps the midpoint error high
+			// down to the smallest step.
+			var spline = new SplineD { CalcVal = x => new Vector3D(1000 * x + 1, x * x * x * x, 1), Step = 1 };
+			Assert.Equal(1000 * 0.00390625 + 1, spline.GetValue(0.00390625).x, 6);
+		}
+
+		[Fact]
+		public void SplineDFollowsANewStep()
+		{
+			Func<double, Vector3D> f = x => new Vector3D(x * x + 1, 2, 1);
+			var spline = new SplineD { CalcVal = x => f(x), Step = 1 };
+			spline.GetValue(2.3);
+			spline.Step = 0.5;
+			Assert.True((spline.GetValue(1.3) - f(1.3)).magnitude < 1e-9);
+		}
+
+		[Fact]
 		public void SmoothFloatEasesToItsTargetWithinItsDuration()
 		{
 			Engine.Reset();

@@ -41,13 +41,15 @@ namespace Evrerel.Lib
             {
                 return _step;
             }
-            // Setting the step resets the refinement level, but the current segment is only
-            // recomputed when the next call lands in a new segment.
+            // Setting the step resets the refinement level and drops the points and segment
+            // computed at the old step, so the next call builds its segment anew.
             set
             {
                 _step = value;
                 _lastStep = _step;
                 _stepLevel = 1;
+                _hashPositions.Clear();
+                _firstCall = true;
             }
         }
 
@@ -155,7 +157,9 @@ namespace Evrerel.Lib
                             ),
                             Math.Abs(delta.z)
                         );
-                    if (err < 1.0 / 1000)
+                    // The last level the loop allows keeps its step, so the segment is used with the
+                    // step it was built at.
+                    if (err < 1.0 / 1000 || (_stepLevel >= 5 && _lastStep / 2 < 0.01))
                         break;
                     _lastStep /= 2;
                     _stepLevel++;
