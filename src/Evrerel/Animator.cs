@@ -46,6 +46,7 @@ namespace Evrerel
         float _x1;
         float _currentTime;
         float _duration;
+        bool _updated;
         Action<float> _action;
 
         public LerpAnimator(float x0, float x1, float speed, Action<float> action)
@@ -55,19 +56,20 @@ namespace Evrerel
             _currentTime = 0;
             // Speed is units per second: going from 1 to 0 at speed 10 takes 0.1 s. A speed of 0
             // gives an infinite duration, and equal x0 and x1 give zero duration, ending on the
-            // first update.
+            // first update, which still reports x1.
             _duration = Math.Abs(x0 - x1) / speed;
             _action = action;
         }
 
         public override bool HasEnded 
         { 
-            get { return _currentTime >= _duration; } 
+            get { return _updated && _currentTime >= _duration; } 
         }
 
         protected override void UpdateImpl(float deltaTime)
         {
             _currentTime += deltaTime;
+            _updated = true;
             // The last step reports exactly x1, so overshooting time never lands the value past
             // the target.
             _action(HasEnded ? _x1 : Mathf.Lerp(_x0, _x1, _currentTime / _duration));

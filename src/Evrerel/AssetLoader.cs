@@ -150,6 +150,8 @@ namespace Evrerel
                 {
                     Debug.Log("AssetLoader.LoadFromBundle: " + path + " ERROR: " + www.error);
                 }
+                // The bundle outlives the download, which releases its memory here.
+                www.Dispose();
             }
 
             if (bundle != null)

@@ -43,11 +43,11 @@ namespace Platform
 
 		public static void OnApplicationDidBecomeActiveEvent()
 		{
-			// The null check skips the call when no handler is subscribed. The field is read
-			// twice, so a handler removed on another thread in between can still lead to a null
-			// call.
-			if(_applicationDidBecomeActive != null)
-				_applicationDidBecomeActive();
+			// The null check skips the call when no handler is subscribed. The field is read once,
+			// so a handler removed on another thread in between cannot lead to a null call.
+			DispatcherEvent handler = _applicationDidBecomeActive;
+			if(handler != null)
+				handler();
 		}
 	}
 	

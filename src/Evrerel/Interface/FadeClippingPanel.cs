@@ -42,6 +42,13 @@ public class FadeClippingPanel : ClippingPanel
 	{
 	}
 	
+	void OnDestroy()
+	{
+		// The material is kept out of the scene, so nothing else destroys it.
+		if(m_Material != null)
+			DestroyImmediate(m_Material);
+	}
+	
 	override public void Awake()
 	{
 		base.Awake();

@@ -43,11 +43,12 @@ namespace Evrerel.Interface
             string newTitle = StoreUtils.GetButtonCaption(se);
             StoreActionButtonState newState = se.ButtonState;
 
-            // A running animation is pushed forward before the new state is applied. For a queue
-            // this finishes only its current step.
+            // A running animation is run to its end before the new state is applied. A queue
+            // finishes one step per update, so it is updated until it has ended.
             if (_animator != null)
             {
-                _animator.Update(float.MaxValue);
+                while (!_animator.HasEnded)
+                    _animator.Update(float.MaxValue);
                 _animator = null;
             }
 

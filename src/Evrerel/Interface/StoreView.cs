@@ -43,6 +43,7 @@ namespace Evrerel.Interface
 			Layout(gameObject.transform.parent.GetComponent<Control>());
 		}
 
+		StoreProvider.OnSomethingChangedDelegate _onHiddenItemRestored;
 		bool _storeInited;
 		/// <summary>
 		/// Runs once, guarded by _storeInited. It is reached from either OnEnableImplEvrerel or
@@ -50,11 +51,13 @@ namespace Evrerel.Interface
 		/// </summary>
 		private void Init()
 		{
-			StoreProvider.OnHiddenItemRestored += delegate() {
+			// Kept so that OnDestroy can remove it from the static event.
+			_onHiddenItemRestored = delegate() {
 				// storePage is assigned further down, so the handler must tolerate null.
 				if(storePage != null)
 					storePage.ExternalReloadData();
 			};
+			StoreProvider.OnHiddenItemRestored += _onHiddenItemRestored;
 	
 			this._storeBar = this.GetChild<NavigationBar>("StoreBar");
 			this._storeBar.ForceInit ();
@@ -305,6 +308,12 @@ namespace Evrerel.Interface
 		{
 			Audio.PlayClick();
 			Billing.Instance.restoreItems();
+		}
+		
+		public override void OnDestroy ()
+		{
+			StoreProvider.OnHiddenItemRestored -= _onHiddenItemRestored;
+			base.OnDestroy ();
 		}
 		
 		~StoreView () {

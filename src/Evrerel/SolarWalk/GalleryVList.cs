@@ -165,7 +165,8 @@ namespace Evrerel.SolarWalk {
 				if (File.Exists(path)) {
 					TextureLoader.LoadTextureDirect("file://" + path, 
 							delegate(Texture2D texture) {
-						if(texture != null) {
+						// The row may have been destroyed while the thumb loaded.
+						if(texture != null && thumb != null) {
 							Material mat = Instantiate(Resources.Load("Materials/SimpleColored")) as Material;
 							thumb.SetMaterial(mat);
 							thumb.SetTexture(texture);
