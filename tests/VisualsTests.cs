@@ -88,7 +88,8 @@ namespace Tests
 			Assert.Same(first, async);
 			UnityResourcesLoader.Unload(first);
 			UnityResourcesLoader.Unload(first);
-			Assert.ThrowsAny<ArgumentException>(() => UnityResourcesLoader.Unload(first));
+			// One Unload too many is only logged.
+			UnityResourcesLoader.Unload(first);
 		}
 
 		[Fact]

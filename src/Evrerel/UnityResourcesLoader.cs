@@ -57,11 +57,11 @@ public static class UnityResourcesLoader
         public int DecrementRefCount(UnityEngine.Object obj)
         {
             string tid;
-            // Only a log is written when the object is unknown. tid stays null, and the lookup
-            // below then throws.
+            // An unknown object is only logged, and its count is taken as 0.
             if (!objToTid.TryGetValue(obj, out tid))
             {
                 UnityEngine.Debug.Log("IdentifiedObjectRefCounting.DecrementRefCount: ref count is already 0 for " + obj.ToString());
+                return 0;
             }
 
             ObjRefCount refCount;
