@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -309,7 +310,7 @@ public class SolarSystem : Evrerel.Interface.Control
 			p.IsStar = true;
             p.ShaderString = FeaturesAvailability.UseHighPerformanceStars ? "Surface/Stars" : "Surface/StarsLo";
 			p.ShaderStringFor3DAnaglyph = "Surface/StarsLo";
-			ColorByte col = new ColorByte(1, 0, 0, 1);
+			ColorByte col = pointsManager.starsPointsData.Colors[i];
 			Color c = new Color(col.r / 255.0f, col.g / 255.0f, col.b / 255.0f);
 			p.Init(sun, info.Name, new StarBodyMath(info.Position), info.Radius * 109, c, c, 1, 1, true);
 			p.HasProtos = false;
@@ -658,6 +659,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
 	public override void OnEnableImplEvrerel ()
 	{
+		Instance = this;
 		OnApplicationDidBecomeActive();
 		UIEventsDispatcher.applicationDidBecomeActive += OnApplicationDidBecomeActive;
         ExternalScreenManager.ExternalScreenChanged += HandleExternalScreenChanged;
@@ -3124,8 +3126,7 @@ public class SolarSystem : Evrerel.Interface.Control
 		
 		StringReader rd = new StringReader(currentState);
 		
-		LoadCurrentState(rd);
-		return true;
+		return LoadCurrentState(rd);
 	}
 	
     /// <summary>
@@ -3135,23 +3136,24 @@ public class SolarSystem : Evrerel.Interface.Control
     /// </summary>
     void SaveCurrentState (TextWriter writer)
     {
+		CultureInfo inv = CultureInfo.InvariantCulture;
 		writer.WriteLine(SelectedPlanet.name);
 		writer.WriteLine(CurrentViewMode);
-		writer.WriteLine(TimeMachineManager.JD.ToString("E10"));
-		writer.WriteLine(TimeMachineManager.JDPerSec.ToString("E10"));
-		writer.WriteLine(SolarCameraManager.Alpha.ToString("E7"));
-		writer.WriteLine(SolarCameraManager.Theta.ToString("E7"));
-        writer.WriteLine(SolarCameraManager.Distance.ToString("E7"));
-		writer.WriteLine(SolarCameraManager.MainUp.ToString("E"));
-		writer.WriteLine(QAddRotation.ToString("E"));
-		writer.WriteLine(TotalMultiplier.ToString("E"));
-		writer.WriteLine(_slideAxeToUpAngle.ToString("E7"));
-		writer.WriteLine(_slideAngle.ToString("E7"));
-		writer.WriteLine(_cameraUpToUpAngle.ToString("E7"));
-		writer.WriteLine(_slideAxe.ToString("E7"));
+		writer.WriteLine(TimeMachineManager.JD.ToString("E10", inv));
+		writer.WriteLine(TimeMachineManager.JDPerSec.ToString("E10", inv));
+		writer.WriteLine(SolarCameraManager.Alpha.ToString("E7", inv));
+		writer.WriteLine(SolarCameraManager.Theta.ToString("E7", inv));
+        writer.WriteLine(SolarCameraManager.Distance.ToString("E7", inv));
+		writer.WriteLine(string.Format(inv, "({0:E}, {1:E}, {2:E})", SolarCameraManager.MainUp.x, SolarCameraManager.MainUp.y, SolarCameraManager.MainUp.z));
+		writer.WriteLine(string.Format(inv, "({0:E}, {1:E}, {2:E}, {3:E})", QAddRotation.x, QAddRotation.y, QAddRotation.z, QAddRotation.w));
+		writer.WriteLine(TotalMultiplier.ToString("E", inv));
+		writer.WriteLine(_slideAxeToUpAngle.ToString("E7", inv));
+		writer.WriteLine(_slideAngle.ToString("E7", inv));
+		writer.WriteLine(_cameraUpToUpAngle.ToString("E7", inv));
+		writer.WriteLine(string.Format(inv, "({0:E7}, {1:E7}, {2:E7})", _slideAxe.x, _slideAxe.y, _slideAxe.z));
         writer.WriteLine(_actionIsZoom);
         writer.WriteLine(_prevAutoMove);
-        writer.WriteLine(TimeMachineManager.JDMode);
+        writer.WriteLine(TimeMachineManager.JDMode.ToString(inv));
 		
 		if (SelectedPlanet.IsArtificialSatellite)
 		{
@@ -3168,36 +3170,38 @@ public class SolarSystem : Evrerel.Interface.Control
 	/// <summary>
 	/// Reads the format written by SaveCurrentState. A malformed or truncated line makes Parse
 	/// throw, and the state is left partly applied. The JD-mode and TLE lines are optional:
-	/// ReadLine returns null at the end, which leaves mode 0 and no TLE.
+	/// ReadLine returns null at the end, which leaves mode 0 and no TLE. Returns false, with the
+	/// view unchanged, when the saved selection is not a body or star of this run.
 	/// </summary>
-	public void LoadCurrentState (TextReader reader)
+	public bool LoadCurrentState (TextReader reader)
 	{
         string[] sep = new string[] { ", " };
+		CultureInfo inv = CultureInfo.InvariantCulture;
 		string selectedPlanetName = reader.ReadLine();
 		bool isOrreryMode = bool.Parse(reader.ReadLine());
-		double jd = double.Parse(reader.ReadLine());
-        double jdp = double.Parse(reader.ReadLine());
-		float alpha = float.Parse(reader.ReadLine());
-		float theta = float.Parse(reader.ReadLine());
-		float distance = float.Parse(reader.ReadLine());
+		double jd = double.Parse(reader.ReadLine(), inv);
+        double jdp = double.Parse(reader.ReadLine(), inv);
+		float alpha = float.Parse(reader.ReadLine(), inv);
+		float theta = float.Parse(reader.ReadLine(), inv);
+		float distance = float.Parse(reader.ReadLine(), inv);
 		string strCameraUp = reader.ReadLine();
-		// Strips the surrounding parentheses, then splits on ", " as produced by
-		// Vector3/Quaternion.ToString. The parsing uses the current culture, like the writing did.
+		// Strips the surrounding parentheses, then splits on ", " as SaveCurrentState writes them.
+		// Numbers are written and read in the invariant culture, whatever the device's.
 		strCameraUp = strCameraUp.Substring(1, strCameraUp.Length - 2);
 		string[] c = strCameraUp.Split(sep, StringSplitOptions.None);
-		Vector3 cameraUp = new Vector3(float.Parse(c[0]), float.Parse(c[1]), float.Parse(c[2]));
+		Vector3 cameraUp = new Vector3(float.Parse(c[0], inv), float.Parse(c[1], inv), float.Parse(c[2], inv));
 		string quatString = reader.ReadLine();
 		quatString = quatString.Substring(1, quatString.Length - 2);
 		c = quatString.Split(sep, StringSplitOptions.None);
-		Quaternion rotQ = new Quaternion(float.Parse(c[0]), float.Parse(c[1]), float.Parse(c[2]), float.Parse(c[3]));
-		float totalMult = float.Parse(reader.ReadLine());
-		float slideAxeToUpAngle = float.Parse(reader.ReadLine());
-		float slideAngle = float.Parse(reader.ReadLine());
-		float cameraUpToUpAngle = float.Parse(reader.ReadLine());
+		Quaternion rotQ = new Quaternion(float.Parse(c[0], inv), float.Parse(c[1], inv), float.Parse(c[2], inv), float.Parse(c[3], inv));
+		float totalMult = float.Parse(reader.ReadLine(), inv);
+		float slideAxeToUpAngle = float.Parse(reader.ReadLine(), inv);
+		float slideAngle = float.Parse(reader.ReadLine(), inv);
+		float cameraUpToUpAngle = float.Parse(reader.ReadLine(), inv);
 		string slideAxeString = reader.ReadLine();
 		slideAxeString = slideAxeString.Substring(1, slideAxeString.Length - 2);
 		c = slideAxeString.Split(sep, StringSplitOptions.None);
-		Vector3 slideAxe = new Vector3(float.Parse(c[0]), float.Parse(c[1]), float.Parse(c[2]));
+		Vector3 slideAxe = new Vector3(float.Parse(c[0], inv), float.Parse(c[1], inv), float.Parse(c[2], inv));
         bool previousActionIsZoom = bool.Parse(reader.ReadLine());
         bool prevAutoMove = bool.Parse(reader.ReadLine());
 
@@ -3205,7 +3209,7 @@ public class SolarSystem : Evrerel.Interface.Control
         string sJDMode = reader.ReadLine();
         if (sJDMode != null && sJDMode.Length > 0)
         {
-            jdmode = int.Parse(sJDMode);
+            jdmode = int.Parse(sJDMode, inv);
         }
 
 		string tleline1 = reader.ReadLine();
@@ -3251,7 +3255,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
 		if (oldSelectedPlanet == null)
 		{
-			return;
+			return false;
 		}
 		
 		if (oldSelectedPlanet.IsArtificialSatellite)
@@ -3292,6 +3296,7 @@ public class SolarSystem : Evrerel.Interface.Control
         // The next Update skips the satellite rotation delta, since prevRotation there belongs to
         // the old selection.
         _waitForPlanetPositioning = true;
+		return true;
 	}
 	
 	public void LoadBookmark(string id)

@@ -286,6 +286,61 @@ namespace Tests
 			Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
 		}
 
+		// The state is written in one number format and read back in another, as when the device's
+		// language changes between two runs.
+		[Fact]
+		public void TheViewSavedUnderOneNumberFormatIsRestoredUnderAnother()
+		{
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				var system = Run();
+				system.SetSelectedPlanet(system.mars, false, false);
+				Steps(100);
+				Wheel(0.3f, 10);
+				Steps(60);
+				float distance = system.SolarCameraManager.Distance;
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Engine.Reset();
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+				system = Run(100, false);
+				Assert.Equal("mars", system.SelectedPlanet.name);
+				Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		// A saved selection that is not loaded this run (an element set dropped since) leaves the
+		// default selection.
+		[Fact]
+		public void ASavedSelectionNotLoadedThisRunStartsOnEarth()
+		{
+			Engine.Reset();
+			PlayerPrefs.DeleteAll();
+			PlayerPrefs.SetString("CurrentState", string.Join("\n", "sat99999", "False", "2.4566585000E+006", "0.0000000000E+000",
+				"3.4638705E+000", "0.0000000E+000", "3.0000000E+000", "(0.000000E+000, 1.000000E+000, 0.000000E+000)",
+				"(0.000000E+000, 0.000000E+000, 0.000000E+000, 1.000000E+000)", "2.500000E+000", "0.0000000E+000", "0.0000000E+000",
+				"0.0000000E+000", "(0.0000000E+000, 0.0000000E+000, 0.0000000E+000)", "True", "False", "0"));
+			var system = Run(100, false);
+			Assert.Equal("earth", system.SelectedPlanet.name);
+		}
+
+		// The scene is switched off and on again, as a flow that hides it does.
+		[Fact]
+		public void TheSceneIsStillTheInstanceAfterItIsSwitchedOffAndOn()
+		{
+			var system = Run();
+			system.enabled = false;
+			Steps(2);
+			system.enabled = true;
+			Steps(10);
+			Assert.Same(system, SolarSystem.Instance);
+			Assert.Equal("earth", system.SelectedPlanet.name);
+		}
+
 		[Fact]
 		public void DisplayModesSwitchTheCamerasAndStereoTvNeedsASecondScreen()
 		{
