@@ -699,17 +699,16 @@ public class PlanetLoader
         using (var ms = new System.IO.MemoryStream(Utils.LoadBinaryFromStreamingAssets(path)))
         using (var sr = new System.IO.StreamReader(ms))
         {
-            // The file opens with two counts, name lines and coordinate lines. Their sum is used
-            // as the number of two-line star entries, so a file with fewer entries makes ReadLine
-            // return null and Split throw.
+            // The file opens with two counts, name lines and coordinate lines. Each star entry
+            // holds one of each, so there are as many entries as name lines.
             int nameLinesCount = System.Convert.ToInt32(sr.ReadLine());
             int coordsLinesCount = System.Convert.ToInt32(sr.ReadLine());
 
-            int linesCount = nameLinesCount + coordsLinesCount;
+            int linesCount = nameLinesCount;
             var starInfos = new List<StarInfo>(linesCount);
-            // Numbers are parsed with the current culture. The decimal separator in the file must
-            // therefore match the device locale, or parsing fails or misreads the values.
-            System.Globalization.NumberFormatInfo provider = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
+            // Numbers are parsed in the invariant culture, as the file writes them, whatever the
+            // device locale.
+            System.Globalization.NumberFormatInfo provider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
 
             for (int i = 0; i < linesCount; i++)
             {

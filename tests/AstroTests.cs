@@ -177,6 +177,60 @@ namespace Tests
 			Assert.InRange(Vector3.Angle(new Vector3(-0.4628f, 0.3984f, -0.7919f), (Vector3)NeptuneMoons.triton.GetPosition(2455348.5)), 0, 5);
 		}
 
+		// The star list read afresh from the StarNames.txt under dataPath (null: the shipped one).
+		static List<StarInfo> ReadStars(string dataPath)
+		{
+			var cache = typeof(PlanetLoader).GetField("_starInfos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			string shipped = Application.dataPath;
+			try
+			{
+				Application.dataPath = dataPath ?? shipped;
+				cache.SetValue(null, null);
+				return PlanetLoader.StarInfos;
+			}
+			finally
+			{
+				Application.dataPath = shipped;
+				cache.SetValue(null, null);
+			}
+		}
+
+		[Fact]
+		public void TheStarListHasOneStarForEachNameAndCoordinateLinePair()
+		{
+			string dataPath = System.IO.Path.Combine(Application.persistentDataPath, "StarList");
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dataPath, "StreamingAssets"));
+			System.IO.File.WriteAllText(System.IO.Path.Combine(dataPath, "StreamingAssets", "StarNames.txt"),
+				"2\n2\nSun\n0 0 0 1\nSirius\n0.4943 -0.7585 -2.4767 1.71\n");
+			var stars = ReadStars(dataPath);
+			Assert.Equal(new[] { "star0", "star1" }, stars.ConvertAll(s => s.Name));
+			Assert.Equal(1.71f, stars[1].Radius);
+		}
+
+		// A device whose language writes numbers with a decimal comma reads the same stars.
+		[Fact]
+		public void TheStarListReadsTheSameUnderADecimalCommaLocale()
+		{
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			var expected = ReadStars(null);
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				var stars = ReadStars(null);
+				Assert.Equal(1.71f, stars[1].Radius);
+				Assert.Equal(expected.Count, stars.Count);
+				for (int i = 0; i < stars.Count; i++)
+				{
+					Assert.Equal(expected[i].Radius, stars[i].Radius);
+					Assert.Equal(expected[i].Position, stars[i].Position);
+				}
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
 		[Fact]
 		public void HubbleFollowsSgp4AWeekAfterItsElementSet()
 		{
