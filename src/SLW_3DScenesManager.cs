@@ -3,10 +3,12 @@ using UnityEngine;
 
 /// <summary>
 /// Shows a fading splash and progress indicator, loads the stored scene package, and removes the
-/// fade and indicator when this object is destroyed.
+/// fade and indicator and releases the package when this object is destroyed.
 /// </summary>
 public class SLW_3DScenesManager : MonoBehaviour
 {
+    AssetBundle _bundle;
+
     string PathForSceneFile(string name)
     {
         return Application.persistentDataPath + "/Storage/" + name + ".unity3d";
@@ -38,15 +40,19 @@ public class SLW_3DScenesManager : MonoBehaviour
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.Log(www.error);
+            // Without its package the scene can't load: back to the main level instead.
+            Application.LoadLevel("Solar Walk");
+            yield break;
         }
         else
         {
             Debug.Log("Load complete");
         }
 
-        // The bundle is read even when an error was logged; loading the level by name below
-        // depends on this bundle being in memory.
-        AssetBundle bundle = www.assetBundle;
+        // Loading the level by name below depends on this bundle being in memory; it is released
+        // when this manager goes with the old level.
+        _bundle = www.assetBundle;
+        www.Dispose();
 
         Application.LoadLevel(SolarSystem.currentSceneName);
 
@@ -84,5 +90,7 @@ public class SLW_3DScenesManager : MonoBehaviour
     void OnDestroy()
     {
         LoadComplete();
+        if (_bundle != null)
+            _bundle.Unload(false);
     }
 }

@@ -178,6 +178,24 @@ namespace Tests
 			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 200);
 			Assert.Null(SLW_SceneMain.Instance);
 			Assert.False(RenderSettings.fog);
+			// The scene's bundle was let go once the scene had loaded: the level is no longer at hand.
+			Application.LoadLevel("Scene01");
+			MainSceneTests.Steps(2);
+			Assert.Null(SLW_SceneMain.Instance);
+			Assert.NotNull(SolarSystem.Instance);
+		}
+
+		// A scene whose stored package is missing leads back to the solar system, with the splash gone.
+		[Fact]
+		public void ASceneWithoutItsStoredPackageReturnsToTheSolarSystem()
+		{
+			MainSceneTests.Run();
+			SolarSystem.Instance.Show3dScene("Scene05");
+			MainSceneTests.StepUntil(() => SolarSystem.Instance == null, 100);
+			MainSceneTests.StepUntil(() => SolarSystem.Instance != null, 300);
+			MainSceneTests.Steps(300);
+			Assert.Null(GameObject.Find("iTween Camera Fade"));
+			Assert.Null(UnityEngine.Object.FindObjectOfType<SLW_3DScenesManager>());
 		}
 
 		// Blocks of an SRT file: hours are dropped, lines of a block are joined, and a bad number line
