@@ -48,7 +48,7 @@ public class AtlasProvider
     {
         get
         {
-            return _isSearching;
+            return searchMode;
         }
     }
 
@@ -170,7 +170,7 @@ public class AtlasProvider
         _currentGroup = -1;
         atlasResults.Clear();
 
-        if (!searchMode) return;
+        if (!searchMode || CurrentAtlas == null) return;
 
         // The term must begin a word: at the start of the name or after whitespace,
         // case-insensitive. "mons" matches "Olympus Mons" but not "Simons".

@@ -151,6 +151,9 @@ public class PlanetAtlas
         catch (FileLoadException ex)
         {
             Debug.Log("ERROR: LoadAtlas FileNotLoaded with exception" + ex);
+            // Without its data the atlas is left empty, as every accessor reads both arrays.
+            _data = new FeatureData[0];
+            _catData = new Category[0];
         }
     }
 

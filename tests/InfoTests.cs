@@ -243,5 +243,17 @@ namespace Tests
 			MainSceneTests.Steps(30);
 			Assert.False(system.SelectedPlanet.IsAtlasOnTarget);
 		}
+
+		// Text typed while the selection has no atlas finds nothing.
+		[Fact]
+		public void TheAtlasSearchFindsNothingWhileTheSelectionHasNoAtlas()
+		{
+			var system = MainSceneTests.Run();
+			system.SetSelectedPlanet(system.jupiter, false, false);
+			MainSceneTests.Steps(10);
+			var provider = new AtlasProvider();
+			provider.UpdateSearchResults("mons");
+			Assert.Equal(0, provider.GetItemsCount(0));
+		}
 	}
 }
