@@ -509,7 +509,8 @@ public class Planet : MonoBehaviour, IInfoObject
 	/// <summary>
 	/// isNative means the texture came from the texture manager and is reference-counted. The new
 	/// reference is added before the old one is released, so a texture kept across sizes is never
-	/// dropped to zero references in between. Built-in textures skip both steps.
+	/// dropped to zero references in between. Built-in textures add no reference, but still release
+	/// the manager texture they replace.
 	/// </summary>
 	private void SetPlanetTexture(Texture t, int i, bool isNative)
 	{
@@ -527,7 +528,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 		_needTexture[i] = false;
 
-		if (isNative && _currentTextureName[i] != null && _currentTextureIndex[i] != -1)
+		if (_currentTextureName[i] != null && _currentTextureIndex[i] != -1)
 			tManager.RemoveRef(_currentTextureName[i], TextureDesiredSizes[_currentTextureIndex[i]]);
 
 		// The current name and index are copied from the pending arrays even for built-in
@@ -605,11 +606,10 @@ public class Planet : MonoBehaviour, IInfoObject
 					continue;
 				}
 
-				// Returning here, instead of continuing, leaves _texIndex, _blurIndexChanged and
-				// _materialChanged as set above, so the remaining kinds are not reloaded until the
-				// size or blur changes again.
+				// A kind with no texture for this body is skipped; the later kinds are still
+				// requested.
 				if (_newTextureName[i] == null)
-					return;
+					continue;
 
 				_newTextureIndex[i] = _texIndex;
 

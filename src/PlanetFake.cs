@@ -14,6 +14,11 @@ public class PlanetFake : MonoBehaviour
 	/// </summary>
 	private bool[] _hasTexture = new bool[] { true, false, false, false};
 	/// <summary>
+	/// The textures Start read from the texture files, which this planet frees; resource textures
+	/// are shared assets and are left alone.
+	/// </summary>
+	private Texture[] _loadedTextures = new Texture[TEXTURE_COUNT];
+	/// <summary>
 	/// Indexed by texSizesCategory: 1024 on iPhone, 256 on iPhone without vertex programs, 2048 on
 	/// other platforms.
 	/// </summary>
@@ -141,7 +146,7 @@ public class PlanetFake : MonoBehaviour
 			if(tempTex != null)
 				mat.SetTexture(propName, tempTex);
 			else if(texname != null)
-				mat.SetTexture(propName, Evrerel.TextureManager.Instance.LoadTextureSynch(texname, TextureDesiredSizes[texSizesCategory], true));
+				mat.SetTexture(propName, _loadedTextures[i] = Evrerel.TextureManager.Instance.LoadTextureSynch(texname, TextureDesiredSizes[texSizesCategory], true));
 			tempTex = null;
 		}
 
@@ -180,7 +185,11 @@ public class PlanetFake : MonoBehaviour
 		if (_hasTexture[i]) {
 			var tex = mat.GetTexture("_" + _textureString[i] + "Tex");
 			mat.SetTexture("_" + _textureString[i] + "Tex", null);
+			if (tex == _loadedTextures[i])
+				Evrerel.TextureManager.Instance.FreeTextureMemory(tex);
 		}
+		// The material was made for this planet in Start.
+		Destroy(mat);
 	}
 
 	~PlanetFake()

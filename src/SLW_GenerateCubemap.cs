@@ -58,7 +58,16 @@ public class SLW_GenerateCubemap : MonoBehaviour
 
     void OnDisable()
     {
-        DestroyImmediate(cam);
+        // The camera is made again when the cubemap is next rendered.
+        if (cam)
+            DestroyImmediate(cam.gameObject);
+    }
+
+    void OnDestroy()
+    {
+        // The materials keep showing the cubemap while this object is only disabled.
+        if (rtex)
+            DestroyImmediate(rtex);
     }
     
     System.Collections.IEnumerator Start()

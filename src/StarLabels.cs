@@ -184,7 +184,7 @@ public class StarLabels : MonoBehaviour {
 		else
 			doAnimation = _lastZoomTime > 0 && (Time.time - _lastZoomTime < timeForAnimation);
 
-		Color baseColor = _starLabels[_notSelectedStarIndex].shColor;
+		Color baseColor = _starLabels[Mathf.Min(_notSelectedStarIndex, NumLabels - 1)].shColor;
 		for (int i = 0; doAnimation && i < _sortedStars.Count; i++)
 		{
 			int index = _sortedStars[i].Index;
