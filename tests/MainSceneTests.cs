@@ -270,26 +270,10 @@ namespace Tests
 			Assert.Equal(start, camera.position.magnitude, 1);
 		}
 
+		// The state is written under a decimal-comma language and read back under another, as when
+		// the device's language changes between two runs.
 		[Fact]
 		public void TheViewIsSavedOnLeavingAndRestoredAtTheNextStart()
-		{
-			var system = Run();
-			system.SetSelectedPlanet(system.mars, false, false);
-			Steps(100);
-			Wheel(0.3f, 10);
-			Steps(60);
-			float distance = system.SolarCameraManager.Distance;
-			Engine.Reset();
-			Assert.StartsWith("mars", PlayerPrefs.GetString("CurrentState"));
-			system = Run(100, false);
-			Assert.Equal("mars", system.SelectedPlanet.name);
-			Assert.Equal(distance, system.SolarCameraManager.Distance, 1);
-		}
-
-		// The state is written in one number format and read back in another, as when the device's
-		// language changes between two runs.
-		[Fact]
-		public void TheViewSavedUnderOneNumberFormatIsRestoredUnderAnother()
 		{
 			var culture = System.Globalization.CultureInfo.CurrentCulture;
 			try
@@ -302,6 +286,7 @@ namespace Tests
 				float distance = system.SolarCameraManager.Distance;
 				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 				Engine.Reset();
+				Assert.StartsWith("mars", PlayerPrefs.GetString("CurrentState"));
 				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 				system = Run(100, false);
 				Assert.Equal("mars", system.SelectedPlanet.name);
