@@ -25,20 +25,20 @@ namespace Platform {
                 public static extern IntPtr __getGLStatus();
             }
 
-            static Texture2D tmp = new Texture2D(1, 1);
+            static Texture2D pluginEventTexture = new Texture2D(1, 1);
 
             public virtual PointRendererArrays GenerateArrays(IntPtr verteces, IntPtr colors, IntPtr sizes, int count) {
                 return Native.__generatePointArrays(verteces, colors, sizes, count);
             }
 
             public virtual void UpdatePointColor(PointRendererArrays arrays, int index, IntPtr colors) {
-                Native.__queueUpdateVBOItem(tmp.GetInstanceID(), arrays.Colors, colors, index, sizeof(byte) * 4);
-                GL.IssuePluginEvent(tmp.GetInstanceID());
+                Native.__queueUpdateVBOItem(pluginEventTexture.GetInstanceID(), arrays.Colors, colors, index, sizeof(byte) * 4);
+                GL.IssuePluginEvent(pluginEventTexture.GetInstanceID());
             }
 
             public virtual void UpdatePointPosition(PointRendererArrays arrays, int index, IntPtr positions) {
-                Native.__queueUpdateVBOItem(tmp.GetInstanceID(), arrays.Points, positions, index, sizeof(float) * 3);
-                GL.IssuePluginEvent(tmp.GetInstanceID());
+                Native.__queueUpdateVBOItem(pluginEventTexture.GetInstanceID(), arrays.Points, positions, index, sizeof(float) * 3);
+                GL.IssuePluginEvent(pluginEventTexture.GetInstanceID());
             }
         
             public virtual void DrawPoints(int CameraID, ref Matrix4x4 projection, ref Matrix4x4 modelview, PointRendererArrays arrays, GLPointsParams param) {
@@ -82,8 +82,7 @@ namespace Platform {
             }
 
             public virtual PointRendererArrays GenerateArrays(IntPtr verteces, IntPtr colors, IntPtr sizes, int count) {
-                PointRendererArrays res = Native.__generatePointArrays(verteces, colors, sizes, count);
-                return res;
+                return Native.__generatePointArrays(verteces, colors, sizes, count);
             }
 
             public virtual void UpdatePointColor(PointRendererArrays arrays, int index, IntPtr colors) {

@@ -14,7 +14,7 @@ namespace Platform
 			void ExitApplication();
 			Vector2 GetWindowResolution();
 			bool MouseOnWindowHeader();
-			bool Miniaturaizing();
+			bool Miniaturizing();
 			void LogMessage(string str);
 		}
 					
@@ -125,7 +125,7 @@ namespace Platform
 				public Vector2 size;
 			}
 
-			public virtual bool Miniaturaizing ()
+			public virtual bool Miniaturizing ()
 			{
 				return __isMiniaturazing();
 			}
@@ -201,8 +201,7 @@ namespace Platform
 			
 			public virtual float YDisplacement()
 			{
-				float f = __getYDisplacement();
-				return f;
+				return __getYDisplacement();
 			}
 
 			/// <summary>
@@ -276,7 +275,7 @@ namespace Platform
 				return false;
 			}
 
-			public virtual bool Miniaturaizing ()
+			public virtual bool Miniaturizing ()
 			{
 				return false;
 			}
@@ -335,7 +334,7 @@ namespace Platform
 
 		public static bool Miniaturizing()
 		{
-			return _impl.Miniaturaizing();
+			return _impl.Miniaturizing();
 		}
 
 		public static void LogMessage(string str)
