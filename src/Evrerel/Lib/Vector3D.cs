@@ -21,8 +21,8 @@ namespace Evrerel.Lib
         /// Shared static scratch values reused by the conversion and quaternion operators.
         /// </summary>
         static Vector3D QVProduct = zero;
-        static Vector3 vector3 = UnityEngine.Vector3.zero;
-        static Vector3D vector3D = zero;
+        static Vector3 scratchVector3 = UnityEngine.Vector3.zero;
+        static Vector3D scratchVector3D = zero;
 
         // the length of this vector
         public double magnitude { get { return Magnitude(this); } }
@@ -81,10 +81,10 @@ namespace Evrerel.Lib
 
         public static double SqrDistance(ref Vector3D a, ref Vector3D b)
         {
-            double num = a.x - b.x;
-            double num2 = a.y - b.y;
-            double num3 = a.z - b.z;
-            return num * num + num2 * num2 + num3 * num3;
+            double dx = a.x - b.x;
+            double dy = a.y - b.y;
+            double dz = a.z - b.z;
+            return dx * dx + dy * dy + dz * dz;
         }
 
         public static double SqrDistance(Vector3D a, Vector3D b)
@@ -241,17 +241,17 @@ namespace Evrerel.Lib
         /// </summary>
         public static explicit operator Vector3(Vector3D v)
         {
-            vector3.x = (float)v.x;
-            vector3.y = (float)v.y;
-            vector3.z = (float)v.z;
-            return vector3;
+            scratchVector3.x = (float)v.x;
+            scratchVector3.y = (float)v.y;
+            scratchVector3.z = (float)v.z;
+            return scratchVector3;
         }
         public static implicit operator Vector3D(Vector3 v)
         {
-            vector3D.x = v.x;
-            vector3D.y = v.y;
-            vector3D.z = v.z;
-            return vector3D;
+            scratchVector3D.x = v.x;
+            scratchVector3D.y = v.y;
+            scratchVector3D.z = v.z;
+            return scratchVector3D;
         }
 
         public static explicit operator Vector2(Vector3D v)
@@ -261,7 +261,7 @@ namespace Evrerel.Lib
 
         public static implicit operator Vector3D(Vector2 v)
         {
-            return new Vector3D((double)v.x, (double)v.y, 0);
+            return new Vector3D(v.x, v.y, 0);
         }
 
     }
