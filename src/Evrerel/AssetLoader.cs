@@ -19,9 +19,9 @@ namespace Evrerel
         /// </summary>
         public static void LoadAssetFromBundle<T>(string path, string name, CompleteBundleDelegate<T> complete) where T : class
         {
-            bool? s = Utils.IsFileExists(path, () => { complete(null, null); });
+            bool? exists = Utils.IsFileExists(path, () => { complete(null, null); });
             // Only an explicit false stops here; a null result still goes on to load.
-            if (s != null && (bool)!s)
+            if (exists != null && (bool)!exists)
             {
                 return;
             }

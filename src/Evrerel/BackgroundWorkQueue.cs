@@ -76,7 +76,7 @@ namespace Evrerel
             }
         }
 
-        private void ThreadCallback(object obj)
+        private void ThreadCallback(object state)
         {
             bool needToDoWork = true;
             while (needToDoWork)

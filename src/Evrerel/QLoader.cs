@@ -97,8 +97,7 @@ public class QLoader {
 		// Android always reports success without freeing anything natively.
 		if(UnityEngine.Application.platform != UnityEngine.RuntimePlatform.Android)
 		{
-			var freed = _impl.FreeTexture(textureID);
-			return freed;
+			return _impl.FreeTexture(textureID);
 		}
 		return true;
 	}
@@ -183,7 +182,7 @@ public class QLoader {
             _texture.filterMode = FilterMode.Bilinear;
             // Reading the native pointer forces Unity to create the GPU texture before the native
             // loader uploads into it.
-            var texturePtr = _texture.GetNativeTexturePtr();
+            _texture.GetNativeTexturePtr();
 
             _impl.LoadTexture(_texture, mipmap, false);
                 
@@ -211,9 +210,9 @@ public class QLoader {
         _impl.LoadTextureData(_currentLoadItem); // start fast loading operation
     }
 
-    public bool FileExists(string str)
+    public bool FileExists(string path)
     {
-        return _impl.FileExists(str);
+        return _impl.FileExists(path);
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ namespace Evrerel
             if (loadedTextures.ContainsKey(item))
             {
                 var textureWithInfo = loadedTextures[item];
-                textureWithInfo.t = t;
+                textureWithInfo.texture = t;
                 // TextureWithInfo is a struct, so the modified copy must be written back.
                 loadedTextures[item] = textureWithInfo;
 
@@ -79,7 +79,7 @@ namespace Evrerel
             if (loadedTextures.ContainsKey(item))
             {
                 var textureWithInfo = loadedTextures[item];
-                return textureWithInfo.t;
+                return textureWithInfo.texture;
             }
 
             // The entry starts with links = 0. Callers must call AddRef, otherwise RemoveRef drops
@@ -100,7 +100,7 @@ namespace Evrerel
             var item = new TextureLoadItem(name, desiredSize);
             if (loadedTextures.ContainsKey(item))
             {
-                return loadedTextures[item].t;
+                return loadedTextures[item].texture;
             }
 
             return null;
@@ -144,13 +144,13 @@ namespace Evrerel
                 // dropped. A later GetTexture reloads it from scratch.
                 if (loadedTextures[item].links <= 0)
                 {
-                    if (loadedTextures[item].t != null)
+                    if (loadedTextures[item].texture != null)
 					{
-						_loader.FreeTextureMemory(loadedTextures[item].t.GetNativeTextureID());
-                        UnityEngine.Object.Destroy(loadedTextures[item].t);
+						_loader.FreeTextureMemory(loadedTextures[item].texture.GetNativeTextureID());
+                        UnityEngine.Object.Destroy(loadedTextures[item].texture);
                     }
-                    TextureWithInfo caption = loadedTextures[item];
-                    caption.t = null;
+                    TextureWithInfo entry = loadedTextures[item];
+                    entry.texture = null;
                     loadedTextures.Remove(item);
                     textureCallbacks.Remove(item);
                 }
@@ -167,9 +167,9 @@ namespace Evrerel
             }
 		}
 
-        public bool FileExists(string str)
+        public bool FileExists(string path)
         {
-            return _loader.FileExists(str);
+            return _loader.FileExists(path);
         }
 
         #endregion
@@ -181,7 +181,7 @@ namespace Evrerel
         /// </summary>
         public struct TextureWithInfo
         {
-            public Texture t;
+            public Texture texture;
             public int links;
 
             public void AddRef()
@@ -196,7 +196,7 @@ namespace Evrerel
 
             public void SetTexture(Texture texture)
             {
-                t = texture;
+                this.texture = texture;
             }
         }
 
