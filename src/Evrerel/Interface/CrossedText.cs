@@ -30,7 +30,7 @@ public class CrossedText : Colored {
 			DesignSize.x = _text.GetTextWidthForCharacterSize(value, _text.BaseCharacterSize);
 			// The line rises 1.2 character sizes over the text width; it is lengthened by
 			// 1/cos(angle) so its ends still reach both edges after rotating.
-			float angle = Mathf.Atan(((float)_text.BaseCharacterSize * 1.2f) / DesignSize.x);
+			float angle = Mathf.Atan((_text.BaseCharacterSize * 1.2f) / DesignSize.x);
 			_line.gameObject.transform.localRotation = Quaternion.Euler(0, 0, angle * Mathf.Rad2Deg);
 			_line.DesignSize.x = DesignSize.x / Mathf.Cos(angle);
 			

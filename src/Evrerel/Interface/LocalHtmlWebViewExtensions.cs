@@ -27,10 +27,8 @@ namespace Evrerel.Interface
 
         public static bool LoadLocalURL(this WebView webView, string url)
         {
-            bool result = true;
             PrepareLocalHtmlData(false);
-            result = webView.LoadURL(url);
-            return result;
+            return webView.LoadURL(url);
         }
 
         public static bool LoadHtmlStringWithLocalHtmlResources(this WebView webView, string htmlString)

@@ -14,15 +14,15 @@ namespace Evrerel.Interface
 		
 		static float AndroidScreenWidthDP{
 			get{
-				var jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-				var jp = jc.GetStatic<AndroidJavaObject>("currentActivity");
-				var resources = jp.Call<AndroidJavaObject>("getResources");
+				var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+				var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+				var resources = activity.Call<AndroidJavaObject>("getResources");
 				var displayMetrics = resources.Call<AndroidJavaObject>("getDisplayMetrics");
 				// Width in dp is pixels divided by density. For example, 1200 px at density 2.0
 				// gives 600.
-				var d = (float)displayMetrics.Get<int>("widthPixels")/displayMetrics.Get<float>("density");
-				Debug.Log("AndroidScreenWidthDP " + d);
-				return d;
+				var widthDP = displayMetrics.Get<int>("widthPixels")/displayMetrics.Get<float>("density");
+				Debug.Log("AndroidScreenWidthDP " + widthDP);
+				return widthDP;
 			}
 		}
 		
@@ -101,7 +101,7 @@ namespace Evrerel.Interface
 				case StoreActionButtonState.Download:
 					// Progress runs from 0 to 1 and is floored. For example, 0.457 becomes 45; 1.0
 					// shows Extracting instead of a percent.
-					int percent = (int)(Mathf.FloorToInt(se.Progress * 100));
+					int percent = Mathf.FloorToInt(se.Progress * 100);
 					var percentStr = string.Format(" ({0}%)", percent);
 					if(percent == 100){
 						return Localization.Localize("Extracting", "store");
@@ -114,7 +114,7 @@ namespace Evrerel.Interface
 					} else if(se.Progress == 1){
 						return Localization.Localize("Extract", "store");
 					}
-					int percentPaused = (int)(Mathf.FloorToInt(se.Progress * 100));
+					int percentPaused = Mathf.FloorToInt(se.Progress * 100);
 					var percentStrPaused = string.Format(" ({0}%)", percentPaused);
 					return se.PrevInstalled ? Localization.Localize ("Update", "store") + percentStrPaused : Localization.Localize ("Resume", "store") + percentStrPaused;
 				default:
@@ -149,18 +149,17 @@ namespace Evrerel.Interface
 		/// [255,128,0,255] gives (1, 0.502, 0, 1). A value that is not a list gives white. A short
 		/// list or a decimal number throws.
 		/// </summary>
-		public static Color ToColor(object obj){
-			var array = obj as System.Collections.Generic.List<object>;
-			if(array == null){
+		public static Color ToColor(object value){
+			var channels = value as System.Collections.Generic.List<object>;
+			if(channels == null){
 				return Color.white;
 			}
 			
-			var r = (long)array[0] / 255f;
-			var g = (long)array[1] / 255f;
-			var b = (long)array[2] / 255f;
-			var a = (long)array[3] / 255f;
-			var result = new Color(r,g,b,a);
-			return result;
+			var r = (long)channels[0] / 255f;
+			var g = (long)channels[1] / 255f;
+			var b = (long)channels[2] / 255f;
+			var a = (long)channels[3] / 255f;
+			return new Color(r,g,b,a);
 		}
 		
 		/// <summary>
@@ -170,11 +169,10 @@ namespace Evrerel.Interface
 		public static void CopyFileFromStreamingAssets(string src_path, string dst_path){
 			try {
 				
-				string url = src_path;
-				byte[] result = Utils.LoadBinaryFromStreamingAssets(Path.Combine(Application.streamingAssetsPath,url));
+				byte[] data = Utils.LoadBinaryFromStreamingAssets(Path.Combine(Application.streamingAssetsPath,src_path));
 				
-				if (result != null) {
-					File.WriteAllBytes(dst_path, result);
+				if (data != null) {
+					File.WriteAllBytes(dst_path, data);
 				}
 				
 			} catch (System.Exception exception){

@@ -139,7 +139,7 @@ public class TextButton : Button
 		get
 		{
 			// The icon is sized to the text's character size so it lines up with the caption.
-			return HasIcon ? (float)CharacterSize : 0;
+			return HasIcon ? CharacterSize : 0;
 		}
 	}
 

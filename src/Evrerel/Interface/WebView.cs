@@ -142,10 +142,10 @@ namespace Evrerel.Interface
 
 		public void LoadHTMLstring(string htmlString)
 		{
-			string text = Path.Combine(Application.temporaryCachePath, "tmp.html");
-			Utils.WriteAllText(text, htmlString);
-			LoadURL(text);
-			tmpPath = text;
+			string path = Path.Combine(Application.temporaryCachePath, "tmp.html");
+			Utils.WriteAllText(path, htmlString);
+			LoadURL(path);
+			tmpPath = path;
 		}
 
 		public void CallFromJS(string message)
@@ -188,15 +188,15 @@ namespace Evrerel.Interface
 
 		public override void OnLayout()
 		{
-			Vector2 vector = base.position - base.size / 2f;
-			Vector2 vector2 = base.position + base.size / 2f;
+			Vector2 min = base.position - base.size / 2f;
+			Vector2 max = base.position + base.size / 2f;
 			// Keeps the size at least 1 pixel.
-			int num = Math.Max(1, (int)base.size.x);
-			int num2 = Math.Max(1, (int)base.size.y);
+			int width = Math.Max(1, (int)base.size.x);
+			int height = Math.Max(1, (int)base.size.y);
 			// Converts the centred, y-up layout box to top-left pixels. For example, with a screen
 			// height of 1920, position.y 100 and size.y 400, the top edge is at y 300, so top =
 			// 960 - 300 = 660.
-			SetRect((int)(vector.x + (float)Screen.width / 2f), (int)((float)Screen.height / 2f - vector2.y), num, num2);
+			SetRect((int)(min.x + Screen.width / 2f), (int)(Screen.height / 2f - max.y), width, height);
 		}
 
 		public override bool IsScrollable()
