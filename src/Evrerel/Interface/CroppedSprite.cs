@@ -88,7 +88,7 @@ public class CroppedSprite : Control {
 		float sizeY = 0;
 		float nTexY;
 		float texX;
-		float ratioY;
+		float scale;
 		
 		// CropPx shows the texture at native pixels, clipped to the frame: a 512 px texture with
 		// PixelScale 2 in a 200-unit frame keeps 400 px, shown at 200 units.
@@ -129,9 +129,9 @@ public class CroppedSprite : Control {
 			
 			// Takes the larger scale so the texture covers the frame fully: a 100x50 frame over a
 			// 200x200 texture gives scale 0.5 and a 200x100 texel window.
-			ratioY = Mathf.Max(sizeY / _tHeight, sizeX / _tWidth);
-			uvHeight = sizeY / ratioY;
-			uvWidth = sizeX / ratioY;
+			scale = Mathf.Max(sizeY / _tHeight, sizeX / _tWidth);
+			uvHeight = sizeY / scale;
+			uvWidth = sizeX / scale;
 		}
 		
 		// The kept window is centred, so the margin on each side is half the trimmed amount.

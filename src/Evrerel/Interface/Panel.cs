@@ -95,7 +95,7 @@ namespace Evrerel.Interface
 
         public virtual RectInfo[] Rects()
         {
-            RectInfo[] list = null;
+            RectInfo[] rects = null;
             switch (PanelAnchorX)
             {
                 case PanelAnchorType.Left:
@@ -103,7 +103,7 @@ namespace Evrerel.Interface
                     // BorderMin.x is negative while the panel slides in, so the reported strip
                     // narrows to match what is actually on screen.
                     var w = (BorderMin.x * PixelScale + get_size(false).x);
-                    list = new[]
+                    rects = new[]
                     {
                         new RectInfo(0, 0, w, Display.main.renderingHeight, 1f)
                     };
@@ -113,7 +113,7 @@ namespace Evrerel.Interface
                 case PanelAnchorType.Right:
                 {
                     var w = (BorderMax.x * PixelScale + get_size(false).x);
-                    list = new[]
+                    rects = new[]
                     {
                         new RectInfo(Display.main.renderingWidth - w, 0, w, Display.main.renderingHeight, 1f)
                     };
@@ -122,7 +122,7 @@ namespace Evrerel.Interface
 
                 case PanelAnchorType.Full:
                 {
-                    list = new[]
+                    rects = new[]
                     {
                         new RectInfo(0, 0, Display.main.renderingWidth,
                             Display.main.renderingHeight, alpha),
@@ -132,7 +132,7 @@ namespace Evrerel.Interface
             }
 
             // Custom-anchored panels return null.
-            return list;
+            return rects;
         }
 
 

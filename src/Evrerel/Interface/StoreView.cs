@@ -61,11 +61,11 @@ namespace Evrerel.Interface
 	
 			this._storeBar = this.GetChild<NavigationBar>("StoreBar");
 			this._storeBar.ForceInit ();
-			GameObject gogdw;
+			GameObject descriptionObject;
 			// Several tabs use the tabbed prefabs. All tabs share one StorePage, and TabSelected
 			// only changes its TabIndex.
 			if(StoreProvider.Instance.GetTabCount() > 1){
-				gogdw = (GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StoreDescriptionView"));
+				descriptionObject = (GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StoreDescriptionView"));
 				storePage = ((GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StorePage"))).GetComponent<StorePage>();
 				storePage.gameObject.transform.parent = transform;
 				
@@ -79,7 +79,7 @@ namespace Evrerel.Interface
 				_mainView = storeSubView;
 				
 			} else {
-				gogdw = (GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StoreDescriptionViewSimple"));
+				descriptionObject = (GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StoreDescriptionViewSimple"));
 				storePage = ((GameObject) Instantiate(Resources.Load("Prefabs/Interface/Store/StorePageSimple"))).GetComponent<StorePage>();
 				storePage.gameObject.transform.parent = transform;
 				// The single-tab page is offset by the store bar's design height.
@@ -87,9 +87,9 @@ namespace Evrerel.Interface
 				_mainView = storePage;
 			}
 			
-			gogdw.transform.parent = transform;
-			this._secondaryView = gogdw.GetComponent<Control>().GetChild<Control>("DescriptionView");
-			this._descriptionBar = gogdw.GetComponent<Control>().GetChild<NavigationBar>("DescriptionBar");
+			descriptionObject.transform.parent = transform;
+			this._secondaryView = descriptionObject.GetComponent<Control>().GetChild<Control>("DescriptionView");
+			this._descriptionBar = descriptionObject.GetComponent<Control>().GetChild<NavigationBar>("DescriptionBar");
 			this._descriptionBar.ForceInit ();
 			this._descriptionTitle = this._descriptionBar.GetChild<SpriteText>("Title");
 
@@ -98,23 +98,23 @@ namespace Evrerel.Interface
 			// ShareButton.
 			if(desView != null && desView.shareButton != null){
 				desView.shareButton = this._descriptionBar.GetChild<Button>("ShareButton");
-				desView.shareButton.OnButtonClick = delegate(Button obj) {
+				desView.shareButton.OnButtonClick = delegate(Button sender) {
 						// CurrentStoreEntryID is read at click time, so it shares whatever item is
 						// shown then.
 						StoreProvider.Instance.ShareFromStore(desView.CurrentStoreEntryID);
 				};
 			}
 
-			this._storeBar.GetChild<Button>("BackButton").OnButtonClick = delegate(Button obj) {
+			this._storeBar.GetChild<Button>("BackButton").OnButtonClick = delegate(Button sender) {
 				this.CloseStore ();
 			};
 
-			this._descriptionBar.GetChild<Button>("BackButton").OnButtonClick = delegate(Button obj) {
+			this._descriptionBar.GetChild<Button>("BackButton").OnButtonClick = delegate(Button sender) {
 				this.CloseItem ();
 			};
 			
 			var restoreButton = this._storeBar.GetChild<Button>("RestoreButton");
-			restoreButton.OnButtonClick = delegate(Button obj) {
+			restoreButton.OnButtonClick = delegate(Button sender) {
 				RestorePurchases();
 			};
 
