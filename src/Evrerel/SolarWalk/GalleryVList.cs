@@ -34,9 +34,9 @@ namespace Evrerel.SolarWalk {
 		{
 			// Rounds up so a partial last row still counts. For example, 10 pictures at 3 per row
 			// give 4 rows. picsInRow must already be at least 1, which OnLayout sets.
-			int num = (infoProvider.galleryDescription.Count + picsInRow - 1) / picsInRow;
-			Debug.Log("Items count = " + num);
-			return num;
+			int rows = (infoProvider.galleryDescription.Count + picsInRow - 1) / picsInRow;
+			Debug.Log("Items count = " + rows);
+			return rows;
 		}
 
 		public override Control CreateItem(int section, int index)
@@ -121,10 +121,10 @@ namespace Evrerel.SolarWalk {
 					Debug.Log("Button clicked " + imageId);
 					GameObject infoView = GameObject.Find("InfoView");
 					if (infoView != null) {
-						InfoView component = infoView.GetComponent<InfoView>();
+						InfoView view = infoView.GetComponent<InfoView>();
 						// imageIndex is declared inside the loop, so each button opens its own
 						// picture.
-						component.ShowBigGallery(imageIndex);
+						view.ShowBigGallery(imageIndex);
 					}
 				};
 			}

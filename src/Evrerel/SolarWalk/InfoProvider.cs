@@ -46,10 +46,10 @@ namespace Evrerel.SolarWalk
 				{
 					_galleryTag = tag;
 					_gallery = new List<GalleryPictureData>();
-					var text = tag != null ? Resources.Load("Gallery/" + tag, typeof(TextAsset)) as TextAsset : null;
-					if (text != null)
+					var asset = tag != null ? Resources.Load("Gallery/" + tag, typeof(TextAsset)) as TextAsset : null;
+					if (asset != null)
 					{
-						foreach (var line in text.text.Split('\n'))
+						foreach (var line in asset.text.Split('\n'))
 						{
 							var f = line.TrimEnd('\r').Split('\t');
 							if (f.Length < 5)

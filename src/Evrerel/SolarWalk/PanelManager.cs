@@ -54,14 +54,14 @@ namespace Evrerel.SolarWalk
 			if (_panels.TryGetValue(type, out panel) && panel != null)
 				return panel;
 			var prefab = Resources.Load("Prefabs/Interface/" + _paths[type]);
-			var obj = (GameObject)Instantiate(prefab);
-			obj.name = prefab.name;
+			var panelObject = (GameObject)Instantiate(prefab);
+			panelObject.name = prefab.name;
 			if (parentObject != null)
-				obj.transform.parent = parentObject.transform;
-			Utils.ColorizeRecursively(obj.transform, Styles.Instance.ColorByKey);
-			panel = obj.GetComponent<Panel>();
+				panelObject.transform.parent = parentObject.transform;
+			Utils.ColorizeRecursively(panelObject.transform, Styles.Instance.ColorByKey);
+			panel = panelObject.GetComponent<Panel>();
 			panel.Owner = this;
-			obj.SetActive(false);
+			panelObject.SetActive(false);
 			_panels[type] = panel;
 			return panel;
 		}
