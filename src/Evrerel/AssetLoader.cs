@@ -71,7 +71,7 @@ namespace Evrerel
             }
 
             private readonly Dictionary<string, ObjRefCount> idToObjRefCount = new Dictionary<string, ObjRefCount>();
-            private readonly Dictionary<AssetBundle, string> objToTid = new Dictionary<AssetBundle, string>();
+            private readonly Dictionary<AssetBundle, string> objToId = new Dictionary<AssetBundle, string>();
 
             public IdentifiedObjectRefCounting()
             {
@@ -93,7 +93,7 @@ namespace Evrerel
                 if (objRef.Obj == null)
                 {
                     objRef.Obj = obj;
-                    objToTid[obj] = id;
+                    objToId[obj] = id;
                 }
                 objRef.RefCount++;
 
@@ -105,7 +105,7 @@ namespace Evrerel
             public int DecrementRefCount(AssetBundle obj)
             {
                 string id;
-                if (!objToTid.TryGetValue(obj, out id))
+                if (!objToId.TryGetValue(obj, out id))
                 {
                     Debug.Log("IdentifiedObjectRefCounting.DecrementRefCount: ref count is already 0 for " + obj);
                 }
@@ -117,7 +117,7 @@ namespace Evrerel
                 if (objRef.RefCount == 0)
                 {
                     idToObjRefCount.Remove(id);
-                    objToTid.Remove(obj);
+                    objToId.Remove(obj);
                 }
                 else
                 {

@@ -45,8 +45,8 @@ public class BigGalleryList : ListControl
 		if (sprite != null) {
 			// Only a sprite whose material is not already SimpleColored gets a new instance of it.
 			if (sprite.material && !sprite.material.name.StartsWith("SimpleColored(Clone)")) {
-				Material t_material = (Material) Instantiate(Resources.Load("Materials/SimpleColored"));
-				sprite.SetMaterial(t_material);
+				Material mat = (Material) Instantiate(Resources.Load("Materials/SimpleColored"));
+				sprite.SetMaterial(mat);
 			}
 			sprite.SetTexture(texture);
 		}

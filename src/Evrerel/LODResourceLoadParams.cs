@@ -19,7 +19,7 @@ namespace Evrerel
 		//really path in url
 		public string StreamingAssetsAssetBundlePath {get;set;}
 		//really path in url
-		public string StreamingAsseetsFilePath {get;set;}
+		public string StreamingAssetsFilePath {get;set;}
 		
 		//really path in url
 		public string ServerAssetBundleUri {get;set;}

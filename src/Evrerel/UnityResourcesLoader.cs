@@ -9,7 +9,7 @@ namespace  Evrerel {
 public static class UnityResourcesLoader
 {
     /// <summary>
-    /// This caches one object per resource name with a count. objToTid maps the object back to its
+    /// This caches one object per resource name with a count. objToId maps the object back to its
     /// name so that Unload can take just the object.
     /// </summary>
     private class IdentifiedObjectRefCounting
@@ -22,7 +22,7 @@ public static class UnityResourcesLoader
         }
 
         private readonly Dictionary<string, ObjRefCount> idToObjRefCount = new Dictionary<string, ObjRefCount>();
-        private readonly Dictionary<UnityEngine.Object, string> objToTid = new Dictionary<UnityEngine.Object, string>();
+        private readonly Dictionary<UnityEngine.Object, string> objToId = new Dictionary<UnityEngine.Object, string>();
 
         public IdentifiedObjectRefCounting()
         {
@@ -45,7 +45,7 @@ public static class UnityResourcesLoader
             if (refCount.Obj == null)
             {
                 refCount.Obj = obj;
-                objToTid[obj] = id;
+                objToId[obj] = id;
             }
 
             refCount.RefCount += 1;
@@ -56,16 +56,16 @@ public static class UnityResourcesLoader
 
         public int DecrementRefCount(UnityEngine.Object obj)
         {
-            string tid;
+            string id;
             // An unknown object is only logged, and its count is taken as 0.
-            if (!objToTid.TryGetValue(obj, out tid))
+            if (!objToId.TryGetValue(obj, out id))
             {
                 UnityEngine.Debug.Log("IdentifiedObjectRefCounting.DecrementRefCount: ref count is already 0 for " + obj.ToString());
                 return 0;
             }
 
             ObjRefCount refCount;
-            idToObjRefCount.TryGetValue(tid, out refCount);
+            idToObjRefCount.TryGetValue(id, out refCount);
             
             refCount.RefCount -= 1;
 
@@ -73,12 +73,12 @@ public static class UnityResourcesLoader
             // entry.
             if (refCount.RefCount == 0)
             {
-                idToObjRefCount.Remove(tid);
-                objToTid.Remove(obj);
+                idToObjRefCount.Remove(id);
+                objToId.Remove(obj);
             }
             else
             {
-                idToObjRefCount[tid] = refCount;
+                idToObjRefCount[id] = refCount;
             }
 
             return refCount.RefCount;
