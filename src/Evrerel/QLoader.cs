@@ -22,7 +22,7 @@ public class QLoader {
     public OnTextureLoadedDelegate OnTextureLoaded;
     public static QLoader Instance;
         
-    private static GCHandle pinned;
+    private static GCHandle target;
 
     public QLoader()
     {
@@ -33,34 +33,34 @@ public class QLoader {
         // The handle is passed to native code as the callback target and is never freed, so
         // this instance lives for the rest of the process. Instance is overwritten by each new
         // QLoader.
-        pinned = GCHandle.Alloc(this, GCHandleType.Normal);
+        target = GCHandle.Alloc(this, GCHandleType.Normal);
 
         if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
         {
             // iOS calls back into the static managed methods by name. Android messages the
             // dispatcher methods of TextureManagerDispatcher.
-            _impl.RegisterOnDataLoadedCallback(pinned, "Evrerel.QLoader:OnDataLoadedStatic");
+            _impl.RegisterOnDataLoadedCallback(target, "Evrerel.QLoader:OnDataLoadedStatic");
         }
         else if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android)
         {
-            _impl.RegisterOnDataLoadedCallback(pinned, "ReadTextureDataCallback");
+            _impl.RegisterOnDataLoadedCallback(target, "ReadTextureDataCallback");
         }
         else
         {
-            _impl.RegisterOnDataLoadedCallback(pinned, "Evrerel.QLoader:OnDataLoadedPrivate");
+            _impl.RegisterOnDataLoadedCallback(target, "Evrerel.QLoader:OnDataLoadedPrivate");
         }
 
         if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
         {
-            _impl.RegisterOnTextureLoadedCallback(pinned, "Evrerel.QLoader:OnTextureLoadedStatic");
+            _impl.RegisterOnTextureLoadedCallback(target, "Evrerel.QLoader:OnTextureLoadedStatic");
         }
         else if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android)
         {
-            _impl.RegisterOnTextureLoadedCallback(pinned, "LoadedTextureCallback");
+            _impl.RegisterOnTextureLoadedCallback(target, "LoadedTextureCallback");
         }
         else
         {
-            _impl.RegisterOnTextureLoadedCallback(pinned, "Evrerel.QLoader:OnTextureLoadedPrivate");
+            _impl.RegisterOnTextureLoadedCallback(target, "Evrerel.QLoader:OnTextureLoadedPrivate");
         }
     }
 

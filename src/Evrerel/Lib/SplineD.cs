@@ -130,14 +130,14 @@ namespace Evrerel.Lib
                     _lastSplineT1 = FindSplinePoint(n + 1);
                     if (_lastSplineT0.dir == Vector3D.zero)
                     {
-                        SplinePointD splineX = FindSplinePoint(n - 1);
+                        SplinePointD neighbour = FindSplinePoint(n - 1);
                         // Central difference: (P[n+1] - P[n-1]) / (2 * step).
-                        _lastSplineT0.dir = 0.5 * (_lastSplineT1.val - splineX.val) / _lastStep;
+                        _lastSplineT0.dir = 0.5 * (_lastSplineT1.val - neighbour.val) / _lastStep;
                     }
                     if (_lastSplineT1.dir == Vector3D.zero)
                     {
-                        SplinePointD splineX = FindSplinePoint(n + 2);
-                        _lastSplineT1.dir = 0.5 * (splineX.val - _lastSplineT0.val) / _lastStep;
+                        SplinePointD neighbour = FindSplinePoint(n + 2);
+                        _lastSplineT1.dir = 0.5 * (neighbour.val - _lastSplineT0.val) / _lastStep;
                     }
                     Vector3D splineVal = GetHermiteInternal(_lastSplineT0, _lastSplineT1, 0.5, _lastStep);
                     // The exact midpoint is compared with the spline midpoint to estimate error.
