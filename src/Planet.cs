@@ -86,7 +86,7 @@ public class Planet : MonoBehaviour, IInfoObject
 	private Transform _cometSmokeTransform;
 
 	public bool Selected = false;
-	private Obj6 _hiSurface;
+	private HiSurface _hiSurface;
 	private int _cloudsLayerForHiSurface = -1;
 	public Transform SurfaceTransform;
 	private GameObject _surfaceTransformGameObject;
@@ -837,7 +837,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 			GameObject obj = new GameObject();
 			obj.SetActive(false);
-			_hiSurface = obj.AddComponent<Obj6>();
+			_hiSurface = obj.AddComponent<HiSurface>();
 
 			int lod = this.name == "earth" ? 5 : 4;
 			int texInd = 5;

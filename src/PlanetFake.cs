@@ -62,7 +62,7 @@ public class PlanetFake : MonoBehaviour
 
 	private GameObject _surfaceTransformGameObject;
 	public bool useHiSurface = false;
-	private Obj6 _hiSurface;
+	private HiSurface _hiSurface;
 	public float cameraTangent = 0.0f;
 	public float inverseCameraTangent = 0.0f;
 	private float elapsedTime = 0.0f;
@@ -115,7 +115,7 @@ public class PlanetFake : MonoBehaviour
 			// Created inactive; UpdateMesh turns it on only when it is large enough on screen.
 			hiSurfGO.SetActive (false);
 			// Loading
-			_hiSurface = hiSurfGO.AddComponent<Obj6>();
+			_hiSurface = hiSurfGO.AddComponent<HiSurface>();
 			int objVector = 3; // Dissect - выуст, если нужно использовать Dissect вместо основного
 			int prefixPart  = 5; // индекс префикса в TextureName = "planety/@1/@2_@3_@4.zlib"
 			_hiSurface.Init(char.ToUpper(name[0]) + name.Substring(1), objVector, prefixPart);

@@ -257,7 +257,7 @@ namespace Tests
 			MainSceneTests.Wheel(3f, 60);
 			MainSceneTests.Steps(60);
 			Assert.True(system.mars.HiSurfActive);
-			Assert.True(system.mars.TiltTransform.GetComponentInChildren<Obj6>().IsReady);
+			Assert.True(system.mars.TiltTransform.GetComponentInChildren<HiSurface>().IsReady);
 			Assert.False(system.mars.SurfaceTransform.gameObject.activeSelf);
 		}
 

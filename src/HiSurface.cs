@@ -11,7 +11,7 @@ using Evrerel;
 /// follows the camera distance up to the LOD given to Init and the draw-level limit. The surface
 /// is ready once the main layer's faces of the wanted level are loaded.
 /// </summary>
-public class Obj6 : MonoBehaviour
+public class HiSurface : MonoBehaviour
 {
 	const int Grid = 16;
 	static readonly Vector3[] FaceNormals = { Vector3.right, -Vector3.right, Vector3.up, -Vector3.up, Vector3.forward, -Vector3.forward };
