@@ -70,8 +70,7 @@ public class SceneInterface : Control, IInterfaceObject
 			Evrerel.Lib.MathEx.go_to(ref c.alpha, (anyPanelOpen || hideInterface) ? 0.0f : 1.0f, Time.deltaTime / 0.5f);
 			c.MouseControl = c.alpha > 0.5f;
 			
-			bool flag = c.alpha > 0.0f;
-			c.SetActive(flag);
+			c.SetActive(c.alpha > 0.0f);
 		}
 		
 		// The caption is kept to a third of the screen width in scaled units.
