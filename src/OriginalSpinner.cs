@@ -283,10 +283,10 @@ public class OriginalSpinner : SpriteBase
 	/// 512, top 0 and height 64, v runs from 0.875 to 1.
 	/// </summary>
 	private static void FillUV(Vector2[] uvs, float uv_left, float uv_top, float uv_width, float uv_height, float ww, float hh) {
-		uvs[0] = new Vector2((float)(uv_left + 0) / (float)ww, (float)(hh - uv_height - uv_top) / (float)hh);
-		uvs[1] = new Vector2((float)(uv_left + uv_width) / (float)ww, (float)(hh - uv_height - uv_top) / (float)hh);
-		uvs[2] = new Vector2((float)(uv_left + 0) / (float)ww, (float)(hh - uv_top) / (float)hh);
-		uvs[3] = new Vector2((float)(uv_left + uv_width) / (float)ww, (float)(hh - uv_top) / (float)hh);
+		uvs[0] = new Vector2((uv_left + 0) / ww, (hh - uv_height - uv_top) / hh);
+		uvs[1] = new Vector2((uv_left + uv_width) / ww, (hh - uv_height - uv_top) / hh);
+		uvs[2] = new Vector2((uv_left + 0) / ww, (hh - uv_top) / hh);
+		uvs[3] = new Vector2((uv_left + uv_width) / ww, (hh - uv_top) / hh);
 	}
 	
 	

@@ -70,21 +70,21 @@ public class SliderSprite : MonoBehaviour
 	private static void FillUV(Vector2[] uvs, float uv_left, float uv_top, float uv_width, float uv_height, float ww, float hh)
 	{
 		//left top
-		uvs[0] = new Vector2((float)uv_left / ww, (hh - uv_height - (float)uv_top) / hh);
+		uvs[0] = new Vector2(uv_left / ww, (hh - uv_height - uv_top) / hh);
 		//right top
-		uvs[1] = new Vector2((float)(uv_left + uv_width) / ww, (hh- uv_height - (float)uv_top) / hh);
+		uvs[1] = new Vector2((uv_left + uv_width) / ww, (hh- uv_height - uv_top) / hh);
 		//left bottom
-		uvs[2] = new Vector2((float)uv_left / ww, (hh - (float)uv_top) / hh);
+		uvs[2] = new Vector2(uv_left / ww, (hh - uv_top) / hh);
 		//right bottom
-		uvs[3] = new Vector2((float)(uv_left + uv_width) / ww, (hh - (float)uv_top) / hh);
+		uvs[3] = new Vector2((uv_left + uv_width) / ww, (hh - uv_top) / hh);
 	}
 	
 	public void LateUpdate ()
 	{
 		float texOffset = (float)MathEx.Remainder(sliderPos, repeat_height);
 
-		float uv_left_tex = ((float)uv_left) / (float)texWidth;
-		renderer.material.SetTextureOffset("_MainTex", new Vector2(uv_left_tex, ((float)(uv_top - texOffset) / texHeight)));
+		float uv_left_tex = uv_left / texWidth;
+		renderer.material.SetTextureOffset("_MainTex", new Vector2(uv_left_tex, (uv_top - texOffset) / texHeight));
 	}
 
 	public virtual void GenerateMesh()
@@ -103,12 +103,12 @@ public class SliderSprite : MonoBehaviour
 		float hh = texture.height;
 		texWidth = texture.width;
 		texHeight = texture.height;
-		FillUV(UVs, 0, (float)uv_top + texOffset, (float)uv_width, (float)uv_height, ww, hh);
-		FillUV(UV2s, (float)back_uv_left, (float)back_uv_top, (float)back_uv_width, (float)back_uv_height, ww, hh);
+		FillUV(UVs, 0, uv_top + texOffset, uv_width, uv_height, ww, hh);
+		FillUV(UV2s, back_uv_left, back_uv_top, back_uv_width, back_uv_height, ww, hh);
 
 
 		float xLength = 0.5f * xy_width;
-		float yLength = xLength * (float)uv_height / (float)uv_width;
+		float yLength = xLength * uv_height / uv_width;
 		//left bottom
 		vertices[0] = new Vector3(-xLength, -yLength, 0f);
 

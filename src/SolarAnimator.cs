@@ -67,7 +67,7 @@ public class SolarAnimator : MonoBehaviour {
             var v = ss.sun.LastPosition - ss.SelectedPlanet.LastPosition;
             // Heading from the selected planet toward the sun, offset by PI/5 (36 degrees) so the
             // camera looks at it from an angle.
-            fromAlpha = Evrerel.Lib.MathEx.CircleRemainder(-Mathf.Atan2(v.x, v.z) - ((float)Mathf.PI/5));
+            fromAlpha = Evrerel.Lib.MathEx.CircleRemainder(-Mathf.Atan2(v.x, v.z) - (Mathf.PI/5));
         }
         else
             fromAlpha = ss.SolarCameraManager.PreviousAlpha;

@@ -262,7 +262,7 @@ public class SunSurfaceEffect : MonoBehaviour
 
             // Fixed divisor of 768 that converts the blur radius setting into texture units.
             float buff = 16.0f * 3.0f * 16.0f;
-            float radius = sunShaftBlurRadius * (1.0f / (float)buff);
+            float radius = sunShaftBlurRadius * (1.0f / buff);
             sunShaftsMaterial.SetVector("_BlurRadius4", new Vector4(radius, radius, 0.0f, 0.0f));
             sunShaftsMaterial.SetVector("_SunPosition", new Vector4(v.x, v.y, v.z, maxRadius));
             for (int j = 0; j < radialBlurIterations; j++)
@@ -274,11 +274,11 @@ public class SunSurfaceEffect : MonoBehaviour
                 Graphics.Blit(target_, buffer, sunShaftsMaterial, 1);
                 // each iteration takes 2 * 6 samples
                 // we update _BlurRadius each time to cheaply get a very smooth look
-                radius = sunShaftBlurRadius * (((float)j * 2.0f + 1.0f) * 6.0f) / buff;
+                radius = sunShaftBlurRadius * ((j * 2.0f + 1.0f) * 6.0f) / buff;
                 sunShaftsMaterial.SetVector("_BlurRadius4", new Vector4(radius, radius, 0.0f, 0.0f));
                 buffer2.MarkRestoreExpected();
                 Graphics.Blit(buffer, buffer2, sunShaftsMaterial, 1);
-                radius = sunShaftBlurRadius * (((float)j * 2.0f + 2.0f) * 6.0f) / buff;
+                radius = sunShaftBlurRadius * ((j * 2.0f + 2.0f) * 6.0f) / buff;
                 sunShaftsMaterial.SetVector("_BlurRadius4", new Vector4(radius, radius, 0.0f, 0.0f));
             }
             // A negative z means the sun is behind the camera, so the shafts are switched off.

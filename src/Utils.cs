@@ -31,8 +31,8 @@ public class Utils
         {
             // Strange formula for device independence
             return new[] { 
-                (Device.dpi != 0 ? ((Device.dpi / 132f) * 3f / 4f) + ((float)Mathf.Min(Screen.currentResolution.width, Screen.currentResolution.height) / 768f * 1f / 4f) : 1),
-                (Device.dpi != 0 ? (((3f / 8f) + ((float)Mathf.Min(Screen.currentResolution.width, Screen.currentResolution.height) / Device.dpi * 2.54f - 4.987f) * 0.024512308f) / 2.54f*Device.dpi/24) : 1.5f) };
+                (Device.dpi != 0 ? ((Device.dpi / 132f) * 3f / 4f) + (Mathf.Min(Screen.currentResolution.width, Screen.currentResolution.height) / 768f * 1f / 4f) : 1),
+                (Device.dpi != 0 ? (((3f / 8f) + (Mathf.Min(Screen.currentResolution.width, Screen.currentResolution.height) / Device.dpi * 2.54f - 4.987f) * 0.024512308f) / 2.54f*Device.dpi/24) : 1.5f) };
         
         }
     }
