@@ -27,10 +27,10 @@ public class Styles
 	private bool isLoaded;
 
 	// Events
-	private Action mv;
+	private Action modeChanged;
 	public event Action OnModeChanged {
-		add { mv += value; }
-		remove { mv -= value; }
+		add { modeChanged += value; }
+		remove { modeChanged -= value; }
 	}
 
 	private Styles()
@@ -70,8 +70,8 @@ public class Styles
 				return;
 			}
 			_currentModeTag = value;
-			if(mv != null) {
-				mv();
+			if(modeChanged != null) {
+				modeChanged();
 			}
 		}
 	}
@@ -111,16 +111,16 @@ public class Styles
 	{
 		// The "colors" key must exist, since the indexer throws when it is absent. Only a value
 		// that is not an object returns false.
-		var obj = djson["colors"] as Dictionary<string, object>;
-		if (obj == null) {
+		var jsonColors = djson["colors"] as Dictionary<string, object>;
+		if (jsonColors == null) {
 			return false;
 		}
 		this.colorTags = new Dictionary<string, Color>();
-		foreach (var key in obj.Keys) {
-			var ob = this.ColorFromList(obj[key]);
+		foreach (var key in jsonColors.Keys) {
+			var color = this.ColorFromList(jsonColors[key]);
 			// A value that is not a list is logged and skipped; loading continues.
-			if(ob != null) {
-				this.colorTags[key] = (Color)ob;
+			if(color != null) {
+				this.colorTags[key] = (Color)color;
 			} else {
 				Debug.LogError(string.Format("Styles Error: tag {0} isn't color", key));
 			}
@@ -130,12 +130,12 @@ public class Styles
 
 	private bool LoadFontSizeTags(Dictionary<string, object> djson)
 	{
-		var obj = djson["fontSizes"] as Dictionary<string, object>;
-		if (obj == null) {
+		var jsonFontSizes = djson["fontSizes"] as Dictionary<string, object>;
+		if (jsonFontSizes == null) {
 			return false;
 		}
 		this.fontSizeTags = new Dictionary<string, int>();
-		foreach (var pair in obj) {
+		foreach (var pair in jsonFontSizes) {
 			try {
 				// Values Convert.ToInt32 cannot take are silently dropped. Decimals are rounded,
 				// for example 12.7 becomes 13.
@@ -148,12 +148,12 @@ public class Styles
 
 	private bool LoadModes(Dictionary<string, object> djson)
 	{
-		var obj = djson["modes"] as Dictionary<string, object>;
-		if (obj == null) {
+		var jsonModes = djson["modes"] as Dictionary<string, object>;
+		if (jsonModes == null) {
 			return false;
 		}
 		this.modes = new Dictionary<string, Mode> ();
-		foreach (var pair in obj) {
+		foreach (var pair in jsonModes) {
 			var modeInfo = pair.Value as Dictionary<string, object>;
 			if(modeInfo == null) {
 				continue;
@@ -172,18 +172,18 @@ public class Styles
 	/// string is looked up as a font-size tag first, then as a colour tag. A name in both tables
 	/// becomes a font size.
 	/// </summary>
-	private void UpdateMode(string key, object obj, ref Mode mode) {
-		var color = this.ColorFromList(obj);
+	private void UpdateMode(string key, object value, ref Mode mode) {
+		var color = this.ColorFromList(value);
 		if(color != null) {
 			mode.colors[key] = (Color)color;
 			return;
 		}
 
 		try {
-			mode.fontSize[key] = Convert.ToInt32(obj);
+			mode.fontSize[key] = Convert.ToInt32(value);
 		}
 		catch(Exception) {
-			var tag = obj as string;
+			var tag = value as string;
 			if(tag == null) {
 				Debug.LogError(string.Format("Styles Error: color tag {0} isn't tag or color", key));
 				return;
@@ -267,19 +267,19 @@ public class Styles
 		return 100;
 	}
 
-	private Color? ColorFromList(object obj)
+	private Color? ColorFromList(object value)
 	{
 		// Uses the same channel rules as StoreUtils.ToColor, but returns null for a value that is
 		// not a list.
-		var array = obj as List<object>;
-		if (array == null) {
+		var channels = value as List<object>;
+		if (channels == null) {
 			return null;
 		}
 
-		var r = (long)array[0] / 255f;
-		var g = (long)array[1] / 255f;
-		var b = (long)array[2] / 255f;
-		var a = (long)array[3] / 255f;
+		var r = (long)channels[0] / 255f;
+		var g = (long)channels[1] / 255f;
+		var b = (long)channels[2] / 255f;
+		var a = (long)channels[3] / 255f;
 		var result = new Color(r,g,b,a);
 		return result;
 	}
