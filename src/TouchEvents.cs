@@ -74,27 +74,27 @@ public class TouchEvents : MonoBehaviour
 		if (Input.touchCount != 0)
 		{
 			//check if we all touches begun
-			int c1 = 0;
-			int c2 = 0;
+			int beganCount = 0;
+			int endedCount = 0;
 			foreach (Touch t in Input.touches)
 			{
 				if (t.phase == TouchPhase.Began)
 				{
-					c1++;
+					beganCount++;
 				}
 				if (t.phase == TouchPhase.Ended)
 				{
-					c2++;
+					endedCount++;
 				}
 			}
 			// A frame where every touch has only just begun has no movement yet.
-			if (c1 == Input.touchCount)
+			if (beganCount == Input.touchCount)
 			{
 				return;
 			}
 			// A swipe fires only on release, and only if it tracked a steady direction and covered
 			// more than 1/40 of the screen width.
-			if (c2 == Input.touchCount)
+			if (endedCount == Input.touchCount)
 			{
 				if (Input.touchCount == 1)
 				{
