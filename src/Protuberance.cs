@@ -31,38 +31,38 @@ public class Protuberance : MonoBehaviour
     /// Shared materials, loaded by the first Start, that Activate assigns according to the flare
     /// style.
     /// </summary>
-    static Material m1, m2;
+    static Material rotatingMaterial, staticMaterial;
 
     public void Activate(Color color, Transform parent)
     {
         angleStart = Mathfx.RandomNumber(SolarSystem.rnd, 0, 360);
         angleSpeed = Mathfx.RandomNumber(SolarSystem.rnd, 0, 1);
-        // About 40% of draws give a static flare, which uses m2 and grows then fades; the rest
-        // rotate at 100 to 106 degrees over their life and use m1.
+        // About 40% of draws give a static flare, which uses staticMaterial and grows then
+        // fades; the rest rotate at 100 to 106 degrees over their life and use rotatingMaterial.
         if (angleSpeed <= 0.4f)
         {
             angleSpeed = 0;
             // Instanced materials get a name suffix, so a prefix check tells whether the shared
             // material is already assigned before the instances are destroyed.
-            if (!spMain.gameObject.renderer.material.name.StartsWith(m2.name))
+            if (!spMain.gameObject.renderer.material.name.StartsWith(staticMaterial.name))
             {
                 DestroyImmediate(spMain.gameObject.renderer.material);
                 DestroyImmediate(spAnaglyph.gameObject.renderer.material);
 
-                spMain.gameObject.renderer.material = m2;
-                spAnaglyph.gameObject.renderer.material = m2;
+                spMain.gameObject.renderer.material = staticMaterial;
+                spAnaglyph.gameObject.renderer.material = staticMaterial;
             }
             targetScale = Mathfx.RandomNumber(SolarSystem.rnd, 0.001f, 0.003f);
         }
         else
         {
-            if (!spMain.gameObject.renderer.material.name.StartsWith(m1.name))
+            if (!spMain.gameObject.renderer.material.name.StartsWith(rotatingMaterial.name))
             {
                 DestroyImmediate(spMain.gameObject.renderer.material);
                 DestroyImmediate(spAnaglyph.gameObject.renderer.material);
 
-                spMain.gameObject.renderer.material = m1;
-                spAnaglyph.gameObject.renderer.material = m1;
+                spMain.gameObject.renderer.material = rotatingMaterial;
+                spAnaglyph.gameObject.renderer.material = rotatingMaterial;
             }
             angleSpeed = 100 + (angleSpeed - 0.4f) * 10;
             targetScale = Mathfx.RandomNumber(SolarSystem.rnd, 0.0005f, 0.003f);
@@ -123,10 +123,10 @@ public class Protuberance : MonoBehaviour
 
     void Start()
     {
-        if (m1 == null)
+        if (rotatingMaterial == null)
         {
-            m1 = (Material)Resources.Load("Materials/Protuberance1", typeof(Material));
-            m2 = (Material)Resources.Load("Materials/Protuberance2", typeof(Material));
+            rotatingMaterial = (Material)Resources.Load("Materials/Protuberance1", typeof(Material));
+            staticMaterial = (Material)Resources.Load("Materials/Protuberance2", typeof(Material));
         }
         gameObject.SetActive(false);
         gameObject.transform.parent = protoStorage.gameObject.transform;
