@@ -28,7 +28,7 @@ public class OriginalSpinner : SpriteBase
 
 	private float _touchSliderSpeed = 0f;
 	private float _touchSliderSpeedMem = 0f;
-	private bool _sliderMeActual = false;
+	private bool _isPaused = false;
 	private float _sliderSpeed = 0f;
 	private float _sliderSpeedMem = 0f;
 	private float _sliderScale = 0;
@@ -60,15 +60,15 @@ public class OriginalSpinner : SpriteBase
 		_touchSliderSpeed = 0;
 		_sliderSpeedMem = SliderSpeed;
 		SliderSpeed = 0;
-		_sliderMeActual = true;
+		_isPaused = true;
 	}
 	
 	public void Resume() {
-		if (_sliderMeActual) {
+		if (_isPaused) {
 			_touchSliderSpeed = _touchSliderSpeedMem;
 			SliderSpeed = _sliderSpeedMem;
 		}
-		_sliderMeActual = false;
+		_isPaused = false;
 	}
 
 	public void Stop() {
