@@ -236,15 +236,15 @@ public class SolarWalkUI : Control {
 	/// Store item ids are routed by prefix: "Movie" and "Scene" ids are passed whole as level
 	/// names, and an "HD" id has the prefix cut off, so "HDMars" selects "mars".
 	/// </summary>
-	void HandleOnItemOpen (string obj) {
-		if (obj == "Satellites") {
+	void HandleOnItemOpen (string inappID) {
+		if (inappID == "Satellites") {
 			SolarSystem.Instance.SatelliteSelectedFromStore ("sat25544");
-		} else if (obj.StartsWith("Movie")) {
-			ShowMovie (obj);
-		} else if (obj.StartsWith("Scene")) {
-            Show3dScene (obj);
-		} else if (obj.StartsWith("HD")) {
-			var planetName = obj.Substring (2).ToLower ();
+		} else if (inappID.StartsWith("Movie")) {
+			ShowMovie (inappID);
+		} else if (inappID.StartsWith("Scene")) {
+            Show3dScene (inappID);
+		} else if (inappID.StartsWith("HD")) {
+			var planetName = inappID.Substring (2).ToLower ();
 			SolarSystem.Instance.SolarObjectSelectedFromSearch (planetName);
 		}
 		panelManager.CloseAll ();
@@ -663,9 +663,9 @@ public class SolarWalkUI : Control {
 			}
 		}
 		if (spinnerTexture != null) {
-			Material sm = timeManager.GetSpinnerMaterial();
-			if (sm != null) {
-				sm.mainTexture = this.spinnerTexture;
+			Material spinnerMaterial = timeManager.GetSpinnerMaterial();
+			if (spinnerMaterial != null) {
+				spinnerMaterial.mainTexture = this.spinnerTexture;
 				spinnerTexture = null;
 			}
 		}
@@ -809,9 +809,9 @@ public class SolarWalkUI : Control {
 		}
 
 		Layout (null);
-		bool pam = panelManager.IsAnyOpen ();
+		bool anyPanelOpen = panelManager.IsAnyOpen ();
 		foreach (Control c in basicControls) {
-			Evrerel.Lib.MathEx.go_to (ref c.alpha, (pam || hideInterface) ? 0.0f : 1.0f, Time.deltaTime / 0.5f);
+			Evrerel.Lib.MathEx.go_to (ref c.alpha, (anyPanelOpen || hideInterface) ? 0.0f : 1.0f, Time.deltaTime / 0.5f);
 			c.MouseControl = c.alpha > 0.5f;
 			c.SetActive (c.alpha > 0);
 		}
@@ -822,7 +822,7 @@ public class SolarWalkUI : Control {
 			// marked closed once it has faded out.
 			bool wider = _hiSurfaceButton.get_size().x / 2.0f + timeManager.timePicker.get_size().x >= this.get_size().x * 0.4f;
 			bool show = ShowHiSurfaceButton;
-			Evrerel.Lib.MathEx.go_to (ref _hiSurfaceButton.alpha, (pam || hideInterface || (wider && timeManager.PickerOpened) || !show) ? 0.0f : 1.0f, Time.deltaTime / 0.5f);
+			Evrerel.Lib.MathEx.go_to (ref _hiSurfaceButton.alpha, (anyPanelOpen || hideInterface || (wider && timeManager.PickerOpened) || !show) ? 0.0f : 1.0f, Time.deltaTime / 0.5f);
 			_hiSurfaceButton.MouseControl = _hiSurfaceButton.alpha > 0.5f;
 			bool h_act = _hiSurfaceButton.alpha > 0 && FullVersionUnlocked;
 			_hiSurfaceButton.SetActive (h_act);
@@ -839,7 +839,7 @@ public class SolarWalkUI : Control {
 
 		timeManager.Now = States.isNow;
 		
-		bool timePickerOpenAnimated = !pam && !hideInterface && timeManager.timePicker.Opened;
+		bool timePickerOpenAnimated = !anyPanelOpen && !hideInterface && timeManager.timePicker.Opened;
 		// The spinner border slides its full design width in 0.5 s.
 		float d = timeManager.timeSpinner.DesignSize.x * Time.deltaTime / 0.5f;
 		// Both labels' captions are capped at a third of the screen width in design units.
@@ -957,11 +957,11 @@ public class SolarWalkUI : Control {
     public void OnApplicationFocus(bool focus) {
         if (focus)
         {
-            AndroidJavaObject java = new AndroidJavaObject("com.renranix.plugin.FullscreenPlugin");
-            if (java != null)
+            AndroidJavaObject fullscreenPlugin = new AndroidJavaObject("com.renranix.plugin.FullscreenPlugin");
+            if (fullscreenPlugin != null)
             {
-                java.Call("SetFullscreen", true);
-                java.Dispose();
+                fullscreenPlugin.Call("SetFullscreen", true);
+                fullscreenPlugin.Dispose();
             }
         }
     }
