@@ -624,14 +624,14 @@ public class StoreProvider
 		return tabBanners[tabIndex];
 	}
 	
-	private System.Action<string> oc;
+	private System.Action<string> itemOpen;
 	public event System.Action<string> OnItemOpen 
 	{
 		add {
-			oc += value;
+			itemOpen += value;
 		}
 		remove {
-			oc -= value;
+			itemOpen -= value;
 		}
 		
 	}
@@ -650,10 +650,10 @@ public class StoreProvider
 
 	private Billing _billing;
 	
-	void HandleOnItemOpen (string obj)
+	void HandleOnItemOpen (string inappID)
 	{
-		if (oc != null)
-			oc(obj);
+		if (itemOpen != null)
+			itemOpen(inappID);
 	}
 
 	public StoreEntry AddStoreEntry(string inapp_id, string store_id)
