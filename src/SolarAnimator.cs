@@ -24,12 +24,12 @@ public class SolarAnimator : MonoBehaviour {
         PlayAnimation("demo_text_show", 3, clip, WrapMode.ClampForever);
     }
     
-    private void PlayAnimationLoop(string na, int lay, AnimationClip clip){
-        animation.AddClip(clip, na);
-        AnimationState state = animation[na];
-        state.layer = lay;
+    private void PlayAnimationLoop(string animationName, int layer, AnimationClip clip){
+        animation.AddClip(clip, animationName);
+        AnimationState state = animation[animationName];
+        state.layer = layer;
         state.wrapMode =  WrapMode.Loop;
-        animation.Play(na);
+        animation.Play(animationName);
     }
     
     /// <summary>
@@ -256,12 +256,12 @@ public class SolarAnimator : MonoBehaviour {
         PlayAnimation(animationName, 1, clip, WrapMode.ClampForever);
     }
 
-    public void PlayAnimation(string na, int lay, AnimationClip clip, WrapMode mode){
-        animation.AddClip(clip, na);
-        AnimationState state = animation[na];
-        state.layer = lay;
+    public void PlayAnimation(string animationName, int layer, AnimationClip clip, WrapMode mode){
+        animation.AddClip(clip, animationName);
+        AnimationState state = animation[animationName];
+        state.layer = layer;
         state.wrapMode =  mode;
-        animation.Play(na);
+        animation.Play(animationName);
     }
     
     public void ViewModeMiddle(AnimationEvent animEvent){
@@ -318,16 +318,16 @@ public class SolarAnimator : MonoBehaviour {
         }
     }
     
-    public static void AnimateScale(AnimationClip clip, string obj, AnimationCurve curve){
-        clip.SetCurve(obj, typeof(Transform), "m_LocalScale.x", curve);
-        clip.SetCurve(obj, typeof(Transform), "m_LocalScale.y", curve);
-        clip.SetCurve(obj, typeof(Transform), "m_LocalScale.z", curve);
+    public static void AnimateScale(AnimationClip clip, string path, AnimationCurve curve){
+        clip.SetCurve(path, typeof(Transform), "m_LocalScale.x", curve);
+        clip.SetCurve(path, typeof(Transform), "m_LocalScale.y", curve);
+        clip.SetCurve(path, typeof(Transform), "m_LocalScale.z", curve);
     }
     
-    public static void AnimatePosition(AnimationClip clip, string obj, AnimationCurve curveX, AnimationCurve curveY, AnimationCurve curveZ){
-        clip.SetCurve(obj, typeof(Transform), "m_LocalPosition.x", curveX);
-        clip.SetCurve(obj, typeof(Transform), "m_LocalPosition.y", curveY);
-        clip.SetCurve(obj, typeof(Transform), "m_LocalPosition.z", curveZ);
+    public static void AnimatePosition(AnimationClip clip, string path, AnimationCurve curveX, AnimationCurve curveY, AnimationCurve curveZ){
+        clip.SetCurve(path, typeof(Transform), "m_LocalPosition.x", curveX);
+        clip.SetCurve(path, typeof(Transform), "m_LocalPosition.y", curveY);
+        clip.SetCurve(path, typeof(Transform), "m_LocalPosition.z", curveZ);
     }
     
     public void OnDestroy(){
