@@ -40,11 +40,11 @@ public class Utils
     {
         // This holds the short screen side divided by dpi (physical inches) and is only logged. It
         // is -1 when Screen.dpi is 0.
-        var dpi = Screen.dpi != 0 ? Mathf.Min(Screen.width, Screen.height) / Device.dpi : -1;
+        var tabletValue = Screen.dpi != 0 ? Mathf.Min(Screen.width, Screen.height) / Device.dpi : -1;
         Debug.Log("PIXEL SCALES FOR " + SystemInfo.deviceModel + " are " + pixelScale[0] + " and " + pixelScale[1]
             + "\nRounded PIXEL SCALES FOR " + SystemInfo.deviceModel + " are " + RoundPixelScale(0) + " and " + RoundPixelScale(1)
             + "\nDPI = " + Screen.dpi + ", Screen size = " + Mathf.Min(Screen.width, Screen.height)
-            + "\nIs tablet = " + Device.IsTablet + ", tablet value = " + dpi);
+            + "\nIs tablet = " + Device.IsTablet + ", tablet value = " + tabletValue);
     }
 
     /// <summary>
@@ -64,16 +64,16 @@ public class Utils
     private static float RoundPixelScale(int type = 1)
     {
         var orig = Utils.NotRoundedPixelScale(type);
-        var rounded = orig;
+        var bestRatio = orig;
         var result = 0;
         for (var i = 1; i < SupportedScales.Length; i++)
         {
             // The ratio is taken in whichever direction gives a value of at least 1, so that
             // distances above and below are treated alike.
-            var fix = orig > SupportedScales[i] ? orig / SupportedScales[i] : SupportedScales[i] / orig;
-            if (rounded > fix)
+            var ratio = orig > SupportedScales[i] ? orig / SupportedScales[i] : SupportedScales[i] / orig;
+            if (bestRatio > ratio)
             {
-                rounded = fix;
+                bestRatio = ratio;
                 result = i;
             }
         }
