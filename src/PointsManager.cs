@@ -126,13 +126,13 @@ public class PointsManager
 		// size.
 		using (var ms = new MemoryStream(Utils.LoadBinaryFromStreamingAssets(path))) {
 			var reader = new BinaryReader(ms);
-			int pc = reader.ReadInt32();
+			int pointCount = reader.ReadInt32();
 
-			pd.Points = new Vector3[pc];
-			pd.Colors = new ColorByte[pc];
-			pd.Sizes = new float[pc];
+			pd.Points = new Vector3[pointCount];
+			pd.Colors = new ColorByte[pointCount];
+			pd.Sizes = new float[pointCount];
 
-			for(int i = 0; i < pc; i++){
+			for(int i = 0; i < pointCount; i++){
 				float x = reader.ReadSingle();
 				float y = reader.ReadSingle();
 				float z = reader.ReadSingle();
