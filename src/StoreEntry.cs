@@ -891,11 +891,11 @@ public class StoreEntry {
 				if(this.loadedSizes == null)
 					return 0;
 				
-				long fsucks = 0;
+				long result = 0;
 				for(int i = 0; i < this.loadedSizes.Count; i++)
-					fsucks += this.loadedSizes[i];
+					result += this.loadedSizes[i];
 				
-				return fsucks;
+				return result;
 			}
 		}
 	}
