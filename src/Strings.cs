@@ -30,7 +30,7 @@ public class Strings
 			int end = start + count >= numLetters ? numLetters : start + count;
 			
 			int delimiter = end;
-			int _start = end;
+			int next = end;
 			
 			// The final window is taken whole, newlines included.
 			if (end != numLetters)
@@ -40,21 +40,21 @@ public class Strings
 					if (text [i] == '\n') 
 					{
 						delimiter = i;
-						_start = i+1;
+						next = i+1;
 						break;
 					} 
 					
 					if (text [i] == ' ') 
 					{
 						delimiter = i;
-						_start = i+1;
+						next = i+1;
 					}
 				}
 			}
 			
 			if (start != 0) result += "\n";
 			result += text.Substring(start, delimiter-start);
-			start = _start;
+			start = next;
 			
 			++ lines;
 		}
