@@ -269,9 +269,9 @@ public class SunSurfaceEffect : MonoBehaviour
             {
                 // The first pass reads the sun mask; later passes feed on the previous result in
                 // buffer2.
-                RenderTexture target_ = j == 0 ? tmpRT : buffer2;
+                RenderTexture source = j == 0 ? tmpRT : buffer2;
                 buffer.MarkRestoreExpected();
-                Graphics.Blit(target_, buffer, sunShaftsMaterial, 1);
+                Graphics.Blit(source, buffer, sunShaftsMaterial, 1);
                 // each iteration takes 2 * 6 samples
                 // we update _BlurRadius each time to cheaply get a very smooth look
                 radius = sunShaftBlurRadius * ((j * 2.0f + 1.0f) * 6.0f) / buff;
