@@ -134,7 +134,7 @@ public class Protuberance : MonoBehaviour
 
     void Update()
     {
-        bool IsAnaglyph = SolarSystem.Instance != null && States.displayMode == States.DisplayMode.Anaglyph; //anaglyph mode
+        bool isAnaglyph = SolarSystem.Instance != null && States.displayMode == States.DisplayMode.Anaglyph; //anaglyph mode
 
         if (life > lifeTime)
         {
@@ -146,9 +146,9 @@ public class Protuberance : MonoBehaviour
 
         gameObject.transform.localRotation = q * Quaternion.AngleAxis(angleStart - angleSpeed * life / lifeTime, Vector3.forward);
 
-        if (IsAnaglyph != _anaglyphModeOn)
+        if (isAnaglyph != _anaglyphModeOn)
         {
-            _anaglyphModeOn = IsAnaglyph;
+            _anaglyphModeOn = isAnaglyph;
             if (_anaglyphModeOn)
             {
                 spMain.gameObject.renderer.material.shader = Shader.Find("Proto_L");
