@@ -260,14 +260,14 @@ public class TouchEvents : MonoBehaviour
 		float zoom = Mathf.Abs(d0m - d1m);
 		float swirl = Mathf.Abs(angle*d0m);
 
-		Vector2[] dd = new Vector2[]{delta[0].normalized, delta[1].normalized};
+		Vector2[] directions = new Vector2[]{delta[0].normalized, delta[1].normalized};
 		//check direction 0 and 1
-		float dotProduct = Vector2.Dot(dd[0], dd[1]);
+		float dotProduct = Vector2.Dot(directions[0], directions[1]);
 		
-		float[] dr = new float[]{delta[0].magnitude, delta[1].magnitude};
+		float[] lengths = new float[]{delta[0].magnitude, delta[1].magnitude};
 		// The small term avoids dividing by zero when finger 0 is still; with unequal moves of 10
 		// and 4 the ratio is 0.6.
-		float deltaRatio = Mathf.Abs(dr[0] - dr[1])/(dr[0] + 0.00001f);
+		float deltaRatio = Mathf.Abs(lengths[0] - lengths[1])/(lengths[0] + 0.00001f);
 		if (dotProduct > 0.5f && deltaRatio < 1f)
 		{
 			// A different gesture type can't take over within 0.2 s of the last one, which stops
