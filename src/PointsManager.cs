@@ -102,9 +102,9 @@ public class PointsManager
 			// coordinate space.
 			galact.Points[i] = galact.Points[i] * 0.0000000001f;
 			
-			ColorByte cc = galact.Colors[i];
-			cc.a = (byte)(0.8f * cc.a);
-			galact.Colors[i] = cc;
+			ColorByte color = galact.Colors[i];
+			color.a = (byte)(0.8f * color.a);
+			galact.Colors[i] = color;
 		}
 		// The last particle is placed at the origin after the loop; this throws on an empty array.
 		galact.Points[galact.Points.Length - 1] = new Vector3(0.0f, 0.0f, 0.0f);
@@ -183,8 +183,8 @@ public class PointsManager
 			asteroids.Points[i] = new Vector3(radius * Mathf.Cos(ang), beltHeight * (0.25f - Mathf.Abs(height * height)) * side, radius * Mathf.Sin(ang));
 			
 			// Gray level between 0.3 and 0.55.
-			float cl = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
-			asteroids.Colors[i] = new ColorByte(cl, cl, cl, 1.0f);
+			float gray = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
+			asteroids.Colors[i] = new ColorByte(gray, gray, gray, 1.0f);
 			asteroids.Sizes[i] = (0.1f + (float)SolarSystem.rnd.NextDouble()) * 500.0f;
 		}
 
@@ -214,8 +214,8 @@ public class PointsManager
 			
 			kuiper.Points[i] = new Vector3(radius * Mathf.Cos(ang), beltHeight * (0.25f - Mathf.Abs(height * height)) * side, radius * Mathf.Sin(ang));
 			
-			float cl = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
-			kuiper.Colors[i] = new ColorByte(cl, cl, cl, 1.0f);
+			float gray = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
+			kuiper.Colors[i] = new ColorByte(gray, gray, gray, 1.0f);
 			// Kuiper sizes are ten times asteroid sizes, from 500 up to 5500.
 			kuiper.Sizes[i] = (0.1f + (float)SolarSystem.rnd.NextDouble()) * 500.0f * 10;
 		}
@@ -297,8 +297,8 @@ public class PointsManager
 			float dist = pos.magnitude;
 			// Size falls off as 1/distance and is capped at 3e12 for points near the Sun.
 			fog.Sizes[i] = Mathf.Min(8.0e24f / dist, 3000000000000);
-			float cl = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
-			fog.Colors[i] = new ColorByte(cl, cl, cl, 0.1f);
+			float gray = ((float)SolarSystem.rnd.NextDouble()) / 4.0f + 0.3f;
+			fog.Colors[i] = new ColorByte(gray, gray, gray, 0.1f);
 		}		
 
 		fog.Params = _config.GalaxyFogParams;
