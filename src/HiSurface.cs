@@ -157,7 +157,7 @@ public class HiSurface : MonoBehaviour
 				material.SetVector("_LightPos", dirW0);
 	}
 
-	public void SetLightPos(Color packedSunDir)
+	public void SetSunDirection(Color packedSunDir)
 	{
 		foreach (var layer in _layers)
 			foreach (var material in layer.faces)

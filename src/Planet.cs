@@ -1927,7 +1927,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 				if (HiSurfActive)
 				{
-					_hiSurface.SetLightPos(lightDir);
+					_hiSurface.SetSunDirection(lightDir);
 				}
 			}
 

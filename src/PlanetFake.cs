@@ -305,7 +305,7 @@ public class PlanetFake : MonoBehaviour
 			_surfaceTransform.renderer.sharedMaterial.SetColor("_SunDirection", sunDirectionColor);
 			if (HiSurfActive)
 			{
-				_hiSurface.SetLightPos(sunDirectionColor);
+				_hiSurface.SetSunDirection(sunDirectionColor);
 			}
 		}
 
