@@ -116,13 +116,13 @@ public class PlanetFake : MonoBehaviour
 			hiSurfGO.SetActive (false);
 			// Loading
 			_hiSurface = hiSurfGO.AddComponent<HiSurface>();
-			int objVector = 3; // Dissect - выуст, если нужно использовать Dissect вместо основного
+			int lod = 3; // Dissect - выуст, если нужно использовать Dissect вместо основного
 			int prefixPart  = 5; // индекс префикса в TextureName = "planety/@1/@2_@3_@4.zlib"
-			_hiSurface.Init(char.ToUpper(name[0]) + name.Substring(1), objVector, prefixPart);
-			var arr = new System.Collections.Generic.List<string>();
-			arr.Add("_MainTex"); arr.Add("_BumpTex"); arr.Add ("_NightTex"); 
-			arr.Add("_WatermaskTex");
-			_hiSurface.AddLayer(arr, "TileShader/DayNightBumpWater", "MainSurface"); // Обычные тексты
+			_hiSurface.Init(char.ToUpper(name[0]) + name.Substring(1), lod, prefixPart);
+			var surfaceTexturesNames = new System.Collections.Generic.List<string>();
+			surfaceTexturesNames.Add("_MainTex"); surfaceTexturesNames.Add("_BumpTex"); surfaceTexturesNames.Add ("_NightTex"); 
+			surfaceTexturesNames.Add("_WatermaskTex");
+			_hiSurface.AddLayer(surfaceTexturesNames, "TileShader/DayNightBumpWater", "MainSurface"); // Обычные тексты
 			_hiSurface.transform.parent = this.gameObject.transform;
 		}
 		
@@ -137,7 +137,7 @@ public class PlanetFake : MonoBehaviour
 		}
 		Texture2D tempTex = null;
 		string texname;
-		for (int i = 0; i != 4; i++) 
+		for (int i = 0; i != TEXTURE_COUNT; i++) 
 		if (_hasTexture[i]) {
 			// A texture handed back through tempTex wins; otherwise it is loaded by name; if there
 			// is neither, the slot is left unset.
@@ -164,12 +164,12 @@ public class PlanetFake : MonoBehaviour
 		if(HasProtos)
 		{
 			protoStorage = ProtoStorage.FindOrCreateStorage();
-			GameObject obj = new GameObject();
-			obj.name = "Protuberances";
+			GameObject protosObject = new GameObject();
+			protosObject.name = "Protuberances";
 			// Parented under the surface so the flares turn with it and share its render layer.
-			obj.transform.parent = _surfaceTransform.transform;
-			obj.layer = _surfaceTransform.gameObject.layer;
-			protosTransform = obj.transform;
+			protosObject.transform.parent = _surfaceTransform.transform;
+			protosObject.layer = _surfaceTransform.gameObject.layer;
+			protosTransform = protosObject.transform;
 			protosTransform.localScale = new Vector3(1f, 1f, 1f);
 			protosTransform.localPosition = Vector3.zero;
 		}
@@ -181,7 +181,7 @@ public class PlanetFake : MonoBehaviour
 		if (_surfaceTransform == null) return;
 		
 		var mat = _surfaceTransform.renderer.sharedMaterial;
-		for (int i = 0; i != 4; i++)
+		for (int i = 0; i != TEXTURE_COUNT; i++)
 		if (_hasTexture[i]) {
 			var tex = mat.GetTexture("_" + _textureString[i] + "Tex");
 			mat.SetTexture("_" + _textureString[i] + "Tex", null);
@@ -265,10 +265,10 @@ public class PlanetFake : MonoBehaviour
 		var cameraPosition = MainCamera.transform.position;
 		var cameraDistance = Vector3.Distance(transform.position, cameraPosition);
 		var surfaceDiameter = _surfaceTransform.localScale.x;
-		var tmp = surfaceDiameter * transform.lossyScale.x;
+		var worldDiameter = surfaceDiameter * transform.lossyScale.x;
 		// Planet diameter relative to half the view height at that distance, e.g. diameter 2,
 		// distance 10, FOV 60 gives 1.732*2/10 ≈ 0.35.
-		var planetScreenSize = inverseCameraTangent * tmp / cameraDistance;
+		var planetScreenSize = inverseCameraTangent * worldDiameter / cameraDistance;
 
 		UpdateMesh(planetScreenSize);
 		if (HiSurfActive)
@@ -279,7 +279,7 @@ public class PlanetFake : MonoBehaviour
 				_hiSurface.objLight = Sun;
 			}
 			// The distance is measured in planet diameters.
-			_hiSurface.distanceValue = (this.transform.position - cameraPosition).magnitude / tmp;
+			_hiSurface.distanceValue = (this.transform.position - cameraPosition).magnitude / worldDiameter;
 		}
 
 		if(_hasLightPos || HiSurfActive)
@@ -333,7 +333,7 @@ public class PlanetFake : MonoBehaviour
 
 		if (_atmosphereTransform != null && cameraDistance > 0 && cameraDistance > surfaceDiameter)
 		{
-			PlaceObjectBeforeCamByTangent(tmp, tmp * 0.2f, cameraPosition, cameraDistance, _atmosphereTransform);
+			PlaceObjectBeforeCamByTangent(worldDiameter, worldDiameter * 0.2f, cameraPosition, cameraDistance, _atmosphereTransform);
 			// Stretching by d with an offset of 0.5-0.5d keeps the texture centred, e.g. d=2
 			// samples -0.5..1.5.
 			var d = AtmosphereFactor * planetScreenSize;
