@@ -178,7 +178,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 
 	private bool[] _hasTexture		= new bool[]    {true,	false,			false,			false,			false,			};
-	private bool[] _needTexture		= new bool[5];
+	private bool[] _needTexture		= new bool[TEXTURE_COUNT];
 
 	public static TextureManager tManager = TextureManager.Instance;
 
@@ -657,9 +657,9 @@ public class Planet : MonoBehaviour, IInfoObject
 	{
 		if (prefab == null)
 			return null;
-		GameObject obj = (GameObject)GameObject.Instantiate(prefab);
-		obj.SetActive(true);
-		return obj.GetComponent<Planet>();
+		GameObject planetObject = (GameObject)GameObject.Instantiate(prefab);
+		planetObject.SetActive(true);
+		return planetObject.GetComponent<Planet>();
 	}
 
 	public void Init(Planet parent, String objectName, IBodyMath objectMath, float radius, Color allColor, Color atmosphereColor, float multRadius, float multOrbit, Boolean trajectory)
@@ -668,10 +668,10 @@ public class Planet : MonoBehaviour, IInfoObject
 		if (objectName != "pluto_b")
 		{
 			string prefabName = "HUD/" + (!IsArtificialSatellite ? "PlanetHUD" : "ASatHUD");
-			GameObject res = (GameObject)GameObject.Instantiate(Resources.Load(prefabName, typeof(GameObject)));
-			this.Hud = res.GetComponent<HudObject>();
-			res.name = objectName;
-			res.transform.parent = GameObject.Find("/hud").transform;
+			GameObject hudObject = (GameObject)GameObject.Instantiate(Resources.Load(prefabName, typeof(GameObject)));
+			this.Hud = hudObject.GetComponent<HudObject>();
+			hudObject.name = objectName;
+			hudObject.transform.parent = GameObject.Find("/hud").transform;
 
 		}
 
@@ -835,15 +835,15 @@ public class Planet : MonoBehaviour, IInfoObject
 			if (FeaturesAvailability.HiSurfaceCapable == false)
 				return;
 
-			GameObject obj = new GameObject();
-			obj.SetActive(false);
-			_hiSurface = obj.AddComponent<HiSurface>();
+			GameObject hiSurfaceObject = new GameObject();
+			hiSurfaceObject.SetActive(false);
+			_hiSurface = hiSurfaceObject.AddComponent<HiSurface>();
 
 			int lod = this.name == "earth" ? 5 : 4;
-			int texInd = 5;
+			int prefixPart = 5;
 
 			string textureBaseName = char.ToUpper(this.name[0]) + this.name.Substring(1);
-			_hiSurface.Init(textureBaseName, lod, texInd);
+			_hiSurface.Init(textureBaseName, lod, prefixPart);
 
 			List<string> surfaceTexturesNames = new List<string>();
 
@@ -876,7 +876,7 @@ public class Planet : MonoBehaviour, IInfoObject
 				_hiSurface.SetColorForLayer(_cloudsLayerForHiSurface, CloudsColor);
 			}
 
- 			obj.transform.parent = _tiltTransform;
+ 			hiSurfaceObject.transform.parent = _tiltTransform;
 			// Tiled surfaces let the camera come closer than the default.
 			minCameraDistanceToPlanet = 1.3f;
 		}
@@ -1228,7 +1228,7 @@ public class Planet : MonoBehaviour, IInfoObject
 		// Rotation is counted in periods since JD 2451545.0 and only the fractional part is kept.
 		// For example, jd 2451546.0 with rp 0.5 gives 2 periods, fraction 0, result 0; jd
 		// 2451545.25 with rp 1 gives -0.25.
-		double rot = (jd - 2451545.0) / rp;
+		double rot = (jd - Evrerel.Space.Planets.Celestia.Astronomy.J2000) / rp;
 		rot = rot - Math.Floor(rot);
 		return (float)(rot) * -1.0f;
 	}
@@ -1357,7 +1357,7 @@ public class Planet : MonoBehaviour, IInfoObject
 
 			// The plain surface is kept until the tiled surface is active and ready. While
 			// loading, the tiled surface is shrunk to 0.1 so it stays hidden inside the sphere.
-			bool activeSurface2 = !_hiSurface.gameObject.activeSelf || !_hiSurface.IsReady;
+			bool showLowSurface = !_hiSurface.gameObject.activeSelf || !_hiSurface.IsReady;
 
 			if (ready)
 			{
@@ -1368,8 +1368,8 @@ public class Planet : MonoBehaviour, IInfoObject
 				_hiSurface.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 			}
 
-			if (_surfaceTransformGameObject.activeSelf != activeSurface2)
-				_surfaceTransformGameObject.SetActive(activeSurface2);
+			if (_surfaceTransformGameObject.activeSelf != showLowSurface)
+				_surfaceTransformGameObject.SetActive(showLowSurface);
 		}
 		else if (HiSurfExists && planetInterior.IsInteriorOn)
 		{
@@ -1796,13 +1796,12 @@ public class Planet : MonoBehaviour, IInfoObject
 		get { return _currentBlurIndex; }
 		set
 		{
-			int val = value;
 			// -1 leaves the current blur unchanged. A real change marks the material for a shader
 			// and texture refresh in Update.
-			if (val != -1 && _currentBlurIndex != val)
+			if (value != -1 && _currentBlurIndex != value)
 			{
 				_blurIndexChanged = true;
-				_currentBlurIndex = val;
+				_currentBlurIndex = value;
 			}
 		}
 	}
@@ -1899,28 +1898,28 @@ public class Planet : MonoBehaviour, IInfoObject
 			if (_hasLightPos)
 			{
 				Vector3 newLight = SurfaceTransform.InverseTransformDirection((sunPosition - SurfaceTransform.position).normalized);
-				Vector4 __lightPos = new Vector4(newLight.x, newLight.y, newLight.z, 1.0f);
+				Vector4 lightPos = new Vector4(newLight.x, newLight.y, newLight.z, 1.0f);
 				if (_hasLightPos)
 				{
-					_surfaceTransformGameObject.renderer.sharedMaterial.SetVector("_LightPos", __lightPos);
+					_surfaceTransformGameObject.renderer.sharedMaterial.SetVector("_LightPos", lightPos);
 					if (_surfaceTransformRight)
-						_surfaceTransformRight.renderer.sharedMaterial.SetVector("_LightPos", __lightPos);
+						_surfaceTransformRight.renderer.sharedMaterial.SetVector("_LightPos", lightPos);
 				}
 				if (HiSurfActive)
 				{
 					// The tiled surface takes the same direction with w = 0, as a direction rather
 					// than a position.
-					__lightPos.w = 0.0f;
-					_hiSurface.SetLightDir(__lightPos);
+					lightPos.w = 0.0f;
+					_hiSurface.SetLightDir(lightPos);
 				}
 			}
 
 			if (_hasSunDirection)
 			{
-				Vector3 temp = SurfaceTransform.InverseTransformPoint(sunPosition).normalized;
+				Vector3 sunDirection = SurfaceTransform.InverseTransformPoint(sunPosition).normalized;
 				// The direction to the sun in surface space is packed into 0..1 colour channels. x
 				// and y are inverted and z is kept.
-				Color lightDir = new Color(0.5f - 0.5f * temp.x, 0.5f - 0.5f * temp.y, 0.5f + 0.5f * temp.z, 0.5f);
+				Color lightDir = new Color(0.5f - 0.5f * sunDirection.x, 0.5f - 0.5f * sunDirection.y, 0.5f + 0.5f * sunDirection.z, 0.5f);
 				_surfaceTransformGameObject.renderer.sharedMaterial.SetColor("_SunDirection", lightDir);
 				if (_surfaceTransformRight)
 					_surfaceTransformRight.gameObject.renderer.sharedMaterial.SetColor("_SunDirection", lightDir);
@@ -1954,11 +1953,11 @@ public class Planet : MonoBehaviour, IInfoObject
 						_ringsRendererRight.material = _ringsMaterialRight[_ringsMaterialIndex];
 				}
 
-				Vector3 temp = SurfaceTransform.InverseTransformPoint(sunPosition);
-				float rot = Mathf.Atan2(temp.x, temp.z) * Mathf.Rad2Deg + 180f;
+				Vector3 sunLocalPosition = SurfaceTransform.InverseTransformPoint(sunPosition);
+				float rot = Mathf.Atan2(sunLocalPosition.x, sunLocalPosition.z) * Mathf.Rad2Deg + 180f;
 				// This is the sun's elevation over the ring plane, as the tangent ratio times 1.5,
 				// kept at least 0.1. It stretches the shadow texture and brightens the rings.
-				float texOffset = Mathf.Max(0.1f, Mathf.Abs(temp.y) / Mathf.Sqrt(temp.z * temp.z + temp.x * temp.x) * 1.5f);
+				float texOffset = Mathf.Max(0.1f, Mathf.Abs(sunLocalPosition.y) / Mathf.Sqrt(sunLocalPosition.z * sunLocalPosition.z + sunLocalPosition.x * sunLocalPosition.x) * 1.5f);
 
 				_ringsTransform.localRotation = SurfaceTransform.localRotation * Quaternion.AngleAxis(rot, Vector3.up);
 
@@ -2047,9 +2046,8 @@ public class Planet : MonoBehaviour, IInfoObject
 				}
 			}
 		}
-		foreach (Planet childHolder in _childrenPlanets)
+		foreach (Planet child in _childrenPlanets)
 		{
-			Planet child = childHolder;
 			child.FindClosest(screenPoint, ref bestPlanet, ref bestDistance);
 		}
 	}
@@ -2072,9 +2070,8 @@ public class Planet : MonoBehaviour, IInfoObject
 		if (this.ParentPlanet != null)
 			best = PlanetUtils.CalculateSunIntersection(this.Radius, LastPosition, sunPosition, cameraPosition, sunDistance, sunRadius, ref flarePosition);
 
-		foreach (Planet childHolder in _childrenPlanets)
+		foreach (Planet child in _childrenPlanets)
 		{
-			Planet child = childHolder;
 			if (child.IsArtificialSatellite)
 				continue;
 			Vector3 childFlarePosition = new Vector3();
@@ -2124,12 +2121,10 @@ public class Planet : MonoBehaviour, IInfoObject
 		{
 			return false;
 		}
-		bool result;
 		if (_surfaceCollider != null)
 		{
 
-			result = _surfaceCollider.Raycast(ray, out hit, 1e10f);
-			return result;
+			return _surfaceCollider.Raycast(ray, out hit, 1e10f);
 		}
 		return false;
 	}
