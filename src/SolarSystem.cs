@@ -299,14 +299,14 @@ public class SolarSystem : Evrerel.Interface.Control
     {
 		List<StarInfo> stars = PlanetLoader.StarInfos;
 
-		UnityEngine.Object obj = Resources.Load("_Planets/Sun");
+		UnityEngine.Object prefab = Resources.Load("_Planets/Sun");
 		Transform planetsTransform = GameObject.Find("/SolarAnimator/planets").transform;
 
 		// Only two star objects are ever created. Star selection reuses them through LoadStarData.
 		for(int i = 0; i < Mathf.Min(2, stars.Count); i++)
         {
 			StarInfo info = stars[i];
-			Planet p = Planet.CreatePlanet(obj);
+			Planet p = Planet.CreatePlanet(prefab);
 			p.IsStar = true;
             p.ShaderString = FeaturesAvailability.UseHighPerformanceStars ? "Surface/Stars" : "Surface/StarsLo";
 			p.ShaderStringFor3DAnaglyph = "Surface/StarsLo";
@@ -486,8 +486,8 @@ public class SolarSystem : Evrerel.Interface.Control
             GameObject starLabels = (GameObject) Instantiate(Resources.Load("_Labels/StarLabels", typeof(GameObject)));
             StarLabels = starLabels.GetComponent<StarLabels>();
 
-			GameObject golFigure = (GameObject)Instantiate(Resources.Load("GalaxyModel", typeof(GameObject)));
-			_galaxyModel = golFigure.GetComponent<GalaxyModel>();
+			GameObject galaxyModel = (GameObject)Instantiate(Resources.Load("GalaxyModel", typeof(GameObject)));
+			_galaxyModel = galaxyModel.GetComponent<GalaxyModel>();
 
 			GameObject galFigure = (GameObject)Instantiate(Resources.Load("Gala",typeof(GameObject)),
 										                   Vector3.zero,
@@ -715,13 +715,13 @@ public class SolarSystem : Evrerel.Interface.Control
 
 		TleOrbits.LoadAllSatellites(AllPlanets);
 
-		GameObject cf = (RunApplication.IsActive()) ? iTween.CameraFadeAdd() : 
+		GameObject cameraFade = (RunApplication.IsActive()) ? iTween.CameraFadeAdd() : 
 				iTween.CameraFadeAdd((Texture2D)Resources.Load("InterfaceTextures/solarwalk" + lib.Utils.ScreenProportionsAndOrientation));
 		
-		if (cf)
+		if (cameraFade)
 		{
-			cf.layer = LayerMask.NameToLayer("Interface");
-			cf.guiTexture.color = new Color(0.5f, 0.5f, 0.5f, 1f);
+			cameraFade.layer = LayerMask.NameToLayer("Interface");
+			cameraFade.guiTexture.color = new Color(0.5f, 0.5f, 0.5f, 1f);
 		} 
 		else 
 		{
@@ -1491,13 +1491,13 @@ public class SolarSystem : Evrerel.Interface.Control
 		double t = _posx[0] * (-_2dDirY) + _posy[0] * _2dDirX;
 		double t2 = t / d;
 		
-		double _2dO_2dS_x = _2dOrthoX * t2;
-		double _2dS_x = _2dOrthoY * t2;
+		double _2dShiftX = _2dOrthoX * t2;
+		double _2dShiftY = _2dOrthoY * t2;
 
-		_posx[0] -= _2dO_2dS_x;
-		_posy[0] -= _2dS_x;
-		_posx[1] -= _2dO_2dS_x;
-		_posy[1] -= _2dS_x;
+		_posx[0] -= _2dShiftX;
+		_posy[0] -= _2dShiftY;
+		_posx[1] -= _2dShiftX;
+		_posy[1] -= _2dShiftY;
 		
 		double length1 = Math.Sqrt(_posx[0] * _posx[0] + _posy[0] * _posy[0] + _posz[0] * _posz[0]);
 		double length2 = Math.Sqrt(_posx[1] * _posx[1] + _posy[1] * _posy[1] + _posz[1] * _posz[1]);
@@ -1674,21 +1674,21 @@ public class SolarSystem : Evrerel.Interface.Control
 	}
 	
 	public void RotateCamera(Vector3 ortho, float angle, bool transformOrtho) {
-	    Vector3 otho;
+	    Vector3 worldOrtho;
 	    Vector3 position;
         Vector3 planetPosition = SelectedPlanet.SurfaceTransform.position;
 		if (transformOrtho) {
-		    otho = SolarCameraManager.MainCameraTransform.TransformDirection(ortho);
+		    worldOrtho = SolarCameraManager.MainCameraTransform.TransformDirection(ortho);
 			position = SolarCameraManager.MainPosition;
 		}
 		else
 		{
-			otho = ortho;
+			worldOrtho = ortho;
 			position = (planetPosition != Vector3.zero) ? 
 							planetPosition + SolarCameraManager.PositionFromAlphaTheta : 
 							SolarCameraManager.MainPosition;
 		}
-		var q = Quaternion.AngleAxis(angle, otho);
+		var q = Quaternion.AngleAxis(angle, worldOrtho);
 		position = q * (position - planetPosition) + planetPosition;
 		SolarCameraManager.MainPosition = position;
 		SolarCameraManager.MainUp = q * SolarCameraManager.MainUp;
@@ -1725,8 +1725,7 @@ public class SolarSystem : Evrerel.Interface.Control
     
     		Vector3 ortho = default(Vector3);
     		float angle = 0;
-    		bool check = CalcOrthoAndAngle(pos - deltaPos, pos, ref ortho, ref angle);
-    		if (!check) { return; }
+    		if (!CalcOrthoAndAngle(pos - deltaPos, pos, ref ortho, ref angle)) { return; }
 
             angle *= moveCoef;
     		
@@ -2020,8 +2019,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
             Vector3 axe = default(Vector3);
             float angle = 0;
-            bool check = CalcOrthoAndAngle(avgPos - avgDelta, avgPos, ref axe, ref angle);
-            if (!check) { return; }
+            if (!CalcOrthoAndAngle(avgPos - avgDelta, avgPos, ref axe, ref angle)) { return; }
 
             angle *= rotCoef;
 
@@ -2185,8 +2183,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
         Vector3 ortho = default(Vector3);
         float angle = 0;
-		bool check = CalcOrthoAndAngle(pos, pos-deltaPos, ref ortho, ref angle);
-		if (!check) { return; }
+		if (!CalcOrthoAndAngle(pos, pos-deltaPos, ref ortho, ref angle)) { return; }
 
 		angle *= slideCoef;
 		float speed = Mathf.Clamp(-angle/deltaTime, -180, 180);
@@ -2277,8 +2274,7 @@ public class SolarSystem : Evrerel.Interface.Control
 	public bool WantTimeMachine()
 	{
 		const float maxDist = SOLAR_SYSTEM_SIZE; // kilometers
-		bool a = (SolarCameraManager.MainPosition.magnitude <= maxDist);
-		return a && (!SelectedPlanet.IsStar);
+		return (SolarCameraManager.MainPosition.magnitude <= maxDist) && (!SelectedPlanet.IsStar);
 	}
 
 	private void StopAutoMove()
@@ -2302,7 +2298,7 @@ public class SolarSystem : Evrerel.Interface.Control
 		}
 		Vector3 planetPos = SelectedPlanet.SurfaceTransform.position;
 		SolarCameraManager.SetAlphaTheta(SolarCameraManager.MainPosition - planetPos);
-		SolarCameraManager.Distance = (float)(SolarCameraManager.MainPosition - planetPos).magnitude;
+		SolarCameraManager.Distance = (SolarCameraManager.MainPosition - planetPos).magnitude;
     }
 
 	/// <summary>
@@ -2640,9 +2636,9 @@ public class SolarSystem : Evrerel.Interface.Control
 		{
             // The tail points away from the sun, along the body-to-sun direction at the current
             // JD. The orrery tail is scaled by the same radius multiplier as the body.
-            Vector3 res2 = SelectedPlanet.Trajectory.GetSplinedPosition(_previousJD);
-            Vector3 res1 = sun.Trajectory.GetSplinedPosition(_previousJD);
-            Vector3 v = res2 - res1;
+            Vector3 planetPosition = SelectedPlanet.Trajectory.GetSplinedPosition(_previousJD);
+            Vector3 sunPosition = sun.Trajectory.GetSplinedPosition(_previousJD);
+            Vector3 v = planetPosition - sunPosition;
             SelectedPlanet.pEmTail.worldVelocity = -v.normalized * SelectedPlanet.tailVelocityCoef;
             SelectedPlanet.pEmTailOrrery.worldVelocity = -v.normalized * SelectedPlanet.tailVelocityCoef * SelectedPlanet.MultRadius;
 		}
@@ -2830,8 +2826,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
         if (IsPlanetMode)
         {
-            bool avoided = AvoidCameraCollisions();
-            if (avoided)
+            if (AvoidCameraCollisions())
             {
                 _cameraAnimator.RestartAnimation();
             }
@@ -3064,8 +3059,7 @@ public class SolarSystem : Evrerel.Interface.Control
 	private void OnApplicationDidBecomeActive()
 	{
 		string planetName = ExternalFunctions.TargetPlanet();
-		bool selected = GoToObject(planetName);
-		if (selected)
+		if (GoToObject(planetName))
 		{
 			PlayerPrefs.SetString("planetaryMode", "none");
 		}
@@ -3157,13 +3151,13 @@ public class SolarSystem : Evrerel.Interface.Control
 		
 		if (SelectedPlanet.IsArtificialSatellite)
 		{
-            string dataString = string.Empty;
-            string title = string.Empty;
+            string tle1 = string.Empty;
+            string tle2 = string.Empty;
             
-			SelectedPlanet.GetCurrentTLE(ref dataString, ref title);
+			SelectedPlanet.GetCurrentTLE(ref tle1, ref tle2);
 			
-			writer.WriteLine(dataString);
-			writer.WriteLine(title);
+			writer.WriteLine(tle1);
+			writer.WriteLine(tle2);
 		}
 	}
 	
@@ -3217,11 +3211,10 @@ public class SolarSystem : Evrerel.Interface.Control
 		
 		_previousJD = jd;
 		
-		string name = selectedPlanetName;
 		Planet oldSelectedPlanet = null;
 		foreach (Planet p in AllPlanets)
 		{
-			if (p.name == name)
+			if (p.name == selectedPlanetName)
 			{
 				oldSelectedPlanet = p;
 				break;
@@ -3235,7 +3228,7 @@ public class SolarSystem : Evrerel.Interface.Control
 			int starNo = -1;
 			for (int i = 0; i < PlanetLoader.StarInfos.Count; i++)
 			{
-				if (PlanetLoader.StarInfos[i].Name == name)
+				if (PlanetLoader.StarInfos[i].Name == selectedPlanetName)
 				{
 					starNo = i;
 					break;
@@ -3301,8 +3294,8 @@ public class SolarSystem : Evrerel.Interface.Control
 	
 	public void LoadBookmark(string id)
 	{
-		string bokmarksDirectory = System.IO.Path.Combine(Application.streamingAssetsPath, System.IO.Path.Combine("Bookmarks", id + ".txt"));
-		string fileContent = Utils.LoadTextFromStreamingAssets(bokmarksDirectory);
+		string bookmarkPath = System.IO.Path.Combine(Application.streamingAssetsPath, System.IO.Path.Combine("Bookmarks", id + ".txt"));
+		string fileContent = Utils.LoadTextFromStreamingAssets(bookmarkPath);
 		if (fileContent != null)
 		{
 			using (StringReader rd = new StringReader(fileContent))
