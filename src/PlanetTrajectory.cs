@@ -127,7 +127,7 @@ public class PlanetTrajectory {
     double[] jdBase;
 
     static double[] jdtmp = new double[1000];
-    static double JDSTART = 2451545.0; // 01.01.2000 12:00:00
+    static double JDSTART = Evrerel.Space.Planets.Celestia.Astronomy.J2000; // 01.01.2000 12:00:00
 
     /// <summary>
     /// Binary search over jdData, which must be ascending. Below the range it gives (-1, 0) and
@@ -260,7 +260,7 @@ public class PlanetTrajectory {
             if (step >= jdBase.Length || step < 0) {
                 Debug.Log("Shit happens again: " + step + " " + jdBase.Length);
             }
-            jdData[i] = ((double)period + jdBase[step]) * OrbitPeriod + JDSTART;
+            jdData[i] = (period + jdBase[step]) * OrbitPeriod + JDSTART;
             _orbitData[i] = spline.GetValue(jdData[i]);
             step++;
         }
@@ -641,7 +641,7 @@ public class PlanetTrajectory {
 
         if (!_hasUniformOrbit) {
             OrbitRenderer.colors_start = (int)_indexTail;
-            OrbitRenderer.start = (int)_indexTail;
+            OrbitRenderer.start = _indexTail;
             RecalcColors((int)_indexTail, (int)_indexHead);
             // An initialVisibility of zero hides the trail without changing the computed indices.
             OrbitRenderer.count = initialVisibility != 0 ? (_indexHead - _indexTail) + 1 : 0;

@@ -30,14 +30,14 @@ public class StarLabels : MonoBehaviour {
 	
 	void Awake()
 	{
-		StarLabel tmp = Resources.Load<GameObject>("_Labels/StarLabel").GetComponent<StarLabel>();
+		StarLabel prefab = Resources.Load<GameObject>("_Labels/StarLabel").GetComponent<StarLabel>();
 
 		_starInfos = PlanetLoader.StarInfos;
 		_starLabels = new List<StarLabel>();
 
 		foreach (StarInfo planet in _starInfos)
 		{
-			StarLabel label = (StarLabel)Object.Instantiate(tmp);
+			StarLabel label = (StarLabel)Object.Instantiate(prefab);
 			label.name = planet.Name;
 			label.transform.parent = gameObject.transform;
 			label.Text = Localization.Localize(planet.Name);
@@ -80,16 +80,16 @@ public class StarLabels : MonoBehaviour {
 			_lastCaptionUpdateTime = _newCaptionUpdateTime;
 			_lastCaptionUpdateDistance = distance;
 
-			Color baLabelColor = _starLabels[_notSelectedStarIndex].shColor;
+			Color baseLabelColor = _starLabels[_notSelectedStarIndex].shColor;
 
 			if (InterfaceAlpha != 1)
-				baLabelColor.a = InterfaceAlpha;
+				baseLabelColor.a = InterfaceAlpha;
 			else if (Mathf.Abs(distanceDelta / timeDelta) > cameraSpeedLimit)
-				baLabelColor.a = Mathf.Max(baLabelColor.a - timeDelta * alphaSpeedDown, 0f);
+				baseLabelColor.a = Mathf.Max(baseLabelColor.a - timeDelta * alphaSpeedDown, 0f);
 			else if (distanceDelta == 0)
-				baLabelColor.a = Mathf.Min(baLabelColor.a + timeDelta * alphaSpeedUp, 1f);
+				baseLabelColor.a = Mathf.Min(baseLabelColor.a + timeDelta * alphaSpeedUp, 1f);
 
-			_starLabels[_notSelectedStarIndex].shColor = baLabelColor;
+			_starLabels[_notSelectedStarIndex].shColor = baseLabelColor;
 		}
 
 		selectLabelColor.a = 0f;
@@ -222,8 +222,7 @@ public class StarLabels : MonoBehaviour {
 				// add not selected star, because radius of "visibilityRadius"
 				if (index != focusIndex)
 				{
-					int _focus = focusIndex;
-					Vector3 delta3 = _starInfos[index].Position - _starInfos[_focus].Position;
+					Vector3 delta3 = _starInfos[index].Position - _starInfos[focusIndex].Position;
 					Vector3 delta4 = (_starInfos[index].Position + _starInfos[index].Position) / 2 - _starInfos[focusIndex].Position;
 					float deltaMag3 = delta3.magnitude;
 					float deltaMag4 = delta4.magnitude;
