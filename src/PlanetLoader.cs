@@ -126,78 +126,78 @@ public class PlanetLoader
                             ToColor(111, 82, 60), 10.0f, 0.0067f, true);
 		SolarSystem.Instance.saturn.BaseGlobalMultiplier = 2.7f;                    
 		                    
-		Planet p = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Hyperion", typeof(GameObject)));
-		p.Init(SolarSystem.Instance.saturn,
+		Planet hyperion = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Hyperion", typeof(GameObject)));
+		hyperion.Init(SolarSystem.Instance.saturn,
 		                    "hyperion",
 		                    Evrerel.Space.SaturnMoons.hyperion,
 		                    0.02109375f,
 		                    ToColor(140, 111, 84),
                             ToColor(70, 55, 42), 300.0f, 3.5f, true);
-		p.maxJDPerSecond = 15.0f;
+		hyperion.maxJDPerSecond = 15.0f;
 
-		Planet p2 = Planet.CreatePlanet(genericPlanetObject);
-		p2.Init(SolarSystem.Instance.saturn,
+		Planet iapetus = Planet.CreatePlanet(genericPlanetObject);
+		iapetus.Init(SolarSystem.Instance.saturn,
 		                    "iapetus",
 		                    Evrerel.Space.SaturnMoons.iapetus,
 		                    0.11493749f,
 		                    ToColor(151, 147, 143),
                             ToColor(75, 73, 71), 300.0f, 1.7f, true);
-		p2.maxJDPerSecond = 40.0f;
+		iapetus.maxJDPerSecond = 40.0f;
 
-		Planet p3 = Planet.CreatePlanet(genericPlanetObject);
-		p3.Init(SolarSystem.Instance.saturn,
+		Planet titan = Planet.CreatePlanet(genericPlanetObject);
+		titan.Init(SolarSystem.Instance.saturn,
 		                    "titan",
 		                    Evrerel.Space.SaturnMoons.titan,
 		                    0.404f, 
 		                    ToColor(134,101,60),
                             ToColor(67, 50, 30), 100.0f, 3.5f, true);
-		p3.maxJDPerSecond = 10.0f;
+		titan.maxJDPerSecond = 10.0f;
 
-		Planet p4 = Planet.CreatePlanet(genericPlanetObject);
-		p4.Init(SolarSystem.Instance.saturn,
+		Planet rhea = Planet.CreatePlanet(genericPlanetObject);
+		rhea.Init(SolarSystem.Instance.saturn,
 		                    "rhea",
 		                    Evrerel.Space.SaturnMoons.rhea,
 		                    0.11942187f,
 		                    ToColor(124, 124, 124),
                             ToColor(62, 62, 62), 300.0f, 7.0f, true);
-		p4.maxJDPerSecond = 3.0f;
+		rhea.maxJDPerSecond = 3.0f;
 
-		Planet p5 = Planet.CreatePlanet(genericPlanetObject);
-		p5.Init(SolarSystem.Instance.saturn,
+		Planet dione = Planet.CreatePlanet(genericPlanetObject);
+		dione.Init(SolarSystem.Instance.saturn,
 		                    "dione",
 		                    Evrerel.Space.SaturnMoons.dione,
 		                    0.08776563f,
 		                    ToColor(155, 155, 155),
                             ToColor(77, 77, 77), 300.0f, 8.0f, true);
-		p5.maxJDPerSecond = 1.0f;
+		dione.maxJDPerSecond = 1.0f;
 
 
-		Planet p6 = Planet.CreatePlanet(genericPlanetObject);
-		p6.Init(SolarSystem.Instance.saturn,
+		Planet tethys = Planet.CreatePlanet(genericPlanetObject);
+		tethys.Init(SolarSystem.Instance.saturn,
 		                    "tethys",
 		                    Evrerel.Space.SaturnMoons.tethys,
 		                    0.08328125f,
 		                    ToColor(105, 104, 104),
                             ToColor(52, 52, 52), 300.0f, 8.0f, true);
-		p6.maxJDPerSecond = 1.0f;
+		tethys.maxJDPerSecond = 1.0f;
 
-		Planet p7 = Planet.CreatePlanet(genericPlanetObject);
-		p7.Init(SolarSystem.Instance.saturn,
+		Planet enceladus = Planet.CreatePlanet(genericPlanetObject);
+		enceladus.Init(SolarSystem.Instance.saturn,
 		                    "enceladus",
 		                    Evrerel.Space.SaturnMoons.enceladus,
 		                    0.039390624f,
 		                    ToColor(175, 175, 175), 
                             ToColor(87, 87, 87), 300.0f, 8.0f, true);
-		p7.maxJDPerSecond = 0.5f;
+		enceladus.maxJDPerSecond = 0.5f;
 
-		Planet p8 = Planet.CreatePlanet(genericPlanetObject);
-		p8.Init(SolarSystem.Instance.saturn,
+		Planet mimas = Planet.CreatePlanet(genericPlanetObject);
+		mimas.Init(SolarSystem.Instance.saturn,
 		                    "mimas",
 		                    Evrerel.Space.SaturnMoons.mimas,
 		                    0.030984376f,
 		                    ToColor(111, 111, 111),
                             ToColor(55, 55, 55), 300.0f, 8.0f, true);
-		p8.maxJDPerSecond = 0.5f;
+		mimas.maxJDPerSecond = 0.5f;
 
 				
 		// Mars must exist before Phobos and Deimos reference it.
@@ -212,24 +212,24 @@ public class PlanetLoader
 		
 		SolarSystem.Instance.mars.BaseGlobalMultiplier = 1.3f;
 
-		Planet p9 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Phobos", typeof(GameObject)));
-		p9.Init(SolarSystem.Instance.mars,
+		Planet phobos = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Phobos", typeof(GameObject)));
+		phobos.Init(SolarSystem.Instance.mars,
 		                    "phobos",
 		                    Evrerel.Space.MarsMoons.phobos,
 		                    0.001734375f,
 		                    ToColor(85, 85, 85),
                             ToColor(42, 42, 42), 2000.0f, 25.0f, true);
-		p9.maxJDPerSecond = 0.25f;
+		phobos.maxJDPerSecond = 0.25f;
 
 
-		Planet p10 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Deimos", typeof(GameObject)));
-		p10.Init(SolarSystem.Instance.mars,
+		Planet deimos = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Deimos", typeof(GameObject)));
+		deimos.Init(SolarSystem.Instance.mars,
 		                    "deimos",
 		                    Evrerel.Space.MarsMoons.deimos,
 		                    0.0009687499f,
 		                    ToColor(178, 151, 116),
                             ToColor(89, 75, 58), 4000.0f, 15.0f, true);
-		p10.maxJDPerSecond = 1.0f;
+		deimos.maxJDPerSecond = 1.0f;
 		
 		// Neptune is created here because Triton, Larissa, Proteus and Nereid are parented to it
 		// further down.
@@ -274,50 +274,50 @@ public class PlanetLoader
 		SolarSystem.Instance.uranus.BaseGlobalMultiplier = 1.7f;
 		SolarSystem.Instance.uranus.maxJDPerSecond = 2000.0f;
 
-		Planet p11 = Planet.CreatePlanet(genericPlanetObject);
-		p11.Init(SolarSystem.Instance.uranus,
+		Planet oberon = Planet.CreatePlanet(genericPlanetObject);
+		oberon.Init(SolarSystem.Instance.uranus,
 		                    "oberon",
 		                    Evrerel.Space.UranusMoons.oberon,
 		                    0.11896875f,
 		                    ToColor(118, 101, 92),
                             ToColor(59, 50, 46), 60.0f, 3.5f, true);
-		p11.maxJDPerSecond = 12.0f;
+		oberon.maxJDPerSecond = 12.0f;
 
-		Planet p12 = Planet.CreatePlanet(genericPlanetObject);
-		p12.Init(SolarSystem.Instance.uranus,
+		Planet titania = Planet.CreatePlanet(genericPlanetObject);
+		titania.Init(SolarSystem.Instance.uranus,
 		                    "titania",
 		                    Evrerel.Space.UranusMoons.titania,
 		                    0.123187505f,
 		                    ToColor(142, 121, 109),
                             ToColor(71, 60, 54), 60.0f, 3.66f, true);
-		p12.maxJDPerSecond = 8.0f;
+		titania.maxJDPerSecond = 8.0f;
 
-		Planet p13 = Planet.CreatePlanet(genericPlanetObject);
-		p13.Init(SolarSystem.Instance.uranus,
+		Planet umbriel = Planet.CreatePlanet(genericPlanetObject);
+		umbriel.Init(SolarSystem.Instance.uranus,
 		                    "umbriel",
 		                    Evrerel.Space.UranusMoons.umbriel,
 		                    0.09135938f,
 		                    ToColor(117, 112, 111),
                             ToColor(58, 56, 55), 60.0f, 4.65f, true);
-		p13.maxJDPerSecond = 3.0f;
+		umbriel.maxJDPerSecond = 3.0f;
 
-		Planet p14 = Planet.CreatePlanet(genericPlanetObject);
-		p14.Init(SolarSystem.Instance.uranus,
+		Planet ariel = Planet.CreatePlanet(genericPlanetObject);
+		ariel.Init(SolarSystem.Instance.uranus,
 		                    "ariel",
 		                    Evrerel.Space.UranusMoons.ariel,
 		                    0.090453126f,
 		                    ToColor(99, 81, 70),
                             ToColor(49, 40, 35), 60.0f, 5.0f, true);
-		p14.maxJDPerSecond = 2.0f;
+		ariel.maxJDPerSecond = 2.0f;
 		
-		Planet p15 = Planet.CreatePlanet(genericPlanetObject);
-		p15.Init(SolarSystem.Instance.uranus,
+		Planet miranda = Planet.CreatePlanet(genericPlanetObject);
+		miranda.Init(SolarSystem.Instance.uranus,
 		                    "miranda",
 		                    Evrerel.Space.UranusMoons.miranda,
 		                    0.03684375f,
 		                    ToColor(194, 174, 169),
                             ToColor(97, 87, 84), 60.0f, 5.5f, true);
-		p15.maxJDPerSecond = 1.0f;
+		miranda.maxJDPerSecond = 1.0f;
 
 				
 		// Jupiter must be initialised before its four moons below.
@@ -332,41 +332,41 @@ public class PlanetLoader
 		
 		SolarSystem.Instance.jupiter.BaseGlobalMultiplier = 2.7f;
 
-		Planet p16 = Planet.CreatePlanet(genericPlanetObject);
-		p16.Init(SolarSystem.Instance.jupiter,
+		Planet callisto = Planet.CreatePlanet(genericPlanetObject);
+		callisto.Init(SolarSystem.Instance.jupiter,
 		                    "callisto",
 		                    Evrerel.Space.JupiterMoons.callisto,
 		                    0.37660939f,
 		                    ToColor(111, 95, 76),
                             ToColor(55, 47, 38), 40.0f, 1.0f, true);
-		p16.maxJDPerSecond = 15.0f;
+		callisto.maxJDPerSecond = 15.0f;
 		
-		Planet p17 = Planet.CreatePlanet(genericPlanetObject);
-		p17.Init(SolarSystem.Instance.jupiter,
+		Planet ganymede = Planet.CreatePlanet(genericPlanetObject);
+		ganymede.Init(SolarSystem.Instance.jupiter,
 		                    "ganymede",
 		                    Evrerel.Space.JupiterMoons.ganymede,
 		                    0.41157812f,
 		                    ToColor(116, 103, 92),
                             ToColor(58, 51, 46), 40.0f, 1.5f, true);
-		p17.maxJDPerSecond = 6.0f;
+		ganymede.maxJDPerSecond = 6.0f;
 		
-		Planet p18 = Planet.CreatePlanet(genericPlanetObject);
-		p18.Init(SolarSystem.Instance.jupiter,
+		Planet europa = Planet.CreatePlanet(genericPlanetObject);
+		europa.Init(SolarSystem.Instance.jupiter,
 		                    "europa",
 		                    Evrerel.Space.JupiterMoons.europa,
 		                    0.24515624f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 40.0f, 2.0f, true);
-		p18.maxJDPerSecond = 3.0f;
+		europa.maxJDPerSecond = 3.0f;
 		
-		Planet p19 = Planet.CreatePlanet(genericPlanetObject);
-		p19.Init(SolarSystem.Instance.jupiter,
+		Planet io = Planet.CreatePlanet(genericPlanetObject);
+		io.Init(SolarSystem.Instance.jupiter,
 						"io",
 						Evrerel.Space.JupiterMoons.io,
 						0.56728125f,
 						ToColor(173, 155, 85),
                         ToColor(86, 77, 42), 40.0f, 2.5f, true);
-		p19.maxJDPerSecond = 1.0f;
+		io.maxJDPerSecond = 1.0f;
 
 		
 		SolarSystem.Instance.mercury = Planet.CreatePlanet(genericPlanetObject);
@@ -400,178 +400,178 @@ public class PlanetLoader
                             ToColor(75, 80, 84), 8.0f, 1.0f, true);
 		SolarSystem.Instance.pluto.maxJDPerSecond = 3.0f;
 		
-		Planet p20 = Planet.CreatePlanet(genericPlanetObject);
-		p20.Init(pluto_b,
+		Planet charon = Planet.CreatePlanet(genericPlanetObject);
+		charon.Init(pluto_b,
 		                    "charon",
 		                    Evrerel.Space.PlutoSystem.charon,
 		                    0.095f,
 		                    ToColor(151, 161, 168),
                             ToColor(75, 80, 84), 3.0f, 3.0f, true);
-		p20.maxJDPerSecond = 3.0f;
+		charon.maxJDPerSecond = 3.0f;
 
-		Planet p21 = Planet.CreatePlanet(genericPlanetObject);
-		p21.Init(SolarSystem.Instance.neptune,
+		Planet triton = Planet.CreatePlanet(genericPlanetObject);
+		triton.Init(SolarSystem.Instance.neptune,
 		                    "triton",
 		                    Evrerel.Space.NeptuneMoons.triton,
 		                    0.2122f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 3.0f, true);
-		p21.maxJDPerSecond = 3.0f;
+		triton.maxJDPerSecond = 3.0f;
 
 
-		Planet p22 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Larissa", typeof(GameObject)));
-		p22.Init(SolarSystem.Instance.neptune,
+		Planet larissa = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Larissa", typeof(GameObject)));
+		larissa.Init(SolarSystem.Instance.neptune,
 		                    "larissa",
 		                    Evrerel.Space.NeptuneMoons.larissa,
 		                    0.0152f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 6.0f, true);
-		p22.maxJDPerSecond = 0.5f;
+		larissa.maxJDPerSecond = 0.5f;
 		// A minimum camera distance is set for this small moon, as it is for Nereid further down.
-		p22.minCameraDistanceToPlanet = 5.0f;
+		larissa.minCameraDistanceToPlanet = 5.0f;
 
 
-		Planet p23 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Proteus", typeof(GameObject)));
-		p23.Init(SolarSystem.Instance.neptune,
+		Planet proteus = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Proteus", typeof(GameObject)));
+		proteus.Init(SolarSystem.Instance.neptune,
 		                    "proteus",
 		                    Evrerel.Space.NeptuneMoons.proteus,
 		                    0.0329f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 6.0f, true);
-		p23.maxJDPerSecond = 1.0f;
+		proteus.maxJDPerSecond = 1.0f;
 
-		Planet p24 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Nereid", typeof(GameObject)));
-		p24.Init(SolarSystem.Instance.neptune,
+		Planet nereid = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/Nereid", typeof(GameObject)));
+		nereid.Init(SolarSystem.Instance.neptune,
 		                    "nereid",
 		                    Evrerel.Space.NeptuneMoons.nereid,
 		                    0.0267f,
 		                    ToColor(184, 174, 152),
                             ToColor(92, 87, 76), 50.0f, 1.0f, false);
-		p24.maxJDPerSecond = 3.0f;
-		p24.minCameraDistanceToPlanet = 5.0f;
+		nereid.maxJDPerSecond = 3.0f;
+		nereid.minCameraDistanceToPlanet = 5.0f;
 
         // The flag is read once so that every satellite uses the same model resolution.
         bool hiResModel = FeaturesAvailability.UseDetailedSatellitesModels;
 
-		Planet p26 = Planet.CreatePlanet(GetSatelliteObject("10967", hiResModel));
-		p26.ShaderString = "Surface/SolidNoLit";
+		Planet sat10967 = Planet.CreatePlanet(GetSatelliteObject("10967", hiResModel));
+		sat10967.ShaderString = "Surface/SolidNoLit";
 		// Each satellite takes its TLE orbit by key. The TLE lines are then copied into the
 		// planet's tle1 and tle2 through ref after Init.
-		var o1 = tleOrbits["sat10967"];
-		p26.Init(SolarSystem.Instance.earth,
+		var orbit10967 = tleOrbits["sat10967"];
+		sat10967.Init(SolarSystem.Instance.earth,
 		                    "sat10967",
-		                    new ArtificialSatelliteObjectMath(o1),
+		                    new ArtificialSatelliteObjectMath(orbit10967),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o1.getTLEStrings(ref p26.tle1, ref p26.tle2);
-		p26.minCameraDistanceToPlanet = 4.0f;
-		p26.maxJDPerSecond = 0.005f;
+		orbit10967.getTLEStrings(ref sat10967.tle1, ref sat10967.tle2);
+		sat10967.minCameraDistanceToPlanet = 4.0f;
+		sat10967.maxJDPerSecond = 0.005f;
 
-		Planet p28 = Planet.CreatePlanet(GetSatelliteObject("15354", hiResModel));
-		p28.ShaderString = "Surface/SolidNoLit";
-		var o2 = tleOrbits["sat15354"];
-		p28.Init(SolarSystem.Instance.earth,
+		Planet sat15354 = Planet.CreatePlanet(GetSatelliteObject("15354", hiResModel));
+		sat15354.ShaderString = "Surface/SolidNoLit";
+		var orbit15354 = tleOrbits["sat15354"];
+		sat15354.Init(SolarSystem.Instance.earth,
 		                    "sat15354",
-		                    new ArtificialSatelliteObjectMath(o2),
+		                    new ArtificialSatelliteObjectMath(orbit15354),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o2.getTLEStrings(ref p28.tle1, ref p28.tle2);
-		p28.minCameraDistanceToPlanet = 5.0f;
-		p28.maxJDPerSecond = 0.005f;
+		orbit15354.getTLEStrings(ref sat15354.tle1, ref sat15354.tle2);
+		sat15354.minCameraDistanceToPlanet = 5.0f;
+		sat15354.maxJDPerSecond = 0.005f;
 		
-		Planet p36 = Planet.CreatePlanet(GetSatelliteObject("20580", hiResModel));
-		p36.ShaderString = "Surface/SolidNoLit";
-		var o3 = tleOrbits["sat20580"];
-		p36.Init(SolarSystem.Instance.earth,
+		Planet sat20580 = Planet.CreatePlanet(GetSatelliteObject("20580", hiResModel));
+		sat20580.ShaderString = "Surface/SolidNoLit";
+		var orbit20580 = tleOrbits["sat20580"];
+		sat20580.Init(SolarSystem.Instance.earth,
 		                    "sat20580",
-		                    new ArtificialSatelliteObjectMath(o3),
+		                    new ArtificialSatelliteObjectMath(orbit20580),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o3.getTLEStrings(ref p36.tle1, ref p36.tle2);
-		p36.minCameraDistanceToPlanet = 3.0f;
-		p36.maxJDPerSecond = 0.005f;
+		orbit20580.getTLEStrings(ref sat20580.tle1, ref sat20580.tle2);
+		sat20580.minCameraDistanceToPlanet = 3.0f;
+		sat20580.maxJDPerSecond = 0.005f;
 		
-		Planet p40 = Planet.CreatePlanet(GetSatelliteObject("25544", hiResModel));
-		p40.ShaderString = "Surface/SolidNoLit";
-		var o4 = tleOrbits["sat25544"];
+		Planet sat25544 = Planet.CreatePlanet(GetSatelliteObject("25544", hiResModel));
+		sat25544.ShaderString = "Surface/SolidNoLit";
+		var orbit25544 = tleOrbits["sat25544"];
 		// This satellite's radius is ten times the usual 0.00046875.
-		p40.Init(SolarSystem.Instance.earth,
+		sat25544.Init(SolarSystem.Instance.earth,
 		                    "sat25544",
-		                    new ArtificialSatelliteObjectMath(o4),
+		                    new ArtificialSatelliteObjectMath(orbit25544),
 		                    0.0046874997f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o4.getTLEStrings(ref p40.tle1, ref p40.tle2);
-        p40.minCameraDistanceToPlanet = 1.5f;
-		p40.maxJDPerSecond = 0.005f;
+		orbit25544.getTLEStrings(ref sat25544.tle1, ref sat25544.tle2);
+        sat25544.minCameraDistanceToPlanet = 1.5f;
+		sat25544.maxJDPerSecond = 0.005f;
 		
-		Planet p43 = Planet.CreatePlanet(GetSatelliteObject("27386", hiResModel));
-		p43.ShaderString = "Surface/SolidNoLit";
-		var o5 = tleOrbits["sat27386"];
-		p43.Init(SolarSystem.Instance.earth,
+		Planet sat27386 = Planet.CreatePlanet(GetSatelliteObject("27386", hiResModel));
+		sat27386.ShaderString = "Surface/SolidNoLit";
+		var orbit27386 = tleOrbits["sat27386"];
+		sat27386.Init(SolarSystem.Instance.earth,
 		                    "sat27386",
-		                    new ArtificialSatelliteObjectMath(o5),
+		                    new ArtificialSatelliteObjectMath(orbit27386),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o5.getTLEStrings(ref p43.tle1, ref p43.tle2);
-		p43.minCameraDistanceToPlanet = 6.0f;
-		p43.maxJDPerSecond = 0.005f;
+		orbit27386.getTLEStrings(ref sat27386.tle1, ref sat27386.tle2);
+		sat27386.minCameraDistanceToPlanet = 6.0f;
+		sat27386.maxJDPerSecond = 0.005f;
 		
-		Planet p44 = Planet.CreatePlanet(GetSatelliteObject("27424", hiResModel));
-		p44.ShaderString = "Surface/SolidNoLit";
-		var o6 = tleOrbits["sat27424"];
-		p44.Init(SolarSystem.Instance.earth,
+		Planet sat27424 = Planet.CreatePlanet(GetSatelliteObject("27424", hiResModel));
+		sat27424.ShaderString = "Surface/SolidNoLit";
+		var orbit27424 = tleOrbits["sat27424"];
+		sat27424.Init(SolarSystem.Instance.earth,
 		                    "sat27424",
-		                    new ArtificialSatelliteObjectMath(o6),
+		                    new ArtificialSatelliteObjectMath(orbit27424),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o6.getTLEStrings(ref p44.tle1, ref p44.tle2);
-		p44.minCameraDistanceToPlanet = 5.0f;
-		p44.maxJDPerSecond = 0.005f;
+		orbit27424.getTLEStrings(ref sat27424.tle1, ref sat27424.tle2);
+		sat27424.minCameraDistanceToPlanet = 5.0f;
+		sat27424.maxJDPerSecond = 0.005f;
         
-		Planet p48 = Planet.CreatePlanet(GetSatelliteObject("28773", hiResModel));
-		p48.ShaderString = "Surface/SolidNoLit";
-		var o7 = tleOrbits["sat28773"];
-		p48.Init(SolarSystem.Instance.earth,
+		Planet sat28773 = Planet.CreatePlanet(GetSatelliteObject("28773", hiResModel));
+		sat28773.ShaderString = "Surface/SolidNoLit";
+		var orbit28773 = tleOrbits["sat28773"];
+		sat28773.Init(SolarSystem.Instance.earth,
 		                    "sat28773",
-		                    new ArtificialSatelliteObjectMath(o7),
+		                    new ArtificialSatelliteObjectMath(orbit28773),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o7.getTLEStrings(ref p48.tle1, ref p48.tle2);
-		p48.minCameraDistanceToPlanet = 5.0f;
-		p48.maxJDPerSecond =0.005f;
+		orbit28773.getTLEStrings(ref sat28773.tle1, ref sat28773.tle2);
+		sat28773.minCameraDistanceToPlanet = 5.0f;
+		sat28773.maxJDPerSecond =0.005f;
 		
-		Planet p52 = Planet.CreatePlanet(GetSatelliteObject("28931", hiResModel));
-		p52.ShaderString = "Surface/SolidNoLit";
-		var o8 = tleOrbits["sat28931"];
-		p52.Init(SolarSystem.Instance.earth,
+		Planet sat28931 = Planet.CreatePlanet(GetSatelliteObject("28931", hiResModel));
+		sat28931.ShaderString = "Surface/SolidNoLit";
+		var orbit28931 = tleOrbits["sat28931"];
+		sat28931.Init(SolarSystem.Instance.earth,
 		                    "sat28931",
-		                    new ArtificialSatelliteObjectMath(o8),
+		                    new ArtificialSatelliteObjectMath(orbit28931),
 		                    0.0009687499f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o8.getTLEStrings(ref p52.tle1, ref p52.tle2);
-		p52.minCameraDistanceToPlanet = 8.0f;
-		p52.maxJDPerSecond = 0.005f;
+		orbit28931.getTLEStrings(ref sat28931.tle1, ref sat28931.tle2);
+		sat28931.minCameraDistanceToPlanet = 8.0f;
+		sat28931.maxJDPerSecond = 0.005f;
 		
-		Planet p56 = Planet.CreatePlanet(GetSatelliteObject("33504", hiResModel));
-		p56.ShaderString = "Surface/SolidNoLit";
-		var o9 = tleOrbits["sat33504"];
-		p56.Init(SolarSystem.Instance.earth,
+		Planet sat33504 = Planet.CreatePlanet(GetSatelliteObject("33504", hiResModel));
+		sat33504.ShaderString = "Surface/SolidNoLit";
+		var orbit33504 = tleOrbits["sat33504"];
+		sat33504.Init(SolarSystem.Instance.earth,
 		                    "sat33504",
-		                    new ArtificialSatelliteObjectMath(o9),
+		                    new ArtificialSatelliteObjectMath(orbit33504),
 		                    0.00046875f,
 		                    ToColor(115, 184, 245),
                             ToColor(11, 67, 117), 40.0f, 40.0f, true);
-		o9.getTLEStrings(ref p56.tle1, ref p56.tle2);
-		p56.minCameraDistanceToPlanet = 5.0f;
-		p56.maxJDPerSecond = 0.005f;
+		orbit33504.getTLEStrings(ref sat33504.tle1, ref sat33504.tle2);
+		sat33504.minCameraDistanceToPlanet = 5.0f;
+		sat33504.maxJDPerSecond = 0.005f;
 
 		Planet ceresPlanet = Planet.CreatePlanet(genericPlanetObject);
 		ceresPlanet.Init(SolarSystem.Instance.sun,
@@ -629,9 +629,9 @@ public class PlanetLoader
                             ToColor(95, 60, 25) / 2.0f, 40.0f, 0.019f, true);
 		erosPlanet.IsDwarfOrAsteroid = true;
 
-		Planet p69 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometHalebopp", typeof(GameObject)));
-		p69.ShaderString = "Surface/PlanetBump";
-		p69.Init(SolarSystem.Instance.sun,
+		Planet haleBopp = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometHalebopp", typeof(GameObject)));
+		haleBopp.ShaderString = "Surface/PlanetBump";
+		haleBopp.Init(SolarSystem.Instance.sun,
 		                    "halebopp",
 		                    Comets.HaleBopp,
 		                    0.00703125f,
@@ -639,45 +639,45 @@ public class PlanetLoader
                             ToColor(70, 70, 80), 40.0f, 0.0091428571428571f, false);
 		// Comet particle emitters are scaled from Radius, and Radius is only read after Init. The
 		// orrery emitter is additionally scaled by MultRadius.
-		p69.pEm.transform.localScale = new Vector3(p69.Radius, p69.Radius, p69.Radius);
-		p69.pEmOrrery.transform.localScale = new Vector3(p69.Radius, p69.Radius, p69.Radius) * p69.MultRadius;
-		p69.minCameraDistanceToPlanet = 5.0f;
+		haleBopp.pEm.transform.localScale = new Vector3(haleBopp.Radius, haleBopp.Radius, haleBopp.Radius);
+		haleBopp.pEmOrrery.transform.localScale = new Vector3(haleBopp.Radius, haleBopp.Radius, haleBopp.Radius) * haleBopp.MultRadius;
+		haleBopp.minCameraDistanceToPlanet = 5.0f;
 		
-		Planet p70 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometBorrelly", typeof(GameObject)));
-		p70.ShaderString = "Surface/PlanetBump";
-		p70.Init(SolarSystem.Instance.sun,
+		Planet borrelly = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometBorrelly", typeof(GameObject)));
+		borrelly.ShaderString = "Surface/PlanetBump";
+		borrelly.Init(SolarSystem.Instance.sun,
 		                    "borrelly",
 		                    Comets.Borrelly,
 		                    0.00015625f,
 		                    ToColor(140, 140, 160),
                             ToColor(70, 70, 80), 40.0f, 0.013499999f, false);
-		p70.pEm.transform.localScale = new Vector3(p70.Radius, p70.Radius, p70.Radius);
-		p70.pEmOrrery.transform.localScale = new Vector3(p70.Radius, p70.Radius, p70.Radius) * p70.MultRadius;
-		p70.minCameraDistanceToPlanet = 5.0f;
+		borrelly.pEm.transform.localScale = new Vector3(borrelly.Radius, borrelly.Radius, borrelly.Radius);
+		borrelly.pEmOrrery.transform.localScale = new Vector3(borrelly.Radius, borrelly.Radius, borrelly.Radius) * borrelly.MultRadius;
+		borrelly.minCameraDistanceToPlanet = 5.0f;
 		
-		Planet p72 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometHalley", typeof(GameObject)));
-		p72.ShaderString = "Surface/PlanetBump";
-		p72.Init(SolarSystem.Instance.sun,
+		Planet halley = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometHalley", typeof(GameObject)));
+		halley.ShaderString = "Surface/PlanetBump";
+		halley.Init(SolarSystem.Instance.sun,
 		                    "halley",
 		                    Comets.Halley,
 		                    0.000859375f,
 		                    ToColor(140, 140, 160),
                             ToColor(70, 70, 80), 40.0f, 0.0088f, false);
-		p72.pEm.transform.localScale = new Vector3(p72.Radius, p72.Radius, p72.Radius);
-		p72.pEmOrrery.transform.localScale = new Vector3(p72.Radius, p72.Radius, p72.Radius) * p72.MultRadius;
-		p72.minCameraDistanceToPlanet = 5.0f;
+		halley.pEm.transform.localScale = new Vector3(halley.Radius, halley.Radius, halley.Radius);
+		halley.pEmOrrery.transform.localScale = new Vector3(halley.Radius, halley.Radius, halley.Radius) * halley.MultRadius;
+		halley.minCameraDistanceToPlanet = 5.0f;
 
-		Planet p74 = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometIkeyazhang", typeof(GameObject)));
-		p74.ShaderString = "Surface/PlanetBump";
-		p74.Init(SolarSystem.Instance.sun,
+		Planet ikeyaZhang = Planet.CreatePlanet((GameObject)Resources.Load("_Planets/CometIkeyazhang", typeof(GameObject)));
+		ikeyaZhang.ShaderString = "Surface/PlanetBump";
+		ikeyaZhang.Init(SolarSystem.Instance.sun,
 		                    "ikeyazhang",
 		                    Comets.IkeyaZhang,
 		                    0.00015625f,
 		                    ToColor(140, 140, 160),
                             ToColor(70, 70, 80), 40.0f, 0.010057144f, false);
-		p74.pEm.transform.localScale = new Vector3(p74.Radius, p74.Radius, p74.Radius);
-		p74.pEmOrrery.transform.localScale = new Vector3(p74.Radius, p74.Radius, p74.Radius) * p74.MultRadius;
-		p74.minCameraDistanceToPlanet = 5.0f;
+		ikeyaZhang.pEm.transform.localScale = new Vector3(ikeyaZhang.Radius, ikeyaZhang.Radius, ikeyaZhang.Radius);
+		ikeyaZhang.pEmOrrery.transform.localScale = new Vector3(ikeyaZhang.Radius, ikeyaZhang.Radius, ikeyaZhang.Radius) * ikeyaZhang.MultRadius;
+		ikeyaZhang.minCameraDistanceToPlanet = 5.0f;
 	}
 
     private static List<StarInfo> _starInfos;
@@ -718,18 +718,18 @@ public class PlanetLoader
                 sr.ReadLine();
 
                 string[] coordsStr = sr.ReadLine().Split(' ');
-                Vector3 temp = Vector3.zero;
-                temp.x = System.Convert.ToSingle(coordsStr[0], provider);
-                temp.y = System.Convert.ToSingle(coordsStr[1], provider);
-                temp.z = System.Convert.ToSingle(coordsStr[2], provider);
+                Vector3 position = Vector3.zero;
+                position.x = System.Convert.ToSingle(coordsStr[0], provider);
+                position.y = System.Convert.ToSingle(coordsStr[1], provider);
+                position.z = System.Convert.ToSingle(coordsStr[2], provider);
                 float planetsSize = System.Convert.ToSingle(coordsStr[3], provider);
 
                 // Coordinates are scaled by 10, then by GalaLabelToScreenCoef, and then
                 // transformed by GalaToScreen. For example, a raw x of 0.5 becomes 5.0 before the
                 // coefficient is applied. The size value is stored unscaled.
-                temp = Evrerel.Space.AstroConstants.GalaToScreen * (Evrerel.Space.AstroConstants.GalaLabelToScreenCoef * (temp * 10.0f));
+                position = Evrerel.Space.AstroConstants.GalaToScreen * (Evrerel.Space.AstroConstants.GalaLabelToScreenCoef * (position * 10.0f));
 
-                starInfos.Add(new StarInfo("star" + i.ToString(), temp, planetsSize));
+                starInfos.Add(new StarInfo("star" + i.ToString(), position, planetsSize));
             }
 
             return starInfos;
