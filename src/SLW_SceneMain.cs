@@ -98,15 +98,15 @@ public class SLW_SceneMain : MonoBehaviour
 		// must match the position in this array.
 		if (lightmaps != null && lightmaps.Length > 0)
 		{
-			var lh = new LightmapData[lightmaps.Length];
+			var lightmapData = new LightmapData[lightmaps.Length];
 			LightmapSettings.lightmapsMode = LightmapsMode.Single;
 			
 			int i = 0;
 			foreach (var l in lightmaps)
 			{
-				lh[i++] = new LightmapData { lightmapFar = l };
+				lightmapData[i++] = new LightmapData { lightmapFar = l };
 			}
-			LightmapSettings.lightmaps = lh;
+			LightmapSettings.lightmaps = lightmapData;
 		}
 
 		// Previous values are captured before being overwritten so OnDisable can put back what the
@@ -247,10 +247,10 @@ public class SLW_SceneMain : MonoBehaviour
 
 	public void CloseForm()
 	{
-		GameObject f = iTween.CameraFadeAdd((Texture2D)Resources.Load("InterfaceTextures/solarwalk" + lib.Utils.ScreenProportionsAndOrientation));
-		if (f)
+		GameObject cameraFade = iTween.CameraFadeAdd((Texture2D)Resources.Load("InterfaceTextures/solarwalk" + lib.Utils.ScreenProportionsAndOrientation));
+		if (cameraFade)
 		{
-			f.layer = 9;
+			cameraFade.layer = 9;
 		}
 		else
 		{
