@@ -2982,8 +2982,8 @@ public class SolarSystem : Evrerel.Interface.Control
                     float neptDist = Vector3.Distance(neptune.LastPosition, sun.LastPosition);
     			    float asteroidBeltRadius = (marsDist * 2 + jupDist) / 3;
                     float kuiperBeltRadius = (2 * neptDist);
-    			    pointsManager.asteroidPointsData1.Params.SizeScale = pointsManager.asteroidPointsData2.Params.SizeScale = asteroidBeltRadius / (float)AstroConstants.AsteroidBeltRadius;
-    			    pointsManager.kuiperPointsData1.Params.SizeScale = pointsManager.kuiperPointsData2.Params.SizeScale = kuiperBeltRadius / (float)AstroConstants.KuiperBeltRadiusForScale;
+    			    pointsManager.asteroidPointsData1.Params.SizeScale = pointsManager.asteroidPointsData2.Params.SizeScale = asteroidBeltRadius / AstroConstants.AsteroidBeltRadius;
+    			    pointsManager.kuiperPointsData1.Params.SizeScale = pointsManager.kuiperPointsData2.Params.SizeScale = kuiperBeltRadius / AstroConstants.KuiperBeltRadiusForScale;
                 }
 
                 // Point clouds below 5% opacity are switched off entirely rather than drawn
