@@ -2069,8 +2069,8 @@ public class SolarSystem : Evrerel.Interface.Control
             // Pinch distance change is converted to a step in log-distance, 0.01 per pixel.
             // Zooming in log space makes each pinch scale distance by a ratio, so a far and a near
             // camera feel the same.
-            float angle = (orLen1 - orLen2) * 0.01f;
-						angle *= zoomCoef;
+            float logStep = (orLen1 - orLen2) * 0.01f;
+						logStep *= zoomCoef;
 			
 			double dist = SolarCameraManager.Distance;
 			// While a zoom is still animating, the step starts from the distance it is heading to.
@@ -2085,11 +2085,11 @@ public class SolarSystem : Evrerel.Interface.Control
 			float size = GetCircleScreenSizeByDistance(SelectedPlanet.Radius, (float) dist);
 			float f = 1 / (1 + size);
 			float f2 = f * f;
-			angle *= f2;
+			logStep *= f2;
 			
 			if (1 - f < 0.0001)
 			{
-				angle *= (2.5f + -0.00015f * (1 - f));
+				logStep *= (2.5f + -0.00015f * (1 - f));
 			}
 			
 			// When the planet fills a lot of the screen (f < 0.35), the damping is partly undone.
@@ -2097,7 +2097,7 @@ public class SolarSystem : Evrerel.Interface.Control
 			if (f < 0.35f)
 			{
 				f2 /= (0.35f * 0.35f);
-				angle *= (f2 * 1.0f + (1 - f2) * 4);
+				logStep *= (f2 * 1.0f + (1 - f2) * 4);
 			}
 
             // The zoom may overshoot the real limits: 3% below MinDistance and 40% above
@@ -2110,7 +2110,7 @@ public class SolarSystem : Evrerel.Interface.Control
 
 			// Example: distance 1000 and a step of 0.1 give exp(ln 1000 - 0.1) ≈ 904.8. The stored
 			// target is the change, about -95.2.
-			double destPoint = Math.Exp( Math.Log(dist) - angle);
+			double destPoint = Math.Exp( Math.Log(dist) - logStep);
             if (destPoint < minLimitAccessible)
             {
                 destPoint = minLimitAccessible;
