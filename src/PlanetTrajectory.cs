@@ -617,8 +617,7 @@ public class PlanetTrajectory {
         if (ObjectMath.HasRotation()) {
             Quaternion spinOrientation = (Quaternion)ObjectMath.GetEquatorOrientation(jd);
             Quaternion spinRotation = (Quaternion)ObjectMath.GetSpin(jd);
-            Quaternion res = Mathfx.Rh2LhAndConjugate(spinRotation * spinOrientation);
-            return res;
+            return Mathfx.Rh2LhAndConjugate(spinRotation * spinOrientation);
         } else
             return Quaternion.identity;
     }
