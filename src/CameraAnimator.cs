@@ -37,7 +37,7 @@ public struct AnimatedValue<T>
 /// <summary>
 /// IsActive is true while Start differs from End. Reset sets both to zero, which makes it inactive.
 /// </summary>
-public struct AnimationTimeErmit
+public struct AnimationTimeHermite
 {
     public float Start;
     public float End;
@@ -50,7 +50,7 @@ public struct AnimationTimeErmit
 
 
 
-    public AnimationTimeErmit(float delay, float tm, float endTm, float endDTm)
+    public AnimationTimeHermite(float delay, float tm, float endTm, float endDTm)
 	{
 		Start = End = 0.0f;
 		New = 0.0f;

@@ -3375,11 +3375,11 @@ public class SolarSystem : Evrerel.Interface.Control
 	
 	private Vector3 anRotCam_StartPos = Vector3.zero;
 	private Vector3 anRotCam_StartUp = Vector3.zero;
-	AnimationTimeErmit MoveTime = new AnimationTimeErmit(0.5f, 0.7f, 0.8f, 0.9f);
-	AnimationTimeErmit ZoomTime = new AnimationTimeErmit(0.4f, 0.7f, 0.8f, 0.9f);
-    AnimationTimeErmit SwirlTime = new AnimationTimeErmit(0.4f, 0.7f, 0.8f, 0.9f);
-    AnimationTimeErmit QAddTime = new AnimationTimeErmit(0.4f, 0.7f, 0.8f, 0.9f);
-	AnimationTimeErmit RotPlanetTime = new AnimationTimeErmit(0.4f, 0.7f, 0.8f, 0.9f);
+	AnimationTimeHermite MoveTime = new AnimationTimeHermite(0.5f, 0.7f, 0.8f, 0.9f);
+	AnimationTimeHermite ZoomTime = new AnimationTimeHermite(0.4f, 0.7f, 0.8f, 0.9f);
+    AnimationTimeHermite SwirlTime = new AnimationTimeHermite(0.4f, 0.7f, 0.8f, 0.9f);
+    AnimationTimeHermite QAddTime = new AnimationTimeHermite(0.4f, 0.7f, 0.8f, 0.9f);
+	AnimationTimeHermite RotPlanetTime = new AnimationTimeHermite(0.4f, 0.7f, 0.8f, 0.9f);
 	
 	public Quaternion QAddRotation = Quaternion.identity;
 	public float TotalMultiplier = 1;
@@ -3429,13 +3429,13 @@ public class SolarSystem : Evrerel.Interface.Control
     private RotatePoints[] rotatePoints;
 
 	/// <summary>
-	/// Turns an AnimationTimeErmit's timing into an eased progress value k between 0 and 1, built
+	/// Turns an AnimationTimeHermite's timing into an eased progress value k between 0 and 1, built
 	/// from two cubic Hermite segments joined at Tm. The first segment goes from value 0 to EndDTm.
 	/// Its start slope is StartDT and its end slope is EndDTm. The second segment goes from EndDTm
 	/// to 1 and ends with slope 0, so motion settles smoothly. The Recalc* methods multiply their
 	/// pending rotation or distance by k.
 	/// </summary>
-	public static float PhysicalCalc(ref AnimationTimeErmit anTime)
+	public static float PhysicalCalc(ref AnimationTimeHermite anTime)
     {
         float delay = anTime.Delay;
         float tm = anTime.Tm;
