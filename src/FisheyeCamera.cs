@@ -25,7 +25,7 @@ public class FisheyeCamera : MonoBehaviour
     /// <summary>
     /// Orders camera sets by ascending depth.
     /// </summary>
-    class ButtonSorter : IComparer
+    class DepthSorter : IComparer
     {
         public int Compare(System.Object x, System.Object y)
         {
@@ -73,7 +73,7 @@ public class FisheyeCamera : MonoBehaviour
                 AddCameras(c);
             }
             // Sorting reorders the array that RenderWithShader iterates.
-            System.Array.Sort(listOfCamerasSet, new ButtonSorter());
+            System.Array.Sort(listOfCamerasSet, new DepthSorter());
         }
     }
 
