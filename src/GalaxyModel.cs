@@ -27,13 +27,13 @@ public class GalaxyModel : MonoBehaviour
 
 	public static readonly Vector3 SunPos = AstroConstants.GalaxyRotation * (new Vector3(-_galaxyDisplacement * AstroConstants.StarDistance, 0, 0));
 	
-	public void DropaGalaFaceRenderers()
+	public void DropGalaFaceRenderers()
 	{
 		_galaFaceRenderers = null;
 	}
 
 	/// <summary>
-	/// Face renderers under "/Gala" are looked up once and cached; DropaGalaFaceRenderers forces a
+	/// Face renderers under "/Gala" are looked up once and cached; DropGalaFaceRenderers forces a
 	/// new lookup. The first child must have a MeshRenderer, because its color is the base tint.
 	/// </summary>
 	void SetGalaxySkyboxAlpha(float alpha)
