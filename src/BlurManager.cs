@@ -131,7 +131,7 @@ public class BlurManager : MonoBehaviour {
 		// are drawn over it.
 		Graphics.Blit(screenTexture,destination);
 		foreach(var rect in this.m_bluredRects){
-			this.BlurLast (screenTexture,destination,(Rect)rect,rect.intensity);
+			this.BlurLast (screenTexture,destination,rect,rect.intensity);
 		}
 	}
 
@@ -140,7 +140,7 @@ public class BlurManager : MonoBehaviour {
 		var destination = this.gameObject.camera.targetTexture;
 		Graphics.Blit(screenTexture,destination);
 		foreach(var rect in this.m_bluredRects){
-			this.Blur (screenTexture,destination,(Rect)rect,rect.intensity);
+			this.Blur (screenTexture,destination,rect,rect.intensity);
 		}
 		lastBluredRects = this.m_bluredRects;
 	}
@@ -223,12 +223,12 @@ public class BlurManager : MonoBehaviour {
 		RenderTexture.active = buffer;
 
 		GL.PushMatrix();
-		GL.LoadPixelMatrix(0f,(float)W,(float)H,0f);
+		GL.LoadPixelMatrix(0f,W,H,0f);
 
 		// The source rect is in texture coordinates, whose y starts at the bottom, so the top-down
 		// pixel y is flipped.
-		var r=new Rect((float)r2.x/sourceW,(sourceH-r2.y-r2.height)/sourceH,
-		               (float)r2.width/sourceW,(float)r2.height/sourceH);
+		var r=new Rect(r2.x/sourceW,(sourceH-r2.y-r2.height)/sourceH,
+		               r2.width/sourceW,r2.height/sourceH);
 		Graphics.DrawTexture (new Rect (0, 0, W, H), source, r, 0, 0, 0, 0, blurMaterial);
 		GL.PopMatrix();
 		RenderTexture.active = null;

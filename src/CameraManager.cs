@@ -125,7 +125,7 @@ public class CameraManager : BaseCameraManager {
 
     // Half of the vertical field of view in radians. With a 60 degree FOV this is 0.5236, so
     // Tangent is 0.577, InverseTangent 1.732 and InverseSin 2.
-    float cameraRadian = (float)(Mathf.Deg2Rad * (MainCamera.camera.fieldOfView / 2f));
+    float cameraRadian = Mathf.Deg2Rad * (MainCamera.camera.fieldOfView / 2f);
     Tangent = Mathf.Tan(cameraRadian);
     InverseTangent = 1 / Tangent;
     InverseSin = 1 / Mathf.Sin(cameraRadian);
@@ -208,7 +208,7 @@ public class CameraManager : BaseCameraManager {
             const float maxStarCameraDistance = 400000000000000;
             // The star focus distance grows linearly with zoom, from 2e5 at distance 0 to 4e14 at
             // MAX_CAMERA_DISTANCE. At 1e14, which is half the maximum, it is about 2e14.
-            float starCameraDistance = Mathf.Lerp(minStarCameraDistance, maxStarCameraDistance, Distance / (float)MAX_CAMERA_DISTANCE);
+            float starCameraDistance = Mathf.Lerp(minStarCameraDistance, maxStarCameraDistance, Distance / MAX_CAMERA_DISTANCE);
             const float starCameraTransversalCoefficient = .0035f;
             var starCameraTransversal = starCameraDistance * starCameraTransversalCoefficient;
             

@@ -200,12 +200,12 @@ public static class ExternalScreenManager
             // Example: a 1920x1080 external screen on a 1024x768 device gives a scaled width of
             // 1365.3, a margin of 170.7 and a scale factor of 1.406.
             xMarginConvert = (width * deviceCamera.pixelHeight / height - deviceCamera.pixelWidth) / 2f;
-            convertCoeff = height / (float)deviceCamera.pixelHeight;
+            convertCoeff = height / deviceCamera.pixelHeight;
         }
         else
         {
             yMarginConvert = (height * deviceCamera.pixelWidth / width - deviceCamera.pixelHeight) / 2f;
-            convertCoeff = width / (float)deviceCamera.pixelWidth;
+            convertCoeff = width / deviceCamera.pixelWidth;
         }
 
         Vector2 result = new Vector2((v.x + xMarginConvert) * convertCoeff, (v.y + yMarginConvert) * convertCoeff);

@@ -31,7 +31,7 @@ public class FPSHUD : MonoBehaviour
             // Interval ended - update the measured rate and start new interval
             if (timeleft <= 0.0)
             {
-                fps = accum / (float)frames;
+                fps = accum / frames;
                 // While the rate is below 30, the window is not reset, so the average keeps
                 // accumulating until it recovers.
                 if (fps >= 30) {
