@@ -39,10 +39,9 @@ public class ControlCamera : MonoBehaviour
         Vector3 targetPos = targetTransform.position;
         Vector3 camPos = targetPos + targetTransform.TransformDirection(startDir) * cameraDistance.Current;
 
-        Vector3 targetCamPos = camPos;
-        Vector3 targetToCameraDir = targetTransform.InverseTransformDirection((targetCamPos - targetPos).normalized);
+        Vector3 targetToCameraDir = targetTransform.InverseTransformDirection((camPos - targetPos).normalized);
 
-        cameraTransform.position = targetCamPos; 
+        cameraTransform.position = camPos; 
         cameraTransform.LookAt(targetTransform.position, targetTransform.TransformDirection(startUp));
 
         prevTargetToCameraDir = targetToCameraDir;
@@ -170,11 +169,10 @@ public class ControlCamera : MonoBehaviour
         if (pss > 1) 
         {
             float pk1 = 0.0369f, pk2 = -0.3958f, pk3 = 1.3589f;
-            float mojPS=pss;
-            float pss2 = mojPS * mojPS;
+            float pss2 = pss * pss;
             if (Application.platform == RuntimePlatform.IPhonePlayer ||
                 Application.platform == RuntimePlatform.Android)
-                angleCoef = pk1 * pss2 + pk2 * mojPS + pk3;
+                angleCoef = pk1 * pss2 + pk2 * pss + pk3;
             else
                 angleCoef = -0.0168f * pss * pss - 0.008f * pss + 1.0247f;
         }
@@ -333,10 +331,7 @@ public class ControlCamera : MonoBehaviour
         Vector3 targetPos = targetTransform.position;
         Vector3 camPos = targetPos + targetTransform.TransformDirection(targetCameraRotator.CurrentVector) * cameraDistance.Current;
 
-        Vector3 targetCamPos = camPos;
-        Vector3 finalTargetCamPos = targetCamPos;
-
-        Vector3 targetToCameraDir = targetTransform.InverseTransformDirection((finalTargetCamPos - targetPos).normalized);
+        Vector3 targetToCameraDir = targetTransform.InverseTransformDirection((camPos - targetPos).normalized);
 
         // While no twist is running, the up vector turns with the orbit direction, so the horizon
         // stays put during a drag.
@@ -344,7 +339,7 @@ public class ControlCamera : MonoBehaviour
         {
             cameraUpRotator.Rotate(Quaternion.FromToRotation(prevTargetToCameraDir, targetToCameraDir));
         }
-        cameraTransform.position = finalTargetCamPos;
+        cameraTransform.position = camPos;
         cameraTransform.LookAt(targetTransform.position, targetTransform.TransformDirection(cameraUpRotator.CurrentVector));
 
         // Reading the up vector back from the transform keeps it at right angles to the view

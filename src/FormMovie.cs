@@ -149,14 +149,13 @@ public class FormMovie : MonoBehaviour {
         // Each text needs a unique name because the alpha curve finds it by that path.
         _go.name = "text" + _textIndex++;
 
-        String gopath = _go.name;
         var curve = new AnimationCurve();
         curve.AddKey(new Keyframe(start, 0f));
         curve.AddKey(new Keyframe(start + ShowDuration, 1f));
         curve.AddKey(new Keyframe(end - HideDuration, 1f));
         curve.AddKey(new Keyframe(end, 0f));
 
-        ActiveAnimation[ActiveState].clip.SetCurve(gopath, typeof(Evrerel.Interface.SpriteText), "alpha", curve);
+        ActiveAnimation[ActiveState].clip.SetCurve(_go.name, typeof(Evrerel.Interface.SpriteText), "alpha", curve);
 
         _texts.Add(_text);
         return _text;
@@ -409,9 +408,7 @@ public class FormMovie : MonoBehaviour {
 
         if (_voiceSource)
         {
-            bool englishOnly = Localization.systemLanguage == "en";
-            
-            if (englishOnly)
+            if (Localization.systemLanguage == "en")
                 VoiceOverActive = true;
         }
         

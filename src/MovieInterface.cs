@@ -119,8 +119,7 @@ public class MovieInterface : Control
 		{
 			MathEx.go_to(ref control.alpha, hideInterface ? 0 : 1, Time.deltaTime / 0.5f);
 			control.MouseControl = (control.alpha > 0.5f);
-			bool activeSelf = control.alpha > 0;
-			control.SetActive(activeSelf);
+			control.SetActive(control.alpha > 0);
 		}
 
 		playbackCheckBox.SetOn(!FormMovie.Instance.ActiveAnimation.isPlaying);
@@ -134,8 +133,7 @@ public class MovieInterface : Control
 		
 		if (timerText != null)
 		{
-			double max = FormMovie.Instance.time;
-			long total_ms = (long)Math.Floor((max * 1000.0));
+			long total_ms = (long)Math.Floor(FormMovie.Instance.time * 1000.0);
 			long hour = total_ms / (60*60*1000);
 			total_ms = total_ms - hour * 60*60*1000;
 			long minute = total_ms / (60 * 1000);
