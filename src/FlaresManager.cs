@@ -28,30 +28,30 @@ public class FlaresManager : MonoBehaviour
         GameObject flare = new GameObject("flare");
         flare.layer = LayerMask.NameToLayer("Hud");
         flare.transform.parent = transform;
-        ConstSprite uspr = flare.AddComponent<ConstSprite>();
-        uspr.material = flareMaterial;
-        uspr.uv_left = uv_left;
-        uspr.uv_top = uv_top;
-        uspr.uv_width = uv_width;
-        uspr.uv_height = uv_height;
+        ConstSprite sprite = flare.AddComponent<ConstSprite>();
+        sprite.material = flareMaterial;
+        sprite.uv_left = uv_left;
+        sprite.uv_top = uv_top;
+        sprite.uv_width = uv_width;
+        sprite.uv_height = uv_height;
         if (Screen.width == 2048)
         {
-            uspr.xy_width = 16 * xy_width;
+            sprite.xy_width = 16 * xy_width;
         }
         else if (Screen.width == 1024)
         {
-            uspr.xy_width = 8 * xy_width;
+            sprite.xy_width = 8 * xy_width;
         }
         else if (Screen.width == 960)
         {
-            uspr.xy_width = 9.6f * xy_width;
+            sprite.xy_width = 9.6f * xy_width;
         }
         else
         {
-            uspr.xy_width = 4.8f * xy_width;
+            sprite.xy_width = 4.8f * xy_width;
         }
-        uspr.UpdateMesh();
-        uspr.SetColors(color);
+        sprite.UpdateMesh();
+        sprite.SetColors(color);
         // positions and flares are parallel lists, so index i in one must match index i in the
         // other. Always append to both together.
         positions.Add(position);
@@ -159,14 +159,14 @@ public class FlaresManager : MonoBehaviour
             MathEx.go_to(ref flaresLastLuminance, luminance, 2 * Time.deltaTime);
         }
         // Flares are deactivated only after the fade has fully reached zero.
-        bool inFlag = flaresLastLuminance >= float.Epsilon;
+        bool flaresVisible = flaresLastLuminance >= float.Epsilon;
 
         // Only the first flare is checked, on the rule that all flares always share one active
         // state.
-        if (flares.Count > 0 && (flares[0].gameObject.activeSelf != inFlag))
+        if (flares.Count > 0 && (flares[0].gameObject.activeSelf != flaresVisible))
         {
             foreach (Transform trans in flares)
-                trans.gameObject.SetActive(inFlag);
+                trans.gameObject.SetActive(flaresVisible);
         }
 
         // pointVector may have been changed by SunIntersection above, so the projection is taken

@@ -134,20 +134,20 @@ public class FormMovie : MonoBehaviour {
 
     public Evrerel.Interface.SpriteText AddText(Object prototype, String text, float start, float end)
     {
-        GameObject _go = (GameObject) Instantiate(prototype);
-        Evrerel.Interface.SpriteText _text = _go.GetComponent<Evrerel.Interface.SpriteText>();
-        _text.HasVerticalLimit = false;
+        GameObject textObject = (GameObject) Instantiate(prototype);
+        Evrerel.Interface.SpriteText spriteText = textObject.GetComponent<Evrerel.Interface.SpriteText>();
+        spriteText.HasVerticalLimit = false;
 
-        _text.Text = text;
-        _text.alpha = 0;
+        spriteText.Text = text;
+        spriteText.alpha = 0;
 
         // The curve path is relative to AnimationObject, so the text must be its child before the
         // curve is bound.
-        _go.transform.parent = AnimationObject.transform;
+        textObject.transform.parent = AnimationObject.transform;
 
 
         // Each text needs a unique name because the alpha curve finds it by that path.
-        _go.name = "text" + _textIndex++;
+        textObject.name = "text" + _textIndex++;
 
         var curve = new AnimationCurve();
         curve.AddKey(new Keyframe(start, 0f));
@@ -155,10 +155,10 @@ public class FormMovie : MonoBehaviour {
         curve.AddKey(new Keyframe(end - HideDuration, 1f));
         curve.AddKey(new Keyframe(end, 0f));
 
-        ActiveAnimation[ActiveState].clip.SetCurve(_go.name, typeof(Evrerel.Interface.SpriteText), "alpha", curve);
+        ActiveAnimation[ActiveState].clip.SetCurve(textObject.name, typeof(Evrerel.Interface.SpriteText), "alpha", curve);
 
-        _texts.Add(_text);
-        return _text;
+        _texts.Add(spriteText);
+        return spriteText;
     }
 
     enum SrtParserState
@@ -185,9 +185,9 @@ public class FormMovie : MonoBehaviour {
         string csTime = string.Empty;
         string csText = string.Empty;
 
-        TextAsset gg = Resources.Load("MovieTexts/" + path) as TextAsset;
+        TextAsset textAsset = Resources.Load("MovieTexts/" + path) as TextAsset;
 
-        if (gg == null)
+        if (textAsset == null)
         {
             Debug.LogError("Missing text file <" + path + ">");
             return;
@@ -195,11 +195,11 @@ public class FormMovie : MonoBehaviour {
 
         // The extra newline makes sure the last block ends with a blank line, so its Add step
         // still runs.
-        string[] lines = (gg.text + "\n").Split(new[] { "\n" }, StringSplitOptions.None);
+        string[] lines = (textAsset.text + "\n").Split(new[] { "\n" }, StringSplitOptions.None);
         bool again = false;
-        foreach (string rv in lines)
+        foreach (string rawLine in lines)
         {
-            string line = rv.Trim();
+            string line = rawLine.Trim();
             do
             {
                 again = false;
