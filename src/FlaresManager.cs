@@ -100,24 +100,24 @@ public class FlaresManager : MonoBehaviour
         }
     }
 
-    SolarSystem ss;
+    SolarSystem solarSystem;
 
 	void Start()
 	{
-	    ss = GameObject.Find ("/SolarAnimator/SolarSystem").GetComponent<SolarSystem> ();
+	    solarSystem = GameObject.Find ("/SolarAnimator/SolarSystem").GetComponent<SolarSystem> ();
         CameraManager = GameObject.Find("/CameraManager").GetComponent<CameraManager>();
 	}
 
     void Update()
     {
         // Nothing is placed or faded until the solar system and its sun exist.
-        if (ss == null || ss.sun == null)
+        if (solarSystem == null || solarSystem.sun == null)
             return;
 
         float width = CameraManager.HudCameraPixelWidth;
         float height = CameraManager.HudCameraPixelHeight;
 
-        Planet planet = ss.sun;
+        Planet planet = solarSystem.sun;
 
         float luminance = 0;
         Vector3 pointVector = planet.LastPosition;
@@ -189,6 +189,6 @@ public class FlaresManager : MonoBehaviour
 
     public void OnDestroy()
     {
-        ss = null;
+        solarSystem = null;
     }
 }
