@@ -40,7 +40,7 @@ public class GLLineRenderer : MonoBehaviour
 			__DrawLinesES20_part1();
 			
 			material.SetPass(0);
-			Matrix4x4 worldToCamera = camera.projectionMatrix * camera.worldToCameraMatrix;
+			Matrix4x4 worldToClip = camera.projectionMatrix * camera.worldToCameraMatrix;
 			// Alpha is eased before the skip check, so a hidden line keeps fading toward its
 			// target.
 			foreach (var line in Lines) {
@@ -54,7 +54,7 @@ public class GLLineRenderer : MonoBehaviour
 					continue;
 				
 				renderedCount++;
-				Matrix4x4 model = worldToCamera * line.transform.localToWorldMatrix;
+				Matrix4x4 model = worldToClip * line.transform.localToWorldMatrix;
 				
 				// Both arrays stay pinned only for the duration of the native call and are freed
 				// right after, so native code must not keep the pointers.
