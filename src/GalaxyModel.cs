@@ -121,11 +121,11 @@ public class GalaxyModel : MonoBehaviour
 		// bump coficient
 		color.a = Mathf.Max((angleFade - 0.1f)*0.5f*alpha*alpha, 0);
 		renderer.material.color = color;
-		var val = (color.a > 0.0f);
+		var visible = (color.a > 0.0f);
 		// The renderer is switched off at zero alpha, and enabled is only written when its value
 		// changes.
-		if (renderer.enabled != val)
-			renderer.enabled = val;
+		if (renderer.enabled != visible)
+			renderer.enabled = visible;
 	}
 
 	public void OnDestroy()
