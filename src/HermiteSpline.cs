@@ -49,7 +49,7 @@ public struct HermiteSpline
     public float Change()
     {
         float T, T3, z, mz, dz, dmz;
-        float result, lastPerformance;
+        float result, progress;
 
         // Если сплайн не активен, начать с нулевой скоростью
         if (!IsActive)
@@ -63,13 +63,13 @@ public struct HermiteSpline
 
         // Выбор участка сплайна
         T = timeEnd - timeBegin;
-        lastPerformance = Mathf.Clamp01((Time.time - timeBegin) / T);
+        progress = Mathf.Clamp01((Time.time - timeBegin) / T);
         // The curve has two Hermite parts joined at weightTime; with 0.6 and 0.9 it reaches 0.9 at
         // 60 percent of the duration.
-        if (lastPerformance <= weightTime)
+        if (progress <= weightTime)
         {
             T *= weightTime;
-            lastPerformance /= weightTime;
+            progress /= weightTime;
             z = 0;
             mz = weight;
             dz = startDT;
@@ -79,23 +79,23 @@ public struct HermiteSpline
         {
             T *= 1 - weightTime;
             // Here weightTime must be below 1, or this divides by zero.
-            lastPerformance = (lastPerformance - weightTime) / (1 - weightTime);
+            progress = (progress - weightTime) / (1 - weightTime);
             z = weight;
             mz = 1;
             dz = weight;
             dmz = 0;
         }
 
-        float t2 = lastPerformance * lastPerformance;
-        T3 = t2 * lastPerformance;
+        float t2 = progress * progress;
+        T3 = t2 * progress;
         float h00 = 2 * T3 - 3 * t2 + 1;
         float h10 = 1 - h00;
-        float h01 = T3 - 2 * t2 + lastPerformance;
+        float h01 = T3 - 2 * t2 + progress;
         float h11 = T3 - t2;
-        float dh00 = 6 * t2 - 6 * lastPerformance;
-        float dh10 = -6 * t2 + 6 * lastPerformance;
-        float dh01 = 3 * t2 - 4 * lastPerformance + 1;
-        float dh11 = 3 * t2 - 2 * lastPerformance;
+        float dh00 = 6 * t2 - 6 * progress;
+        float dh10 = -6 * t2 + 6 * progress;
+        float dh01 = 3 * t2 - 4 * progress + 1;
+        float dh11 = 3 * t2 - 2 * progress;
 
         // Вычислить значение
         result = z * h00 + mz * h10 + T * dz * h01 + T * dmz * h11;
@@ -124,17 +124,17 @@ public struct HermiteSpline
     {
         float T, z, mz, dz, dmz;
         float z1;
-        float lastPerformance;
+        float progress;
 
         z1 = 0;
         T = duration;
         // Progress is measured against the full duration, clamped to 0..1, so calls after the end
         // still give the end value.
-        lastPerformance = Mathf.Clamp01((Time.time - timeBegin) / T);
-        if (lastPerformance <= weightTime)
+        progress = Mathf.Clamp01((Time.time - timeBegin) / T);
+        if (progress <= weightTime)
         {
             T *= weightTime;
-            lastPerformance /= weightTime;
+            progress /= weightTime;
             z = 0;
             mz = weight;
             dz = startDT;
@@ -143,7 +143,7 @@ public struct HermiteSpline
         else
         {
             T *= 1 - weightTime;
-            lastPerformance = (lastPerformance - weightTime) / (1 - weightTime);
+            progress = (progress - weightTime) / (1 - weightTime);
             z = weight;
             mz = 1;
             dz = weight;
@@ -151,17 +151,17 @@ public struct HermiteSpline
         }
 
         // Высчитать значение
-        float t2 = lastPerformance * lastPerformance;
-        float T3 = t2 * lastPerformance;
+        float t2 = progress * progress;
+        float T3 = t2 * progress;
         float h00 = 2 * T3 - 3 * t2 + 1;
         float h10 = -2 * T3 + 3 * t2;
-        float h01 = T3 - 2 * t2 + lastPerformance;
+        float h01 = T3 - 2 * t2 + progress;
         float h11 = T3 - t2;
         z1 = z * h00 + mz * h10 + T * dz * h01 + T * dmz * h11;
 
         // Once the end is reached the spline stops, so IsActive becomes false and the owners
         // report complete.
-        if (lastPerformance >= 1)
+        if (progress >= 1)
         {
             Reset();
         }
