@@ -350,14 +350,14 @@ public class FormMovie : MonoBehaviour {
         Platform.CircleProgressIndicator.Show(false);
     }
 
-    public bool VoiceOverAvailible { get { return _voiceSource != null; } }
+    public bool VoiceOverAvailable { get { return _voiceSource != null; } }
 
     public bool VoiceOverActive
     {
-        get { return VoiceOverAvailible && _voiceSource.volume > 0; }
+        get { return VoiceOverAvailable && _voiceSource.volume > 0; }
         set
         {
-            if (VoiceOverAvailible)
+            if (VoiceOverAvailable)
                 _voiceSource.volume = value ? 1 : 0;
         }
     }

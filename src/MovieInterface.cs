@@ -126,8 +126,8 @@ public class MovieInterface : Control
 		
 		textCheckBox.SetOn(FormMovie.Instance.SubtitlesActive);
 
-		if (audioCheckBox.gameObject.activeSelf != FormMovie.Instance.VoiceOverAvailible)
-			audioCheckBox.gameObject.SetActive(FormMovie.Instance.VoiceOverAvailible);
+		if (audioCheckBox.gameObject.activeSelf != FormMovie.Instance.VoiceOverAvailable)
+			audioCheckBox.gameObject.SetActive(FormMovie.Instance.VoiceOverAvailable);
 
 		audioCheckBox.SetOn(FormMovie.Instance.VoiceOverActive);
 		
