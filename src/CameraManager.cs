@@ -11,7 +11,7 @@ public class CameraManager : BaseCameraManager {
   public GameObject RightAnaglyphMainCamera;
 
   private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY = 30000f;
-  private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPOTIONAL = 3000000f;
+  private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPORTIONAL = 3000000f;
   public const float MAX_CAMERA_DISTANCE = 200000000000000f;
   private const float MIN_DISTANCE_ATLAS_COEFFICIENT = 1.05f;
   
@@ -323,7 +323,7 @@ public class CameraManager : BaseCameraManager {
     _minDistance = minDistanceToObject * radius;	
 	  _maxDistance = MAX_CAMERA_DISTANCE;
     if (!FeaturesAvailability.SupportVertexProgram) {
-      _maxDistance = Evrerel.SolarWalk.States.isOrreryMode ? MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY : MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPOTIONAL;
+      _maxDistance = Evrerel.SolarWalk.States.isOrreryMode ? MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY : MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPORTIONAL;
     }
 
     OptimalDistance = GetDistanceToObjectByScreenSize(screenSize * Planet.TARGET_SCREEN_SIZE, radius);
@@ -567,16 +567,16 @@ public class CameraManager : BaseCameraManager {
     }
   }
 
-  private void SetSurfaceEffectParams(Transform sunTransfrom, Color sunColor, Color glowTint, bool blur) {
+  private void SetSurfaceEffectParams(Transform sunTransform, Color sunColor, Color glowTint, bool blur) {
     if (Main.IsStereo) {
       var leftSSE = Main.Left.gameObject.GetComponent<SunSurfaceEffect>();
       var rightSSE = Main.Right.gameObject.GetComponent<SunSurfaceEffect>();
-      SunEffectManager.SetSurfaceEffectParams(leftSSE, sunTransfrom, sunColor, glowTint, blur);
-      SunEffectManager.SetSurfaceEffectParams(rightSSE, sunTransfrom, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(leftSSE, sunTransform, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(rightSSE, sunTransform, sunColor, glowTint, blur);
     }
     else {
       var mainSSE = MainCamera.gameObject.GetComponent<SunSurfaceEffect>();
-      SunEffectManager.SetSurfaceEffectParams(mainSSE, sunTransfrom, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(mainSSE, sunTransform, sunColor, glowTint, blur);
     }
   }
 
