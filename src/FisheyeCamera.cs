@@ -51,11 +51,11 @@ public class FisheyeCamera : MonoBehaviour
         topTexture = new RenderTexture(sidesTextureSize, sidesTextureSize, 24, RenderTextureFormat.ARGB32);
         bottomTexture = new RenderTexture(sidesTextureSize, sidesTextureSize, 24, RenderTextureFormat.ARGB32);
 
-        Shader t = Shader.Find("Unlit/Texture");
-        left.renderer.material = new Material(t);
-        right.renderer.material = new Material(t);
-        top.renderer.material = new Material(t);
-        bottom.renderer.material = new Material(t);
+        Shader shader = Shader.Find("Unlit/Texture");
+        left.renderer.material = new Material(shader);
+        right.renderer.material = new Material(shader);
+        top.renderer.material = new Material(shader);
+        bottom.renderer.material = new Material(shader);
 
         left.renderer.material.mainTexture = leftTexture;
         right.renderer.material.mainTexture = rightTexture;

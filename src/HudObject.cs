@@ -41,9 +41,9 @@ public class HudObject : MonoBehaviour
 			// together.
 			_pointIndex = PlanetLoader.Points.Count;
 			PlanetLoader.Points.Add(_owner.LastPosition);
-			Color t_c = _owner.TargetColor;
-			t_c.a = 0;
-			PlanetLoader.Colors.Add(new ColorByte(t_c));
+			Color color = _owner.TargetColor;
+			color.a = 0;
+			PlanetLoader.Colors.Add(new ColorByte(color));
 			PlanetLoader.Sizes.Add(100000);
 			if (_hudTargetObject)
 			{
@@ -160,9 +160,9 @@ public class HudObject : MonoBehaviour
 				if (_hidden == showTarget)
 				{
 					_hidden = !showTarget;
-					Color t_c = _owner.TargetColor;
-					t_c.a = 0;
-					SolarSystem.Instance.pointsManager.hudPointsData.SetPointColor(_pointIndex, t_c);
+					Color color = _owner.TargetColor;
+					color.a = 0;
+					SolarSystem.Instance.pointsManager.hudPointsData.SetPointColor(_pointIndex, color);
 				}
 			}
 		}

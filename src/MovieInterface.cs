@@ -30,9 +30,9 @@ public class MovieInterface : Control
 
 		if (showTimeInMovie)
 		{
-			GameObject tText = GameObject.Find("TimerText");
-			if (tText != null)
-				timerText = tText.GetComponent<SpriteText>();
+			GameObject timerObject = GameObject.Find("TimerText");
+			if (timerObject != null)
+				timerText = timerObject.GetComponent<SpriteText>();
 			if (timerText != null)
 				timerText.Text = "Time: " + 0.ToString();
 		}
