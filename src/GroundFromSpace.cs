@@ -76,7 +76,7 @@ public class GroundFromSpace : MonoBehaviour
         Vector3 v3Direction = transform.InverseTransformDirection((mainLight.position - transform.position).normalized);
         renderer.sharedMaterial.SetVector("_Light", new Vector4(v3Direction.x, v3Direction.y, v3Direction.z, 0f));
         // Each channel becomes 1/λ⁴. Example: 0.650 gives 1 / 0.1785 ≈ 5.60.
-        renderer.sharedMaterial.SetColor("_InvWaveLength", new Color(pow(waveLength[0], 4), pow(waveLength[1], 4), pow(waveLength[2], 4), 0.5f));
+        renderer.sharedMaterial.SetColor("_InvWaveLength", new Color(InversePow(waveLength[0], 4), InversePow(waveLength[1], 4), InversePow(waveLength[2], 4), 0.5f));
 
         renderer.sharedMaterial.SetFloat("_CameraHeight2", cameraHeight2);
         renderer.sharedMaterial.SetFloat("_OuterRadius", outerRadius);
@@ -94,7 +94,7 @@ public class GroundFromSpace : MonoBehaviour
     /// <summary>
     /// Returns the reciprocal of f to the power p, not the power itself. An f of 0 yields infinity.
     /// </summary>
-    float pow(float f, int p)
+    float InversePow(float f, int p)
     {
         return 1f / Mathf.Pow(f, p);
     }
