@@ -61,9 +61,7 @@ public class HtmlProvider
 	/// </summary>
 	public string LoadHtmlFromTemplate(WebView webView, string template)
 	{
-		var templateName = template;
-
-		var htmlPath = webView.LocalHtmlPath() + "/About/" + templateName + ".html";
+		var htmlPath = webView.LocalHtmlPath() + "/About/" + template + ".html";
 
 		string body = webView.ReadTextLocalHtmlResource(htmlPath);
 
