@@ -47,14 +47,14 @@ public class FPSHUD : MonoBehaviour
     {
         if (Debug.isDebugBuild)
         {
-            string format = System.String.Format("{0:F2} FPS", fps);
+            string label = System.String.Format("{0:F2} FPS", fps);
 
             GUI.color = Color.green;
             // Green at 30 or above, yellow below 30, red below 10.
             if (fps < 30.0f)
                 GUI.color = Color.yellow;
             if (fps < 10.0f)
-                GUI.color = Color.red;            GUI.Box(new Rect(0, 0, 100, 20), format);
+                GUI.color = Color.red;            GUI.Box(new Rect(0, 0, 100, 20), label);
         }
     }
 }
