@@ -11,7 +11,7 @@ public class CameraManager : BaseCameraManager {
   public GameObject RightAnaglyphMainCamera;
 
   private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY = 30000f;
-  private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPOTIONAL = 3000000f;
+  private const float MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPORTIONAL = 3000000f;
   public const float MAX_CAMERA_DISTANCE = 200000000000000f;
   private const float MIN_DISTANCE_ATLAS_COEFFICIENT = 1.05f;
   
@@ -125,7 +125,7 @@ public class CameraManager : BaseCameraManager {
 
     // Half of the vertical field of view in radians. With a 60 degree FOV this is 0.5236, so
     // Tangent is 0.577, InverseTangent 1.732 and InverseSin 2.
-    float cameraRadian = (float)(Mathf.Deg2Rad * (MainCamera.camera.fieldOfView / 2f));
+    float cameraRadian = Mathf.Deg2Rad * (MainCamera.camera.fieldOfView / 2f);
     Tangent = Mathf.Tan(cameraRadian);
     InverseTangent = 1 / Tangent;
     InverseSin = 1 / Mathf.Sin(cameraRadian);
@@ -208,7 +208,7 @@ public class CameraManager : BaseCameraManager {
             const float maxStarCameraDistance = 400000000000000;
             // The star focus distance grows linearly with zoom, from 2e5 at distance 0 to 4e14 at
             // MAX_CAMERA_DISTANCE. At 1e14, which is half the maximum, it is about 2e14.
-            float starCameraDistance = Mathf.Lerp(minStarCameraDistance, maxStarCameraDistance, Distance / (float)MAX_CAMERA_DISTANCE);
+            float starCameraDistance = Mathf.Lerp(minStarCameraDistance, maxStarCameraDistance, Distance / MAX_CAMERA_DISTANCE);
             const float starCameraTransversalCoefficient = .0035f;
             var starCameraTransversal = starCameraDistance * starCameraTransversalCoefficient;
             
@@ -323,7 +323,7 @@ public class CameraManager : BaseCameraManager {
     _minDistance = minDistanceToObject * radius;	
 	  _maxDistance = MAX_CAMERA_DISTANCE;
     if (!FeaturesAvailability.SupportVertexProgram) {
-      _maxDistance = Evrerel.SolarWalk.States.isOrreryMode ? MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY : MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPOTIONAL;
+      _maxDistance = Evrerel.SolarWalk.States.isOrreryMode ? MAX_CAMERA_DISTANCE_OLD_DEVICE_ORRERY : MAX_CAMERA_DISTANCE_OLD_DEVICE_PROPORTIONAL;
     }
 
     OptimalDistance = GetDistanceToObjectByScreenSize(screenSize * Planet.TARGET_SCREEN_SIZE, radius);
@@ -567,16 +567,16 @@ public class CameraManager : BaseCameraManager {
     }
   }
 
-  private void SetSurfaceEffectParams(Transform sunTransfrom, Color sunColor, Color glowTint, bool blur) {
+  private void SetSurfaceEffectParams(Transform sunTransform, Color sunColor, Color glowTint, bool blur) {
     if (Main.IsStereo) {
       var leftSSE = Main.Left.gameObject.GetComponent<SunSurfaceEffect>();
       var rightSSE = Main.Right.gameObject.GetComponent<SunSurfaceEffect>();
-      SunEffectManager.SetSurfaceEffectParams(leftSSE, sunTransfrom, sunColor, glowTint, blur);
-      SunEffectManager.SetSurfaceEffectParams(rightSSE, sunTransfrom, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(leftSSE, sunTransform, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(rightSSE, sunTransform, sunColor, glowTint, blur);
     }
     else {
       var mainSSE = MainCamera.gameObject.GetComponent<SunSurfaceEffect>();
-      SunEffectManager.SetSurfaceEffectParams(mainSSE, sunTransfrom, sunColor, glowTint, blur);
+      SunEffectManager.SetSurfaceEffectParams(mainSSE, sunTransform, sunColor, glowTint, blur);
     }
   }
 

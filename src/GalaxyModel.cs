@@ -27,13 +27,13 @@ public class GalaxyModel : MonoBehaviour
 
 	public static readonly Vector3 SunPos = AstroConstants.GalaxyRotation * (new Vector3(-_galaxyDisplacement * AstroConstants.StarDistance, 0, 0));
 	
-	public void DropaGalaFaceRenderers()
+	public void DropGalaFaceRenderers()
 	{
 		_galaFaceRenderers = null;
 	}
 
 	/// <summary>
-	/// Face renderers under "/Gala" are looked up once and cached; DropaGalaFaceRenderers forces a
+	/// Face renderers under "/Gala" are looked up once and cached; DropGalaFaceRenderers forces a
 	/// new lookup. The first child must have a MeshRenderer, because its color is the base tint.
 	/// </summary>
 	void SetGalaxySkyboxAlpha(float alpha)
@@ -121,11 +121,11 @@ public class GalaxyModel : MonoBehaviour
 		// bump coficient
 		color.a = Mathf.Max((angleFade - 0.1f)*0.5f*alpha*alpha, 0);
 		renderer.material.color = color;
-		var val = (color.a > 0.0f);
+		var visible = (color.a > 0.0f);
 		// The renderer is switched off at zero alpha, and enabled is only written when its value
 		// changes.
-		if (renderer.enabled != val)
-			renderer.enabled = val;
+		if (renderer.enabled != visible)
+			renderer.enabled = visible;
 	}
 
 	public void OnDestroy()

@@ -30,9 +30,9 @@ public class MovieInterface : Control
 
 		if (showTimeInMovie)
 		{
-			GameObject tText = GameObject.Find("TimerText");
-			if (tText != null)
-				timerText = tText.GetComponent<SpriteText>();
+			GameObject timerObject = GameObject.Find("TimerText");
+			if (timerObject != null)
+				timerText = timerObject.GetComponent<SpriteText>();
 			if (timerText != null)
 				timerText.Text = "Time: " + 0.ToString();
 		}
@@ -119,23 +119,21 @@ public class MovieInterface : Control
 		{
 			MathEx.go_to(ref control.alpha, hideInterface ? 0 : 1, Time.deltaTime / 0.5f);
 			control.MouseControl = (control.alpha > 0.5f);
-			bool activeSelf = control.alpha > 0;
-			control.SetActive(activeSelf);
+			control.SetActive(control.alpha > 0);
 		}
 
 		playbackCheckBox.SetOn(!FormMovie.Instance.ActiveAnimation.isPlaying);
 		
 		textCheckBox.SetOn(FormMovie.Instance.SubtitlesActive);
 
-		if (audioCheckBox.gameObject.activeSelf != FormMovie.Instance.VoiceOverAvailible)
-			audioCheckBox.gameObject.SetActive(FormMovie.Instance.VoiceOverAvailible);
+		if (audioCheckBox.gameObject.activeSelf != FormMovie.Instance.VoiceOverAvailable)
+			audioCheckBox.gameObject.SetActive(FormMovie.Instance.VoiceOverAvailable);
 
 		audioCheckBox.SetOn(FormMovie.Instance.VoiceOverActive);
 		
 		if (timerText != null)
 		{
-			double max = FormMovie.Instance.time;
-			long total_ms = (long)Math.Floor((max * 1000.0));
+			long total_ms = (long)Math.Floor(FormMovie.Instance.time * 1000.0);
 			long hour = total_ms / (60*60*1000);
 			total_ms = total_ms - hour * 60*60*1000;
 			long minute = total_ms / (60 * 1000);
